@@ -1,0 +1,1979 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Events;
+
+public class Board : MonoBehaviour
+{
+	[Serializable]
+	public class PieceEvent : UnityEvent<Piece>
+	{
+	}
+
+	[SerializeField]
+	private int initialPhysicalPieceCount = 128;
+
+	[SerializeField]
+	private int initialPieceCount = 128;
+
+	[SerializeField]
+	private int initialChildrenCount = 8;
+
+	public UnsortedArray<Piece> physicalPieces;
+
+	private PiecesCollection allPieces;
+
+	private UnsortedArray<Board> children;
+
+	private Board parent;
+
+	private Boundsi bounds;
+
+	[HideInInspector]
+	public PieceEvent onAdded;
+
+	[HideInInspector]
+	public PieceEvent onRemoved;
+
+	public Boundsi Bounds => bounds;
+
+	public ref Boundsi BoundsRef => ref bounds;
+
+	/// <summary>
+	/// Setting a board adds this one as its child, which also detaches it from any old parent;
+	/// setting null detaches it. Nothing is stored here directly.
+	/// </summary>
+	public Board Parent
+	{
+		get
+		{
+			return parent;
+		}
+		set
+		{
+			if ((bool)value)
+			{
+				value.AddChild(this);
+			}
+			else if ((bool)parent)
+			{
+				parent.RemoveChild(this);
+			}
+		}
+	}
+
+	public ref int Count => ref allPieces.Count;
+
+	public ref Piece this[int index] => ref allPieces[index];
+
+	public PiecesCollection Pieces => allPieces;
+
+	private void Awake()
+	{
+		allPieces = new PiecesCollection(initialPieceCount);
+		physicalPieces = new UnsortedArray<Piece>(initialPhysicalPieceCount);
+		children = new UnsortedArray<Board>(initialChildrenCount);
+		ImportFrom(base.transform);
+	}
+
+	private void OnDestroy()
+	{
+		// Detaching on destroy keeps the parent's children list from holding a dead board.
+		Parent = null;
+	}
+
+	/// <summary>
+	/// Only a direct two-way link is refused; longer cycles through grandchildren are not checked.
+	/// </summary>
+	public void AddChild(Board board)
+	{
+		if (!board)
+		{
+			throw new Exception("Tried to add a null reference child to Board");
+		}
+		if (parent == board)
+		{
+			throw new Exception("Two-way parent relationship is not allowed");
+		}
+		if (board == this)
+		{
+			throw new Exception("Cannot parent Board to itself");
+		}
+		// Re-adding an existing child does nothing, so it never appears twice in children.
+		if (board.parent != this)
+		{
+			if (board.parent != null)
+			{
+				board.parent.RemoveChild(board);
+			}
+			board.parent = this;
+			children.Add(board);
+		}
+	}
+
+	public void RemoveChild(Board board)
+	{
+		if (!board)
+		{
+			throw new Exception("Tried to remove a null reference child from Board");
+		}
+		if (board.parent != this)
+		{
+			throw new Exception("Tried to remove a board that wasn't parented to this Board");
+		}
+		board.parent = null;
+		children.Remove(board);
+	}
+
+	/// <summary>
+	/// An empty board gets default bounds rather than an empty or inverted box, so queries may
+	/// still match at the default's origin cell.
+	/// </summary>
+	public void RecalculateBounds()
+	{
+		if (allPieces.Length == 0)
+		{
+			bounds = default(Boundsi);
+			return;
+		}
+		bounds = allPieces[0].bounds;
+		for (int i = 1; i < allPieces.Length; i++)
+		{
+			bounds = Boundsi.Union(bounds, allPieces[i].bounds);
+		}
+	}
+
+	public Boundsi CalculateLandBounds()
+	{
+		UnsortedArray<Piece> piecesArray = GetPiecesArray<Land>();
+		if (piecesArray.Length == 0)
+		{
+			return default(Boundsi);
+		}
+		Boundsi result = piecesArray[0].bounds;
+		for (int i = 1; i < piecesArray.Length; i++)
+		{
+			result = Boundsi.Union(result, piecesArray[i].bounds);
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Makes the board's bounds cover everything, so the bounds checks before searching a child
+	/// always pass.
+	/// </summary>
+	public void SetInfiniteBounds()
+	{
+		bounds = default(Boundsi);
+		bounds.min = new Vector3i(int.MinValue, int.MinValue, int.MinValue);
+		bounds.max = new Vector3i(int.MaxValue, int.MaxValue, int.MaxValue);
+	}
+
+	public void ImportPiece(Piece piece)
+	{
+		piece.StoreOriginalState();
+		AddPiece(piece);
+	}
+
+	/// <summary>
+	/// Players are skipped when importing so they are not recorded as part of the level's stored
+	/// starting state.
+	/// </summary>
+	public void ImportFrom(ICollection<Piece> pieceCollection)
+	{
+		foreach (Piece piece in pieceCollection)
+		{
+			if (piece.type != PieceType.Player)
+			{
+				ImportPiece(piece);
+			}
+		}
+		RecalculateBounds();
+	}
+
+	public void ImportFrom(Transform transform)
+	{
+		ImportFrom(transform.GetComponentsInChildren<Piece>());
+	}
+
+	public void ImportFrom(Component component)
+	{
+		ImportFrom(component.transform);
+	}
+
+	public void ImportFrom(GameObject gameObject)
+	{
+		ImportFrom(gameObject.transform);
+	}
+
+	private GameObject CreateGameObject(GameObject prefab)
+	{
+		GameObject gameObject = UnityEngine.Object.Instantiate(prefab);
+		gameObject.transform.parent = base.transform;
+		return gameObject;
+	}
+
+	/// <summary>
+	/// The new object is parented under this board but not added to it; the caller must AddPiece or
+	/// ImportPiece it. The prefab reference is kept on the clone.
+	/// </summary>
+	public P CreatePiece<P>(P piece) where P : Piece
+	{
+		P component = CreateGameObject(piece.gameObject).GetComponent<P>();
+		component.prefab = piece.gameObject;
+		return component;
+	}
+
+	public P CreatePiece<P>(P piece, Vector3i position, Vector3i direction) where P : Piece
+	{
+		P val = CreatePiece(piece);
+		val.position = position;
+		val.direction = direction;
+		val.SetTransformFromState();
+		val.StoreOriginalState();
+		return val;
+	}
+
+	public Log CreateLog(Log log, Vector3i position, Vector3i direction, bool standing)
+	{
+		Log log2 = CreatePiece(log);
+		log2.position = position;
+		log2.direction = direction;
+		log2.standing = standing;
+		log2.SetTransformFromState();
+		log2.StoreOriginalState();
+		return log2;
+	}
+
+	/// <summary>
+	/// Adding a piece twice is ignored, and events fire only the first time. The board is assigned
+	/// before the events so listeners see it.
+	/// </summary>
+	public void AddPiece(Piece piece)
+	{
+		if (!allPieces.Contains(piece))
+		{
+			piece.board = this;
+			allPieces.Add(piece);
+			if (piece.IsPhysical())
+			{
+				physicalPieces.Add(piece);
+			}
+			piece.onAddedToBoard.Invoke();
+			onAdded?.Invoke(piece);
+		}
+	}
+
+	/// <summary>
+	/// Removal is forwarded to whichever board owns the piece, and a piece with no board is
+	/// ignored. The piece's own event fires before it is taken out of the lists, and the board's
+	/// event fires after.
+	/// </summary>
+	public void RemovePiece(Piece piece)
+	{
+		if (piece.board == null)
+		{
+			return;
+		}
+		if (piece.board != this)
+		{
+			piece.board.RemovePiece(piece);
+			return;
+		}
+		piece.OnRemovedFromBoard.Invoke();
+		allPieces.Remove(piece);
+		if (piece.IsPhysical())
+		{
+			physicalPieces.Remove(piece);
+		}
+		piece.board = null;
+		onRemoved?.Invoke(piece);
+	}
+
+	public Piece GetRaftPieceContainingPosition(bool includeChildren, Vector3i position)
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<Raft>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			if (piece.bounds.ContainsFlat(position))
+			{
+				return piece;
+			}
+		}
+		if (includeChildren)
+		{
+			int num2 = children.Length;
+			for (int j = 0; j < num2; j++)
+			{
+				UnsortedArray<Piece> piecesArray2 = children[j].GetPiecesArray<Raft>();
+				num = piecesArray2.Length;
+				for (int i = 0; i < num; i++)
+				{
+					Piece piece2 = piecesArray2[i];
+					if (piece2.bounds.ContainsFlat(position))
+					{
+						return piece2;
+					}
+				}
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// This board is searched first; children are checked only when it has none of that type, and
+	/// the first child with a match wins.
+	/// </summary>
+	public Piece GetPiece(PieceType type)
+	{
+		UnsortedArray<Piece> piecesArray = GetPiecesArray(type);
+		if (piecesArray.Length > 0)
+		{
+			return piecesArray[0];
+		}
+		int num = children.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = children[i].GetPiece(type);
+			if ((bool)piece)
+			{
+				return piece;
+			}
+		}
+		return null;
+	}
+
+	public P GetPiece<P>() where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		if (piecesArray.Length > 0)
+		{
+			return (P)piecesArray[0];
+		}
+		int num = children.Length;
+		for (int i = 0; i < num; i++)
+		{
+			P val = children[i].GetPiece<P>();
+			if ((bool)val)
+			{
+				return val;
+			}
+		}
+		return null;
+	}
+
+	public ref UnsortedArray<Piece> GetPiecesArray(PieceType pieceType)
+	{
+		return ref allPieces.Get(pieceType);
+	}
+
+	public ref UnsortedArray<Piece> GetPiecesArray<P>() where P : Piece
+	{
+		return ref allPieces.Get<P>();
+	}
+
+	public ref UnsortedArray<Piece> GetPiecesArray(Type type)
+	{
+		return ref allPieces.Get(type);
+	}
+
+	/// <summary>
+	/// Only one level of children is collected; grandchildren are not included.
+	/// </summary>
+	public List<P> GetPieces<P>() where P : Piece
+	{
+		List<P> list = new List<P>();
+		FillMyPiecesIntoList(list);
+		int num = children.Length;
+		for (int i = 0; i < num; i++)
+		{
+			children[i].FillMyPiecesIntoList(list);
+		}
+		return list;
+	}
+
+	private void FillMyPiecesIntoList<P>(List<P> result) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			result.Add((P)piecesArray[i]);
+		}
+	}
+
+	public List<Piece> GetPiecesAboveOrBelow(Vector3i p)
+	{
+		List<Piece> result = new List<Piece>();
+		GetPiecesAboveOrBelow(p, result);
+		for (int i = 0; i < children.Length; i++)
+		{
+			Board board = children[i];
+			if (board.bounds.ContainsFlat(p))
+			{
+				board.GetPiecesAboveOrBelow(p, result);
+			}
+		}
+		return result;
+	}
+
+	public void GetPiecesAboveOrBelow(Vector3i p, List<Piece> result)
+	{
+		for (int i = 0; i < allPieces.Length; i++)
+		{
+			Piece piece = allPieces[i];
+			if (piece.bounds.ContainsFlat(p))
+			{
+				result.Add(piece);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The first match wins and is not guaranteed to be the highest or lowest. Children are
+	/// filtered with a full 3D contains, so p's height matters for them even though pieces are
+	/// matched flat.
+	/// </summary>
+	public Piece GetPieceAtFlat(Vector3i position)
+	{
+		ref Piece[] all = ref allPieces.All;
+		int length = allPieces.Length;
+		int num = children.Length;
+		int num2;
+		for (int i = 0; i < length; i++)
+		{
+			Piece piece = all[i];
+			if (piece.bounds.ContainsFlat(position))
+			{
+				return piece;
+			}
+		}
+		for (int j = 0; j < num; j++)
+		{
+			Board board = children[j];
+			if (board.bounds.Contains(position))
+			{
+				ref Piece[] all2 = ref board.allPieces.All;
+				num2 = board.allPieces.Length;
+				for (int i = 0; i < num2; i++)
+				{
+					Piece piece2 = all2[i];
+					if (piece2.bounds.ContainsFlat(position))
+					{
+						return piece2;
+					}
+				}
+			}
+		}
+		return null;
+	}
+
+	public P GetPieceAtFlat<P>(Vector3i position) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		int num2 = children.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			if (piece.bounds.ContainsFlat(position))
+			{
+				return (P)piece;
+			}
+		}
+		for (int j = 0; j < num2; j++)
+		{
+			Board board = children[j];
+			if (board.bounds.Contains(position))
+			{
+				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
+				num = piecesArray2.Length;
+				for (int i = 0; i < num; i++)
+				{
+					Piece piece2 = piecesArray2[i];
+					if (piece2.bounds.ContainsFlat(position))
+					{
+						return (P)piece2;
+					}
+				}
+			}
+		}
+		return null;
+	}
+
+	public Piece GetPhysicalPieceAtFlat(Vector3i p)
+	{
+		int count = physicalPieces.Count;
+		for (int i = 0; i < count; i++)
+		{
+			Piece piece = physicalPieces[i];
+			if (piece.bounds.ContainsFlat(p))
+			{
+				return piece;
+			}
+		}
+		count = children.Length;
+		for (int j = 0; j < count; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.ContainsFlat(p))
+			{
+				continue;
+			}
+			int count2 = board.physicalPieces.Count;
+			for (int i = 0; i < count2; i++)
+			{
+				Piece piece2 = board.physicalPieces[i];
+				if (piece2.bounds.ContainsFlat(p))
+				{
+					return piece2;
+				}
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Children are entered through their own GetPhysicalPieceAt, so this lookup goes down through
+	/// every nested level.
+	/// </summary>
+	public Piece GetPhysicalPieceAt(Vector3i p)
+	{
+		int count = physicalPieces.Count;
+		for (int i = 0; i < count; i++)
+		{
+			Piece piece = physicalPieces[i];
+			if (piece.bounds.IsDirectlyAbove(p))
+			{
+				return piece;
+			}
+		}
+		count = children.Length;
+		for (int j = 0; j < count; j++)
+		{
+			Board board = children[j];
+			if (board.bounds.Contains(p))
+			{
+				Piece physicalPieceAt = board.GetPhysicalPieceAt(p);
+				if ((bool)physicalPieceAt)
+				{
+					return physicalPieceAt;
+				}
+			}
+		}
+		return null;
+	}
+
+	public P GetPieceAt<P>(Vector3i p) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			if (piece.bounds.IsDirectlyAbove(p))
+			{
+				return (P)piece;
+			}
+		}
+		int num2 = children.Length;
+		for (int j = 0; j < num2; j++)
+		{
+			Board board = children[j];
+			if (board.bounds.Contains(p))
+			{
+				P pieceAt = board.GetPieceAt<P>(p);
+				if ((bool)pieceAt)
+				{
+					return pieceAt;
+				}
+			}
+		}
+		return null;
+	}
+
+	public List<Piece> GetPiecesAt(Vector3i p)
+	{
+		List<Piece> result = new List<Piece>();
+		GetPiecesAt(p, result);
+		for (int i = 0; i < children.Length; i++)
+		{
+			Board board = children[i];
+			if (board.bounds.Contains(p))
+			{
+				board.GetPiecesAt(p, result);
+			}
+		}
+		return result;
+	}
+
+	public void GetPiecesAt(Vector3i p, List<Piece> result)
+	{
+		for (int i = 0; i < allPieces.Length; i++)
+		{
+			Piece piece = allPieces[i];
+			if (piece.bounds.IsDirectlyAbove(p))
+			{
+				result.Add(piece);
+			}
+		}
+	}
+
+	public List<P> GetPiecesAt<P>(Vector3i p) where P : Piece
+	{
+		List<P> result = new List<P>();
+		GetPiecesAt(p, result);
+		for (int i = 0; i < children.Length; i++)
+		{
+			Board board = children[i];
+			if (board.bounds.Contains(p))
+			{
+				board.GetPiecesAt(p, result);
+			}
+		}
+		return result;
+	}
+
+	public void GetPiecesAt<P>(Vector3i p, List<P> result) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			if (piece.bounds.IsDirectlyAbove(p))
+			{
+				result.Add((P)piece);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Adjacency means the offset from the piece's position is cardinal, so large pieces count only
+	/// from their position cell, not their full bounds.
+	/// </summary>
+	public Piece GetPieceAdjacentTo(Vector3i p)
+	{
+		for (int i = 0; i < allPieces.Length; i++)
+		{
+			Piece piece = allPieces[i];
+			if ((piece.position - p).IsCardinal())
+			{
+				return piece;
+			}
+		}
+		for (int j = 0; j < children.Length; j++)
+		{
+			Board board = children[j];
+			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
+			{
+				Piece pieceAdjacentTo = board.GetPieceAdjacentTo(p);
+				if ((bool)pieceAdjacentTo)
+				{
+					return pieceAdjacentTo;
+				}
+			}
+		}
+		return null;
+	}
+
+	public P GetPieceAdjacentTo<P>(Vector3i p) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			if ((piece.position - p).IsCardinal())
+			{
+				return (P)piece;
+			}
+		}
+		int num2 = children.Length;
+		for (int j = 0; j < num2; j++)
+		{
+			Board board = children[j];
+			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
+			{
+				P pieceAdjacentTo = board.GetPieceAdjacentTo<P>(p);
+				if ((bool)pieceAdjacentTo)
+				{
+					return pieceAdjacentTo;
+				}
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// The offset's height is ignored, so pieces on any level count as neighbours.
+	/// </summary>
+	public P GetPieceAdjacentToFlat<P>(Vector3i p) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			Vector3i vector3i = piece.position - p;
+			vector3i = vector3i.AtWater();
+			if (vector3i.IsCardinal())
+			{
+				return (P)piece;
+			}
+		}
+		int num2 = children.Length;
+		for (int j = 0; j < num2; j++)
+		{
+			Board board = children[j];
+			if (board.bounds.ContainsFlat(p + Vector3i.north) || board.bounds.ContainsFlat(p + Vector3i.east) || board.bounds.ContainsFlat(p + Vector3i.south) || board.bounds.ContainsFlat(p + Vector3i.west))
+			{
+				P pieceAdjacentToFlat = board.GetPieceAdjacentToFlat<P>(p);
+				if ((bool)pieceAdjacentToFlat)
+				{
+					return pieceAdjacentToFlat;
+				}
+			}
+		}
+		return null;
+	}
+
+	public List<Piece> GetPiecesAdjacentTo(Vector3i p)
+	{
+		List<Piece> result = new List<Piece>();
+		GetPiecesAdjacentTo(p, result);
+		for (int i = 0; i < children.Length; i++)
+		{
+			Board board = children[i];
+			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
+			{
+				board.GetPiecesAdjacentTo(p, result);
+			}
+		}
+		return result;
+	}
+
+	public void GetPiecesAdjacentTo(Vector3i p, List<Piece> result)
+	{
+		for (int i = 0; i < allPieces.Length; i++)
+		{
+			Piece piece = allPieces[i];
+			if ((piece.position - p).IsCardinal())
+			{
+				result.Add(piece);
+			}
+		}
+	}
+
+	public List<P> GetPiecesAdjacentTo<P>(Vector3i p) where P : Piece
+	{
+		List<P> result = new List<P>();
+		GetPiecesAdjacentTo(p, result);
+		for (int i = 0; i < children.Length; i++)
+		{
+			Board board = children[i];
+			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
+			{
+				board.GetPiecesAdjacentTo(p, result);
+			}
+		}
+		return result;
+	}
+
+	public void GetPiecesAdjacentTo<P>(Vector3i p, List<P> result) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			if ((piece.position - p).IsCardinal())
+			{
+				result.Add((P)piece);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Steps down from p.y to 1 and never tests height zero; the first physical piece found
+	/// directly beneath wins.
+	/// </summary>
+	public Piece GetPhysicalPieceBelow(Vector3i p)
+	{
+		for (int i = 0; i < p.y; i++)
+		{
+			Vector3i vp = new Vector3i(p.x, p.y - i, p.z);
+			Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
+			if ((bool)physicalPieceDirectlyBeneath)
+			{
+				return physicalPieceDirectlyBeneath;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Scans the layer under b's footprint one height at a time, going down, and stops at the first
+	/// height where anything is found; pieces on lower layers are not returned.
+	/// </summary>
+	public List<Piece> GetPhysicalPiecesBelow(Boundsi b)
+	{
+		List<Piece> list = new List<Piece>();
+		for (int i = 0; i < b.min.y; i++)
+		{
+			for (int j = b.min.x; j <= b.max.x; j++)
+			{
+				for (int k = b.min.z; k <= b.max.z; k++)
+				{
+					Vector3i vector3i = new Vector3i(j, b.min.y, k);
+					Vector3i vp = new Vector3i(vector3i.x, vector3i.y - i, vector3i.z);
+					Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
+					if ((bool)physicalPieceDirectlyBeneath)
+					{
+						list.AddOnce(physicalPieceDirectlyBeneath);
+					}
+				}
+			}
+			if (list.Count != 0)
+			{
+				break;
+			}
+		}
+		return list;
+	}
+
+	public List<Piece> GetPhysicalPiecesDirectlyBeneath(Boundsi b)
+	{
+		List<Piece> list = new List<Piece>();
+		for (int i = b.min.x; i <= b.max.x; i++)
+		{
+			for (int j = b.min.z; j <= b.max.z; j++)
+			{
+				Vector3i vector3i = new Vector3i(i, b.min.y, j);
+				Vector3i vp = new Vector3i(vector3i.x, vector3i.y, vector3i.z);
+				Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
+				if ((bool)physicalPieceDirectlyBeneath)
+				{
+					list.AddOnce(physicalPieceDirectlyBeneath);
+				}
+			}
+		}
+		return list;
+	}
+
+	public Piece GetPhysicalPieceDirectlyBeneath(Vector3i search)
+	{
+		int count = physicalPieces.Count;
+		for (int i = 0; i < count; i++)
+		{
+			Piece piece = physicalPieces[i];
+			if (piece.bounds.IsDirectlyBelow(search))
+			{
+				return piece;
+			}
+		}
+		count = children.Length;
+		for (int j = 0; j < count; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.ContainsFlat(search))
+			{
+				continue;
+			}
+			int count2 = board.physicalPieces.Count;
+			for (int i = 0; i < count2; i++)
+			{
+				Piece piece2 = board.physicalPieces[i];
+				if (piece2.bounds.IsDirectlyBelow(search))
+				{
+					return piece2;
+				}
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Heights start at zero, so a piece whose top is at zero or below is never returned. Children
+	/// are searched without a bounds check.
+	/// </summary>
+	public Piece GetHighestPlatformAt(Vector3i p)
+	{
+		int num = 0;
+		Piece result = null;
+		int count = physicalPieces.Count;
+		for (int i = 0; i < count; i++)
+		{
+			Piece piece = physicalPieces[i];
+			if (piece.bounds.ContainsFlat(p) && piece.position.y + piece.height > num)
+			{
+				num = piece.position.y + piece.height;
+				result = piece;
+			}
+		}
+		count = children.Length;
+		for (int j = 0; j < count; j++)
+		{
+			Board board = children[j];
+			int count2 = board.physicalPieces.Count;
+			for (int i = 0; i < count2; i++)
+			{
+				Piece piece2 = board.physicalPieces[i];
+				if (piece2.bounds.ContainsFlat(p) && piece2.position.y + piece2.height > num)
+				{
+					num = piece2.position.y + piece2.height;
+					result = piece2;
+				}
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Picks the piece with the smallest base height that covers p flat; on a tie the first one
+	/// found is kept.
+	/// </summary>
+	public Piece GetLowestPlatformAt(Vector3i p)
+	{
+		int num = int.MaxValue;
+		Piece result = null;
+		int count = physicalPieces.Count;
+		for (int i = 0; i < count; i++)
+		{
+			Piece piece = physicalPieces[i];
+			if (piece.bounds.ContainsFlat(p) && piece.position.y < num)
+			{
+				num = piece.position.y;
+				result = piece;
+			}
+		}
+		count = children.Length;
+		for (int j = 0; j < count; j++)
+		{
+			Board board = children[j];
+			int count2 = board.physicalPieces.Count;
+			for (int i = 0; i < count2; i++)
+			{
+				Piece piece2 = board.physicalPieces[i];
+				if (piece2.bounds.ContainsFlat(p) && piece2.position.y < num)
+				{
+					num = piece2.position.y;
+					result = piece2;
+				}
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Goes through pieces in list order and returns the first one found anywhere below p down to
+	/// height zero, not the closest one.
+	/// </summary>
+	public Piece GetPieceBelow(Vector3i p, List<Piece> pieces)
+	{
+		int count = pieces.Count;
+		for (int i = 0; i < count; i++)
+		{
+			for (int j = 0; j <= p.y; j++)
+			{
+				Vector3i vp = new Vector3i(p.x, p.y - j, p.z);
+				Piece piece = pieces[i];
+				if (piece.bounds.IsDirectlyBelow(vp))
+				{
+					return piece;
+				}
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// This board's pieces are all checked before any child, so a lower piece here beats a higher
+	/// piece in a child.
+	/// </summary>
+	public P GetPieceBelow<P>(Vector3i p) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			for (int j = 0; j <= p.y; j++)
+			{
+				Vector3i vp = new Vector3i(p.x, p.y - j, p.z);
+				Piece piece = piecesArray[i];
+				if (piece.bounds.IsDirectlyBelow(vp))
+				{
+					return (P)piece;
+				}
+			}
+		}
+		int num2 = children.Length;
+		for (int j = 0; j < num2; j++)
+		{
+			Board board = children[j];
+			for (int i = 0; i <= p.y; i++)
+			{
+				Vector3i vector3i = new Vector3i(p.x, p.y - i, p.z);
+				if (!board.bounds.ContainsFlat(vector3i))
+				{
+					continue;
+				}
+				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
+				num = piecesArray2.Length;
+				for (int k = 0; k < num; k++)
+				{
+					Piece piece2 = piecesArray2[k];
+					if (piece2.bounds.IsDirectlyBelow(vector3i))
+					{
+						return (P)piece2;
+					}
+				}
+			}
+		}
+		return null;
+	}
+
+	public List<P> GetPiecesBelow<P>(Boundsi b) where P : Piece
+	{
+		List<P> list = new List<P>();
+		for (int i = 0; i < b.min.y; i++)
+		{
+			for (int j = b.min.x; j <= b.max.x; j++)
+			{
+				for (int k = b.min.z; k <= b.max.z; k++)
+				{
+					Vector3i vector3i = new Vector3i(j, b.min.y, k);
+					Vector3i vp = new Vector3i(vector3i.x, vector3i.y - i, vector3i.z);
+					P pieceDirectlyBeneath = GetPieceDirectlyBeneath<P>(vp);
+					if ((bool)pieceDirectlyBeneath)
+					{
+						list.AddOnce(pieceDirectlyBeneath);
+					}
+				}
+			}
+			if (list.Count != 0)
+			{
+				break;
+			}
+		}
+		return list;
+	}
+
+	private P GetPieceDirectlyBeneath<P>(Vector3i search) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			if (piece.bounds.IsDirectlyBelow(search))
+			{
+				return (P)piece;
+			}
+		}
+		int num2 = children.Length;
+		for (int j = 0; j < num2; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.ContainsFlat(search))
+			{
+				continue;
+			}
+			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
+			num = piecesArray2.Length;
+			for (int k = 0; k < num; k++)
+			{
+				Piece piece2 = piecesArray2[k];
+				if (piece2.bounds.IsDirectlyBelow(search))
+				{
+					return (P)piece2;
+				}
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Looks downward from p for at most maximumDrop steps; a piece matches when the probe height
+	/// is above its base and not above its top. With maximumDrop of zero or less nothing is found.
+	/// </summary>
+	public Piece GetPhysicalPieceIntersecting(Vector3i p, int maximumDrop, PieceType type)
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray(type);
+		int num = piecesArray.Length;
+		int num2 = children.Length;
+		for (int i = 0; i < maximumDrop; i++)
+		{
+			Vector3i p2 = new Vector3i(p.x, p.y - i, p.z);
+			int num3;
+			for (int j = 0; j < num; j++)
+			{
+				Piece piece = piecesArray[j];
+				if (piece.IsPhysical() && piece.top.y >= p2.y && piece.position.y < p2.y && piece.bounds.ContainsFlat(p2))
+				{
+					return piece;
+				}
+			}
+			for (int k = 0; k < num2; k++)
+			{
+				Board board = children[k];
+				// Children are filtered by the starting column p; since the drop is straight down,
+				// x and z never change.
+				if (!board.bounds.ContainsFlat(p))
+				{
+					continue;
+				}
+				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray(type);
+				num3 = piecesArray2.Length;
+				for (int j = 0; j < num3; j++)
+				{
+					Piece piece2 = piecesArray2[j];
+					if (piece2.IsPhysical() && piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
+					{
+						return piece2;
+					}
+				}
+			}
+		}
+		return null;
+	}
+
+	public Piece GetPhysicalPieceIntersecting(Vector3i p, int maximumDrop)
+	{
+		for (int i = 0; i < maximumDrop; i++)
+		{
+			Vector3i p2 = new Vector3i(p.x, p.y - i, p.z);
+			int count = physicalPieces.Count;
+			for (int j = 0; j < count; j++)
+			{
+				Piece piece = physicalPieces[j];
+				if (piece.top.y >= p2.y && piece.position.y < p2.y && piece.bounds.ContainsFlat(p2))
+				{
+					return piece;
+				}
+			}
+			count = children.Length;
+			for (int k = 0; k < count; k++)
+			{
+				Board board = children[k];
+				if (!board.bounds.ContainsFlat(p))
+				{
+					continue;
+				}
+				int count2 = board.physicalPieces.Count;
+				for (int j = 0; j < count2; j++)
+				{
+					Piece piece2 = board.physicalPieces[j];
+					if (piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
+					{
+						return piece2;
+					}
+				}
+			}
+		}
+		return null;
+	}
+
+	public P GetPieceIntersecting<P>(Vector3i p, int maximumDrop) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < maximumDrop; i++)
+		{
+			Vector3i p2 = new Vector3i(p.x, p.y - i, p.z);
+			int num2;
+			for (int j = 0; j < num; j++)
+			{
+				Piece piece = piecesArray[j];
+				if (piece.top.y >= p2.y && piece.position.y < p2.y && piece.bounds.ContainsFlat(p2))
+				{
+					return (P)piece;
+				}
+			}
+			num2 = children.Length;
+			for (int k = 0; k < num2; k++)
+			{
+				Board board = children[k];
+				if (!board.bounds.ContainsFlat(p))
+				{
+					continue;
+				}
+				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
+				int num3 = piecesArray2.Length;
+				for (int j = 0; j < num3; j++)
+				{
+					Piece piece2 = piecesArray2[j];
+					if (piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
+					{
+						return (P)piece2;
+					}
+				}
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Steps along direction from p for maximumDistance cells, doing a drop search at each step;
+	/// the nearest hit wins.
+	/// </summary>
+	public Piece GetPhysicalPieceCloseTo(Vector3i p, Vector3i direction, int maximumDistance, int maximumDrop)
+	{
+		for (int i = 0; i < maximumDistance; i++)
+		{
+			Vector3i p2 = p + direction * i;
+			Piece physicalPieceIntersecting = GetPhysicalPieceIntersecting(p2, maximumDrop);
+			if ((bool)physicalPieceIntersecting)
+			{
+				return physicalPieceIntersecting;
+			}
+		}
+		return null;
+	}
+
+	public List<Piece> GetPhysicalPiecesIntersecting(Boundsi b)
+	{
+		List<Piece> list = new List<Piece>();
+		GetPhysicalPiecesIntersecting(b, list);
+		return list;
+	}
+
+	public void GetPhysicalPiecesIntersecting(Boundsi b, List<Piece> result)
+	{
+		for (int i = 0; i < physicalPieces.Count; i++)
+		{
+			Piece piece = physicalPieces[i];
+			if (piece.bounds.Intersects(b))
+			{
+				result.AddOnce(piece);
+			}
+		}
+		for (int j = 0; j < children.Length; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.Intersects(b))
+			{
+				continue;
+			}
+			for (int k = 0; k < board.physicalPieces.Count; k++)
+			{
+				Piece piece2 = board.physicalPieces[k];
+				if (piece2.bounds.Intersects(b))
+				{
+					result.AddOnce(piece2);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Fills result without allocating and stops as soon as the buffer is full, so with a short
+	/// buffer later matches are silently dropped; the return value is how many were written.
+	/// </summary>
+	public int GetPhysicalPiecesIntersectingNonAlloc(Boundsi b, Piece[] result)
+	{
+		int num = 0;
+		for (int i = 0; i < physicalPieces.Count; i++)
+		{
+			Piece piece = physicalPieces[i];
+			if (piece.bounds.Intersects(b))
+			{
+				result[num++] = piece;
+				if (num == result.Length)
+				{
+					return num;
+				}
+			}
+		}
+		int num2 = children.Length;
+		for (int j = 0; j < num2; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.Intersects(b))
+			{
+				continue;
+			}
+			for (int k = 0; k < board.physicalPieces.Count; k++)
+			{
+				Piece piece2 = board.physicalPieces[k];
+				if (piece2.bounds.Intersects(b))
+				{
+					result[num++] = piece2;
+					if (num == result.Length)
+					{
+						return num;
+					}
+				}
+			}
+		}
+		return num;
+	}
+
+	/// <summary>
+	/// Same early stop when the buffer fills; the caller must pass a buffer with at least one slot,
+	/// because num is only checked after a write.
+	/// </summary>
+	public int GetPiecesIntersectingNonAlloc<P>(Boundsi b, P[] buffer) where P : Piece
+	{
+		int num = 0;
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num2 = piecesArray.Length;
+		for (int i = 0; i < num2; i++)
+		{
+			Piece piece = piecesArray[i];
+			if (piece.bounds.Intersects(b))
+			{
+				buffer[num++] = (P)piece;
+				if (num == buffer.Length)
+				{
+					return num;
+				}
+			}
+		}
+		for (int j = 0; j < children.Length; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.Intersects(b))
+			{
+				continue;
+			}
+			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
+			num2 = piecesArray2.Length;
+			for (int k = 0; k < num2; k++)
+			{
+				Piece piece2 = piecesArray2[k];
+				if (piece2.bounds.Intersects(b))
+				{
+					buffer[num++] = (P)piece2;
+					if (num == buffer.Length)
+					{
+						return num;
+					}
+				}
+			}
+		}
+		return num;
+	}
+
+	public List<P> GetPiecesIntersecting<P>(Boundsi b) where P : Piece
+	{
+		List<P> list = new List<P>();
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			if (piece.bounds.Intersects(b))
+			{
+				list.Add((P)piece);
+			}
+		}
+		int num2 = children.Length;
+		for (int j = 0; j < num2; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.Intersects(b))
+			{
+				continue;
+			}
+			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
+			num = piecesArray2.Length;
+			for (int k = 0; k < num; k++)
+			{
+				Piece piece2 = piecesArray2[k];
+				if (piece2.bounds.Intersects(b))
+				{
+					list.Add((P)piece2);
+				}
+			}
+		}
+		return list;
+	}
+
+	public List<Piece> GetPhysicalPiecesIntersectingFlat(Boundsi b)
+	{
+		List<Piece> list = new List<Piece>();
+		GetPhysicalPiecesIntersectingFlat(b, list);
+		return list;
+	}
+
+	public void GetPhysicalPiecesIntersectingFlat(Boundsi b, List<Piece> result)
+	{
+		for (int i = 0; i < physicalPieces.Count; i++)
+		{
+			Piece piece = physicalPieces[i];
+			if (piece.bounds.IntersectsFlat(b))
+			{
+				result.Add(piece);
+			}
+		}
+		for (int j = 0; j < children.Length; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.IntersectsFlat(b))
+			{
+				continue;
+			}
+			for (int k = 0; k < board.physicalPieces.Count; k++)
+			{
+				Piece piece2 = board.physicalPieces[k];
+				if (piece2.bounds.IntersectsFlat(b))
+				{
+					result.Add(piece2);
+				}
+			}
+		}
+	}
+
+	public List<P> GetPiecesIntersectingFlat<P>(Boundsi b) where P : Piece
+	{
+		List<P> list = new List<P>();
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Piece piece = piecesArray[i];
+			if (piece.bounds.IntersectsFlat(b))
+			{
+				list.Add((P)piece);
+			}
+		}
+		int num2 = children.Length;
+		for (int j = 0; j < num2; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.IntersectsFlat(b))
+			{
+				continue;
+			}
+			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
+			num = piecesArray2.Length;
+			for (int k = 0; k < num; k++)
+			{
+				Piece piece2 = piecesArray2[k];
+				if (piece2.bounds.IntersectsFlat(b))
+				{
+					list.Add((P)piece2);
+				}
+			}
+		}
+		return list;
+	}
+
+	public void GetPhysicalPiecesOnscreen(List<Piece> onscreen)
+	{
+		for (int i = 0; i < physicalPieces.Count; i++)
+		{
+			Piece piece = physicalPieces[i];
+			if (IsPieceOnscreen(piece))
+			{
+				onscreen.Add(piece);
+			}
+		}
+		// Children are only searched when their bounds touch the camera's ground footprint grown
+		// by two cells on each side, which allows for pieces that stick out past the view edge.
+		Boundsi bounds = GameplayCamera.MainCamera.GetBounds().GrowBy(Vector3i.one * 2);
+		for (int j = 0; j < children.Length; j++)
+		{
+			Board board = children[j];
+			for (int k = 0; k < board.physicalPieces.Count; k++)
+			{
+				if (!bounds.IntersectsFlat(board.BoundsRef))
+				{
+					continue;
+				}
+				Piece piece2 = board.physicalPieces[k];
+				if (IsPieceOnscreen(piece2))
+				{
+					onscreen.Add(piece2);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// A piece counts as onscreen if any cell, at its top or its base height, has a square of half
+	/// a unit around the cell centre that overlaps the 0..1 viewport range.
+	/// </summary>
+	private bool IsPieceOnscreen(Piece piece)
+	{
+		int num = piece.top.y;
+		int num2 = piece.position.y;
+		Camera mainCamera = GameplayCamera.MainCamera;
+		for (int i = piece.bounds.min.x; i <= piece.bounds.max.x; i++)
+		{
+			for (int j = piece.bounds.min.z; j <= piece.bounds.max.z; j++)
+			{
+				Vector2 vector = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, num, (float)j + 0.5f));
+				Vector2 vector2 = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, num, (float)j - 0.5f));
+				if (vector.x >= 0f && vector2.x <= 1f && vector.y >= 0f && vector2.y <= 1f)
+				{
+					return true;
+				}
+				vector = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, num2, (float)j + 0.5f));
+				vector2 = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, num2, (float)j - 0.5f));
+				if (vector.x >= 0f && vector2.x <= 1f && vector.y >= 0f && vector2.y <= 1f)
+				{
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	public List<Piece> GetPhysicalPiecesOnTopOf(Boundsi b)
+	{
+		List<Piece> list = new List<Piece>();
+		int y = b.max.y + 1;
+		for (int i = b.min.x; i <= b.max.x; i++)
+		{
+			for (int j = b.min.z; j <= b.max.z; j++)
+			{
+				Vector3i p = new Vector3i(i, y, j);
+				Piece physicalPieceAt = GetPhysicalPieceAt(p);
+				if ((bool)physicalPieceAt)
+				{
+					list.AddOnce(physicalPieceAt);
+				}
+			}
+		}
+		return list;
+	}
+
+	public List<P> GetPiecesOnTopOf<P>(Boundsi b) where P : Piece
+	{
+		List<P> list = new List<P>();
+		int y = b.max.y + 1;
+		for (int i = b.min.x; i <= b.max.x; i++)
+		{
+			for (int j = b.min.z; j <= b.max.z; j++)
+			{
+				Vector3i p = new Vector3i(i, y, j);
+				P pieceAt = GetPieceAt<P>(p);
+				if ((bool)pieceAt)
+				{
+					list.AddOnce(pieceAt);
+				}
+			}
+		}
+		return list;
+	}
+
+	public List<Piece> GetPhysicalPiecesStackedOn(Boundsi b)
+	{
+		List<Piece> list = new List<Piece>();
+		GetPhysicalPiecesStackedOn(b, list);
+		return list;
+	}
+
+	/// <summary>
+	/// Recursively collects everything resting on b and on what rests on that; the Contains check
+	/// stops pieces already found from being walked again.
+	/// </summary>
+	public void GetPhysicalPiecesStackedOn(Boundsi b, List<Piece> result)
+	{
+		int y = b.max.y + 1;
+		for (int i = b.min.x; i <= b.max.x; i++)
+		{
+			for (int j = b.min.z; j <= b.max.z; j++)
+			{
+				Vector3i p = new Vector3i(i, y, j);
+				Piece physicalPieceAt = GetPhysicalPieceAt(p);
+				if ((bool)physicalPieceAt && !result.Contains(physicalPieceAt))
+				{
+					result.AddOnce(physicalPieceAt);
+					GetPhysicalPiecesStackedOn(physicalPieceAt.bounds, result);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// Returns null when the stack rests on something that is not a player, log or raft, or when no
+	/// raft at height zero carries it.
+	/// </summary>
+	public RaftGroup GetRaftGroupUnder(Boundsi bounds)
+	{
+		RaftGroup raftGroup = new RaftGroup();
+		if (!AddToRaftGroupAround(bounds, raftGroup))
+		{
+			return null;
+		}
+		if (raftGroup.rafts.Count == 0)
+		{
+			return null;
+		}
+		return raftGroup;
+	}
+
+	/// <summary>
+	/// The piece itself is seeded into the stack first so the recursive walk never re-adds it; if
+	/// it is a raft at height zero it also counts as a carrying raft.
+	/// </summary>
+	public RaftGroup GetRaftGroupAttachedTo(Piece piece)
+	{
+		RaftGroup raftGroup = new RaftGroup();
+		if (piece.type == PieceType.Raft && piece.position.y == 0)
+		{
+			raftGroup.rafts.Add(piece as Raft);
+		}
+		raftGroup.stack.Add(piece);
+		if (!AddToRaftGroupAround(piece.bounds, raftGroup))
+		{
+			return null;
+		}
+		if (raftGroup.rafts.Count == 0)
+		{
+			return null;
+		}
+		return raftGroup;
+	}
+
+	/// <summary>
+	/// Walks outward from b through every physical piece touching it, above or below; returns false
+	/// as soon as something other than a player, log or raft sits directly underneath, which makes
+	/// the whole group unmovable.
+	/// </summary>
+	private bool AddToRaftGroupAround(Boundsi b, RaftGroup raftGroup)
+	{
+		for (int i = 0; i < allPieces.Length; i++)
+		{
+			Piece piece = allPieces[i];
+			// Pieces already in the stack are skipped, which both avoids duplicates and stops the
+			// recursion from bouncing between a piece and its neighbour forever.
+			if (raftGroup.stack.Contains(piece) || !piece.IsPhysical())
+			{
+				continue;
+			}
+			Boundsi bounds = piece.bounds;
+			if (!bounds.IntersectsFlat(b))
+			{
+				continue;
+			}
+			// A piece whose bottom is one above b's top rests on b, so it joins the stack and its
+			// own riders are gathered too.
+			if (bounds.min.y == b.max.y + 1)
+			{
+				raftGroup.stack.Add(piece);
+				if (!AddToRaftGroupAround(bounds, raftGroup))
+				{
+					return false;
+				}
+			}
+			// Only pieces whose top is exactly one below b's bottom count as support; anything
+			// that merely overlaps in height is ignored.
+			if (bounds.max.y != b.min.y - 1)
+			{
+				continue;
+			}
+			if (piece.type != PieceType.Player && piece.type != PieceType.Log && piece.type != PieceType.Raft)
+			{
+				return false;
+			}
+			// Only rafts at height zero count as floating rafts; a raft lifted onto something else
+			// just becomes part of the stack.
+			if (piece.type == PieceType.Raft && piece.position.y == 0)
+			{
+				raftGroup.rafts.Add(piece as Raft);
+			}
+			raftGroup.stack.Add(piece);
+			if (!AddToRaftGroupAround(bounds, raftGroup))
+			{
+				return false;
+			}
+		}
+		for (int j = 0; j < children.Length; j++)
+		{
+			Board board = children[j];
+			if (!board.bounds.IntersectsFlat(b))
+			{
+				continue;
+			}
+			for (int k = 0; k < board.Count; k++)
+			{
+				Piece piece2 = board[k];
+				if (raftGroup.stack.Contains(piece2) || !piece2.IsPhysical())
+				{
+					continue;
+				}
+				Boundsi bounds2 = piece2.bounds;
+				if (!bounds2.IntersectsFlat(b))
+				{
+					continue;
+				}
+				if (bounds2.min.y == b.max.y + 1)
+				{
+					raftGroup.stack.Add(piece2);
+					if (!AddToRaftGroupAround(bounds2, raftGroup))
+					{
+						return false;
+					}
+				}
+				if (bounds2.max.y != b.min.y - 1)
+				{
+					continue;
+				}
+				if (piece2.type != PieceType.Player && piece2.type != PieceType.Log && piece2.type != PieceType.Raft)
+				{
+					return false;
+				}
+				if (piece2.type == PieceType.Raft && piece2.position.y == 0)
+				{
+					raftGroup.rafts.Add(piece2 as Raft);
+				}
+				// In child boards a log lying at height zero as a support makes the group
+				// unmovable; this check runs only for child boards.
+				if (piece2.type == PieceType.Log && piece2.position.y == 0)
+				{
+					return false;
+				}
+				raftGroup.stack.Add(piece2);
+				if (!AddToRaftGroupAround(bounds2, raftGroup))
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
+	public List<Vector3i> GetDirectionsAdjacentTo(Vector3i p)
+	{
+		List<Vector3i> result = new List<Vector3i>();
+		GetDirectionsAdjacentTo(p, result);
+		for (int i = 0; i < children.Length; i++)
+		{
+			Board board = children[i];
+			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
+			{
+				board.GetDirectionsAdjacentTo(p, result);
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// The Contains check keeps each direction listed once even across children; the typed overload
+	/// below does not do this, so it may repeat directions.
+	/// </summary>
+	public void GetDirectionsAdjacentTo(Vector3i p, List<Vector3i> result)
+	{
+		for (int i = 0; i < allPieces.Length; i++)
+		{
+			Vector3i vector3i = allPieces[i].position - p;
+			if (vector3i.IsCardinal() && !result.Contains(vector3i))
+			{
+				result.Add(vector3i);
+			}
+		}
+	}
+
+	public List<Vector3i> GetDirectionsAdjacentTo<P>(Vector3i p) where P : Piece
+	{
+		List<Vector3i> result = new List<Vector3i>();
+		GetDirectionsAdjacentTo<P>(p, result);
+		for (int i = 0; i < children.Length; i++)
+		{
+			Board board = children[i];
+			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
+			{
+				board.GetDirectionsAdjacentTo<P>(p, result);
+			}
+		}
+		return result;
+	}
+
+	public void GetDirectionsAdjacentTo<P>(Vector3i p, List<Vector3i> result) where P : Piece
+	{
+		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
+		int num = piecesArray.Length;
+		for (int i = 0; i < num; i++)
+		{
+			Vector3i vector3i = piecesArray[i].position - p;
+			if (vector3i.IsCardinal())
+			{
+				result.Add(vector3i);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Drops every piece that has another piece of the same type overlapping it flat and starting
+	/// at or above its top, keeping only the uppermost ones. Removal shifts the list, so i and
+	/// count are stepped back.
+	/// </summary>
+	public List<P> GetTopPieces<P>() where P : Piece
+	{
+		List<P> pieces = GetPieces<P>();
+		int count = pieces.Count;
+		for (int i = 0; i < count; i++)
+		{
+			Boundsi bounds = pieces[i].bounds;
+			for (int j = 0; j < count; j++)
+			{
+				if (i != j)
+				{
+					Boundsi bounds2 = pieces[j].bounds;
+					if (bounds.IntersectsFlat(bounds2) && bounds.max.y <= bounds2.min.y)
+					{
+						pieces.RemoveAt(i);
+						i--;
+						count--;
+						break;
+					}
+				}
+			}
+		}
+		return pieces;
+	}
+
+	public List<Piece> GetPhysicalPiecesSurrounding(Vector3i p)
+	{
+		List<Piece> list = new List<Piece>();
+		GetPhysicalPiecesSurrounding(p, list);
+		for (int i = 0; i < children.Length; i++)
+		{
+			Board board = children[i];
+			// Grown by one so that children whose edge lies right beside p are still searched.
+			if (board.bounds.GrowBy(Vector3i.one).Contains(p))
+			{
+				board.GetPhysicalPiecesSurrounding(p, list);
+			}
+		}
+		return list;
+	}
+
+	private void GetPhysicalPiecesSurrounding(Vector3i p, List<Piece> result)
+	{
+		for (int i = 0; i < allPieces.Length; i++)
+		{
+			Piece piece = allPieces[i];
+			if ((piece.position - p).IsCardinalOrIntercardinal())
+			{
+				result.Add(piece);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Depth-first flood fill over land tops from start; a step may only go down or stay level, so
+	/// an end higher than start is refused at once.
+	/// </summary>
+	public bool IsReachable(Vector3i start, Vector3i end, Piece platformUnderStart)
+	{
+		if (end.y > start.y)
+		{
+			return false;
+		}
+		// Same column counts as reachable no matter the heights.
+		if (start.x == end.x && start.z == end.z)
+		{
+			return true;
+		}
+		Stack<Vector3i> stack = new Stack<Vector3i>();
+		HashSet<Vector3i> hashSet = new HashSet<Vector3i>();
+		Raft raft = platformUnderStart as Raft;
+		// A two-long raft starts the search from the cells around both of its tiles, with raft.top
+		// taken as one end and north (rotated by the raft's direction) as the way to its other
+		// end.
+		if (raft != null && raft.length == 2)
+		{
+			Vector3i vector3i = Vector3i.Rotate(Vector3i.north, raft.direction);
+			Vector3i vector3i2 = Vector3i.Rotate(Vector3i.south, raft.direction);
+			Vector3i vector3i3 = Vector3i.Rotate(Vector3i.east, raft.direction);
+			Vector3i vector3i4 = Vector3i.Rotate(Vector3i.west, raft.direction);
+			stack.Push(raft.top + vector3i2);
+			stack.Push(raft.top + vector3i3);
+			stack.Push(raft.top + vector3i4);
+			stack.Push(raft.top + vector3i + vector3i);
+			stack.Push(raft.top + vector3i3 + vector3i);
+			stack.Push(raft.top + vector3i4 + vector3i);
+		}
+		else
+		{
+			stack.Push(start + Vector3i.north);
+			stack.Push(start + Vector3i.east);
+			stack.Push(start + Vector3i.south);
+			stack.Push(start + Vector3i.west);
+		}
+		// Land from this board and its children is gathered once so the inner loop does not
+		// rebuild it for every cell popped.
+		List<Piece> list = GetPiecesArray<Land>().ToList();
+		int j = children.Length;
+		for (int k = 0; k < j; k++)
+		{
+			list.AddRange(children[k].GetPiecesArray<Land>());
+		}
+		int count = list.Count;
+		while (stack.Count != 0)
+		{
+			Vector3i vector3i5 = stack.Pop();
+			if (hashSet.Contains(vector3i5))
+			{
+				continue;
+			}
+			if (vector3i5 == end)
+			{
+				return true;
+			}
+			hashSet.Add(vector3i5);
+			Piece piece = null;
+			// Scans from the cell's height down to zero for land directly below; the first land
+			// piece in list order wins, not the nearest one.
+			for (int l = 0; l < count; l++)
+			{
+				for (int m = 0; m <= vector3i5.y; m++)
+				{
+					Vector3i vp = new Vector3i(vector3i5.x, vector3i5.y - m, vector3i5.z);
+					Piece piece2 = list[l];
+					if (piece2.bounds.IsDirectlyBelow(vp))
+					{
+						piece = piece2;
+						break;
+					}
+				}
+				if (piece != null)
+				{
+					break;
+				}
+			}
+			if (piece == null)
+			{
+				continue;
+			}
+			// The walker is moved onto the land's top surface; that cell is marked visited too so
+			// it is not explored twice under another height.
+			Vector3i vector3i6 = new Vector3i(vector3i5.x, piece.position.y + piece.height, vector3i5.z);
+			Piece physicalPieceAt = GetPhysicalPieceAt(vector3i6);
+			hashSet.Add(vector3i6);
+			// A cell with a physical piece standing on it blocks the path, so no neighbours are
+			// pushed from there.
+			if (!physicalPieceAt)
+			{
+				stack.Push(vector3i6 + Vector3i.north);
+				stack.Push(vector3i6 + Vector3i.east);
+				stack.Push(vector3i6 + Vector3i.south);
+				stack.Push(vector3i6 + Vector3i.west);
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// With nothing below, the position drops to water level; otherwise it sits on the top of the
+	/// first piece found under it.
+	/// </summary>
+	public Vector3i GetTopBelow(Vector3i position)
+	{
+		Piece physicalPieceBelow = GetPhysicalPieceBelow(position);
+		if (physicalPieceBelow == null)
+		{
+			return position.AtWater();
+		}
+		return new Vector3i(position.x, physicalPieceBelow.top.y, position.z);
+	}
+}

@@ -1,0 +1,40 @@
+using System;
+using LightBuzz.Jpeg;
+using Xunit;
+
+public class JpegTests
+{
+    [Fact]
+    public void EncodedImageDecodesToSameSizeAndClosePixels()
+    {
+        int width = 40, height = 24;
+        byte[] pixels = new byte[width * height * 3];
+        for (int i = 0; i < pixels.Length; i++) pixels[i] = (byte)(i % 3 == 0 ? 200 : i % 3 == 1 ? 100 : 50);
+        byte[] jpeg;
+        using (var encoder = new JpegEncoder()) jpeg = encoder.Encode(pixels, width, height, 95, PixelFormat.RGB, Flag.NONE);
+        Assert.NotNull(jpeg);
+        using (var decoder = new JpegDecoder())
+        {
+            JpegImage image = decoder.Decode(jpeg, PixelFormat.RGB, Flag.NONE);
+            Assert.Equal(width, image.Info.Width);
+            Assert.Equal(height, image.Info.Height);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width * 3; x++)
+                    Assert.InRange(Math.Abs(image.Data[y * image.Info.Stride + x] - pixels[y * width * 3 + x]), 0, 8);
+        }
+    }
+
+    [Fact]
+    public void WrongBitmapSizeIsRefused()
+    {
+        using (var encoder = new JpegEncoder())
+            Assert.Throws<JpegException>(() => encoder.Encode(new byte[10], 4, 2, 75, PixelFormat.RGB));
+    }
+
+    [Fact]
+    public void BufferThatIsNotJpegIsRefused()
+    {
+        using (var decoder = new JpegDecoder())
+            Assert.Throws<JpegException>(() => decoder.Decode(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, PixelFormat.RGB, Flag.NONE));
+    }
+}

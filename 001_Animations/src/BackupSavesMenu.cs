@@ -180,7 +180,7 @@ public class BackupSavesMenu : MonoBehaviour
 		// re-entering this method.
 		if (selectedButton != null && selectedButton != saveButton)
 		{
-			selectedButton.SetIsOnWithoutEvent(state: false);
+			selectedButton.SetIsOnWithoutEvent(val: false);
 		}
 		selectedButton = saveButton;
 		currentSelectedIndex = selectedButton.ArchiveIndex;
@@ -212,7 +212,7 @@ public class BackupSavesMenu : MonoBehaviour
 
 	private void OnLoadPressed()
 	{
-		Globals.simulator.hud.loadMenu.loadMenuSpinner.Show(blocking: false);
+		Globals.simulator.hud.loadMenu.loadMenuSpinner.Show(_allowBackButton: true);
 		Globals.simulator.progress.autoCloseMenuOnLoad = true;
 		// The archive index is loaded as a fallback first; on success the slot is reloaded so the
 		// restored profile becomes active.
@@ -295,14 +295,14 @@ public class BackupSavesMenu : MonoBehaviour
 				// ticked while scrolling.
 				if (pData.index == currentSelectedIndex)
 				{
-					backupSaveButton.SetIsOnWithoutEvent(state: true);
+					backupSaveButton.SetIsOnWithoutEvent(val: true);
 					selectedButton = backupSaveButton;
 					currentSelectedIndex = selectedButton.ArchiveIndex;
 					SetupBackAndLoadNavigationFromSaveButton(selectedButton);
 				}
 				else
 				{
-					backupSaveButton.SetIsOnWithoutEvent(state: false);
+					backupSaveButton.SetIsOnWithoutEvent(val: false);
 				}
 				backupSaveButton.gameObject.SetActive(value: true);
 				backupSaveButton.Show();
@@ -332,7 +332,7 @@ public class BackupSavesMenu : MonoBehaviour
 	private IEnumerator DrawOutSaveSlots()
 	{
 		loadedArchiveData = false;
-		Globals.simulator.hud.loadMenu.loadMenuSpinner.Show(blocking: true);
+		Globals.simulator.hud.loadMenu.loadMenuSpinner.Show(_allowBackButton: false);
 		previousButtonOffset = 0f;
 		currentSelectedIndex = 0;
 		buttonIndexToFullArchiveIndex.Clear();
@@ -395,7 +395,7 @@ public class BackupSavesMenu : MonoBehaviour
 				myScrollRect.content.sizeDelta = contentSize;
 				if (isFirstButton)
 				{
-					saveButtons[0].SetIsOnWithoutEvent(state: true);
+					saveButtons[0].SetIsOnWithoutEvent(val: true);
 					OnBackupSelected(saveButtons[0]);
 					EventSystem.current.SetSelectedGameObject(saveButtons[0].myToggle.gameObject);
 					Globals.simulator.hud.previousSelectedGameObject = saveButtons[0].myToggle.gameObject;

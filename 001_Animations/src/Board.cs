@@ -292,6 +292,19 @@ public class Board : MonoBehaviour
 		onRemoved?.Invoke(piece);
 	}
 
+	/// <summary>
+	/// Empties the board before a re-import; no events are raised.
+	/// </summary>
+	public void RemoveAllPieces()
+	{
+		for (int i = 0; i < allPieces.Count; i++)
+		{
+			allPieces[i].board = null;
+		}
+		allPieces.Clear();
+		physicalPieces.Clear();
+	}
+
 	public Piece GetRaftPieceContainingPosition(bool includeChildren, Vector3i position)
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<Raft>();

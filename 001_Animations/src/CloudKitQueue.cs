@@ -120,7 +120,7 @@ public class CloudKitQueue : MonoBehaviour
 
 	private static long queueStartTime;
 
-	private static Action emptyQueueCallback;
+	private static System.Action emptyQueueCallback;
 
 	/// <summary>
 	/// DontDestroyOnLoad keeps the queue and its Update pump alive across scene loads. A second
@@ -524,7 +524,7 @@ public class CloudKitQueue : MonoBehaviour
 	/// Replaces any earlier waiter, so only the last callback registered gets called. If the queues
 	/// are already idle it fires on the next Update.
 	/// </summary>
-	public static void WaitForEmptyQueue (Action callback)
+	public static void WaitForEmptyQueue (System.Action callback)
 	{
 		emptyQueueCallback = callback;
 	}

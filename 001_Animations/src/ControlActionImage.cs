@@ -334,7 +334,7 @@ public class ControlActionImage : MonoBehaviour
 
 							//Check if the sprite is larger than it should be based on text size
 							if (hasSubKey && overlayText.preferredWidth > 100)
-								mainImage.sprite = promptSO.GetKeySprite(_keycode, groupArrowKeys, hasSubKey: false);
+								mainImage.sprite = promptSO.GetKeySprite(_keycode, groupArrowKeys, groupShift: false);
 						}
 						
 					} 

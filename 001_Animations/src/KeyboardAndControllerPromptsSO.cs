@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Rewired;
-using RewiredConsts.Layout.Joystick;
+using static RewiredConsts.Layout.Joystick;
 using UnityEngine;
 
 /// <summary>

@@ -6,7 +6,7 @@ using ArabicSupport;
 using Localization;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Events = MapMagic.Events;
+using Events = global::Events;
 using UnityEngine.UI;
 using Persistence;
 
@@ -258,7 +258,7 @@ public class LoadMenu : MonoBehaviour
             if (currentSaveSlotUI != null)
             {
                 var showSlotNumber = false;
-                currentSaveSlotUI.FillWithSaveData(profileData, isCurrentUser, showSlotNumber);
+                currentSaveSlotUI.FillWithSaveData(profileData, isCurrentUser, showSlotNumber, "");
                 currentSaveSlotUI.gameObject.SetActive(true);
                 
                 SetupSlotUIListeners(currentSaveSlotUI);

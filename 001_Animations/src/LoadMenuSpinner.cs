@@ -37,12 +37,12 @@ public class LoadMenuSpinner : MonoBehaviour
 		{
 			if (Globals.simulator.hud.currentMenu == HUD.MenuType.Load || Globals.simulator.hud.currentMenu == HUD.MenuType.Backup || Globals.simulator.hud.currentMenu == HUD.MenuType.LoadConflict)
 			{
-				Globals.simulator.hud.ForceBackButtonState(newState: true);
+				Globals.simulator.hud.ForceBackButtonState(active: true);
 			}
 		}
 		else if (Globals.simulator.hud.currentMenu == HUD.MenuType.Load || Globals.simulator.hud.currentMenu == HUD.MenuType.Backup || Globals.simulator.hud.currentMenu == HUD.MenuType.LoadConflict)
 		{
-			Globals.simulator.hud.ForceBackButtonState(newState: false);
+			Globals.simulator.hud.ForceBackButtonState(active: false);
 		}
 	}
 
@@ -54,7 +54,7 @@ public class LoadMenuSpinner : MonoBehaviour
 		gameObject.SetActive(false);
 		if (Globals.simulator.hud.currentMenu == HUD.MenuType.Load || Globals.simulator.hud.currentMenu == HUD.MenuType.Backup || Globals.simulator.hud.currentMenu == HUD.MenuType.LoadConflict)
 		{
-			Globals.simulator.hud.ForceBackButtonState(newState: true);
+			Globals.simulator.hud.ForceBackButtonState(active: true);
 		}
 	}
 

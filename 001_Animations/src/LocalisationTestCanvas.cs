@@ -6,7 +6,6 @@ using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Events = MapMagic.Events;
 
 /// <summary>
 /// Developer screen for previewing exhibit captions. It also changes language, caption zoom and the

@@ -253,7 +253,7 @@ public class Piece : MonoBehaviour {
 			// The shim is rebuilt if its underlying transform has been destroyed; resubscribing
 			// moves the change handlers onto the new shim.
 			if (transformShim == null || transformShim.t == null) {
-				transformShim = base.transform;
+				transformShim = (TransformShim)base.transform;
 				Unsub();
 				Sub();
 			}

@@ -206,13 +206,13 @@ public class RaftTweener : MonoBehaviour
     {
         if (theirPiece != null)
         {
-            theirPiece.onHit(Vector3.zero);
+            theirPiece.onHit.Invoke(Vector3.zero);
         }
         if (theirPieces != null)
         {
             foreach (var piece in theirPieces)
             {
-                piece.onHit(Vector3.zero);
+                piece.onHit.Invoke(Vector3.zero);
             }
         }
     }

@@ -2037,7 +2037,7 @@ public class Simulator : MonoBehaviour
         // overhead is missed.
         logBounds2.max.y = Mathf.Max(logBounds2.max.y, logBoundsBefore.max.y);
         var logFace = logBounds2.GetEdge(direction + Vector3i.up);
-        var platformInDirection = board.GetPhysicalPieceCloseTo(logFace, direction, length: 1, searchRange: logBounds2.size.y);
+        var platformInDirection = board.GetPhysicalPieceCloseTo(logFace, direction, maximumDistance: 1, maximumDrop: logBounds2.size.y);
         // Walk down a tall obstacle to the piece just above the log's level, so the hit is taken
         // at the right height.
         while (platformInDirection != null && platformInDirection.position.y > log.position.y + 1)
@@ -2225,6 +2225,7 @@ public class Simulator : MonoBehaviour
                     }
                 }
 
+                {
                 // Falling continues only across a single perpendicular log it has not yet reached.
                 var shouldContinue = ShouldFallingLogContinue(log, pieceState, logState, direction, board.GetPhysicalPiecesBelow(Log.GetLogBounds(log.length, pieceState, logState)));
                 PieceAnimation animation;
@@ -2278,6 +2279,7 @@ public class Simulator : MonoBehaviour
                     ContinueNextStep(log, direction, animation);
                 }
                 return true;
+                }
             }
         }
         else if (onlyLogsUnderTarget && logsUnderTarget.AreParallelTo(direction) && logsUnderTarget[0].position.y == 0)

@@ -203,7 +203,7 @@ public class Thumbnail
         // Encode the raw texture data using the LightBuzz library.
         byte[] data = GetRawTextureData(texture);
         // Texture rows run bottom to top, hence BottomUp; RGB matches the RGB24 texture format.
-        bytes = jpegEncoder.Encode(data, Size.x, Size.y, JPGQuality, LightBuzz.Jpeg.PixelFormat.RGB, Flag.BottomUp, Subsampling.S_420);
+        bytes = jpegEncoder.Encode(data, Size.x, Size.y, JPGQuality, LightBuzz.Jpeg.PixelFormat.RGB, Flag.BOTTOMUP, Subsampling.Samp420);
 
         return bytes;
     }

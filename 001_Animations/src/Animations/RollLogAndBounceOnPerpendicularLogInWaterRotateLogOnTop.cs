@@ -14,7 +14,7 @@ namespace Animations {
     Vector3i direction;
     List<Piece> obstacles;
     
-    public RollLogAndBounceOnPerpendicularLogInWaterRotateLogOnTop(Log log, Piece.PieceState pieceState, Vector3i direction, Log logUnderLog, List<Piece> obstacles) : base(log, dimThroughFloor: false, splitDisplacements: true) {
+    public RollLogAndBounceOnPerpendicularLogInWaterRotateLogOnTop(Log log, Piece.PieceState pieceState, Vector3i direction, Log logUnderLog, List<Piece> obstacles) : base(log, false, true) {
       this.log = log;
       this.pieceState = pieceState;
       this.direction = direction;

@@ -15,7 +15,7 @@ namespace Animations {
     Vector3i perpendicularDirection;
     List<Piece> obstacles;
     
-    public RollLogAndBounceOnPerpendicularLogInWaterRotateLogUnderneath(Log log, Piece.PieceState pieceState, Vector3i direction, Vector3i perpendicularDirection, Log logUnderLog, List<Piece> obstacles) : base(log, dimThroughFloor: false, splitDisplacements: true) {
+    public RollLogAndBounceOnPerpendicularLogInWaterRotateLogUnderneath(Log log, Piece.PieceState pieceState, Vector3i direction, Vector3i perpendicularDirection, Log logUnderLog, List<Piece> obstacles) : base(log, false, true) {
       this.log = log;
       this.pieceState = pieceState;
       this.direction = direction;

@@ -14,7 +14,7 @@ namespace Animations {
     Piece.PieceState nextPieceState;
     Vector3i direction;
     
-    public RollLogIntoParallelLogsInWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, List<Log> logsUnderTarget) : base(log, dimThroughFloor: true, splitDisplacements: true) {
+    public RollLogIntoParallelLogsInWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, List<Log> logsUnderTarget) : base(log, true, true) {
       this.log = log;
       this.pieceState = pieceState;
       this.nextPieceState = nextPieceState;

@@ -25,7 +25,7 @@ namespace Animations {
     List<LogInfo> logsUnderTargetInfo;
     HashSet<Log> finishedLogs;
 
-    public RollLogIntoParallelLogsOnPlatform(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, List<Log> logsUnderTarget, List<List<Piece>> obstaclesForLogsUnderTarget, List<Piece> platforms) : base(log, dimThroughFloor: false, splitDisplacements: true) {
+    public RollLogIntoParallelLogsOnPlatform(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, List<Log> logsUnderTarget, List<List<Piece>> obstaclesForLogsUnderTarget, List<Piece> platforms) : base(log, false, true) {
       this.log = log;
       this.pieceState = pieceState;
       this.nextPieceState = nextPieceState;

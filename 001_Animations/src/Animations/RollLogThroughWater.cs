@@ -10,7 +10,7 @@ namespace Animations {
     Piece.PieceState pieceState;
     Piece.PieceState nextPieceState;
     
-    public RollLogThroughWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState) : base(log, dimThroughFloor: true, splitDisplacements: true) {
+    public RollLogThroughWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState) : base(log, true, true) {
       this.log = log;
       this.pieceState = pieceState;
       this.nextPieceState = nextPieceState;

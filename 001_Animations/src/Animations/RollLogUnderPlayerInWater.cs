@@ -9,7 +9,7 @@ namespace Animations {
     Log log;
     Vector3i direction;
     
-    public RollLogUnderPlayerInWater(Log log, Vector3i direction) : base(log, dimThroughFloor: true, splitDisplacements: true) {
+    public RollLogUnderPlayerInWater(Log log, Vector3i direction) : base(log, true, true) {
       this.log = log;
       this.direction = direction;
     }

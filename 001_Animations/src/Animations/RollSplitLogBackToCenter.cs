@@ -9,7 +9,7 @@ namespace Animations {
     Log log;
     Log parentLog;
     
-    public RollSplitLogBackToCenter(Log log, Log parentLog) : base(log, dimThroughFloor: true, splitDisplacements: true) {
+    public RollSplitLogBackToCenter(Log log, Log parentLog) : base(log, true, true) {
       this.log = log;
       this.parentLog = parentLog;
       log.gameObject.SetActive(false);

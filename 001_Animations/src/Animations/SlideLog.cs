@@ -13,7 +13,7 @@ namespace Animations {
     Piece.PieceState nextPieceState;
     List<Piece> obstacles;
     
-    public SlideLog(Log log, bool continuing, Piece.PieceState pieceState, Piece.PieceState nextPieceState, List<Piece> obstacles) : base(log, dimThroughFloor: true, splitDisplacements: true) {
+    public SlideLog(Log log, bool continuing, Piece.PieceState pieceState, Piece.PieceState nextPieceState, List<Piece> obstacles) : base(log, true, true) {
       this.log = log;
       this.continuing = continuing;
       this.pieceState = pieceState;

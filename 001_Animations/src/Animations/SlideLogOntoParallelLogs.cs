@@ -15,7 +15,7 @@ namespace Animations {
     List<Log> logsUnderTarget;
     List<Piece> obstacles;
 
-    public SlideLogOntoParallelLogs(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, List<Log> logsUnderTarget, List<Piece> obstacles = null) : base(log, dimThroughFloor: true, splitDisplacements: true) {
+    public SlideLogOntoParallelLogs(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, List<Log> logsUnderTarget, List<Piece> obstacles = null) : base(log, true, true) {
       this.log = log;
       this.pieceState = pieceState;
       this.nextPieceState = nextPieceState;

@@ -1,7 +1,5 @@
 namespace Animations
 {
-	using Events;
-	using Game;
 	using System.Collections.Generic;
 
 	/// <summary>
@@ -16,7 +14,7 @@ namespace Animations
 		Vector3i direction;
 		List<Piece> obstacles;
 
-		public StandUpLogAndBounce(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, List<Piece> obstacles) : base(log, pauseOnObstacleContact: false, canCascade: false)
+		public StandUpLogAndBounce(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, List<Piece> obstacles) : base(log, false, false)
 		{
 			this.log = log;
 			this.pieceState = pieceState;
@@ -43,7 +41,7 @@ namespace Animations
 				helper.animator.Play("Stand Up And Continue");
 			}
 
-			helper.log1.NotifyAboutCollisionWith<Piece>(obstacles, Collided, destroyColliderMesh: true);
+			helper.log1.NotifyAboutCollisionWith<Piece>(obstacles, Collided);
 			helper.onFinish += FinishedBeforeCollision;
 
 			sounds.standUpLog.Play();

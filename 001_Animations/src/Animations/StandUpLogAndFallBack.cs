@@ -1,7 +1,5 @@
 namespace Animations
 {
-	using Events;
-	using Game;
 
 	/// <summary>
 	/// Tips a log partway up and lets it fall back onto its own cell; the log's state does not
@@ -14,7 +12,7 @@ namespace Animations
 		Vector3i direction;
 		bool dipDown;
 
-		public StandUpLogAndFallBack(Log log, Piece.PieceState pieceState, Vector3i direction, bool dipDown) : base(log, pauseOnObstacleContact: true, canCascade: true)
+		public StandUpLogAndFallBack(Log log, Piece.PieceState pieceState, Vector3i direction, bool dipDown) : base(log, true, true)
 		{
 			this.log = log;
 			this.pieceState = pieceState;

@@ -1,7 +1,5 @@
 namespace Animations
 {
-	using Events;
-	using Game;
 	using System.Collections.Generic;
 
 	/// <summary>
@@ -14,7 +12,7 @@ namespace Animations
 		Piece.PieceState nextPieceState;
 		List<Piece> obstacles;
 
-		public StandUpLogIntoWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, List<Piece> obstacles) : base(log, pauseOnObstacleContact: true, canCascade: true)
+		public StandUpLogIntoWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, List<Piece> obstacles) : base(log, true, true)
 		{
 			this.log = log;
 			this.pieceState = pieceState;
@@ -46,7 +44,7 @@ namespace Animations
 
 			// Contact with an obstacle stutters the log and triggers the obstacle rather than
 			// stopping the move.
-			helper.log1.NotifyAboutCollisionWith<Piece>(obstacles, StutterAndTrigger, destroyColliderMesh: true);
+			helper.log1.NotifyAboutCollisionWith<Piece>(obstacles, StutterAndTrigger);
 
 			sounds.standUpLogIntoWater.Play();
 			Events.logLifted?.Invoke(log);

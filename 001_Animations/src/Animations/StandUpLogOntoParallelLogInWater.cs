@@ -1,7 +1,5 @@
 namespace Animations
 {
-	using Events;
-	using Game;
 	using System.Collections.Generic;
 
 	/// <summary>
@@ -17,7 +15,7 @@ namespace Animations
 		Vector3i direction;
 		List<Piece> obstacles;
 
-		public StandUpLogOntoParallelLogInWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, Log logUnderTarget, List<Piece> obstacles) : base(log, pauseOnObstacleContact: true, canCascade: true)
+		public StandUpLogOntoParallelLogInWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, Log logUnderTarget, List<Piece> obstacles) : base(log, true, true)
 		{
 			this.log = log;
 			this.pieceState = pieceState;
@@ -44,7 +42,7 @@ namespace Animations
 
 			helper.animator.Play("Stand Up Onto Parallel Log In Water");
 
-			helper.log1.NotifyAboutCollisionWith<Piece>(obstacles, StutterAndTrigger, destroyColliderMesh: true);
+			helper.log1.NotifyAboutCollisionWith<Piece>(obstacles, StutterAndTrigger);
 
 			sounds.standUpLogOntoParallelLogInWater.Play();
 			Events.logLifted?.Invoke(log);

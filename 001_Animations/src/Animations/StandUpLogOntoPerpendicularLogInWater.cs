@@ -1,7 +1,5 @@
 namespace Animations
 {
-	using Events;
-	using Game;
 	using System.Collections.Generic;
 
 	/// <summary>
@@ -16,7 +14,7 @@ namespace Animations
 		Vector3i direction;
 		List<Piece> obstacles;
 
-		public StandUpLogOntoPerpendicularLogInWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, Log logUnderTarget, List<Piece> obstacles) : base(log, pauseOnObstacleContact: true, canCascade: true)
+		public StandUpLogOntoPerpendicularLogInWater(Log log, Piece.PieceState pieceState, Piece.PieceState nextPieceState, Vector3i direction, Log logUnderTarget, List<Piece> obstacles) : base(log, true, true)
 		{
 			this.log = log;
 			this.pieceState = pieceState;
@@ -45,7 +43,7 @@ namespace Animations
 
 			// Obstacles on the path stutter the log and trigger them rather than ending the
 			// animation.
-			helper.log1.NotifyAboutCollisionWith<Piece>(obstacles, StutterAndTrigger, destroyColliderMesh: true);
+			helper.log1.NotifyAboutCollisionWith<Piece>(obstacles, StutterAndTrigger);
 
 			sounds.standUpLogOntoPerpendicularLogInWater.Play();
 			Events.logLifted?.Invoke(log);

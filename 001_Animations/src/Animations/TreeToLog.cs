@@ -1,7 +1,5 @@
 namespace Animations
 {
-	using Events;
-	using Game;
 
 	/// <summary>
 	/// Swaps a chopped tree for its log at once; there is no timed clip.

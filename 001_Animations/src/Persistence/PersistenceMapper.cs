@@ -42,10 +42,10 @@ namespace Persistence
 		#endregion
 
 		#region Metadata
-		static Action bindCallback;
+		static System.Action bindCallback;
 
 		// First for metadata - finds local first, then uses it for cloud load as well.
-		public static void BindMetaData( Action callback)
+		public static void BindMetaData( System.Action callback)
 		{
 			bindCallback = callback;
 
@@ -184,9 +184,9 @@ namespace Persistence
 		/// <summary>
 		/// A slot that is already registered is returned from its cache without touching disk.
 		/// </summary>
-		public static void CreateOrLoadProfile( uint slotId, Action<ProfileSaveSlot> profileReceived, bool cacheTilNextGet)
+		public static void CreateOrLoadProfile( uint slotId, Action<ProfileSaveSlot> profileReceived, bool freshCreate = false)
 		{
-			PMLog("PersistenceMapper CreateProfile " + SaveDirectory() + slotId + " cacheTilNextGet=" + cacheTilNextGet);
+			PMLog("PersistenceMapper CreateProfile " + SaveDirectory() + slotId + " freshCreate=" + freshCreate);
 
 			if( localProfiles == null)
 			{

@@ -60,6 +60,15 @@ namespace RewiredConsts {
 		public const int Pan = 16;
 		[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Show Grid")]
 		public const int Show_Grid = 17;
+		[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Disable Directional Move")]
+		public const int DisableDirectionalMove = 18;
+		[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Debug Mode 1")]
+		public const int DebugMode_1 = 19;
+		[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Debug Mode 2")]
+		public const int DebugMode_2 = 20;
+		// The HUD reads Menu and Cancel under these names.
+		public const int Pause = Menu;
+		public const int UICancel = Cancel;
 		/// <summary>
 		/// Mirrors the constants for code that wants a typed value; a new action needs both a
 		/// constant and a member with the same number.
@@ -82,7 +91,10 @@ namespace RewiredConsts {
 			Zoom_In = 14,
 			Zoom_Out = 15,
 			Pan = 16,
-			Show_Grid = 17
+			Show_Grid = 17,
+			DisableDirectionalMove = 18,
+			DebugMode_1 = 19,
+			DebugMode_2 = 20
 		}
 	}
 	public static class Category {

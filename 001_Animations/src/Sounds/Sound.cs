@@ -40,7 +40,7 @@ namespace Sounds {
             public bool MatchesCurrentState() {
                 if (biomes.Count != 0 && !biomes.Contains(Biomes.Current)) return false;
                 
-                if (set != Set.None && Biomes.Current.soundSet != set) return false;
+                if (set != Set.Any && Biomes.Current.soundSet != set) return false;
                 
                 if (sequences != 0 && (sequences & Sounds.sequence.type) != Sounds.sequence.type) return false;
                 

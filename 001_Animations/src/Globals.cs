@@ -1,0 +1,21 @@
+/// <summary>
+/// Scene-wide references and flags that scripts reach without wiring. The start of the program
+/// sets them before the scene's scripts run.
+/// </summary>
+public static class Globals
+{
+    public static Simulator simulator;
+    public static Rewired.Player rewired;
+    public static SoundLibrary sounds;
+    public static Localization.Strings strings;
+    public static Localization.Languages languages;
+    public static Localization.Sprites sprites;
+    public static FMODUnity.StudioListener listener;
+    public static Decorator decorator;
+    public static string deviceName = "";
+
+    /// <summary>
+    /// True once the application has begun to quit, so that objects being torn down skip work.
+    /// </summary>
+    public static bool quitting;
+}

@@ -1,0 +1,283 @@
+// Stand-in for the engine's event system (UnityEngine.EventSystems): event data, handlers, ExecuteEvents, raycasters.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.EventSystems
+{
+	public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
+
+	public interface IEventSystemHandler { }
+	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+	public interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
+	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+	public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+	public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
+	public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
+	public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
+	public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
+	public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+	public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
+
+	public abstract class AbstractEventData
+	{
+		protected bool m_Used;
+		public virtual bool used { get { return m_Used; } }
+		public virtual void Use() { m_Used = true; }
+		public virtual void Reset() { m_Used = false; }
+	}
+
+	public class BaseEventData : AbstractEventData
+	{
+		readonly EventSystem m_EventSystem;
+		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+		public BaseInputModule currentInputModule { get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; } }
+		public GameObject selectedObject
+		{
+			get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
+			set { m_EventSystem?.SetSelectedGameObject(value, this); }
+		}
+	}
+
+	public class AxisEventData : BaseEventData
+	{
+		public Vector2 moveVector;
+		public MoveDirection moveDir;
+		public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveDir = MoveDirection.None; }
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+		public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
+
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { eligibleForClick = false; pointerId = -1; }
+
+		public GameObject pointerEnter;
+		public GameObject lastPress;
+		public GameObject rawPointerPress;
+		public GameObject pointerDrag;
+		public RaycastResult pointerCurrentRaycast;
+		public RaycastResult pointerPressRaycast;
+		public List<GameObject> hovered = new List<GameObject>();
+		public bool eligibleForClick;
+		public int pointerId;
+		public Vector2 position;
+		public Vector2 delta;
+		public Vector2 pressPosition;
+		public float clickTime;
+		public int clickCount;
+		public Vector2 scrollDelta;
+		public bool useDragThreshold = true;
+		public bool dragging;
+		public InputButton button;
+		GameObject m_PointerPress;
+
+		public GameObject pointerPress
+		{
+			get { return m_PointerPress; }
+			set { if (m_PointerPress != value) { lastPress = m_PointerPress; m_PointerPress = value; } }
+		}
+		public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
+		public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
+		public Camera enterEventCamera { get { return pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null; } }
+		public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; } }
+	}
+
+	public struct RaycastResult
+	{
+		GameObject m_GameObject;
+		public BaseRaycaster module;
+		public float distance;
+		public float index;
+		public int depth;
+		public int sortingLayer;
+		public int sortingOrder;
+		public Vector3 worldPosition;
+		public Vector3 worldNormal;
+		public Vector2 screenPosition;
+		public GameObject gameObject { get { return m_GameObject; } set { m_GameObject = value; } }
+		public bool isValid { get { return module != null && gameObject != null; } }
+		public void Clear() { this = default(RaycastResult); }
+		public override string ToString() { return gameObject == null ? "" : "Name: " + gameObject.name + " depth: " + depth; }
+	}
+
+	public static class ExecuteEvents
+	{
+		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+
+		public static T ValidateEventData<T>(BaseEventData data) where T : class
+		{
+			if (!(data is T)) throw new ArgumentException("Invalid type: " + data?.GetType() + " passed to event expecting " + typeof(T));
+			return data as T;
+		}
+
+		public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get; } = (h, d) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, d) => h.OnUpdateSelected(d);
+		public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
+		public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
+		public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove(ValidateEventData<AxisEventData>(d));
+		public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
+		public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, d) => h.OnCancel(d);
+
+		static List<T> Handlers<T>(GameObject go) where T : IEventSystemHandler
+		{
+			var list = new List<T>();
+			if (go == null || !go.activeInHierarchy) return list;
+			foreach (Component c in go.GetComponents<Component>())
+				if (c is T h && (!(c is Behaviour b) || b.isActiveAndEnabled)) list.Add(h);
+			return list;
+		}
+
+		// Calls the handler on every active, enabled component of the object that implements it.
+		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+		{
+			List<T> handlers = Handlers<T>(target);
+			foreach (T h in handlers)
+			{
+				try { functor(h, eventData); }
+				catch (Exception e) { Debug.LogException(e); }
+			}
+			return handlers.Count > 0;
+		}
+
+		public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
+		{
+			GameObject handler = GetEventHandler<T>(root);
+			if (handler == null) return null;
+			Execute(handler, eventData, callbackFunction);
+			return handler;
+		}
+
+		public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler { return Handlers<T>(go).Count > 0; }
+
+		public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+		{
+			for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+				if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
+			return null;
+		}
+	}
+
+	public abstract class UIBehaviour : MonoBehaviour
+	{
+		protected virtual void Awake() { }
+		protected virtual void OnEnable() { }
+		protected virtual void Start() { }
+		protected virtual void OnDisable() { }
+		protected virtual void OnDestroy() { }
+		public virtual bool IsActive() { return isActiveAndEnabled; }
+	}
+
+	public abstract class BaseRaycaster : UIBehaviour
+	{
+		internal static readonly List<BaseRaycaster> all = new List<BaseRaycaster>();
+		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+		public abstract Camera eventCamera { get; }
+		public virtual int sortOrderPriority { get { return int.MinValue; } }
+		public virtual int renderOrderPriority { get { return int.MinValue; } }
+		protected override void OnEnable() { base.OnEnable(); all.Add(this); }
+		protected override void OnDisable() { all.Remove(this); base.OnDisable(); }
+	}
+
+	public abstract class BaseInputModule : UIBehaviour
+	{
+		public EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
+		public abstract void Process();
+		public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
+	}
+
+	public class EventSystem : UIBehaviour
+	{
+		static readonly List<EventSystem> systems = new List<EventSystem>();
+		public static EventSystem current
+		{
+			get { systems.RemoveAll(x => x == null); return systems.Count > 0 ? systems[0] : null; }
+			set { systems.Remove(value); systems.Insert(0, value); }
+		}
+
+		[SerializeField] GameObject m_FirstSelected;
+		public bool sendNavigationEvents = true;
+		public int pixelDragThreshold = 10;
+		[NonSerialized] GameObject m_CurrentSelected;
+		[NonSerialized] bool m_SelectionGuard;
+		[NonSerialized] BaseEventData m_DummyData;
+
+		public GameObject firstSelectedGameObject { get { return m_FirstSelected; } set { m_FirstSelected = value; } }
+		public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
+		public bool alreadySelecting { get { return m_SelectionGuard; } }
+		public BaseInputModule currentInputModule { get { return GetComponent<BaseInputModule>(); } }
+		BaseEventData baseEventDataCache { get { return m_DummyData ?? (m_DummyData = new BaseEventData(this)); } }
+
+		public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, baseEventDataCache); }
+		// The old selection gets OnDeselect and the new one OnSelect, as in the engine.
+		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+		{
+			if (m_SelectionGuard) { Debug.LogError("Attempting to select " + selected + " while already selecting an object."); return; }
+			m_SelectionGuard = true;
+			try
+			{
+				if (selected == m_CurrentSelected) return;
+				ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
+				m_CurrentSelected = selected;
+				ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
+			}
+			finally { m_SelectionGuard = false; }
+		}
+
+		// Every enabled raycaster's hits, the front-most first.
+		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+		{
+			raycastResults.Clear();
+			foreach (BaseRaycaster r in BaseRaycaster.all.ToArray())
+				if (r != null && r.IsActive()) r.Raycast(eventData, raycastResults);
+			var sorted = raycastResults.OrderByDescending(r => r.sortingOrder).ThenByDescending(r => r.depth).ThenBy(r => r.distance).ToList();
+			raycastResults.Clear();
+			raycastResults.AddRange(sorted);
+		}
+
+		public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
+		public bool IsPointerOverGameObject(int pointerId)
+		{
+			BaseInputModule m = currentInputModule;
+			if (m != null) return m.IsPointerOverGameObject(pointerId);
+			var data = new PointerEventData(this) { position = Input.mousePosition };
+			var hits = new List<RaycastResult>();
+			RaycastAll(data, hits);
+			return hits.Count > 0;
+		}
+
+		protected override void OnEnable() { base.OnEnable(); systems.Add(this); }
+		protected override void OnDisable() { systems.Remove(this); base.OnDisable(); }
+		protected override void Start()
+		{
+			base.Start();
+			if (m_CurrentSelected == null && m_FirstSelected != null) SetSelectedGameObject(m_FirstSelected);
+		}
+
+		protected virtual void Update()
+		{
+			if (current != this) return;
+			if (m_CurrentSelected != null) ExecuteEvents.Execute(m_CurrentSelected, baseEventDataCache, ExecuteEvents.updateSelectedHandler);
+			BaseInputModule m = currentInputModule;
+			if (m != null && m.IsActive()) m.Process();
+		}
+
+		public override string ToString() { return "<b>Selected:</b>" + currentSelectedGameObject; }
+	}
+}

@@ -413,8 +413,9 @@ public partial class FogMeshGenerator
     }
 
     /// <summary>
-    /// Softens the edges: each cell becomes the weighted mean of the levels around it, using the
-    /// gauss table; cells past the edge of the area count as the cell itself.
+    /// Softens the edges of the fog: each cell takes the weighted mean of the levels around it,
+    /// using the gauss table, where that is lower than its own level, so clear cells stay clear
+    /// and fog thins toward them. Cells past the edge of the area count as the cell itself.
     /// </summary>
     void Blur()
     {
@@ -433,7 +434,8 @@ public partial class FogMeshGenerator
                     sum += (inside ? fogMap[nx, nz].level : fogMap[x, z].level) * G.amount;
                     weight += G.amount;
                 }
-                camFog[x * size.z + z] = weight > 0f ? sum / weight : fogMap[x, z].level;
+                float level = fogMap[x, z].level;
+                camFog[x * size.z + z] = weight > 0f ? Mathf.Min(level, sum / weight) : level;
             }
         }
     }

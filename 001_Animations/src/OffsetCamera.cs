@@ -4,7 +4,8 @@ using UnityEngine;
 /// Holds the camera at a distance from a point on the ground that it looks at. This object sits on
 /// that point; the camera, below it in the hierarchy (through the tilt container), is pitched down
 /// and backed away from the point along its own view direction. Setting either value moves the
-/// camera at once, so bounds and rays read straight after see the new view.
+/// camera at once, so bounds and rays read straight after see the new view. A change of position
+/// raises Events.cameraMoved with the offset moved.
 /// </summary>
 public class OffsetCamera : MonoBehaviour
 {
@@ -19,7 +20,15 @@ public class OffsetCamera : MonoBehaviour
     public Vector3 position
     {
         get => transform.position;
-        set => transform.position = value;
+        set
+        {
+            Vector3 offset = value - transform.position;
+            transform.position = value;
+            if (offset != Vector3.zero)
+            {
+                Events.cameraMoved?.Invoke(offset);
+            }
+        }
     }
 
     public float distance

@@ -22,9 +22,6 @@ namespace UnityEngine
         float? customAspect;
         Matrix4x4? customProjection;
 
-        // Number of times Render() was called; nothing is drawn.
-        public int renderCount { get; private set; }
-
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
         public static Camera[] allCameras => Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
         public static int allCamerasCount => allCameras.Length;
@@ -75,7 +72,8 @@ namespace UnityEngine
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
         public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
 
-        public void Render() { renderCount++; }
+        // Nothing is drawn.
+        public void Render() { }
 
         // Viewport x, y in [0, 1] across the camera's rect; z is the distance in front of the camera.
         public Vector3 WorldToViewportPoint(Vector3 position)

@@ -57,45 +57,52 @@ namespace UnityEngine
         public bool Reinitialize(int width, int height) { return Resize(width, height); }
 
         // Byte offsets of r, g, b, a inside one pixel (-1 when the format lacks the channel).
+        static readonly int[] Alpha8Channels = { -1, -1, -1, 0 }, RGB24Channels = { 0, 1, 2, -1 }, ARGB32Channels = { 1, 2, 3, 0 }, BGRA32Channels = { 2, 1, 0, 3 }, RGBA32Channels = { 0, 1, 2, 3 };
+
         int[] Channels()
         {
             switch (format)
             {
-                case TextureFormat.Alpha8: return new[] { -1, -1, -1, 0 };
-                case TextureFormat.RGB24: return new[] { 0, 1, 2, -1 };
-                case TextureFormat.ARGB32: return new[] { 1, 2, 3, 0 };
-                case TextureFormat.BGRA32: return new[] { 2, 1, 0, 3 };
-                default: return new[] { 0, 1, 2, 3 };
+                case TextureFormat.Alpha8: return Alpha8Channels;
+                case TextureFormat.RGB24: return RGB24Channels;
+                case TextureFormat.ARGB32: return ARGB32Channels;
+                case TextureFormat.BGRA32: return BGRA32Channels;
+                default: return RGBA32Channels;
             }
+        }
+
+        void Store(int x, int y, Color32 c, int[] ch)
+        {
+            int o = (y * width + x) * BytesPerPixel(format);
+            if (ch[0] >= 0) data[o + ch[0]] = c.r;
+            if (ch[1] >= 0) data[o + ch[1]] = c.g;
+            if (ch[2] >= 0) data[o + ch[2]] = c.b;
+            if (ch[3] >= 0) data[o + ch[3]] = c.a;
         }
 
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= width || y >= height) return;
-            Color32 c = color;
-            int[] ch = Channels();
-            int o = (y * width + x) * BytesPerPixel(format);
-            byte[] v = { c.r, c.g, c.b, c.a };
-            for (int i = 0; i < 4; i++) if (ch[i] >= 0) data[o + ch[i]] = v[i];
+            Store(x, y, color, Channels());
         }
 
         public Color GetPixel(int x, int y)
         {
-            x = Math.Clamp(x, 0, Math.Max(0, width - 1));
-            y = Math.Clamp(y, 0, Math.Max(0, height - 1));
             if (data.Length == 0) return Color.clear;
+            x = Math.Clamp(x, 0, width - 1);
+            y = Math.Clamp(y, 0, height - 1);
             int[] ch = Channels();
             int o = (y * width + x) * BytesPerPixel(format);
-            byte[] v = new byte[4];
-            for (int i = 0; i < 4; i++) v[i] = ch[i] >= 0 ? data[o + ch[i]] : (byte)255;
-            return new Color32(v[0], v[1], v[2], v[3]);
+            byte Get(int i) => ch[i] >= 0 ? data[o + ch[i]] : (byte)255;
+            return new Color32(Get(0), Get(1), Get(2), Get(3));
         }
 
         public void SetPixels(Color[] colors)
         {
+            int[] ch = Channels();
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
-                    SetPixel(x, y, colors[y * width + x]);
+                    Store(x, y, colors[y * width + x], ch);
         }
 
         public Color[] GetPixels()
@@ -114,10 +121,11 @@ namespace UnityEngine
         // Copies from RenderTexture.active; nothing is ever drawn there, so the region becomes the target's blank (zero) pixels.
         public void ReadPixels(Rect source, int destX, int destY)
         {
-            int w = (int)source.width, h = (int)source.height;
-            for (int y = 0; y < h; y++)
-                for (int x = 0; x < w; x++)
-                    SetPixel(destX + x, destY + y, new Color(0f, 0f, 0f, 0f));
+            int[] ch = Channels();
+            int x1 = Math.Min(width, destX + (int)source.width), y1 = Math.Min(height, destY + (int)source.height);
+            for (int y = Math.Max(0, destY); y < y1; y++)
+                for (int x = Math.Max(0, destX); x < x1; x++)
+                    Store(x, y, new Color32(0, 0, 0, 0), ch);
         }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { ReadPixels(source, destX, destY); }
 

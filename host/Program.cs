@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// The start: does the engine's part. It builds the splash scene, steps frames at a fixed rate and runs
+/// the typed commands (README, "Commands"); every result comes from the game's scripts.
+/// </summary>
+public static class Program
+{
+    public const float FrameTime = 1f / 60f;
+    static readonly List<KeyCode> releaseNextFrame = new List<KeyCode>();
+
+    public static int Main(string[] args)
+    {
+        string data = Path.Combine(Directory.GetCurrentDirectory(), "save-data");
+        TextReader commands = Console.In;
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--data") data = Path.GetFullPath(args[i + 1]);
+            else if (args[i] == "--script") commands = new StreamReader(args[i + 1]);
+        }
+        Start(data);
+        string line;
+        while (!Engine.QuitRequested && (line = commands.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+                continue;
+            Console.WriteLine("> " + line);
+            try { Console.Write(Run(line)); }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+            {
+                Console.WriteLine("? " + e.Message);
+            }
+        }
+        if (!Engine.QuitRequested)
+            Run("quit");
+        return 0;
+    }
+
+    /// <summary>Sets the screen and the save folder, and loads the splash scene as the engine would.</summary>
+    public static void Start(string persistentDataPath)
+    {
+        Screen.width = 1600;
+        Screen.height = 900;
+        Application.persistentDataPath = persistentDataPath;
+        Engine.SceneBuilder = Scenes.Build;
+        Engine.RunInitializeOnLoadMethods(typeof(Simulator).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
+        Engine.LoadScene("Splash");
+        Engine.RunInitializeOnLoadMethods(typeof(Simulator).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
+    }
+
+    public static void Frames(int count)
+    {
+        for (int i = 0; i < count && !Engine.QuitRequested; i++)
+        {
+            Engine.Step(FrameTime);
+            foreach (KeyCode key in releaseNextFrame)
+                Input.SetKey(key, false);
+            releaseNextFrame.Clear();
+        }
+    }
+
+    /// <summary>Runs one command and returns what it prints.</summary>
+    public static string Run(string line)
+    {
+        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        string rest = line.Substring(words[0].Length).Trim();
+        switch (words[0])
+        {
+            case "key":
+            {
+                // key NAME [frames held]: held for the frames, then released and one frame run.
+                KeyCode key = Enum.Parse<KeyCode>(words[1], true);
+                int held = words.Length > 2 ? int.Parse(words[2]) : 1;
+                Input.SetKey(key, true);
+                Frames(held);
+                Input.SetKey(key, false);
+                Frames(1);
+                return "";
+            }
+            case "hold":
+                Input.SetKey(Enum.Parse<KeyCode>(words[1], true), true);
+                return "";
+            case "release":
+                Input.SetKey(Enum.Parse<KeyCode>(words[1], true), false);
+                return "";
+            case "click":
+            {
+                GameObject target = FindActive(rest);
+                if (target == null)
+                    return "? no active object named " + rest + "\n";
+                ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                Frames(1);
+                return "";
+            }
+            case "wait":
+            {
+                string amount = words.Length > 1 ? words[1] : "1";
+                Frames(amount.EndsWith("s") ? Mathf.RoundToInt(float.Parse(amount.TrimEnd('s'), System.Globalization.CultureInfo.InvariantCulture) / FrameTime) : int.Parse(amount));
+                return "";
+            }
+            case "show":
+                return Show.Screen();
+            case "quit":
+                Application.Quit();
+                Engine.Step(FrameTime);
+                return "quit\n";
+            default:
+                return "? unknown command " + words[0] + "\n";
+        }
+    }
+
+    public static GameObject FindActive(string name)
+    {
+        return Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Transform>(false)).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Builds in code the objects of the game's two scenes, the splash and "Play", as the scene files held
+/// them; art is a blank placeholder. Wire fills the references that each script reads.
+/// </summary>
+static class Scenes
+{
+    public static void Build(string name)
+    {
+        if (name == "Play")
+            Play();
+        else
+            Splash();
+    }
+
+    static GameObject Canvas(string name)
+    {
+        GameObject canvas = new GameObject(name, typeof(RectTransform), typeof(Canvas), typeof(UnityEngine.UI.GraphicRaycaster));
+        return canvas;
+    }
+
+    static T Part<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = parent == null ? new GameObject(name) : Wire.Child(parent, name);
+        return go.AddComponent<T>();
+    }
+
+    public static void Splash()
+    {
+        Engine.Build(() =>
+        {
+            GameObject canvas = Canvas("Splash");
+            canvas.AddComponent<SplashToMenu>();
+            canvas.AddComponent<AppleSplashScreenManager>();
+            Part<LoadingPanel>(canvas, "LoadingPanel");
+            new GameObject("EventSystem", typeof(EventSystem));
+            Wire.Scene(canvas);
+        });
+    }
+
+    public static void Play()
+    {
+        Engine.Build(() =>
+        {
+            GameObject cameraRig = new GameObject("Camera Rig");
+            GameplayCamera gameplayCamera = cameraRig.AddComponent<GameplayCamera>();
+            Camera camera = Part<Camera>(cameraRig, "Main Camera");
+            camera.gameObject.tag = "MainCamera";
+            camera.gameObject.AddComponent<FMODUnity.StudioListener>();
+            OffsetCamera offsetCamera = camera.gameObject.AddComponent<OffsetCamera>();
+            Wire.Set(offsetCamera, "camera", camera);
+            Wire.Set(gameplayCamera, "camera", camera);
+            Camera thumbCam = Part<Camera>(null, "Thumbnail Camera");
+
+            GameObject game = new GameObject("Game");
+            Simulator simulator = Part<Simulator>(game, "Simulator");
+            Part<Board>(game, "Board");
+            Part<History>(game, "History");
+            Part<Solver>(game, "Solver");
+            Part<PieceAnimator>(game, "PieceAnimator");
+            Progress progress = Part<Progress>(game, "Progress");
+            Wire.Set(progress, "thumbCam", thumbCam);
+            LoadLevels levelLoader = Part<LoadLevels>(game, "LoadLevels");
+            Part<World>(game, "World");
+            Part<Resetter>(game, "Resetter");
+            Part<GameState>(game, "GameState");
+            Part<Sounds.Sounds>(game, "Sounds");
+            Part<Conductor>(game, "Conductor");
+            Part<Biomes>(game, "Biomes");
+            Part<Worldmap>(game, "Worldmap");
+            FogMeshGenerator fog = Part<FogMeshGenerator>(game, "Fog");
+            fog.outTex = new Texture2D(64, 64);
+            Part<WarpMode>(game, "WarpMode");
+            Part<CaptionViewer>(game, "CaptionViewer");
+            Part<TutorialPrompts>(game, "TutorialPrompts");
+            Part<InteractionPrompts>(game, "InteractionPrompts");
+            Part<CoffeeHutManager>(game, "CoffeeHutManager");
+            Part<PopcornHutManager>(game, "PopcornHutManager");
+            Part<Decorator>(game, "Decorator");
+            Part<ScreenInput>(game, "ScreenInput");
+            Part<AchievementTrophyManager>(game, "AchievementTrophyManager");
+            Part<AchievementUnlocker>(game, "AchievementUnlocker");
+
+            GameObject player = new GameObject("Player");
+            Player.GridMovement gridMovement = player.AddComponent<Player.GridMovement>();
+            player.AddComponent<Player.GridKeyboardInput>();
+            player.AddComponent<PathFinding.PathFindingInput>();
+            player.AddComponent<Animator>().runtimeAnimatorController = RuntimeAnimatorController.Load("Player");
+
+            GameObject hud = Canvas("HUD");
+            Part<HUD>(hud, "HUD");
+            Part<LoadMenu>(hud, "LoadMenu");
+            Part<BackupSavesMenu>(hud, "BackupSavesMenu");
+            Part<SettingsMenu>(hud, "SettingsMenu");
+            Part<ConfirmationBox>(hud, "ConfirmationBox");
+            Part<SaveOnCloseOverlay>(hud, "SaveOnCloseOverlay");
+            Part<CreditsScroller>(hud, "CreditsScroller");
+            Part<LoadMenuSpinner>(hud, "LoadMenuSpinner");
+            new GameObject("EventSystem", typeof(EventSystem));
+
+            levelLoader.serializedWorld = (SerializedWorld)Type.GetType("WorldLoader")?.GetMethod("Load").Invoke(null, new object[] { System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "World.json"), Wire.GetAsset(typeof(PiecePrefabs)) });
+            Wire.Scene(cameraRig, game, player, hud);
+
+            Globals.simulator = simulator;
+            Globals.rewired = Rewired.ReInput.players.GetPlayer(0);
+            Globals.sounds = simulator.sounds;
+            Globals.strings = (Localization.Strings)Wire.GetAsset(typeof(Localization.Strings));
+            Globals.languages = (Localization.Languages)Wire.GetAsset(typeof(Localization.Languages));
+            Globals.sprites = (Localization.Sprites)Wire.GetAsset(typeof(Localization.Sprites));
+            Globals.listener = camera.GetComponent<FMODUnity.StudioListener>();
+            Globals.decorator = UnityEngine.Object.FindObjectOfType<Decorator>(true);
+        });
+    }
+}

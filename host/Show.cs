@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Prints, as text, what the screen would show: the game state, the current island as a grid with the
+/// player, the visible texts and buttons of the interface, and the sounds started since the last show.
+/// </summary>
+public static class Show
+{
+    public static string Screen()
+    {
+        StringBuilder s = new StringBuilder();
+        s.AppendLine($"frame {Time.frameCount}  time {Time.time:0.00}s  state {(Globals.simulator != null ? GameState.Current.ToString() : "-")}");
+        Simulator simulator = Globals.simulator;
+        if (simulator != null && simulator.island != null)
+            Grid(s, simulator.island, simulator.player);
+        List<string> texts = Visible<TMPro.TMP_Text>().Select(t => t.text).Concat(Visible<Text>().Select(t => t.text)).Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
+        if (texts.Count > 0)
+            s.AppendLine("texts: " + string.Join(" | ", texts));
+        List<string> buttons = Visible<Selectable>().Where(b => b.IsInteractable()).Select(b => b.name).ToList();
+        if (buttons.Count > 0)
+            s.AppendLine("buttons: " + string.Join(", ", buttons));
+        List<string> sounds = FMODUnity.RuntimeManager.DrainLog().Where(l => l.StartsWith("start")).Select(l => l.Substring(6)).ToList();
+        if (sounds.Count > 0)
+            s.AppendLine("sounds: " + string.Join(", ", sounds));
+        return s.ToString();
+    }
+
+    static IEnumerable<T> Visible<T>() where T : Behaviour
+    {
+        foreach (GameObject root in Engine.RootObjects())
+            foreach (T t in root.GetComponentsInChildren<T>(false))
+                if (t.isActiveAndEnabled && Shown(t.transform))
+                    yield return t;
+    }
+
+    static bool Shown(Transform t)
+    {
+        for (; t != null; t = t.parent)
+        {
+            CanvasGroup group = t.GetComponent<CanvasGroup>();
+            if (group != null && group.alpha <= 0f)
+                return false;
+            Canvas canvas = t.GetComponent<Canvas>();
+            if (canvas != null && !canvas.enabled)
+                return false;
+        }
+        return true;
+    }
+
+    static char Symbol(Piece piece)
+    {
+        switch (piece.type)
+        {
+            case PieceType.Land: return '#';
+            case PieceType.Tree: return 'T';
+            case PieceType.TreeStump: return 't';
+            case PieceType.Log: return ((Log)piece).logState == Log.LogState.Standing ? 'I' : 'L';
+            case PieceType.Raft: return 'R';
+            case PieceType.Rock: return 'o';
+            case PieceType.Obstacle: return 'x';
+            default: return char.ToLowerInvariant(piece.type.ToString()[0]);
+        }
+    }
+
+    /// <summary>North is up; each cell shows its highest piece, '~' water, and the player as an arrow.</summary>
+    static void Grid(StringBuilder s, Island island, Player.GridMovement player)
+    {
+        Dictionary<(int, int), (int y, char c)> top = new Dictionary<(int, int), (int, char)>();
+        Boundsi area = island.originalBounds;
+        foreach (Piece piece in island.board.Pieces)
+        {
+            if (piece == null)
+                continue;
+            Boundsi b = piece.bounds;
+            area = Boundsi.Union(area, b);
+            for (int x = b.min.x; x <= b.max.x; x++)
+                for (int z = b.min.z; z <= b.max.z; z++)
+                    if (!top.TryGetValue((x, z), out var cell) || b.max.y >= cell.y)
+                        top[(x, z)] = (b.max.y, Symbol(piece));
+        }
+        s.AppendLine($"island {island.name} ({island.serializedIsland?.id})  x {area.min.x}..{area.max.x}, z {area.max.z}..{area.min.z}");
+        Vector3i p = player.position;
+        string facing = player.direction == Vector3i.north ? "^" : player.direction == Vector3i.south ? "v" : player.direction == Vector3i.east ? ">" : "<";
+        for (int z = area.max.z; z >= area.min.z; z--)
+        {
+            StringBuilder row = new StringBuilder("  ");
+            for (int x = area.min.x; x <= area.max.x; x++)
+                row.Append(x == p.x && z == p.z ? facing[0] : top.TryGetValue((x, z), out var cell) ? cell.c : '~');
+            s.AppendLine(row.ToString());
+        }
+        s.AppendLine($"player at {p} facing {facing}{(player.sitting ? " sitting" : "")}");
+    }
+}

@@ -15,7 +15,6 @@ public static class Prefabs
 
     static Dictionary<string, Biome> biomes = new Dictionary<string, Biome>();
     static Dictionary<string, GameObject> art = new Dictionary<string, GameObject>();
-    static PiecePrefabs current;
 
     /// <summary>Makes every prefab afresh (Engine.Reset destroys the earlier ones) and the PiecePrefabs asset over them.</summary>
     public static PiecePrefabs Create()
@@ -25,7 +24,6 @@ public static class Prefabs
         art = new Dictionary<string, GameObject>();
         PiecePrefabs prefabs = ScriptableObject.CreateInstance<PiecePrefabs>();
         prefabs.name = "PiecePrefabs";
-        current = prefabs;
 
         Land land = MakePiece<Land>("land");
         SetField(land, "_height", 2);

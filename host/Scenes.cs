@@ -35,7 +35,7 @@ static class Scenes
             GameObject canvas = Canvas("Splash");
             canvas.AddComponent<SplashToMenu>();
             canvas.AddComponent<AppleSplashScreenManager>();
-            Part<LoadingPanel>(canvas, "LoadingPanel");
+            Part<LoadingPanel>(canvas, "LoadingPanel").gameObject.AddComponent<CanvasGroup>();
             new GameObject("EventSystem", typeof(EventSystem));
             Wire.Scene(canvas);
         });
@@ -57,6 +57,7 @@ static class Scenes
 
             GameObject game = new GameObject("Game");
             Simulator simulator = Part<Simulator>(game, "Simulator");
+            simulator.maximumStepIterations = 200;
             Part<Board>(game, "Board");
             Part<History>(game, "History");
             Part<Solver>(game, "Solver");
@@ -64,17 +65,18 @@ static class Scenes
             Progress progress = Part<Progress>(game, "Progress");
             Wire.Set(progress, "thumbCam", thumbCam);
             LoadLevels levelLoader = Part<LoadLevels>(game, "LoadLevels");
+            levelLoader.despawnLevelsFrequency = 1f;
             Part<World>(game, "World");
             Part<Resetter>(game, "Resetter");
             Part<GameState>(game, "GameState");
             Part<Sounds.Sounds>(game, "Sounds");
             Part<Conductor>(game, "Conductor");
-            Part<Biomes>(game, "Biomes");
+            Wire.Set(Part<Biomes>(game, "Biomes"), "defaultBiome", Prefabs.Biome("Meadow"));
             Part<Worldmap>(game, "Worldmap");
             FogMeshGenerator fog = Part<FogMeshGenerator>(game, "Fog");
             fog.outTex = new Texture2D(64, 64);
             Part<WarpMode>(game, "WarpMode");
-            Part<CaptionViewer>(game, "CaptionViewer");
+            Part<CaptionViewer>(Part<PlaqueTransformer>(game, "Plaque").gameObject, "CaptionViewer");
             Part<TutorialPrompts>(game, "TutorialPrompts");
             Part<InteractionPrompts>(game, "InteractionPrompts");
             Part<CoffeeHutManager>(game, "CoffeeHutManager");
@@ -101,7 +103,9 @@ static class Scenes
             Part<LoadMenuSpinner>(hud, "LoadMenuSpinner");
             new GameObject("EventSystem", typeof(EventSystem));
 
-            levelLoader.serializedWorld = (SerializedWorld)Type.GetType("WorldLoader")?.GetMethod("Load").Invoke(null, new object[] { System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "World.json"), Wire.GetAsset(typeof(PiecePrefabs)) });
+            PiecePrefabs prefabs = Prefabs.Create();
+            Wire.Asset(prefabs);
+            levelLoader.serializedWorld = WorldLoader.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "World.json"), prefabs);
             Wire.Scene(cameraRig, game, player, hud);
 
             Globals.simulator = simulator;

@@ -69,7 +69,7 @@ static class Scenes
             Part<World>(game, "World");
             Part<Resetter>(game, "Resetter");
             Part<GameState>(game, "GameState");
-            Part<Sounds.Sounds>(game, "Sounds");
+            Wire.Set(Part<Sounds.Sounds>(game, "Sounds"), "sequences", Assets.SoundSequences);
             Part<Conductor>(game, "Conductor");
             Wire.Set(Part<Biomes>(game, "Biomes"), "defaultBiome", Prefabs.Biome("Meadow"));
             Part<Worldmap>(game, "Worldmap");

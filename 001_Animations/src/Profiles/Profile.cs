@@ -199,6 +199,13 @@ namespace Profiles
         /// </summary>
         public void SetStartingSerializedIsland(SerializedIsland startingSerializedIsland)
         {
+            // A new history begins on the starting island (Sounds.OnLoad counts the first island as visited).
+            if (islandsVisited.Count == 0)
+            {
+                islandsVisited.Add(startingSerializedIsland.id.uid);
+                islandsVisitedUnique.Add(startingSerializedIsland.id.uid);
+            }
+
             ChangedIsland changes = GetChangesForSerializedIsland(startingSerializedIsland);
             if (changes != null && changes.lastEntranceState.IsValid())
                 return;

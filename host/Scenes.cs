@@ -28,6 +28,20 @@ static class Scenes
         return go.AddComponent<T>();
     }
 
+    /// <summary>The ferry that brings a new game's player to the starting island's shore (south of its spawn point).</summary>
+    static void Ferry(GameObject player)
+    {
+        GameObject ferry = new GameObject("Ferry");
+        Landmark landmark = ferry.AddComponent<Landmark>();
+        Wire.Set(landmark, "m_pieceState", new Piece.PieceState { position = new Vector3i(1, 0, -1), direction = Vector3i.north });
+        FerryIntro intro = ferry.AddComponent<FerryIntro>();
+        intro.animator = ferry.AddComponent<Animator>();
+        intro.animator.runtimeAnimatorController = RuntimeAnimatorController.Load("Ferry");
+        intro.playerContainer = Wire.Child(ferry, "Player Container").transform;
+        intro.playerDestinationOffset = new Vector3i(0, 2, 1);
+        intro.playerDirection = Vector3i.north;
+    }
+
     public static void Splash()
     {
         Engine.Build(() =>
@@ -107,6 +121,7 @@ static class Scenes
             Wire.Asset(prefabs);
             levelLoader.serializedWorld = WorldLoader.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "World.json"), prefabs);
             Wire.Scene(cameraRig, game, player, hud);
+            Ferry(player);
 
             Globals.simulator = simulator;
             Globals.rewired = Rewired.ReInput.players.GetPlayer(0);

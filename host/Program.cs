@@ -99,6 +99,40 @@ public static class Program
                 Frames(1);
                 return "";
             }
+            case "down":
+            case "up":
+            {
+                // down NAME / up NAME: presses or releases the pointer on the named object, then one frame runs.
+                GameObject target = FindActive(rest);
+                if (target == null)
+                    return "? no active object named " + rest + "\n";
+                if (words[0] == "down")
+                    ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+                else
+                    ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerUpHandler);
+                Frames(1);
+                return "";
+            }
+            case "slide":
+            {
+                // slide NAME VALUE: drags the named slider to the value.
+                GameObject target = FindActive(words[1]);
+                if (target == null || target.GetComponent<UnityEngine.UI.Slider>() == null)
+                    return "? no active slider named " + words[1] + "\n";
+                target.GetComponent<UnityEngine.UI.Slider>().value = float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture);
+                Frames(1);
+                return "";
+            }
+            case "choose":
+            {
+                // choose NAME INDEX: picks the option of the named dropdown.
+                GameObject target = FindActive(words[1]);
+                if (target == null || target.GetComponent<TMPro.TMP_Dropdown>() == null)
+                    return "? no active dropdown named " + words[1] + "\n";
+                target.GetComponent<TMPro.TMP_Dropdown>().value = int.Parse(words[2]);
+                Frames(1);
+                return "";
+            }
             case "wait":
             {
                 string amount = words.Length > 1 ? words[1] : "1";

@@ -64,10 +64,10 @@ static class Scenes
             Camera camera = Part<Camera>(cameraRig, "Main Camera");
             camera.gameObject.tag = "MainCamera";
             camera.gameObject.AddComponent<FMODUnity.StudioListener>();
-            OffsetCamera offsetCamera = camera.gameObject.AddComponent<OffsetCamera>();
+            OffsetCamera offsetCamera = SceneCamera.Rig(cameraRig, gameplayCamera, camera);
             Wire.Set(offsetCamera, "camera", camera);
             Wire.Set(gameplayCamera, "camera", camera);
-            Camera thumbCam = Part<Camera>(null, "Thumbnail Camera");
+            Camera thumbCam = Part<Camera>(camera.gameObject, "Thumbnail Camera");
 
             GameObject game = new GameObject("Game");
             Simulator simulator = Part<Simulator>(game, "Simulator");
@@ -75,11 +75,12 @@ static class Scenes
             Part<Board>(game, "Board");
             Part<History>(game, "History");
             Part<Solver>(game, "Solver");
-            Part<PieceAnimator>(game, "PieceAnimator");
+            ScenePieceAnimations.Build(Part<PieceAnimator>(game, "PieceAnimator"));
             Progress progress = Part<Progress>(game, "Progress");
             Wire.Set(progress, "thumbCam", thumbCam);
             LoadLevels levelLoader = Part<LoadLevels>(game, "LoadLevels");
             levelLoader.despawnLevelsFrequency = 1f;
+            SceneCamera.Streaming(levelLoader);
             Part<World>(game, "World");
             Part<Resetter>(game, "Resetter");
             Part<GameState>(game, "GameState");
@@ -89,8 +90,8 @@ static class Scenes
             Part<Worldmap>(game, "Worldmap");
             FogMeshGenerator fog = Part<FogMeshGenerator>(game, "Fog");
             fog.outTex = new Texture2D(64, 64);
-            Part<WarpMode>(game, "WarpMode");
-            Part<CaptionViewer>(Part<PlaqueTransformer>(game, "Plaque").gameObject, "CaptionViewer");
+            Part<WarpMode>(game, "WarpMode").enabled = false;
+            Part<CaptionViewer>(Part<PlaqueTransformer>(game, "Plaque").gameObject, "CaptionViewer").gameObject.AddComponent<Animator>().runtimeAnimatorController = RuntimeAnimatorController.Load("Caption");
             Part<TutorialPrompts>(game, "TutorialPrompts");
             Part<InteractionPrompts>(game, "InteractionPrompts");
             Part<CoffeeHutManager>(game, "CoffeeHutManager");
@@ -99,28 +100,33 @@ static class Scenes
             Part<ScreenInput>(game, "ScreenInput");
             Part<AchievementTrophyManager>(game, "AchievementTrophyManager");
             Part<AchievementUnlocker>(game, "AchievementUnlocker");
+            Part<UpdateEventInvoker>(game, "UpdateEventInvoker");
 
             GameObject player = new GameObject("Player");
             Player.GridMovement gridMovement = player.AddComponent<Player.GridMovement>();
             player.AddComponent<Player.GridKeyboardInput>();
             player.AddComponent<PathFinding.PathFindingInput>();
             player.AddComponent<Animator>().runtimeAnimatorController = RuntimeAnimatorController.Load("Player");
+            player.AddComponent<InvokeAnimationEvent>();
 
             GameObject hud = Canvas("HUD");
             Part<HUD>(hud, "HUD");
             Part<LoadMenu>(hud, "LoadMenu");
             Part<BackupSavesMenu>(hud, "BackupSavesMenu");
-            Part<SettingsMenu>(hud, "SettingsMenu");
+            SceneSound.VolumeSliders(Part<SettingsMenu>(hud, "SettingsMenu").gameObject);
             Part<ConfirmationBox>(hud, "ConfirmationBox");
             Part<SaveOnCloseOverlay>(hud, "SaveOnCloseOverlay");
             Part<CreditsScroller>(hud, "CreditsScroller");
             Part<LoadMenuSpinner>(hud, "LoadMenuSpinner");
+            SceneHud.Build(hud);
+            SceneSaves.Build(hud);
             new GameObject("EventSystem", typeof(EventSystem));
 
             PiecePrefabs prefabs = Prefabs.Create();
             Wire.Asset(prefabs);
             levelLoader.serializedWorld = WorldLoader.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "World.json"), prefabs);
             Wire.Scene(cameraRig, game, player, hud);
+            SceneArt.Apply();
             Ferry(player);
 
             Globals.simulator = simulator;

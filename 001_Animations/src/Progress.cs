@@ -352,7 +352,9 @@ public class Progress : MonoBehaviour
 
     public void Delete()
     {
-        Debug.Log("TODO: Delete");
+        // Reset game: removes the current slot; DeleteBySlotKey then starts over from the dummy slot.
+        if (_currentProfileSaveSlot != null)
+            DeleteBySlotKey(_currentProfileSaveSlot.slotId);
     }
 
     public void DeleteBySlotKey(uint deleteProfileKey)
@@ -449,6 +451,8 @@ public class Progress : MonoBehaviour
 
         // RunForTimePerFrame is given about 1/30 s, the length of a frame at 30 fps.
         loader = StartCoroutine(Coroutines.RunForTimePerFrame(LoadingCoroutine(), 0.033333335f));
+        // A load that fits in one frame's budget has already finished and cleared loader above.
+        if (!loading) loader = null;
     }
     private Coroutine loader;
     

@@ -203,7 +203,7 @@ namespace FMOD.Studio
 		public RESULT getVolume(out float volume, out float finalvolume)
 		{
 			volume = 1f;
-			if (path != null) FMODUnity.RuntimeManager.VcaVolumes.TryGetValue(path, out volume);
+			if (path != null && !FMODUnity.RuntimeManager.VcaVolumes.TryGetValue(path, out volume)) volume = 1f;
 			finalvolume = volume;
 			return path == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
 		}

@@ -1,4 +1,4 @@
-// Stand-in for libraries that the game's files name only in a `using` line (Boo.Lang's List<T> is the one type used; MapMagic.Events is only aliased).
+// Stand-in for libraries that the game's files name only in a `using` line (Boo.Lang's List<T> is the one type used).
 namespace Anigra { internal static class Marker { } }
 namespace DotNetUtils { internal static class Marker { } }
 namespace Voltage { internal static class Marker { } }
@@ -6,12 +6,6 @@ namespace Metrics { internal static class Marker { } }
 namespace LightBuzz.Archiving { internal static class Marker { } }
 namespace Rewired.Utils { internal static class Marker { } }
 namespace Rewired.UI.ControlMapper { internal static class Marker { } }
-
-namespace MapMagic
-{
-	/// <summary>Only named by `using Events = MapMagic.Events;` aliases; nothing of it is used.</summary>
-	public static class Events { }
-}
 
 namespace Boo.Lang
 {

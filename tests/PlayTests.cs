@@ -1,0 +1,144 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The core jobs of play on island 1 "Landing" (World.json), typed as keys into the running program:
+/// walking, chopping, pushing logs (roll, stand up, fall over, bounce), making and riding a raft,
+/// undo/redo and reset from the keys and the HUD buttons.
+/// </summary>
+[Collection("Engine")]
+public class PlayTests
+{
+    static Player.GridMovement player => Globals.simulator.player;
+
+    /// <summary>Presses each key in turn, a second apart (e.g. "Up Up Right"; arrows by short name).</summary>
+    static void Keys(string keys)
+    {
+        foreach (string k in keys.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+        {
+            Program.Run("key " + (k.Length <= 5 && k != "Z" && k != "Y" && k != "R" ? k + "Arrow" : k));
+            Program.Run("wait 1s");
+        }
+    }
+
+    /// <summary>Starts a new game and walks (on clear land) from where the ferry leaves the player to (x, z).</summary>
+    static void NewGameAt(int x, int z, string path = null)
+    {
+        Run.NewGame();
+        Keys(path ?? "");
+        Vector3i p = player.position;
+        Keys(string.Concat(new string[Math.Abs(x - p.x)].Select(_ => x > p.x ? "Right " : "Left ")));
+        p = player.position;
+        Keys(string.Concat(new string[Math.Abs(z - p.z)].Select(_ => z > p.z ? "Up " : "Down ")));
+        Assert.Equal(new Vector3i(x, 2, z), player.position);
+    }
+
+    static Piece At(int x, int z) => Globals.simulator.board.GetPhysicalPieceBelow(new Vector3i(x, 8, z));
+    static string Board() => Program.Run("show").Split("player at")[0].Split('\n', 2)[1];
+
+    [Fact]
+    public void WalkTurnClimbOffTheEdgeSitsAndUndoRedoReturnTheBoards()
+    {
+        NewGameAt(1, 1);
+        string start = Board();
+        Keys("Right");
+        Assert.Equal(new Vector3i(2, 2, 1), player.position);
+        string walked = Board();
+        Keys("Z");
+        Assert.Equal(start, Board());
+        Keys("Y");
+        Assert.Equal(walked, Board());
+        Keys("Left Left");
+        Assert.Equal(new Vector3i(0, 2, 1), player.position);
+        Keys("Left");
+        Assert.True(player.sitting);
+        Assert.Contains("sitting", Program.Run("show"));
+    }
+
+    [Fact]
+    public void ChoppingTheTreeLeavesAStumpAndALogFallenNorth()
+    {
+        NewGameAt(1, 3);
+        Keys("Up");
+        Program.Run("wait 2s");
+        Assert.Equal(PieceType.TreeStump, At(1, 4).type);
+        Log log = Assert.IsType<Log>(At(1, 5));
+        Assert.Equal(Log.LogState.Lying, log.logState);
+        Assert.Equal(new Vector3i(1, 2, 3), player.position);
+        Keys("Z");
+        Assert.Equal(PieceType.Tree, At(1, 4).type);
+    }
+
+    [Fact]
+    public void PushedLogsRollIntoWaterStandUpFallOverAndBounceAndTheAnimationFinishesAtTheNewCell()
+    {
+        NewGameAt(2, 2);
+        Log rolled = (Log)At(3, 2);
+        Keys("Right");
+        Program.Run("wait 2s");
+        // Rolls east across the land until it floats in the water past the shore.
+        Assert.Equal(new Vector3i(8, 0, 2), rolled.position);
+        // Afloat it bobs, so only its place on the water is checked.
+        Vector3 afloat = rolled.GetLogTransformPosition(rolled.pieceState, rolled.logState);
+        Assert.Equal((afloat.x, afloat.z), (rolled.transform.position.x, rolled.transform.position.z));
+        Assert.Equal(new Vector3i(3, 2, 2), player.position);
+
+        Keys("Up Up Up");
+        Log stood = (Log)At(3, 6);
+        Assert.Equal(Log.LogState.Standing, stood.logState);
+
+        // (5,3) lies north-south with a rock east of it: pushed east it bounces back.
+        Keys("Down Down Right Right");
+        Program.Run("wait 1s");
+        Assert.Equal(new Vector3i(5, 2, 3), ((Log)At(5, 3)).position);
+        Assert.Equal(new Vector3i(4, 2, 3), player.position);
+
+        string beforeFall = Board();
+        Keys("Up");
+        Log fell = (Log)At(4, 5);
+        Assert.Equal(Log.LogState.Lying, fell.logState);
+        Assert.Equal(new Vector3i(4, 2, 4), player.position);
+        // The fall-over animation ran to Finish and left the log's transform at its new cell.
+        Assert.False(Globals.simulator.pieceAnimator.IsPlayingAnything());
+        Assert.Equal(fell.GetLogTransformPosition(fell.pieceState, fell.logState), fell.transform.position);
+        Keys("Z");
+        Assert.Equal(beforeFall, Board());
+    }
+
+    [Fact]
+    public void ALogRolledOntoTheLogInTheBayMakesARaftThatCarriesThePlayerToFarShore()
+    {
+        NewGameAt(2, 6, "Right");
+        Keys("Right Right Right Right Right Down Down");
+        Program.Run("wait 2s");
+        Raft raft = Assert.IsType<Raft>(At(7, 3));
+        Keys("Down Left");
+        Program.Run("wait 4s");
+        Assert.Equal(GameState.Gameplay, GameState.Current);
+        Assert.Equal(new Vector3i(10, 2, 3), player.position);
+        Assert.Equal(2, Globals.simulator.island.serializedIsland.id.uid);
+        Keys("Right");
+        Assert.Equal(new Vector3i(11, 2, 3), player.position);
+    }
+
+    [Fact]
+    public void TheHudButtonsUndoWhileHeldAndResetTheIsland()
+    {
+        NewGameAt(1, 1);
+        string start = Board();
+        Keys("Right Up Right");
+        Assert.True(Globals.simulator.history.CanUndo());
+        Program.Run("down hud_undoButton");
+        Program.Run("wait 1s");
+        Program.Run("up hud_undoButton");
+        Assert.NotEqual(new Vector3i(3, 2, 2), player.position);
+        Keys("Up Right Right");
+        Program.Run("click hud_resetButton");
+        Program.Run("wait 2s");
+        Assert.Equal(start.Replace('^', 'v'), Board());
+        Keys("R");
+        Assert.Equal(1, Globals.simulator.island.serializedIsland.id.uid);
+    }
+}

@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Linq;
+using FMODUnity;
+using Sounds;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class SoundTests
+{
+    static List<string> Started(string commands)
+    {
+        foreach (string line in commands.Split('\n'))
+            Program.Run(line);
+        return RuntimeManager.DrainLog().Where(l => l.StartsWith("start ")).Select(l => l.Substring(6)).ToList();
+    }
+
+    [Fact]
+    public void ChoppingAndUndoStartTheSoundsTheCodeNames()
+    {
+        Player.GridMovement player = Run.NewGame();
+        RuntimeManager.DrainLog();
+        // The tree stands at (1, 4) on the starting island; walk up to it and chop.
+        for (int z = player.position.z; z < 3; z++)
+            Assert.Contains("event:/Player/Player Move", Started("key UpArrow\nwait 1s"));
+        Assert.Equal(new Vector3i(1, 2, 3), player.position);
+        Assert.Contains("event:/Player/Player Chop", Started("key UpArrow\nwait 2s"));
+        Assert.Contains("event:/History/Undo", Started("key Z\nwait 1s"));
+    }
+
+    [Fact]
+    public void TheMenuPlaysItsSoundAndTheMusicSliderSetsTheMusicVca()
+    {
+        Run.NewGame();
+        Assert.Contains("event:/UI/Options Pause", Started("key Escape\nwait 2s\nclick mainMenu_settingsButton\nwait 1s"));
+        Assert.Contains("event:/UI/Slider", Started("slide settings_musicVolume 3"));
+        Assert.Equal(0.3f, Volume("vca:/music"), 3);
+        Assert.Equal(0.3f, Config.musicVolume, 3);
+        Assert.Contains("volumes: music 0.30", Program.Run("show"));
+    }
+
+    static float Volume(string vca)
+    {
+        RuntimeManager.GetVCA(vca).getVolume(out float volume);
+        return volume;
+    }
+
+    /// <summary>Sound.GetEvent: the first event in list order whose path is valid and whose biomes, set and sequences match.</summary>
+    [Fact]
+    public void GetEventTakesTheFirstValidEventMatchingBiomeSetAndSequence()
+    {
+        Run.NewGame();
+        Biome biome = Biomes.Current;
+        Sounds.Sounds.SequenceType other = Sounds.Sounds.sequence.type == Sounds.Sounds.SequenceType.B ? Sounds.Sounds.SequenceType.C : Sounds.Sounds.SequenceType.B;
+        var inBiome = new Sound.Event { path = "event:/T/Biome", biomes = new List<Biome> { ScriptableObject.CreateInstance<Biome>() } };
+        var inSet = new Sound.Event { path = "event:/T/Set", biomes = new List<Biome>(), set = Set.Set02 };
+        var inSequence = new Sound.Event { path = "event:/T/Sequence", biomes = new List<Biome>(), sequences = other };
+        OneShot sound = ScriptableObject.CreateInstance<OneShot>();
+        var events = new Sound.EventList
+        {
+            new Sound.Event { path = "not an event", biomes = new List<Biome>() },
+            inBiome, inSet, inSequence,
+            new Sound.Event { path = "event:/T/Any", biomes = new List<Biome>() },
+        };
+        Prefabs.SetField(sound, "events", events);
+        string Chosen() { RuntimeManager.DrainLog(); sound.Play(); return RuntimeManager.DrainLog().First(l => l.StartsWith("start ")).Substring(6); }
+
+        Assert.Equal("event:/T/Any", Chosen());
+        inSequence.sequences = other | Sounds.Sounds.sequence.type;
+        Assert.Equal("event:/T/Sequence", Chosen());
+        Set set = biome.soundSet;
+        biome.soundSet = Set.Set02;
+        Assert.Equal("event:/T/Set", Chosen());
+        biome.soundSet = set;
+        inBiome.biomes.Add(biome);
+        Assert.Equal("event:/T/Biome", Chosen());
+        GameState.Set(GameState.Loading);
+        RuntimeManager.DrainLog();
+        sound.Play();
+        Assert.DoesNotContain(RuntimeManager.DrainLog(), l => l.StartsWith("start "));
+    }
+}

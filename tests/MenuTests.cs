@@ -7,7 +7,9 @@ public class MenuTests
     /// <summary>A restart reads the settings again from the save folder's preferences, as a new process would.</summary>
     static void Restart(string folder)
     {
+        Engine.Reset();
         Application.persistentDataPath = folder;
+        Globals.languages = Assets.Languages;
         typeof(Config).TypeInitializer.Invoke(null, null);
     }
 
@@ -74,6 +76,9 @@ public class MenuTests
         finally
         {
             Restart(Run.NewFolder());
+            Run.ToMenu();
+            Program.Run("click mainMenu_settingsButton");
+            Program.Run("choose general_language 0");
         }
     }
 }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 using UnityEngine;
 
@@ -78,6 +79,13 @@ public static class WorldLoader
     {
         var options = new JsonSerializerOptions { IncludeFields = true, PropertyNameCaseInsensitive = true, ReadCommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
         WorldData data = JsonSerializer.Deserialize<WorldData>(File.ReadAllText(path), options);
+        // The world may be split over files beside it named World.<part>.json, each adding levels and landmark groups.
+        foreach (string part in Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + ".*.json").OrderBy(p => p, StringComparer.Ordinal))
+        {
+            WorldData more = JsonSerializer.Deserialize<WorldData>(File.ReadAllText(part), options);
+            data.levels.AddRange(more.levels ?? new List<LevelData>());
+            data.landmarkGroups.AddRange(more.landmarkGroups ?? new List<PlacedData>());
+        }
 
         SerializedWorld world = ScriptableObject.CreateInstance<SerializedWorld>();
         world.name = Path.GetFileNameWithoutExtension(path);

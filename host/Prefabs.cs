@@ -108,6 +108,7 @@ public static class Prefabs
             rock, tallRock, obstacle, postbox, trigger, shallowWater, ramp, spawn, activeSpawn, shouldBeLand, shouldBeWater })
             byType.Add(new PiecePrefabs.PieceTypeToPrefab(piece.type, piece));
         SetField(prefabs, "prefabsByPieceType", byType);
+        SceneInteract.Prefabs();
         return prefabs;
     }
 

@@ -23,6 +23,7 @@ public static class Program
         {
             if (args[i] == "--data") data = Path.GetFullPath(args[i + 1]);
             else if (args[i] == "--script") commands = new StreamReader(args[i + 1]);
+            else if (args[i] == "--support-server") SceneSupport.StartServer(int.Parse(args[i + 1]));
         }
         Start(data);
         string line;
@@ -113,6 +114,17 @@ public static class Program
                 Frames(1);
                 return "";
             }
+            case "type":
+            {
+                // type NAME TEXT: selects the named field and types the text into it in one frame.
+                GameObject target = FindActive(words[1]);
+                if (target == null)
+                    return "? no active object named " + words[1] + "\n";
+                EventSystem.current.SetSelectedGameObject(target);
+                Input.SetInputString(rest.Substring(words[1].Length).Trim());
+                Frames(1);
+                return "";
+            }
             case "slide":
             {
                 // slide NAME VALUE: drags the named slider to the value.
@@ -139,6 +151,8 @@ public static class Program
                 Frames(amount.EndsWith("s") ? Mathf.RoundToInt(float.Parse(amount.TrimEnd('s'), System.Globalization.CultureInfo.InvariantCulture) / FrameTime) : int.Parse(amount));
                 return "";
             }
+            case "tap": case "drag": case "swipe": case "mouse": return TouchInput.Run(words);
+            case "teleport": return TeleportCommand.Run(words);
             case "show":
                 return Show.Screen();
             case "quit":

@@ -22,7 +22,11 @@ static class SceneArt
             Paint(highlight.highlight);
         foreach (GhostLogManager ghost in Object.FindObjectsOfType<GhostLogManager>(true))
             foreach (GameObject part in new[] { ghost.bigLog, ghost.smallLog, ghost.bigRaft1, ghost.bigRaft2, ghost.smallRaft1, ghost.smallRaft2 })
+            {
                 Paint(part);
+                if (part.GetComponent<MeshFilter>() == null)
+                    part.AddComponent<MeshFilter>();
+            }
         foreach (Worldmap worldmap in Object.FindObjectsOfType<Worldmap>(true))
             Wire.Set(worldmap, "waterRenderer", Paint(Wire.Child(worldmap.gameObject, "waterRenderer")));
     }

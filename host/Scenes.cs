@@ -63,8 +63,9 @@ static class Scenes
             GameplayCamera gameplayCamera = cameraRig.AddComponent<GameplayCamera>();
             Camera camera = Part<Camera>(cameraRig, "Main Camera");
             camera.gameObject.tag = "MainCamera";
-            camera.gameObject.AddComponent<FMODUnity.StudioListener>();
             OffsetCamera offsetCamera = SceneCamera.Rig(cameraRig, gameplayCamera, camera);
+            // The listener sits just above the camera's ground point; warp mode raises it while it runs.
+            Wire.Child(offsetCamera.gameObject, "Listener", typeof(FMODUnity.StudioListener)).transform.localPosition = Vector3.up * 0.25f;
             Wire.Set(offsetCamera, "camera", camera);
             Wire.Set(gameplayCamera, "camera", camera);
             Camera thumbCam = Part<Camera>(camera.gameObject, "Thumbnail Camera");
@@ -104,6 +105,7 @@ static class Scenes
 
             GameObject player = new GameObject("Player");
             Player.GridMovement gridMovement = player.AddComponent<Player.GridMovement>();
+            gridMovement.maxWalkSpeed = 4f;
             player.AddComponent<Player.GridKeyboardInput>();
             player.AddComponent<PathFinding.PathFindingInput>();
             player.AddComponent<Animator>().runtimeAnimatorController = RuntimeAnimatorController.Load("Player");
@@ -115,17 +117,23 @@ static class Scenes
             Part<BackupSavesMenu>(hud, "BackupSavesMenu");
             SceneSound.VolumeSliders(Part<SettingsMenu>(hud, "SettingsMenu").gameObject);
             Part<ConfirmationBox>(hud, "ConfirmationBox");
-            Part<SaveOnCloseOverlay>(hud, "SaveOnCloseOverlay");
+            Part<SaveOnCloseOverlay>(hud, "SaveOnCloseOverlay").gameObject.SetActive(false);
             Part<CreditsScroller>(hud, "CreditsScroller");
             Part<LoadMenuSpinner>(hud, "LoadMenuSpinner");
             SceneHud.Build(hud);
             SceneSaves.Build(hud);
+            SceneControls.Build(hud);
+            SceneSupport.Build(hud);
             new GameObject("EventSystem", typeof(EventSystem));
 
             PiecePrefabs prefabs = Prefabs.Create();
             Wire.Asset(prefabs);
+            SceneStory.Build(hud, gameplayCamera);
             levelLoader.serializedWorld = WorldLoader.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "World.json"), prefabs);
+            SceneWarp.Build();
             Wire.Scene(cameraRig, game, player, hud);
+            ScenePrompts.Build(UnityEngine.Object.FindObjectOfType<TutorialPrompts>(true));
+            SceneInteract.Build(hud, simulator);
             SceneArt.Apply();
             Ferry(player);
 
@@ -135,7 +143,7 @@ static class Scenes
             Globals.strings = (Localization.Strings)Wire.GetAsset(typeof(Localization.Strings));
             Globals.languages = (Localization.Languages)Wire.GetAsset(typeof(Localization.Languages));
             Globals.sprites = (Localization.Sprites)Wire.GetAsset(typeof(Localization.Sprites));
-            Globals.listener = camera.GetComponent<FMODUnity.StudioListener>();
+            Globals.listener = offsetCamera.GetComponentInChildren<FMODUnity.StudioListener>();
             Globals.decorator = UnityEngine.Object.FindObjectOfType<Decorator>(true);
         });
     }

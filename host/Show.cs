@@ -18,15 +18,16 @@ public static class Show
         if (simulator != null && simulator.island != null)
             Grid(s, simulator.island, simulator.player);
         ShowWorld.Append(s);
+        SceneWarp.Append(s);
+        TouchInput.Append(s);
         List<string> texts = Visible<TMPro.TMP_Text>().Select(t => t.text).Concat(Visible<Text>().Select(t => t.text)).Select(t => System.Text.RegularExpressions.Regex.Replace(t, "<[^>]*>", "")).Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
         if (texts.Count > 0)
             s.AppendLine("texts: " + string.Join(" | ", texts));
         List<string> buttons = Visible<Selectable>().Where(b => b.IsInteractable()).Select(b => b.name + (b is Toggle toggle ? (toggle.isOn ? " [x]" : " [ ]") : "")).ToList();
         if (buttons.Count > 0)
             s.AppendLine("buttons: " + string.Join(", ", buttons));
-        List<string> sounds = FMODUnity.RuntimeManager.DrainLog().Where(l => l.StartsWith("start")).Select(l => l.Substring(6)).ToList();
-        if (sounds.Count > 0)
-            s.AppendLine("sounds: " + string.Join(", ", sounds));
+        s.Append(SceneSound.Log(FMODUnity.RuntimeManager.DrainLog()));
+        s.Append(ShowTrophies.Line());
         s.Append(SceneSound.Volumes());
         return s.ToString();
     }

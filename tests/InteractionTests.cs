@@ -42,4 +42,20 @@ public class InteractionTests
         Assert.Equal(obstacle.position.z, player.position.z);
         Assert.Equal(obstacle.position.x - 1, player.position.x);
     }
+
+    [Fact]
+    public void HuggingAFriendRecordsItAndShowsTheOverlay()
+    {
+        Run.NewGame();
+        int hugs = 0;
+        Events.VoidEvent counted = () => hugs++;
+        Events.friendHugged += counted;
+        Landmark friend = Object.FindObjectsOfType<Landmark>().First(l => l.interactionBehaviour == Landmark.InteractionBehaviour.Hug);
+        string shown = FaceAndPress(friend, Vector3i.north, "UpArrow");
+        Events.friendHugged -= counted;
+        Assert.Equal(1, hugs);
+        Assert.Equal(1, Globals.simulator.progress.CountHugged());
+        Assert.Contains("You made a friend!", shown);
+        Assert.Contains("event:/World/Snowman Pops Out Arms", shown);
+    }
 }

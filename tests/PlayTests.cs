@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The core jobs of play on island 1 "Landing" (World.json), typed as keys into the running program:
@@ -114,11 +115,18 @@ public class PlayTests
         Keys("Right Right Right Right Right Down Down");
         Program.Run("wait 2s");
         Raft raft = Assert.IsType<Raft>(At(7, 3));
+        var heard = new System.Collections.Generic.List<string>();
+        Action<Island> discovered = i => heard.Add("discovered " + i.name), revisited = i => heard.Add("revisited " + i.name), visited = i => heard.Add("visited " + i.name), arrived = i => heard.Add("arrived " + i.name);
+        Events.islandDiscovered += discovered; Events.islandRevisited += revisited; Events.islandVisited += visited; Events.raftArrivedAtIsland += arrived;
         Keys("Down Left");
         Program.Run("wait 4s");
+        Events.islandDiscovered -= discovered; Events.islandRevisited -= revisited; Events.islandVisited -= visited; Events.raftArrivedAtIsland -= arrived;
         Assert.Equal(GameState.Gameplay, GameState.Current);
         Assert.Equal(new Vector3i(10, 2, 3), player.position);
         Assert.Equal(2, Globals.simulator.island.serializedIsland.id.uid);
+        // The arrival is announced first and Progress records the visit on it, so the island change then counts as a revisit.
+        Assert.Equal(new[] { "arrived Far Shore", "revisited Far Shore", "visited Far Shore" }, heard);
+        Assert.True(Globals.simulator.progress.profile.HasVisitedIsland(Globals.simulator.island));
         Keys("Right");
         Assert.Equal(new Vector3i(11, 2, 3), player.position);
     }
@@ -140,5 +148,101 @@ public class PlayTests
         Assert.Equal(start.Replace('^', 'v'), Board());
         Keys("R");
         Assert.Equal(1, Globals.simulator.island.serializedIsland.id.uid);
+    }
+
+    /// <summary>The animator states the player passes through while the key's move plays (a second).</summary>
+    static string States(string key)
+    {
+        Animator animator = player.GetComponentInChildren<Animator>();
+        Program.Run("key " + key + "Arrow");
+        var states = new System.Collections.Generic.HashSet<string>();
+        for (int frame = 0; frame < 60; frame++, Program.Run("wait 1"))
+            states.Add(animator.GetCurrentAnimatorStateInfo(0).IsName("Climb L") || animator.GetCurrentAnimatorStateInfo(0).IsName("Climb R") ? "Climb"
+                : animator.GetCurrentAnimatorStateInfo(0).IsName("Fall L") || animator.GetCurrentAnimatorStateInfo(0).IsName("Fall R") ? "Fall" : "");
+        return string.Join(" ", states.Where(s => s != ""));
+    }
+
+    [Fact]
+    public void KeysClimbOneLevelPeekFromAStumpSitOnTheHighEdgeFallDownAndTurnAtAWall()
+    {
+        // South-east corner of island 1: a stump (top 3) at (6, 0) and raised land (top 4) at (7, 0).
+        NewGameAt(5, 0, "Up");
+        int peeked = 0;
+        Events.VoidEvent peek = () => peeked++;
+        Events.playerPeeked += peek;
+        Assert.Equal("Climb", States("Right"));
+        Assert.Equal(new Vector3i(6, 3, 0), player.position);
+        Keys("Down");
+        Events.playerPeeked -= peek;
+        Assert.Equal((1, new Vector3i(6, 3, 0), Vector3i.south), (peeked, player.position, player.direction));
+        Assert.Equal("Climb", States("Right"));
+        Assert.Equal(new Vector3i(7, 4, 0), player.position);
+        Keys("Right");
+        Assert.True(player.sitting);
+        Keys("Up");
+        Assert.Equal((false, new Vector3i(7, 4, 0)), (player.sitting, player.position));
+        Assert.Equal("Fall", States("Up"));
+        Assert.Equal(new Vector3i(7, 2, 1), player.position);
+        // Two levels up is too high: the player only turns to face it.
+        Keys("Down");
+        Assert.Equal((new Vector3i(7, 2, 1), Vector3i.south), (player.position, player.direction));
+    }
+
+    [Fact]
+    public void ARaftPushedIntoAnOpenLaneDriftsAwayForGood()
+    {
+        Run.NewGame();
+        Raft raft = Object.FindObjectsOfType<Raft>().Single(r => r.island != null && r.island.serializedIsland.id.uid == 2);
+        // Island 2's raft lies south of raised land with open water beyond: pushing off it sends the raft off for good.
+        Globals.simulator.TeleportPlayerTo(raft.position + new Vector3i(0, 2, 0), Vector3i.north);
+        Keys("Up");
+        Program.Run("wait 2s");
+        Assert.Equal(GameState.RidingRaftForever, GameState.Current);
+        Assert.Equal(16, raft.position.x);
+        Assert.True(raft.position.z < -1000);
+        Keys("Z");
+        Assert.Equal(new Vector3i(16, 0, 0), raft.position);
+        Assert.Equal(new Vector3i(16, 2, 0), player.position);
+    }
+
+    class Counted : IStateChange
+    {
+        public int n;
+        public void Redo() => n++;
+        public void Undo() => n--;
+        public Piece GetPiece() => null;
+    }
+
+    [Fact]
+    public void UndoTakesTheOpenGroupInPlaceThenAllGroupsSharingAnIdAndANewChangeDropsTheRedoBranch()
+    {
+        Run.NewGame();
+        History history = Globals.simulator.history;
+        history.Clear();
+        var (a, b, c) = (new Counted(), new Counted(), new Counted());
+        history.IncrementStateChangeGroupID();
+        history.PushStateChange(a);
+        history.PushStateChangeGroup(Vector3i.north);
+        history.IncrementStateChangeGroupID();
+        history.PushStateChange(b);
+        history.PushStateChangeGroup(Vector3i.north);
+        history.PushStateChange(b);
+        history.PushStateChangeGroup(Vector3i.north);
+        history.PushStateChange(c);
+        history.Undo();
+        Assert.Equal((0, 0, -1), (a.n, b.n, c.n));
+        history.Undo();
+        Assert.Equal((0, -2, -1), (a.n, b.n, c.n));
+        history.Redo();
+        Assert.Equal((0, -1, -1), (a.n, b.n, c.n));
+        Assert.True(history.CanRedo());
+        var d = new Counted();
+        history.PushStateChange(d);
+        Assert.False(history.CanRedo());
+        history.Undo();
+        history.Undo();
+        history.Undo();
+        Assert.Equal((-1, -1, -2, -1), (a.n, d.n, b.n, c.n));
+        Assert.False(history.CanUndo());
     }
 }

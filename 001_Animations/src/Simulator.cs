@@ -29,6 +29,8 @@ public class Simulator : MonoBehaviour
     public CaptionViewer captionViewer;
     public CoffeeHutManager coffeeHutManager;
     public PopcornHutManager popcornHutManager;
+    public ConversationMode conversationMode;
+    public TrophyCollector trophyCollector;
     public HUD hud;
     public WarpMode warpMode;
     public FogMeshGenerator fog;
@@ -4187,6 +4189,10 @@ public class Simulator : MonoBehaviour
                     player.Inspect();
                 }
             }
+            else if (landmark.interactionBehaviour == Landmark.InteractionBehaviour.TrophyCollectible)
+            {
+                trophyCollector.Collect(landmark.GetComponent<TrophyCollectible>());
+            }
             else if (landmark.interactionBehaviour == Landmark.InteractionBehaviour.Hug)
             {
                 landmark.GetComponent<Huggable>().Hugged();
@@ -4228,6 +4234,12 @@ public class Simulator : MonoBehaviour
                     player.SitOnBench();
                 }
             }
+        }
+        if (interactable.type == PieceType.Villager)
+        {
+            var villager = interactable as Villager;
+            conversationMode.ShowConversation(villager, conversations.GetConversation(villager.place, villager.character, 0));
+            GameState.Set(GameState.Conversing);
         }
         if (interactable.type == PieceType.WarpPoint)
         {

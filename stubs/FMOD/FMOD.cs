@@ -113,6 +113,7 @@ namespace FMOD.Studio
 		public RESULT setParameterValue(string name, float value)
 		{
 			var i = Live(); if (i == null) return RESULT.ERR_INVALID_HANDLE;
+			if (i.state != PLAYBACK_STATE.STOPPED && (!i.parameters.TryGetValue(name, out float old) || old != value)) FMODUnity.RuntimeManager.Record("param", i.path + "#" + name + "=" + value.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture));
 			i.parameters[name] = value;
 			return RESULT.OK;
 		}
@@ -231,7 +232,7 @@ namespace FMODUnity
 	/// </summary>
 	public static class RuntimeManager
 	{
-		/// <summary>What happened, in order: "start event:/x", "stop ...", "fadeout ...", "end ..." (reached its length), "rewind ...". The host drains it.</summary>
+		/// <summary>What happened, in order: "start event:/x", "stop ...", "fadeout ...", "end ..." (reached its length), "rewind ...", "param event:/x#Name=0.5" (a parameter of a started instance changed). The host drains it.</summary>
 		public static readonly List<string> Log = new List<string>();
 		public static readonly Dictionary<string, float> VcaVolumes = new Dictionary<string, float>();
 		public static float FadeOutTime = 0.3f;

@@ -900,7 +900,7 @@ namespace PathFinding
 
                         if (!TypeIsMovable(adjust.type))
                         {
-                            gridMovement.SetQueuedMove((path[1] - gridMovement.position).AtWater(), true);
+                            gridMovement.SetQueuedMove((path[1] - gridMovement.position).AtWater(), true, false, false, false, true);
                         }
                         
                         // Setting lastMoveCount to -1 makes the next Update treat the move as new,
@@ -914,7 +914,7 @@ namespace PathFinding
                         // path[0] is always the tile the player is on. The queued move heads for
                         // path[1], flattened to water level so height differences do not produce a
                         // non-cardinal step.
-                        gridMovement.SetQueuedMove((path[1] - gridMovement.position).AtWater(), true);
+                        gridMovement.SetQueuedMove((path[1] - gridMovement.position).AtWater(), true, false, false, false, true);
 
                         if (path.Count > 0)
                         {
@@ -933,7 +933,7 @@ namespace PathFinding
                 }
                 else if (acceptedInteractionsAlongAxis > 0)
                 {
-                    gridMovement.SetQueuedMove(interactionAxis, true);
+                    gridMovement.SetQueuedMove(interactionAxis, true, false, false, false, true);
                     acceptedInteractionsAlongAxis--;
                 }
             }

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+/// <summary>
+/// The engine's part of touch: a finger put down on the screen point where the game camera shows a
+/// grid cell's top, moved over frames and lifted; the mouse follows the first touch, as the engine
+/// does with simulateMouseWithTouches. ScreenInput turns it into the cursor events.
+/// Commands: `tap X Z`, `drag X1 Z1 X2 Z2` (also `swipe`), `mouse X Y` (a click at a screen point).
+/// </summary>
+static class TouchInput
+{
+    const int MoveFrames = 12;
+
+    public static string Run(string[] words)
+    {
+        int[] n = words.Skip(1).Select(w => int.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+        switch (words[0])
+        {
+            case "tap":
+                Finger(Cell(n[0], n[1]), TouchPhase.Began);
+                Program.Frames(2);
+                Finger(Cell(n[0], n[1]), TouchPhase.Ended);
+                break;
+            case "mouse":
+                Input.SetMousePosition(new Vector3(n[0], n[1], 0f));
+                Input.SetMouseButton(0, true);
+                Program.Frames(2);
+                Input.SetMouseButton(0, false);
+                break;
+            default:
+            {
+                Vector3 from = Cell(n[0], n[1]), to = Cell(n[2], n[3]);
+                Finger(from, TouchPhase.Began);
+                Program.Frames(1);
+                for (int i = 1; i <= MoveFrames; i++)
+                {
+                    Finger(Vector3.Lerp(from, to, i / (float)MoveFrames), TouchPhase.Moved);
+                    Program.Frames(1);
+                }
+                Finger(to, TouchPhase.Ended);
+                break;
+            }
+        }
+        Program.Frames(1);
+        return "";
+    }
+
+    /// <summary>The screen point of the cell's top (its highest platform, else the water).</summary>
+    static Vector3 Cell(int x, int z)
+    {
+        Vector3i cell = new Vector3i(x, 0, z);
+        Piece top = Globals.simulator.board.GetHighestPlatformAt(cell);
+        if (top != null)
+            cell.y = top.position.y + top.height;
+        Vector3 point = Camera.main.WorldToScreenPoint(cell.ToVector3());
+        point.z = 0f;
+        return point;
+    }
+
+    static void Finger(Vector3 point, TouchPhase phase)
+    {
+        Input.SetMousePosition(point);
+        Input.SetTouches(phase == TouchPhase.Ended ? new UnityEngine.Touch[0] : new[] { new UnityEngine.Touch { fingerId = 0, position = point, rawPosition = point, phase = phase, tapCount = 1 } });
+    }
+
+    /// <summary>The route the touch controls are walking, for `show`.</summary>
+    public static void Append(StringBuilder s)
+    {
+        PathFinding.PathFindingInput input = Object.FindObjectOfType<PathFinding.PathFindingInput>();
+        if (input == null || !input.isActiveAndEnabled)
+            return;
+        List<Vector3i> path = (List<Vector3i>)Field(input, "path");
+        if (path != null && path.Count > 1)
+            s.AppendLine("route: " + string.Join(" ", path.Select(p => $"({p.x},{p.y},{p.z})")));
+        Vector3i axis = (Vector3i)Field(input, "interactionAxis");
+        int steps = (int)Field(input, "acceptedInteractionsAlongAxis");
+        if (Field(input, "interactionTarget") is Piece target && target != null && steps > 0)
+            s.AppendLine($"swipe: {target.name} {steps} step(s) along ({axis.x},{axis.z})");
+    }
+
+    static object Field(object o, string name) => o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+}

@@ -153,6 +153,11 @@ public static class Program
             }
             case "tap": case "drag": case "swipe": case "mouse": return TouchInput.Run(words);
             case "teleport": return TeleportCommand.Run(words);
+            case "solve":
+                // solve: runs the scene's Solver on the current island, as the engine's inspector did; it logs its moves and counts.
+                UnityEngine.Object.FindObjectOfType<Solver>().solve();
+                Frames(1);
+                return "";
             case "show":
                 return Show.Screen();
             case "quit":

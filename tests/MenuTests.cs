@@ -81,4 +81,46 @@ public class MenuTests
             Program.Run("choose general_language 0");
         }
     }
+
+    [Fact]
+    public void ARemappedKeyShowsInTheRemapperAndMovesThePlayer()
+    {
+        Player.GridMovement player = Run.NewGame();
+        foreach (string line in "key Escape|wait 1s|click mainMenu_settingsButton|wait 1s|click controls_reassignKeyboard|wait 1s".Split('|'))
+            Program.Run(line);
+        Assert.Contains("| Controls | Move forward | Move back", Program.Run("show"));
+        // The first row is "Move forward": click it, then press the new key.
+        Program.Run("click remap_button");
+        Assert.Contains("Move forward | Press a key...", Program.Run("show"));
+        Program.Run("key T");
+        Assert.Contains("Move forward | T | Move back", Program.Run("show"));
+        foreach (string line in "key Escape|wait 1s|key Escape|wait 1s|click mainMenu_playButton|wait 2s|key T|wait 1s".Split('|'))
+            Program.Run(line);
+        Assert.Equal(GameState.Gameplay, GameState.Current);
+        Assert.Equal(new Vector3i(1, 2, 1), player.position);
+    }
+
+    /// <summary>Strings.Get gives back the id itself for an id that the strings lack, and a label shows it.</summary>
+    [Fact]
+    public void ALabelWhoseIdIsMissingFromTheStringsShowsTheId()
+    {
+        Run.ToMenu();
+        var strings = (System.Collections.IList)typeof(Localization.Strings).GetField("strings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Globals.strings);
+        int index = 0;
+        while ((string)strings[index].GetType().GetField("id").GetValue(strings[index]) != "mainmenu_about")
+            index++;
+        object entry = strings[index];
+        strings.RemoveAt(index);
+        try
+        {
+            Events.languageChanged();
+            Assert.Contains("texts: Play | Progress | mainmenu_about | Settings", Program.Run("show"));
+        }
+        finally
+        {
+            strings.Insert(index, entry);
+            Events.languageChanged();
+        }
+        Assert.Contains("Progress | About | Settings", Program.Run("show"));
+    }
 }

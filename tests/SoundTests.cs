@@ -79,4 +79,45 @@ public class SoundTests
         sound.Play();
         Assert.DoesNotContain(RuntimeManager.DrainLog(), l => l.StartsWith("start "));
     }
+
+    static string Show(string keys)
+    {
+        foreach (string k in keys.Split(' ', System.StringSplitOptions.RemoveEmptyEntries))
+        {
+            Program.Run(k == "wait" ? "wait 1s" : "key " + k + "Arrow");
+            Program.Run("wait 1s");
+        }
+        return Program.Run("show");
+    }
+
+    [Fact]
+    public void PushingALogAndRidingTheRaftShowTheSoundsTheCodeNames()
+    {
+        Run.NewGame();
+        Show("Right Up Up Up Up Up Up Right Right Right Right Right");
+        string pushed = Show("Down Down wait");
+        Assert.Contains("event:/Player/Player Push Impact, event:/Logs/Roll Log, event:/Logs/Log Roll Dynamic, event:/Rafts/Form Raft", pushed);
+        Assert.Contains("stopped: event:/Logs/Roll Log", pushed);
+        Assert.Equal(GameState.RidingRaft, (Show("Down Left"), GameState.Current).Current);
+        string ridden = Show("wait wait");
+        Assert.Contains("sounds: event:/Rafts/Move Raft And Bounce, event:/World/Discover Island", ridden);
+        // Visiting the new island moves the puzzle music on to the next sequence step.
+        Assert.Contains("event:/Music/Island Puzzle A=0 B=1", ridden);
+    }
+
+    /// <summary>Conductor: the base loops start once with the puzzle music fading in at the floor fullness; sitting idle lets it fall to 0, which starts the ocean theme; standing fades it back.</summary>
+    [Fact]
+    public void TheBaseLoopsStartAtTheFloorAndSittingIdleStartsTheOceanTheme()
+    {
+        Run.NewGame();
+        Assert.Subset(new HashSet<string> { "event:/Ambience/Ambience", "event:/Ambience/Fog Ambience", "event:/Music/Island Puzzle" }, RuntimeManager.PlayingEvents().ToHashSet());
+        Show("Left Left");
+        Assert.True(Globals.simulator.player.sitting);
+        Program.Run("wait 16s");
+        string sat = Program.Run("show");
+        Assert.Contains("sounds: event:/Music/Sitting By The Ocean", sat);
+        Assert.Contains("event:/Music/Island Puzzle Fullness=0", sat);
+        Assert.Contains("event:/Music/Sitting By The Ocean Fade=", sat);
+        Assert.Contains("event:/Music/Sitting By The Ocean (fade)", Show("Right wait wait wait"));
+    }
 }

@@ -24,6 +24,19 @@ public static class SceneSupport
         ServerUrl = server.Url;
     }
 
+    static int urlsShown, foldersShown;
+
+    /// <summary>For `show`: the addresses and folders the game asked to open since the last show.</summary>
+    public static string Opened()
+    {
+        urlsShown = Math.Min(urlsShown, Application.openedURLs.Count);
+        foldersShown = Math.Min(foldersShown, OpenInFileBrowser.Opened.Count);
+        string opened = string.Join(", ", Application.openedURLs.Skip(urlsShown).Concat(OpenInFileBrowser.Opened.Skip(foldersShown)));
+        urlsShown = Application.openedURLs.Count;
+        foldersShown = OpenInFileBrowser.Opened.Count;
+        return opened.Length > 0 ? "opened: " + opened + "\n" : "";
+    }
+
     public static void Build(GameObject canvas)
     {
         Transform settings = canvas.GetComponentInChildren<SettingsMenu>(true).transform;

@@ -29,6 +29,7 @@ public static class Show
         s.Append(SceneSound.Log(FMODUnity.RuntimeManager.DrainLog()));
         s.Append(ShowTrophies.Line());
         s.Append(SceneSound.Volumes());
+        s.Append(SceneSupport.Opened());
         return s.ToString();
     }
 

@@ -109,6 +109,7 @@ public static class Prefabs
             byType.Add(new PiecePrefabs.PieceTypeToPrefab(piece.type, piece));
         SetField(prefabs, "prefabsByPieceType", byType);
         SceneInteract.Prefabs();
+        SceneStory.Ferry();
         return prefabs;
     }
 

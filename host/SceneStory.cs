@@ -32,7 +32,6 @@ static class SceneStory
         Credits(canvas.transform.Find("CreditsScroller").gameObject);
         Button(hud.transform.Find("About").gameObject, "about_creditsButton", "credits_title").onClick.AddListener(hud.ShowCredits);
 
-        Ferry();
         Prompts(UnityEngine.Object.FindObjectOfType<InteractionPrompts>(true));
     }
 
@@ -52,8 +51,8 @@ static class SceneStory
         pool.prefab = prompt;
     }
 
-    /// <summary>The outro ferry: a one-cell boat in the water whose deck is level with the land; the player boards it from the cell south of it.</summary>
-    static void Ferry()
+    /// <summary>Called by Prefabs.Create. The outro ferry: a one-cell boat in the water whose deck is level with the land; the player boards it from the cell south of it.</summary>
+    public static void Ferry()
     {
         GameObject group = Engine.CreatePrefab("ferry_outro");
         group.AddComponent<LandmarkGroup>();

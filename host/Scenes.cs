@@ -133,6 +133,7 @@ static class Scenes
             SceneWarp.Build();
             Wire.Scene(cameraRig, game, player, hud);
             ScenePrompts.Build(UnityEngine.Object.FindObjectOfType<TutorialPrompts>(true));
+            SceneMenus.Plaque(UnityEngine.Object.FindObjectOfType<PlaqueTransformer>(true));
             SceneInteract.Build(hud, simulator);
             SceneArt.Apply();
             Ferry(player);

@@ -158,6 +158,8 @@ public static class Program
                 UnityEngine.Object.FindObjectOfType<Solver>().solve();
                 Frames(1);
                 return "";
+            case "tilepatterns": return SceneDevTools.TilePatterns();
+            case "axis": Input.SetAxis(rest.Substring(0, rest.LastIndexOf(' ')), float.Parse(words[words.Length - 1], System.Globalization.CultureInfo.InvariantCulture)); return "";
             case "show":
                 return Show.Screen();
             case "quit":

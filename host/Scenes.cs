@@ -102,6 +102,7 @@ static class Scenes
             Part<AchievementTrophyManager>(game, "AchievementTrophyManager");
             Part<AchievementUnlocker>(game, "AchievementUnlocker");
             Part<UpdateEventInvoker>(game, "UpdateEventInvoker");
+            SceneDevTools.Build(game);
 
             GameObject player = new GameObject("Player");
             Player.GridMovement gridMovement = player.AddComponent<Player.GridMovement>();
@@ -134,6 +135,7 @@ static class Scenes
             Wire.Scene(cameraRig, game, player, hud);
             ScenePrompts.Build(UnityEngine.Object.FindObjectOfType<TutorialPrompts>(true));
             SceneMenus.Plaque(UnityEngine.Object.FindObjectOfType<PlaqueTransformer>(true));
+            SceneMenus.FontSizes(UnityEngine.Object.FindObjectOfType<SettingsMenu>(true));
             SceneInteract.Build(hud, simulator);
             SceneArt.Apply();
             Ferry(player);

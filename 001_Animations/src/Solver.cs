@@ -13,7 +13,7 @@ public class Solver : MonoBehaviour {
 		get { return running; }
 	}
 
-	private LevelEditorReferences references;
+	[SerializeField] private LevelEditorReferences references;
 
 	public int searchDepth = 40;
 	public bool showRolls;
@@ -761,7 +761,7 @@ public class Solver : MonoBehaviour {
 		// Undoes groups until the history index equals stepNum; nothing happens if it is already
 		// there or lower.
 		for(int i = history.GetCurrentStateChangeGroupIndex() - stepNum; i > 0; i--)
-			history.Undo(false);
+			history.Undo(true);
 	}
 	/// <summary>
 	/// Depth-first search over log pushes for tree variant id. Visited island hashes in states
@@ -928,7 +928,7 @@ public class Solver : MonoBehaviour {
 		// Replays from the state the solve started in (startCount), so each listed sequence is
 		// checked from the original layout.
 		for(int i = history.GetCurrentStateChangeGroupIndex() - startCount; i > 0; i--)
-			history.Undo(false);
+			history.Undo(true);
 		string ret = "";
 		for(int i = 0; i < len; i++)
 		{

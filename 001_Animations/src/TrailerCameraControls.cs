@@ -125,6 +125,7 @@ public class TrailerCameraControls : MonoBehaviour
         {
             lstate = new State();
         }
+        state = lstate;
     }
 
     private void OnEnable()

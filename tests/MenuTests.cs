@@ -10,7 +10,10 @@ public class MenuTests
         Engine.Reset();
         Application.persistentDataPath = folder;
         Globals.languages = Assets.Languages;
-        typeof(Config).TypeInitializer.Invoke(null, null);
+        Config.Data data = new Config.Data();
+        data.SetDataFromPlayerPrefs();
+        typeof(Config).GetField("data", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, data);
+        Config.Load();
     }
 
     [Fact]
@@ -122,5 +125,170 @@ public class MenuTests
             Events.languageChanged();
         }
         Assert.Contains("Progress | About | Settings", Program.Run("show"));
+    }
+
+    [Fact]
+    public void TheVolumeSlidersAreKeptAcrossARestart()
+    {
+        string folder = Run.NewFolder();
+        try
+        {
+            Restart(folder);
+            Run.ToMenu(folder);
+            foreach (string line in "click mainMenu_settingsButton|wait 1s|slide settings_musicVolume 3|slide settings_ambienceVolume 5|slide settings_soundsVolume 10|quit".Split('|'))
+                Program.Run(line);
+            Restart(folder);
+            Program.Start(folder);
+            Program.Run("wait 20s");
+            Assert.Contains("volumes: music 0.30, ambience 0.50, sounds 1.00", Program.Run("show"));
+            Program.Run("click mainMenu_settingsButton");
+            Assert.Equal(5f, Program.FindActive("settings_ambienceVolume").GetComponent<UnityEngine.UI.Slider>().value);
+        }
+        finally
+        {
+            Restart(Run.NewFolder());
+        }
+    }
+
+    /// <summary>A queued alert waits while the delete confirmation is open; Cancel keeps the slot, then the alert shows with OK only.</summary>
+    [Fact]
+    public void TheDeleteConfirmationsCancelKeepsTheSlotAndAQueuedAlertFollows()
+    {
+        string folder = Run.NewFolder();
+        Run.NewGame(folder);
+        uint slot = Globals.simulator.progress.profile.slotUniqueID;
+        foreach (string line in "key Escape|wait 2s|click mainMenu_loadButton|wait 2s".Split('|'))
+            Program.Run(line);
+        SaveSlotUI ui = System.Linq.Enumerable.First(Globals.simulator.hud.loadMenu.existingSaveSlots, s => s.gameObject.activeInHierarchy);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(ui.deleteButton.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        bool ok = false;
+        HUD.AddAlertToQueue("load_backupnotfound", () => ok = true);
+        Program.Run("wait 1s");
+        string shown = Program.Run("show");
+        Assert.Contains("Delete this save? This cannot be undone.", shown);
+        Assert.Contains("OKButton, cancelButton", shown);
+        Program.Run("click cancelButton");
+        Program.Run("wait 1s");
+        shown = Program.Run("show");
+        Assert.DoesNotContain("Delete this save?", shown);
+        Assert.DoesNotContain("cancelButton", shown);
+        Assert.True(System.IO.Directory.Exists(System.IO.Path.Combine(folder, slot.ToString())));
+        Program.Run("click OKButton");
+        Program.Run("wait 1s");
+        Assert.True(ok);
+        Assert.False(Globals.simulator.hud.confirmationBox.gameObject.activeSelf);
+    }
+
+    /// <summary>Quit waits for the save of the last moves, then quits; on a phone or a console the menu has no Quit.</summary>
+    [Fact]
+    public void QuitSavesTheLastMovesThenQuitsAndIsHiddenOnPhones()
+    {
+        string folder = Run.NewFolder();
+        Run.NewGame(folder);
+        typeof(Thumbnail).GetField("nextAllowedCaptureTime", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
+        foreach (string line in "key UpArrow|wait 1s|key UpArrow|wait 1s|key Escape|wait 2s|click mainMenu_quitButton".Split('|'))
+            Program.Run(line);
+        Assert.False(Engine.QuitRequested);
+        Program.Run("wait 5s");
+        Assert.True(Engine.QuitRequested);
+        typeof(Persistence.PersistenceMapper).GetField("localProfiles", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        Run.NewGame(folder);
+        Assert.Equal(new Vector3i(1, 2, 2), Globals.simulator.player.position);
+        Application.isMobilePlatform = true;
+        try
+        {
+            Run.ToMenu();
+            Assert.Contains("texts: Play | Progress | About | Settings\n", Program.Run("show"));
+        }
+        finally
+        {
+            Application.isMobilePlatform = false;
+        }
+    }
+
+    static float PlaqueScaleAfterChoosingSize(int size)
+    {
+        foreach (string line in ("key Escape|wait 1s|click mainMenu_settingsButton|wait 1s|choose general_fontsize " + size + "|click menu_backButton|wait 1s|click mainMenu_playButton|wait 2s").Split('|'))
+            Program.Run(line);
+        Landmark landmark = System.Linq.Enumerable.First(Object.FindObjectsOfType<Landmark>(), l => l.group != null && l.interactionBehaviour == Landmark.InteractionBehaviour.ViewCaption);
+        Globals.simulator.TeleportPlayerTo(new Vector3i(landmark.position.x, 2, landmark.position.z - 1), Vector3i.north);
+        Program.Run("wait 1s");
+        Program.Run("key UpArrow");
+        Program.Run("wait 1s");
+        Assert.Equal(GameState.ViewingCaption, GameState.Current);
+        float scale = Object.FindObjectOfType<PlaqueTransformer>().transform.localScale.x;
+        Program.Run("key DownArrow");
+        Program.Run("wait 1s");
+        return scale;
+    }
+
+    /// <summary>Plaque size: small stores -0.2, normal 0, large 0.5, and the plaque grows with it.</summary>
+    [Fact]
+    public void ThePlaqueSizeSettingScalesThePlaque()
+    {
+        Run.NewGame();
+        try
+        {
+            float normal = PlaqueScaleAfterChoosingSize(1);
+            float large = PlaqueScaleAfterChoosingSize(2);
+            Assert.Equal(0.5f, Config.plaqueZoomAmount);
+            float small = PlaqueScaleAfterChoosingSize(0);
+            Assert.Equal(-0.2f, Config.plaqueZoomAmount);
+            Assert.True(small < normal && normal < large, small + " " + normal + " " + large);
+        }
+        finally
+        {
+            Config.plaqueZoomAmount = 0f;
+        }
+    }
+
+    /// <summary>The dyslexia font wraps the texts in its font tag; a language without it (Arabic) hides the toggle and turns it off.</summary>
+    [Fact]
+    public void TheDyslexiaFontTagsTheTextsAndArabicTurnsItOff()
+    {
+        Run.ToMenu();
+        try
+        {
+            Program.Run("click mainMenu_settingsButton");
+            Program.Run("click accessibility_dyslexiaFont");
+            TMPro.TMP_Text title = Program.FindActive("SettingsMenu").transform.Find("title").GetComponent<TMPro.TMP_Text>();
+            Assert.Equal("<font=\"OpenDyslexic3-Regular SDF\">Settings</font>", title.text);
+            Program.Run("choose general_language 1");
+            Assert.False(Config.useDyslexiaFont);
+            Assert.DoesNotContain("accessibility_dyslexiaFont", Program.Run("show"));
+            Assert.StartsWith("<font=\"LondrinaSolid-Regular SDF\">", title.text);
+            Assert.True(title.isRightToLeftText);
+        }
+        finally
+        {
+            Program.Run("choose general_language 0");
+            Config.useDyslexiaFont = false;
+        }
+    }
+
+    /// <summary>The load menu's date follows the language's culture; in Arabic it is the preset format passed through ArabicFixer (reversed).</summary>
+    [Fact]
+    public void TheLoadMenuDateFollowsTheLanguage()
+    {
+        Run.NewGame();
+        try
+        {
+            string english = SlotTexts();
+            Assert.Matches(@"Last played: [A-Z][a-z]{2} \d\d \d{4} \d{1,2}:\d\d\s[AP]M", english);
+            foreach (string line in "click menu_backButton|wait 1s|click mainMenu_settingsButton|wait 1s|choose general_language 1|click menu_backButton|wait 1s|key Escape|wait 1s".Split('|'))
+                Program.Run(line);
+            Assert.Matches(@"آخر مرة لعبت: \d\d:\d\d \d\d/\u200F?\d\d/\u200F?\d{4}", SlotTexts());
+        }
+        finally
+        {
+            Config.language = "en";
+        }
+    }
+
+    static string SlotTexts()
+    {
+        foreach (string line in "key Escape|wait 2s|click mainMenu_loadButton|wait 2s".Split('|'))
+            Program.Run(line);
+        return string.Join("|", System.Linq.Enumerable.Select(Globals.simulator.hud.loadMenu.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text));
     }
 }

@@ -110,6 +110,7 @@ public static class Prefabs
         SetField(prefabs, "prefabsByPieceType", byType);
         SceneInteract.Prefabs();
         SceneStory.Ferry();
+        SceneInteract3.Prefabs();
         return prefabs;
     }
 

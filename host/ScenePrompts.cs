@@ -29,5 +29,7 @@ static class ScenePrompts
             return prompt;
         }).ToArray();
         Wire.Set(tutorialPrompts, "tutorialPrompts", all);
+        // The raft tutorial is island 102 "Raft Cove" (World.prompts2.json).
+        Wire.Set(tutorialPrompts, "movementRaftIslandId", 102);
     }
 }

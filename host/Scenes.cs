@@ -125,6 +125,7 @@ static class Scenes
             SceneSaves.Build(hud);
             SceneControls.Build(hud);
             SceneSupport.Build(hud);
+            SceneInteract3.Build(hud);
             new GameObject("EventSystem", typeof(EventSystem));
 
             PiecePrefabs prefabs = Prefabs.Create();
@@ -148,6 +149,7 @@ static class Scenes
             Globals.sprites = (Localization.Sprites)Wire.GetAsset(typeof(Localization.Sprites));
             Globals.listener = offsetCamera.GetComponentInChildren<FMODUnity.StudioListener>();
             Globals.decorator = UnityEngine.Object.FindObjectOfType<Decorator>(true);
+            SceneGraphics.Build(hud);
         });
     }
 }

@@ -26,6 +26,8 @@ public static class WorldLoader
         public string name;
         public int[] position;
         public string biome;
+        public string soundSet;
+        public string[] weather;
         public string group;
         public bool conjoined;
         public bool editorOnly;
@@ -99,6 +101,11 @@ public static class WorldLoader
             level.serializedWorld = world;
             level.position = ToVector3i(levelData.position);
             level.biome = Prefabs.Biome(levelData.biome);
+            // A biome's sound set and weather ("foggy", "raining", "snowing"), where a level names them.
+            if (levelData.soundSet != null)
+                level.biome.soundSet = Parse(levelData.soundSet, Sounds.Set.Any);
+            foreach (string weather in levelData.weather ?? new string[0])
+                typeof(Biome).GetField(weather).SetValue(level.biome, true);
             level.conjoined = levelData.conjoined;
             level.editorOnly = levelData.editorOnly;
             if (!string.IsNullOrEmpty(levelData.group))

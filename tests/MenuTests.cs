@@ -291,4 +291,43 @@ public class MenuTests
             Program.Run(line);
         return string.Join("|", System.Linq.Enumerable.Select(Globals.simulator.hud.loadMenu.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text));
     }
+
+    /// <summary>E / Q (the Tab action) switch between the settings tabs; each graphics choice writes its preference,
+    /// which the next start applies and the panel shows again.</summary>
+    [Fact]
+    public void TheTabKeysOpenTheGraphicsPanelWhoseChoicesAreKeptAcrossARestart()
+    {
+        string folder = Run.NewFolder();
+        try
+        {
+            Restart(folder);
+            Run.ToMenu(folder);
+            foreach (string line in "click mainMenu_settingsButton|wait 1s|key E|wait 1s|choose graphics_resolution 0|choose graphics_antiAliasing 2|choose graphics_shadows 0|choose graphics_vSync 2|click graphics_windowed|wait 1s".Split('|'))
+                Program.Run(line);
+            Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
+            Assert.Contains("graphics_windowed [x], graphics_windowSize,", Program.Run("show"));
+            Program.Run("key Q");
+            Assert.Contains("controls_reassignKeyboard", Program.Run("show"));
+            Program.Run("quit");
+            Assert.Equal((1, 4, 0, 2), (PlayerPrefs.GetInt("userChangedRes"), PlayerPrefs.GetInt("c_graphicQAA"), PlayerPrefs.GetInt("c_graphicQShadow"), PlayerPrefs.GetInt("c_graphicQVSync")));
+
+            QualitySettings.antiAliasing = 2;
+            QualitySettings.shadows = ShadowQuality.All;
+            QualitySettings.vSyncCount = 1;
+            Restart(folder);
+            Assert.Equal((4, ShadowQuality.Disable, 2), (QualitySettings.antiAliasing, QualitySettings.shadows, QualitySettings.vSyncCount));
+            Run.ToMenu(folder);
+            Program.Run("click mainMenu_settingsButton");
+            Program.Run("click tab_graphics");
+            Assert.Contains("Anti-aliasing | 4x | Shadows | Off | Vertical sync | 2", Program.Run("show"));
+        }
+        finally
+        {
+            QualitySettings.antiAliasing = 2;
+            QualitySettings.shadows = ShadowQuality.All;
+            QualitySettings.vSyncCount = 1;
+            Screen.SetResolution(1920, 1080, true);
+            Restart(Run.NewFolder());
+        }
+    }
 }

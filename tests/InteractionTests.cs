@@ -41,6 +41,7 @@ public class InteractionTests
         Assert.Contains("event:/Player/Player Kick", shown);
         Assert.Equal(obstacle.position.z, player.position.z);
         Assert.Equal(obstacle.position.x - 1, player.position.x);
+        Assert.True(obstacle.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Wobble E"));
     }
 
     [Fact]
@@ -57,5 +58,71 @@ public class InteractionTests
         Assert.Equal(1, Globals.simulator.progress.CountHugged());
         Assert.Contains("You made a friend!", shown);
         Assert.Contains("event:/World/Snowman Pops Out Arms", shown);
+    }
+
+    [Fact]
+    public void TalkingToAVillagerShowsItsLinesUntilAKeyEndsThem()
+    {
+        Run.NewGame();
+        Program.Run("teleport 90");
+        Villager crab = Object.FindObjectsOfType<Villager>().First(v => v.island != null);
+        Assert.Contains("Oh! A visitor.", FaceAndPress(crab, Vector3i.north, "UpArrow"));
+        Assert.Equal(GameState.Conversing, GameState.Current);
+        Program.Run("key Space");
+        Program.Run("wait 1s");
+        Assert.Contains("Mind the logs. They roll.", Program.Run("show"));
+        Program.Run("key Space");
+        Program.Run("wait 1s");
+        Assert.Equal(GameState.Gameplay, GameState.Current);
+        Assert.DoesNotContain("Mind the logs", Program.Run("show"));
+    }
+
+    [Fact]
+    public void CollectingATrophyShowsItsPlaqueUntilAKeyPocketsIt()
+    {
+        Run.NewGame();
+        Program.Run("teleport 91");
+        Landmark trophy = Object.FindObjectsOfType<Landmark>().First(l => l.interactionBehaviour == Landmark.InteractionBehaviour.TrophyCollectible);
+        FaceAndPress(trophy, Vector3i.north, "UpArrow");
+        Assert.Equal(GameState.CollectingTrophy, GameState.Current);
+        Program.Run("wait 2s");
+        Assert.Contains("trophy plaque shown", Program.Run("show"));
+        Program.Run("key Return");
+        Program.Run("wait 2s");
+        Assert.Equal(GameState.Gameplay, GameState.Current);
+        Assert.DoesNotContain("trophy plaque", Program.Run("show"));
+        Assert.False(trophy.GetComponent<TrophyCollectible>().trophy.activeSelf);
+    }
+
+    [Fact]
+    public void HutsServeOnlyAPlayerFacingNorthAndTheNextMoveEndsTheTreat()
+    {
+        Run.NewGame();
+        Program.Run("teleport 92");
+        Landmark coffee = Object.FindObjectsOfType<Landmark>().First(l => l.interactionBehaviour == Landmark.InteractionBehaviour.CoffeeHut);
+        Landmark popcorn = Object.FindObjectsOfType<Landmark>().First(l => l.interactionBehaviour == Landmark.InteractionBehaviour.PopcornHut);
+        Assert.DoesNotContain("Pour Coffee", FaceAndPress(coffee, Vector3i.east, "RightArrow"));
+        Assert.Contains("event:/Player/Player Pour Coffee", FaceAndPress(coffee, Vector3i.north, "UpArrow"));
+        Program.Run("wait 3s");
+        Assert.True(Globals.simulator.coffeeHutManager.IsDrinking());
+        Program.Run("key DownArrow");
+        Program.Run("wait 1s");
+        Assert.False(Globals.simulator.coffeeHutManager.IsDrinking());
+        Assert.False(coffee.GetComponent<CoffeeHut>().cup.activeSelf);
+        Assert.Contains("event:/Player/Player Grab Popcorn", FaceAndPress(popcorn, Vector3i.north, "UpArrow"));
+    }
+
+    [Fact]
+    public void ABenchSeatsAPlayerFacingItsWayUntilTheNextMove()
+    {
+        Player.GridMovement player = Run.NewGame();
+        Program.Run("teleport 92");
+        Landmark bench = Object.FindObjectsOfType<Landmark>().First(l => l.interactionBehaviour == Landmark.InteractionBehaviour.Bench);
+        Assert.Contains("event:/Player/Player Sit On Bench", FaceAndPress(bench, Vector3i.south, "DownArrow"));
+        Assert.True(player.sittingOnBench);
+        Program.Run("key UpArrow");
+        Program.Run("wait 2s");
+        Assert.False(player.sittingOnBench);
+        Assert.Contains("event:/Player/Player Stand From Bench", Program.Run("show"));
     }
 }

@@ -121,3 +121,33 @@ public class SoundTests
         Assert.Contains("event:/Music/Sitting By The Ocean (fade)", Show("Right wait wait wait"));
     }
 }
+
+[Collection("Engine")]
+public class IntroThemeTests
+{
+    static string Show(string commands)
+    {
+        foreach (string line in commands.Split('\n'))
+            Program.Run(line);
+        return Program.Run("show");
+    }
+
+    /// <summary>Glade (112, 113): intro islands of a rainy biome with sound set Set02, each with a standing log east of the spawn.</summary>
+    [Fact]
+    public void TheIntroThemePlaysOncePerSoundSetAndTheBiomesRainLoopsWhileThere()
+    {
+        Run.NewGame();
+        string glade = Show("teleport 112\nwait 2s");
+        Assert.Contains("event:/Ambience/Rainy Weather", glade.Split('\n').First(l => l.StartsWith("sounds:")));
+        Assert.Contains("event:/Music/Island Puzzle 2", glade);
+        Assert.False(Globals.simulator.progress.profile.HasPlayedIntroTheme(Set.Set02));
+        Assert.Contains("event:/Music/Intro Theme", Show("key RightArrow\nwait 3s"));
+        Assert.True(Globals.simulator.progress.profile.HasPlayedIntroTheme(Set.Set02));
+        string echo = Show("teleport 113\nwait 2s\nkey RightArrow\nwait 3s");
+        Assert.Contains("event:/Logs/Knock Over Log", echo);
+        Assert.DoesNotContain("Intro Theme", echo);
+        // The intro theme's asset outlives the game: stop it so later tests' dynamic sounds are allowed.
+        Object.FindObjectOfType<Conductor>().sounds.introTheme.Stop();
+        Assert.Contains("event:/Ambience/Rainy Weather", Show("teleport 1\nwait 8s").Split('\n').First(l => l.StartsWith("stopped:")));
+    }
+}

@@ -45,3 +45,32 @@ public class WorldAroundTests
         Assert.Contains("levels: Reef, Shore", Program.Run("show"));
     }
 }
+
+[Collection("Engine")]
+public class RaftJourneyTests
+{
+    [Fact]
+    public void ALongRaftRideToAFarIslandStreamsItsLevelInAndPlaysTheJourneyStingers()
+    {
+        Run.NewGame();
+        Program.Run("teleport 110");
+        Program.Run("wait 2s");
+        Assert.Contains("levels: Raft Dock, Reef, Shore\n", Program.Run("show"));
+        Program.Run("key RightArrow");
+        Program.Run("wait 1s");
+        FMODUnity.RuntimeManager.DrainLog();
+        Program.Run("key DownArrow");
+        Program.Run("wait 1s");
+        var started = FMODUnity.RuntimeManager.DrainLog();
+        Assert.Equal(GameState.RidingRaft, GameState.Current);
+        Assert.Contains("start event:/Music/Raft Journey Short", started);
+        Assert.Contains("start event:/Music/Raft Journey Long", started);
+        Program.Run("wait 30s");
+        Assert.Equal(GameState.Gameplay, GameState.Current);
+        Assert.Equal(111, Globals.simulator.island.serializedIsland.id.uid);
+        Assert.Equal(new Vector3i(-78, 2, 79), Globals.simulator.player.position);
+        string show = Program.Run("show");
+        Assert.Contains("Far Isle", show.Split('\n').First(l => l.StartsWith("levels:")));
+        Assert.Contains("stopped: event:/Music/Raft Journey Long", show);
+    }
+}

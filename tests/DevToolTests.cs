@@ -96,6 +96,60 @@ public class DevToolTests
         camera.trailerCameraOffset = Vector3.zero;
     }
 
+    /// <summary>
+    /// AutoReset, the expo build's idle reset, which the host's Play scene does not hold: added to the running
+    /// scene with its references filled as the host fills the scene's (Wire.Fill), its panel hidden as at rest.
+    /// </summary>
+    [Fact]
+    public void AutoResetWarnsWhenIdleThenResetsAndEscapeTwiceResetsAtOnce()
+    {
+        string folder = Run.NewFolder();
+        Run.NewGame(folder);
+        GameObject holder = new GameObject("AutoReset");
+        holder.SetActive(false);
+        AutoReset auto = holder.AddComponent<AutoReset>();
+        typeof(Program).Assembly.GetType("Wire").GetMethod("Fill").Invoke(null, new object[] { auto, 0 });
+        auto.background.gameObject.SetActive(false);
+        auto.text.gameObject.SetActive(false);
+        (auto.totalTime, auto.visibleTime, auto.resetWarning) = (3f, 2f, "Resetting in {0}");
+        (auto.manualResetVisibleTime, auto.manualResetConfirmation) = (3f, "Press Escape again to reset");
+        holder.SetActive(true);
+        try
+        {
+            uint slot = Globals.simulator.progress.profile.slotUniqueID;
+            Program.Run("key UpArrow");
+            Program.Run("wait 0.5s");
+            Assert.False(auto.background.gameObject.activeSelf);
+            Program.Run("wait 1s");
+            Assert.True(auto.text.gameObject.activeSelf);
+            Assert.Equal("Resetting in 2", auto.text.text);
+            Program.Run("wait 3s");
+            Assert.False(auto.text.gameObject.activeSelf);
+            Assert.False(Directory.Exists(Path.Combine(folder, slot.ToString())));
+            Assert.True(Globals.simulator.progress.profile.isDummySave);
+            Assert.Equal(GameState.Menu, GameState.Current);
+
+            auto.totalTime = 600f;
+            Program.Run("click mainMenu_playButton");
+            Program.Run("wait 10s");
+            slot = Globals.simulator.progress.profile.slotUniqueID;
+            Assert.True(Directory.Exists(Path.Combine(folder, slot.ToString())));
+            Program.Run("key Escape");
+            Assert.Equal("Press Escape again to reset", auto.text.text);
+            Assert.True(auto.background.gameObject.activeSelf);
+            Program.Run("key Escape");
+            Program.Run("wait 1s");
+            Assert.False(auto.background.gameObject.activeSelf);
+            Assert.False(Directory.Exists(Path.Combine(folder, slot.ToString())));
+            Assert.True(Globals.simulator.progress.profile.isDummySave);
+        }
+        finally
+        {
+            Object.Destroy(holder);
+            Program.Run("wait 1");
+        }
+    }
+
     [Fact]
     public void PeriodHugsTheNextFriend()
     {

@@ -8,7 +8,7 @@ public class WarpTests
     static readonly Vector3i sortingOffice = new Vector3i(61, 2, 2), letterboxReef = new Vector3i(62, 2, 16), parcelPoint = new Vector3i(78, 2, 0);
 
     /// <summary>Starts a game, visits the three postbox islands (the last being Sorting Office) and faces its postbox from the south.</summary>
-    static void VisitAndFaceSortingOfficePostbox()
+    internal static void VisitAndFaceSortingOfficePostbox()
     {
         Run.NewGame();
         foreach ((int uid, Vector3i at) in new[] { (52, parcelPoint), (51, letterboxReef), (50, sortingOffice) })

@@ -252,6 +252,7 @@ public static class Prefabs
         tree.trunk.spawnType = tall ? SpawnTrunkPrefab.SpawnType.Tall : SpawnTrunkPrefab.SpawnType.Short;
         tree.canopy = Spawner<SpawnCanopyPrefab>(tree, tree.transform, "canopy");
         tree.canopy.spawnType = tall ? SpawnCanopyPrefab.SpawnType.Tall : SpawnCanopyPrefab.SpawnType.Short;
+        tree.gameObject.AddComponent<LeanTreeOnSelect>().tree = tree;
         return tree;
     }
 

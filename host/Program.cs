@@ -23,6 +23,7 @@ public static class Program
         {
             if (args[i] == "--data") data = Path.GetFullPath(args[i + 1]);
             else if (args[i] == "--script") commands = new StreamReader(args[i + 1]);
+            else if (args[i] == "--platform") Application.isMobilePlatform = args[i + 1] == "mobile";
             else if (args[i] == "--support-server") SceneSupport.StartServer(int.Parse(args[i + 1]));
         }
         Start(data);
@@ -151,7 +152,7 @@ public static class Program
                 Frames(amount.EndsWith("s") ? Mathf.RoundToInt(float.Parse(amount.TrimEnd('s'), System.Globalization.CultureInfo.InvariantCulture) / FrameTime) : int.Parse(amount));
                 return "";
             }
-            case "tap": case "drag": case "swipe": case "mouse": return TouchInput.Run(words);
+            case "tap": case "drag": case "swipe": case "mouse": case "lift": return TouchInput.Run(words);
             case "teleport": return TeleportCommand.Run(words);
             case "solve":
                 // solve: runs the scene's Solver on the current island, as the engine's inspector did; it logs its moves and counts.

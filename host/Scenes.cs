@@ -87,7 +87,8 @@ static class Scenes
             Part<GameState>(game, "GameState");
             Wire.Set(Part<Sounds.Sounds>(game, "Sounds"), "sequences", Assets.SoundSequences);
             Part<Conductor>(game, "Conductor");
-            Wire.Set(Part<Biomes>(game, "Biomes"), "defaultBiome", Prefabs.Biome("Meadow"));
+            Biomes biomes = Part<Biomes>(game, "Biomes");
+            Wire.Set(biomes, "defaultBiome", Prefabs.Biome("Meadow"));
             Part<Worldmap>(game, "Worldmap");
             FogMeshGenerator fog = Part<FogMeshGenerator>(game, "Fog");
             fog.outTex = new Texture2D(64, 64);
@@ -107,8 +108,10 @@ static class Scenes
             GameObject player = new GameObject("Player");
             Player.GridMovement gridMovement = player.AddComponent<Player.GridMovement>();
             gridMovement.maxWalkSpeed = 4f;
+            Wire.Set(gridMovement, "transformTweenCurve", AnimationCurve.EaseInOut(0f, 0f, 0.1f, 1f));
             player.AddComponent<Player.GridKeyboardInput>();
-            player.AddComponent<PathFinding.PathFindingInput>();
+            // Serialized disabled: InputMode turns it on when touch controls are on.
+            player.AddComponent<PathFinding.PathFindingInput>().enabled = false;
             player.AddComponent<Animator>().runtimeAnimatorController = RuntimeAnimatorController.Load("Player");
             player.AddComponent<InvokeAnimationEvent>();
 
@@ -132,6 +135,7 @@ static class Scenes
             Wire.Asset(prefabs);
             SceneStory.Build(hud, gameplayCamera);
             levelLoader.serializedWorld = WorldLoader.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "World.json"), prefabs);
+            SceneWorld.Build(biomes);
             SceneWarp.Build();
             Wire.Scene(cameraRig, game, player, hud);
             ScenePrompts.Build(UnityEngine.Object.FindObjectOfType<TutorialPrompts>(true));

@@ -8,7 +8,7 @@ using UnityEngine;
 /// The engine's part of touch: a finger put down on the screen point where the game camera shows a
 /// grid cell's top, moved over frames and lifted; the mouse follows the first touch, as the engine
 /// does with simulateMouseWithTouches. ScreenInput turns it into the cursor events.
-/// Commands: `tap X Z`, `drag X1 Z1 X2 Z2` (also `swipe`), `mouse X Y` (a click at a screen point).
+/// Commands: `tap X Z`, `drag X1 Z1 X2 Z2 [hold]` (also `swipe`; `hold` keeps the finger down until `lift`), `mouse X Y` (a click at a screen point).
 /// </summary>
 static class TouchInput
 {
@@ -16,9 +16,12 @@ static class TouchInput
 
     public static string Run(string[] words)
     {
-        int[] n = words.Skip(1).Select(w => int.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+        int[] n = words.Skip(1).Where(w => w != "hold").Select(w => int.Parse(w, CultureInfo.InvariantCulture)).ToArray();
         switch (words[0])
         {
+            case "lift":
+                Finger(Input.mousePosition, TouchPhase.Ended);
+                break;
             case "tap":
                 Finger(Cell(n[0], n[1]), TouchPhase.Began);
                 Program.Frames(2);
@@ -40,7 +43,8 @@ static class TouchInput
                     Finger(Vector3.Lerp(from, to, i / (float)MoveFrames), TouchPhase.Moved);
                     Program.Frames(1);
                 }
-                Finger(to, TouchPhase.Ended);
+                if (words[^1] != "hold")
+                    Finger(to, TouchPhase.Ended);
                 break;
             }
         }
@@ -79,6 +83,31 @@ static class TouchInput
         int steps = (int)Field(input, "acceptedInteractionsAlongAxis");
         if (Field(input, "interactionTarget") is Piece target && target != null && steps > 0)
             s.AppendLine($"swipe: {target.name} {steps} step(s) along ({axis.x},{axis.z})");
+        Previews(input, s);
+    }
+
+    /// <summary>What the drag previews show: the ghost piece and its arrow, the path line, the highlight ring, leaning trees.</summary>
+    static void Previews(PathFinding.PathFindingInput input, StringBuilder s)
+    {
+        GameObject ghost = new[] { input.ghostLog.bigLog, input.ghostLog.smallLog, input.ghostLog.bigRaft1, input.ghostLog.smallRaft1 }.FirstOrDefault(g => g.activeInHierarchy);
+        LineRenderer arrow = (LineRenderer)Field(input.ghostLog.interactionPreview, "capRenderer");
+        if (input.ghostLog.visible && ghost != null)
+            s.AppendLine($"ghost: {ghost.name} at {Cell(ghost.transform.parent.position)}" + (arrow.positionCount > 1 ? $", arrow to {Cell(arrow.GetPosition(1))}" : ""));
+        LineRenderer line = (LineRenderer)Field(input.pathPreview, "lineRenderer");
+        if (input.pathPreview.visible && line.positionCount > 0)
+            s.AppendLine($"path preview: {line.positionCount} points, {Cell(line.GetPosition(0))} to {Cell(line.GetPosition(line.positionCount - 1))}");
+        GameObject ring = input.interactionHighlight.highlight;
+        if (ring.activeInHierarchy && ring.transform.localScale.x > 0.5f)
+            s.AppendLine($"highlight at {Cell(input.interactionHighlight.transform.position)}");
+        foreach (LeanTreeOnSelect lean in Object.FindObjectsOfType<LeanTreeOnSelect>())
+            if (lean.tree.trunk.instance != null && Quaternion.Angle(lean.tree.trunk.instance.transform.localRotation, lean.tree.trunk.GetSpawnRotation()) > 0.5f)
+                s.AppendLine($"tree at {Cell(lean.transform.position)} leans {Quaternion.Angle(lean.tree.trunk.instance.transform.localRotation, lean.tree.trunk.GetSpawnRotation()):0.0} degrees");
+    }
+
+    static string Cell(Vector3 world)
+    {
+        Vector3i c = world.ToVector3i();
+        return $"({c.x},{c.y},{c.z})";
     }
 
     static object Field(object o, string name) => o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);

@@ -5,7 +5,7 @@ using Xunit;
 public class MenuTests
 {
     /// <summary>A restart reads the settings again from the save folder's preferences, as a new process would.</summary>
-    static void Restart(string folder)
+    internal static void Restart(string folder)
     {
         Engine.Reset();
         Application.persistentDataPath = folder;

@@ -134,20 +134,29 @@ public class PlayTests
     [Fact]
     public void TheHudButtonsUndoWhileHeldAndResetTheIsland()
     {
-        NewGameAt(1, 1);
-        string start = Board();
-        Keys("Right Up Right");
-        Assert.True(Globals.simulator.history.CanUndo());
-        Program.Run("down hud_undoButton");
-        Program.Run("wait 1s");
-        Program.Run("up hud_undoButton");
-        Assert.NotEqual(new Vector3i(3, 2, 2), player.position);
-        Keys("Up Right Right");
-        Program.Run("click hud_resetButton");
-        Program.Run("wait 2s");
-        Assert.Equal(start.Replace('^', 'v'), Board());
-        Keys("R");
-        Assert.Equal(1, Globals.simulator.island.serializedIsland.id.uid);
+        // The HUD's buttons show with touch controls on.
+        try
+        {
+            NewGameAt(1, 1);
+            TouchTests.TurnTouchOn();
+            string start = Board();
+            Keys("Right Up Right");
+            Assert.True(Globals.simulator.history.CanUndo());
+            Program.Run("down hud_undoButton");
+            Program.Run("wait 1s");
+            Program.Run("up hud_undoButton");
+            Assert.NotEqual(new Vector3i(3, 2, 2), player.position);
+            Keys("Up Right Right");
+            Program.Run("click hud_resetButton");
+            Program.Run("wait 2s");
+            Assert.Equal(start.Replace('^', 'v'), Board());
+            Keys("R");
+            Assert.Equal(1, Globals.simulator.island.serializedIsland.id.uid);
+        }
+        finally
+        {
+            Config.useTouchControls = false;
+        }
     }
 
     /// <summary>The animator states the player passes through while the key's move plays (a second).</summary>

@@ -6,18 +6,86 @@ using Route = PathFinding.PathFinding;
 
 /// <summary>
 /// Touch controls on island 1 "Landing": a tap walks a route, a swipe pushes a log, one undo takes back
-/// the gesture; and the path-finder's branches.
+/// the gesture; the touch setting; the drag previews; and the path-finder's branches.
 /// </summary>
 [Collection("Engine")]
-public class TouchTests
+public class TouchTests : System.IDisposable
 {
     static Player.GridMovement player => Globals.simulator.player;
     static Piece At(int x, int z) => Globals.simulator.board.GetPhysicalPieceBelow(new Vector3i(x, 8, z));
 
+    static void NewGameWithTouch()
+    {
+        Run.NewGame();
+        TurnTouchOn();
+    }
+
+    /// <summary>Turns touch controls on in the settings and goes back to the game.</summary>
+    internal static void TurnTouchOn() => Commands("key Escape|wait 1s|click mainMenu_settingsButton|wait 1s|click controls_allowTouchContol|key Escape|wait 1s|key Escape|wait 1s|click mainMenu_playButton|wait 2s");
+
+    public void Dispose() => Config.useTouchControls = false;
+
+    static void Commands(string lines)
+    {
+        foreach (string line in lines.Split('|'))
+            Program.Run(line);
+    }
+
+    [Fact]
+    public void TheTouchSettingTurnsTapsAndHudButtonsOnAndOffAndIsKeptAcrossARestart()
+    {
+        string folder = Run.NewFolder();
+        MenuTests.Restart(folder);
+        Run.NewGame(folder);
+        Vector3i start = player.position;
+        Commands("tap 1 6|wait 3s");
+        Assert.Equal(start, player.position);
+        Assert.DoesNotContain("hud_resetButton", Program.Run("show"));
+        Commands("key Escape|wait 1s|click mainMenu_settingsButton|wait 1s|click controls_allowTouchContol");
+        Assert.Contains("controls_allowTouchContol [x]", Program.Run("show"));
+        Commands("key Escape|wait 1s|key Escape|wait 1s|click mainMenu_playButton|wait 2s");
+        Assert.Contains("hud_resetButton", Program.Run("show"));
+        Commands("tap 1 6|wait 3s");
+        Assert.Equal(new Vector3i(1, 2, 6), player.position);
+        Program.Run("quit");
+
+        MenuTests.Restart(folder);
+        Run.NewGame(folder);
+        Program.Run("tap 2 2");
+        Assert.Contains("route:", Program.Run("show"));
+        Commands("wait 3s|key Escape|wait 1s|click mainMenu_settingsButton|wait 1s|click controls_allowTouchContol");
+        Assert.Contains("controls_allowTouchContol [ ]", Program.Run("show"));
+        Commands("key Escape|wait 1s|key Escape|wait 1s|click mainMenu_playButton|wait 2s");
+        Assert.DoesNotContain("hud_resetButton", Program.Run("show"));
+        start = player.position;
+        Commands("tap 1 6|wait 3s");
+        Assert.Equal(start, player.position);
+        Assert.False(Config.useTouchControls);
+    }
+
+    [Fact]
+    public void DragPreviewsShowTheGhostThePathTheHighlightAndTheLeaningTree()
+    {
+        NewGameWithTouch();
+        Program.Run("drag 3 2 5 2 hold");
+        string held = Program.Run("show");
+        Assert.Contains("ghost: smallLog at (5,2,2)", held);
+        Assert.Contains("to (2,2,2)", held.Split('\n').First(l => l.StartsWith("path preview:")));
+        Assert.Contains("highlight at (3,2,2)", held);
+        Commands("lift|wait 4s");
+        string after = Program.Run("show");
+        Assert.DoesNotContain("ghost:", after);
+        Assert.DoesNotContain("highlight", after);
+        Commands("drag 1 4 1 5 hold|wait 5");
+        Assert.Contains("tree at (1,2,4) leans", Program.Run("show"));
+        Commands("lift|wait 2s");
+        Assert.DoesNotContain("leans", Program.Run("show"));
+    }
+
     [Fact]
     public void TapWalksAroundTheTreeAndOneUndoTakesBackTheWalk()
     {
-        Run.NewGame();
+        NewGameWithTouch();
         Vector3i start = player.position;
         Program.Run("tap 1 6");
         Assert.Contains("route: (1,2,1) (1,2,2) (1,2,3) (2,2,3) (2,2,4) (2,2,5) (2,2,6) (1,2,6)", Program.Run("show"));
@@ -31,7 +99,7 @@ public class TouchTests
     [Fact]
     public void SwipeOnALogPushesItAndOneUndoPutsItBack()
     {
-        Run.NewGame();
+        NewGameWithTouch();
         Program.Run("tap 2 2");
         Program.Run("wait 2s");
         Assert.Equal(new Vector3i(2, 2, 2), player.position);
@@ -66,5 +134,16 @@ public class TouchTests
         Route.Reset();
         List<Vector3i> none = Route.RouteWithLeftovers(from, new Vector3i(13, 2, 2), null, true);
         Assert.True(none == null || none.Count == 0);
+        // A long log lying across another and reaching over (2, 4) leaves no headroom there: the walk
+        // past the tree at (1, 4) goes round the west side instead.
+        Board island = At(4, 4).board;
+        island.AddPiece(island.CreateLog((Log)At(4, 4), new Vector3i(3, 2, 4), Vector3i.north, false));
+        Log over = island.CreateLog((Log)At(4, 4), new Vector3i(3, 4, 4), Vector3i.west, false);
+        over.length = 2;
+        island.AddPiece(over);
+        Route.Reset();
+        List<Vector3i> under = Route.RouteWithLeftovers(new Vector3i(1, 2, 1), new Vector3i(1, 2, 6), null, true);
+        Assert.DoesNotContain(new Vector3i(2, 2, 4), under);
+        Assert.Equal(new Vector3i(0, 2, 4), under[4]);
     }
 }

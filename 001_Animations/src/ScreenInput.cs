@@ -23,6 +23,12 @@ public class ScreenInput : MonoBehaviour
         lastPosition = Input.mousePosition;
     }
 
+    void Start()
+    {
+        // The input methods are worked out once the scene is up, so the touch controls follow the saved setting.
+        InputMode.HardReset();
+    }
+
     void OnDisable()
     {
         if (cursorIsDown)

@@ -52,13 +52,13 @@ static class TouchInput
         return "";
     }
 
-    /// <summary>The screen point of the cell's top (its highest platform, else the water).</summary>
+    /// <summary>The screen point of the cell's top (its highest platform, else the water); a tree is touched at its foot.</summary>
     static Vector3 Cell(int x, int z)
     {
         Vector3i cell = new Vector3i(x, 0, z);
         Piece top = Globals.simulator.board.GetHighestPlatformAt(cell);
         if (top != null)
-            cell.y = top.position.y + top.height;
+            cell.y = top.position.y + (top.type == PieceType.Tree ? 0 : top.height);
         Vector3 point = Camera.main.WorldToScreenPoint(cell.ToVector3());
         point.z = 0f;
         return point;

@@ -77,7 +77,9 @@ public class TouchTests : System.IDisposable
         Assert.DoesNotContain("ghost:", after);
         Assert.DoesNotContain("highlight", after);
         Commands("drag 1 4 1 5 hold|wait 5");
-        Assert.Contains("tree at (1,2,4) leans", Program.Run("show"));
+        string leaning = Program.Run("show");
+        Assert.Contains("tree at (1,2,4) leans", leaning);
+        Assert.Contains("swipe: tree(Clone) 1 step(s) along (0,1)", leaning);
         Commands("lift|wait 2s");
         Assert.DoesNotContain("leans", Program.Run("show"));
     }

@@ -132,6 +132,32 @@ public class PlayTests
     }
 
     [Fact]
+    public void ResettingLandingBreaksItsRaftLeftAtFarShoreAndPutsTheLogsBackInTheBay()
+    {
+        NewGameAt(2, 6, "Right");
+        Keys("Right Right Right Right Right Down Down Down Left");
+        Program.Run("wait 4s");
+        Raft raft = Assert.IsType<Raft>(At(10, 3));
+        var reset = new System.Collections.Generic.List<string>();
+        Action<Island> heard = i => reset.Add(i.name);
+        Events.islandReset += heard;
+        // Far Shore adopted the raft where it arrived, so its reset keeps it there with the player on it.
+        Keys("R");
+        Assert.Same(raft, At(10, 3));
+        Assert.Equal(new Vector3i(10, 2, 3), player.position);
+        // Landing's reset breaks the raft made from its logs and lays them back at (7,4) and (7,3).
+        Program.Run("teleport 1");
+        Keys("R");
+        Events.islandReset -= heard;
+        Assert.Equal(new[] { "Far Shore", "Landing" }, reset);
+        Assert.Null(raft.board);
+        Assert.All(new[] { At(7, 4), At(7, 3) }, p => Assert.True(p is Log log && log.original && log.logState == Log.LogState.Lying));
+        Assert.Equal(new Vector3i(1, 2, 1), player.position);
+        Keys("Z");
+        Assert.Same(raft, At(10, 3));
+    }
+
+    [Fact]
     public void TheHudButtonsUndoWhileHeldAndResetTheIsland()
     {
         // The HUD's buttons show with touch controls on.

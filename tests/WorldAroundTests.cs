@@ -160,6 +160,31 @@ public class WorldAroundTests
         }
     }
 
+    [Fact]
+    public void OnALogBridgeOutsideTheFrameTheCameraShiftsTowardItAndTheNextIslandIsFramedOnArrival()
+    {
+        Run.NewGame();
+        OffsetCamera offset = Object.FindObjectOfType<OffsetCamera>();
+        Program.Run("teleport 1436");
+        Program.Run("wait 3s");
+        Program.Run("key LeftArrow");
+        Program.Run("wait 1s");
+        Program.Run("key LeftArrow");
+        Program.Run("wait 2s");
+        float x = offset.position.x;
+        // The log at x 41 lies past the frame of Loose Change (land x 42..52), so the frame moves one cell west.
+        Program.Run("key LeftArrow");
+        Program.Run("wait 2s");
+        Assert.Equal(new Vector3i(41, 2, 31), Globals.simulator.player.position);
+        Assert.Equal("Loose Change", Globals.simulator.island.name);
+        Assert.InRange(offset.position.x, x - 1.1f, x - 0.9f);
+        Assert.StartsWith("camera at (45.5, 0.0, 31.4) distance 7.3", CameraLine());
+        Program.Run("key LeftArrow");
+        Program.Run("wait 2s");
+        Assert.Equal("West Shore", Globals.simulator.island.name);
+        Assert.StartsWith("camera at (37.9, 0.3, 31.4) distance 5.4  view x 28..47", CameraLine());
+    }
+
     static string GridLine() => Program.Run("show").Split('\n').First(l => l.StartsWith("grid "));
 
     [Fact]

@@ -158,6 +158,28 @@ public class PlayTests
     }
 
     [Fact]
+    public void ResettingAnIslandBreaksARaftOfLogsFromTwoIslandsAndRebuildsTheForeignLogOnItsIsland()
+    {
+        // World.mixraft.json: West Bank (150) and East Bank (151) face each other across the channel at x = 94.
+        Run.NewGame();
+        Program.Run("teleport 150");
+        Keys("Right Right");
+        Program.Run("teleport 151");
+        Keys("Left Left");
+        Program.Run("wait 2s");
+        Raft raft = Assert.IsType<Raft>(At(94, 61));
+        Assert.Equal((151, 150), (raft.raftState.firstLogIslandId.uid, raft.raftState.secondLogIslandId.uid));
+        Keys("R");
+        Assert.Null(raft.board);
+        Assert.True(At(95, 61) is Log own && own.original && own.island.serializedIsland.id.uid == 151);
+        Assert.True(At(94, 61) is Log foreign && !foreign.original && foreign.island.serializedIsland.id.uid == 150 && foreign.logState == Log.LogState.Lying);
+        // The rebuilt log is a created piece, so West Bank's own reset clears it and lays its log back ashore.
+        Program.Run("teleport 150");
+        Keys("R");
+        Assert.True(At(93, 61) is Log back && back.original && !(At(94, 61) is Log));
+    }
+
+    [Fact]
     public void TheHudButtonsUndoWhileHeldAndResetTheIsland()
     {
         // The HUD's buttons show with touch controls on.

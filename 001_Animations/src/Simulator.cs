@@ -3572,6 +3572,7 @@ public class Simulator : MonoBehaviour
         // "log" here is the actual log the raft should have
         var log = logIsland.CreatePiece<Log>(raft.GetRaftLogPrefab(prefab), convertedTargetState.position, convertedTargetState.direction);
         log.standing = false;
+        log.original = false;
         log.originalPieceState = convertedOriginalState;
         log.originalLogState = logState;
         log.Redraw();

@@ -15,8 +15,8 @@ static class SceneControls
         GameObject panel = Wire.Child(settings.gameObject, "Controls");
         panel.SetActive(false);
         SettingsPanelControls controls = panel.AddComponent<SettingsPanelControls>();
-        controls.controls_reassignKeyboard = Button(panel, "controls_reassignKeyboard", "settings_remapkeyboard");
-        controls.controls_reassignJoystick = Button(panel, "controls_reassignJoystick", "settings_remapgamepad");
+        controls.controls_reassignKeyboard = Wire.Button(panel, "controls_reassignKeyboard", "settings_remapkeyboard");
+        controls.controls_reassignJoystick = Wire.Button(panel, "controls_reassignJoystick", "settings_remapgamepad");
         // Each button sits in its own row, the two linked up and down, so that the panel can hide a row.
         Button[] rows = { controls.controls_reassignKeyboard, controls.controls_reassignJoystick };
         for (int i = 0; i < rows.Length; i++)
@@ -29,7 +29,7 @@ static class SceneControls
         menuObject.SetActive(false);
         ControlRemapperMenu menu = menuObject.AddComponent<ControlRemapperMenu>();
         menu.hud = hud;
-        Label(menuObject, "title", "remap_title");
+        Wire.Label(menuObject, "title", "remap_title");
         menu.itemContainer = Wire.Child(menuObject, "items").transform;
         controls.controlRemapperMenu = menu;
 
@@ -41,7 +41,7 @@ static class SceneControls
         item.button = Wire.Child(row, "remap_button", typeof(Button)).GetComponent<Button>();
         item.text = Wire.Child(item.button.gameObject, "text", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         item.listeningDisplay = Wire.Child(row, "listening");
-        Label(item.listeningDisplay, "text", "remap_listening");
+        Wire.Label(item.listeningDisplay, "text", "remap_listening");
         item.actionIcons = new[] { Icon(row, "icon"), Icon(row, "icon 2") };
         item.lockedControlIcon = Icon(row, "locked icon");
         menu.itemPrefab = item;
@@ -55,20 +55,5 @@ static class SceneControls
         icon.mainImage = Wire.Child(go, "image", typeof(Image)).GetComponent<Image>();
         icon.overlayText = Wire.Child(go, "key", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         return icon;
-    }
-
-    static Button Button(GameObject parent, string name, string id)
-    {
-        GameObject go = Wire.Child(parent, name, typeof(Button));
-        Label(go, "label", id);
-        return go.GetComponent<Button>();
-    }
-
-    static void Label(GameObject parent, string name, string id)
-    {
-        GameObject go = Wire.Child(parent, name);
-        Localization.LocalizeLabel label = go.AddComponent<Localization.LocalizeLabel>();
-        label.label = go.AddComponent<TextMeshProUGUI>();
-        label.id = id;
     }
 }

@@ -19,7 +19,7 @@ static class SceneGraphics
         SettingsMenuGraphics graphics = panel.AddComponent<SettingsMenuGraphics>();
         GameObject windowRow = Wire.Child(panel, "row graphics_windowed");
         graphics.windowModeToggle = Wire.Child(windowRow, "graphics_windowed", typeof(Toggle)).GetComponent<Toggle>();
-        Label(graphics.windowModeToggle.gameObject, "label", "settings_windowed");
+        Wire.Label(graphics.windowModeToggle.gameObject, "label", "settings_windowed");
         graphics.resolutionDropDown = Dropdown(panel, "graphics_resolution", "settings_resolution", null);
         graphics.windowSizeDropDown = Dropdown(panel, "graphics_windowSize", "settings_windowsize", null);
         graphics.antiAliasDropDown = Dropdown(panel, "graphics_antiAliasing", "settings_antialiasing", new[] { "Off", "2x", "4x", "8x" });
@@ -40,7 +40,7 @@ static class SceneGraphics
         {
             GameObject tab = Wire.Child(tabs, "tab_" + page.ToLowerInvariant(), typeof(Button));
             tab.AddComponent<Animator>();
-            Label(tab, "label", "settings_" + page.ToLowerInvariant());
+            Wire.Label(tab, "label", "settings_" + page.ToLowerInvariant());
             pages.Add(new TabNavigation.Page { tab = tab.GetComponent<Button>(), panel = settings.transform.Find(page).gameObject });
         }
         Wire.Set(navigation, "pages", pages);
@@ -53,20 +53,12 @@ static class SceneGraphics
     static TMPDropDownWithLabelHighlight Dropdown(GameObject panel, string name, string id, string[] options)
     {
         GameObject row = Wire.Child(panel, "row " + name);
-        Label(row, "label", id);
+        Wire.Label(row, "label", id);
         TMPDropDownWithLabelHighlight dropdown = Wire.Child(row, name, typeof(TMPDropDownWithLabelHighlight)).GetComponent<TMPDropDownWithLabelHighlight>();
         dropdown.outerLabel = row.transform.Find("label").GetComponent<TextMeshProUGUI>();
         dropdown.captionText = Wire.Child(dropdown.gameObject, "caption", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         if (options != null)
             dropdown.AddOptions(new List<string>(options));
         return dropdown;
-    }
-
-    static void Label(GameObject parent, string name, string id)
-    {
-        GameObject go = Wire.Child(parent, name);
-        Localization.LocalizeLabel label = go.AddComponent<Localization.LocalizeLabel>();
-        label.label = go.AddComponent<TextMeshProUGUI>();
-        label.id = id;
     }
 }

@@ -1,4 +1,3 @@
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -20,31 +19,31 @@ static class SceneHud
         GameObject game = Wire.Child(root, "Game");
         GameObject buttons = Wire.Child(game, "buttons", typeof(CanvasGroup));
         hud.buttons = buttons.GetComponent<CanvasGroup>();
-        hud.hud_menuButton = Button(Wire.Child(game, "Menu Button"), "hud_menuButton", null);
-        hud.hud_undoButton = Button(buttons, "hud_undoButton", null);
+        hud.hud_menuButton = Wire.Button(Wire.Child(game, "Menu Button"), "hud_menuButton", null);
+        hud.hud_undoButton = Wire.Button(buttons, "hud_undoButton", null);
         hud.hud_undoHoldButton = hud.hud_undoButton.gameObject.AddComponent<HoldButton>();
-        hud.hud_resetButton = Button(buttons, "hud_resetButton", null);
+        hud.hud_resetButton = Wire.Button(buttons, "hud_resetButton", null);
 
         GameObject main = Wire.Child(root, "Main Menu", typeof(HorizontalLayoutGroup));
         hud.mainMenuLayoutGroup = main.GetComponent<HorizontalLayoutGroup>();
-        hud.mainMenu_playButton = Button(main, "mainMenu_playButton", "mainmenu_play");
+        hud.mainMenu_playButton = Wire.Button(main, "mainMenu_playButton", "mainmenu_play");
         hud.manuMenu_playLocalizeLabel = hud.mainMenu_playButton.GetComponentInChildren<Localization.LocalizeLabel>(true);
-        hud.mainMenu_loadButton = Button(main, "mainMenu_loadButton", "mainmenu_load");
-        hud.mainMenu_progressButton = Button(main, "mainMenu_progressButton", "mainmenu_progress");
-        hud.mainMenu_achievementsButton = Button(main, "mainMenu_achievementsButton", "mainmenu_achievements");
-        hud.mainMenu_aboutButton = Button(main, "mainMenu_aboutButton", "mainmenu_about");
-        hud.mainMenu_settingsButton = Button(main, "mainMenu_settingsButton", "mainmenu_settings");
-        hud.mainMenu_quitButton = Button(main, "mainMenu_quitButton", "mainmenu_quit");
+        hud.mainMenu_loadButton = Wire.Button(main, "mainMenu_loadButton", "mainmenu_load");
+        hud.mainMenu_progressButton = Wire.Button(main, "mainMenu_progressButton", "mainmenu_progress");
+        hud.mainMenu_achievementsButton = Wire.Button(main, "mainMenu_achievementsButton", "mainmenu_achievements");
+        hud.mainMenu_aboutButton = Wire.Button(main, "mainMenu_aboutButton", "mainmenu_about");
+        hud.mainMenu_settingsButton = Wire.Button(main, "mainMenu_settingsButton", "mainmenu_settings");
+        hud.mainMenu_quitButton = Wire.Button(main, "mainMenu_quitButton", "mainmenu_quit");
 
         GameObject progress = Wire.Child(root, "Progress");
-        Label(progress, "title", "progress_title");
-        hud.progress_resetGameButton = Button(progress, "progress_resetGameButton", "progress_resetgame");
+        Wire.Label(progress, "title", "progress_title");
+        hud.progress_resetGameButton = Wire.Button(progress, "progress_resetGameButton", "progress_resetgame");
 
         GameObject about = Wire.Child(root, "About");
-        Label(about, "title", "about_title");
-        Label(about, "text", "about_text");
+        Wire.Label(about, "title", "about_title");
+        Wire.Label(about, "text", "about_text");
 
-        hud.menu_backButton = Button(Wire.Child(root, "Back"), "menu_backButton", "menu_back");
+        hud.menu_backButton = Wire.Button(Wire.Child(root, "Back"), "menu_backButton", "menu_back");
 
         canvas.transform.Find("CreditsScroller").gameObject.SetActive(false);
         Transform load = canvas.transform.Find("LoadMenu");
@@ -52,18 +51,18 @@ static class SceneHud
         canvas.transform.Find("BackupSavesMenu").SetParent(load, false);
         Transform settings = canvas.transform.Find("SettingsMenu");
         settings.SetParent(root.transform, false);
-        Label(settings.gameObject, "title", "settings_title");
+        Wire.Label(settings.gameObject, "title", "settings_title");
         SettingsMenu menu = settings.GetComponent<SettingsMenu>();
-        Label(settings.gameObject, "languageLabel", "settings_language");
+        Wire.Label(settings.gameObject, "languageLabel", "settings_language");
         menu.accessibility_cameraMotion = Toggle(settings.gameObject, "accessibility_cameraMotion", "settings_cameramotion");
         menu.accessibility_cameraTilt = Toggle(settings.gameObject, "accessibility_cameraTilt", "settings_cameratilt");
         menu.controls_allowTouchContol = Toggle(settings.gameObject, "controls_allowTouchContol", "settings_touchcontrols");
         menu.accessibility_dyslexiaFont = Toggle(settings.gameObject, "accessibility_dyslexiaFont", "settings_dyslexiafont");
         menu.accessibility_gridView = Toggle(settings.gameObject, "accessibility_gridView", "settings_gridview");
         menu.general_islandCoordinates = Toggle(settings.gameObject, "general_islandCoordinates", "settings_islandcoordinates");
-        Label(settings.gameObject, "fontsizeLabel", "settings_plaquesize");
-        menu.general_unlockAllPostboxes = Button(settings.gameObject, "general_unlockAllPostboxes", "settings_unlockpostboxes");
-        menu.general_emailsupport = Button(settings.gameObject, "general_emailsupport", "settings_emailsupport");
+        Wire.Label(settings.gameObject, "fontsizeLabel", "settings_plaquesize");
+        menu.general_unlockAllPostboxes = Wire.Button(settings.gameObject, "general_unlockAllPostboxes", "settings_unlockpostboxes");
+        menu.general_emailsupport = Wire.Button(settings.gameObject, "general_emailsupport", "settings_emailsupport");
         Selectable[] rows = { menu.accessibility_cameraMotion, menu.accessibility_cameraTilt, menu.controls_allowTouchContol, menu.accessibility_dyslexiaFont, menu.accessibility_gridView, menu.general_islandCoordinates, menu.general_unlockAllPostboxes, menu.general_emailsupport };
         for (int i = 0; i < rows.Length; i++)
         {
@@ -77,27 +76,10 @@ static class SceneHud
         }
     }
 
-    static Button Button(GameObject parent, string name, string id)
-    {
-        GameObject go = Wire.Child(parent, name, typeof(Button));
-        go.AddComponent<Animator>();
-        if (id != null)
-            Label(go, "label", id);
-        return go.GetComponent<Button>();
-    }
-
     static Toggle Toggle(GameObject parent, string name, string id)
     {
         GameObject go = Wire.Child(parent, name, typeof(Toggle));
-        Label(go, "label", id);
+        Wire.Label(go, "label", id);
         return go.GetComponent<Toggle>();
-    }
-
-    static void Label(GameObject parent, string name, string id)
-    {
-        GameObject go = Wire.Child(parent, name);
-        Localization.LocalizeLabel label = go.AddComponent<Localization.LocalizeLabel>();
-        label.label = go.AddComponent<TextMeshProUGUI>();
-        label.id = id;
     }
 }

@@ -27,10 +27,10 @@ static class SceneStory
         GameObject demo = Wire.Child(canvas, "FinishDemo");
         FinishDemo finishDemo = demo.AddComponent<FinishDemo>();
         finishDemo.animator = Animator(demo, "FinishDemo");
-        finishDemo.menuButton = Button(Wire.Child(demo, "Panel"), "finishDemo_menuButton", "menu_back");
+        finishDemo.menuButton = Wire.Button(Wire.Child(demo, "Panel"), "finishDemo_menuButton", "menu_back");
 
         Credits(canvas.transform.Find("CreditsScroller").gameObject);
-        Button(hud.transform.Find("About").gameObject, "about_creditsButton", "credits_title").onClick.AddListener(hud.ShowCredits);
+        Wire.Button(hud.transform.Find("About").gameObject, "about_creditsButton", "credits_title").onClick.AddListener(hud.ShowCredits);
 
         Prompts(UnityEngine.Object.FindObjectOfType<InteractionPrompts>(true));
     }
@@ -99,7 +99,7 @@ static class SceneStory
         credits.backgroundCanvasGroup = go.AddComponent<CanvasGroup>();
         credits.titleCardRectTransform = Card(go, "Title Card", 300f);
         credits.titleCardRectTransform.localPosition = new Vector3(0, -300, 0);
-        Label(credits.titleCardRectTransform.gameObject, "title", "credits_title");
+        Wire.Label(credits.titleCardRectTransform.gameObject, "title", "credits_title");
         credits.scrollingContentRectTransform = Card(go, "Content", 3000f);
         credits.endCardRectTransform = Card(go, "End Card", 300f);
         credits.titlePickupCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
@@ -118,20 +118,5 @@ static class SceneStory
         Animator animator = go.AddComponent<Animator>();
         animator.runtimeAnimatorController = RuntimeAnimatorController.Load(controller);
         return animator;
-    }
-
-    static Button Button(GameObject parent, string name, string id)
-    {
-        GameObject go = Wire.Child(parent, name, typeof(Button));
-        Label(go, "label", id);
-        return go.GetComponent<Button>();
-    }
-
-    static void Label(GameObject parent, string name, string id)
-    {
-        GameObject go = Wire.Child(parent, name);
-        Localization.LocalizeLabel label = go.AddComponent<Localization.LocalizeLabel>();
-        label.label = go.AddComponent<TMPro.TextMeshProUGUI>();
-        label.id = id;
     }
 }

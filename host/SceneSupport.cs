@@ -41,12 +41,12 @@ public static class SceneSupport
     {
         Transform settings = canvas.GetComponentInChildren<SettingsMenu>(true).transform;
         SettingsMenu menu = settings.GetComponent<SettingsMenu>();
-        Button(settings.gameObject, "general_openSaveFolder", "settings_opensavefolder").gameObject.AddComponent<OpenFolderButton>().folderToOpen = OpenFolderButton.FolderToOpen.SaveFolder;
+        Wire.Button(settings.gameObject, "general_openSaveFolder", "settings_opensavefolder").gameObject.AddComponent<OpenFolderButton>().folderToOpen = OpenFolderButton.FolderToOpen.SaveFolder;
         Wire.Fill(menu, 0);
         GameObject[] settingsParts = Enumerable.Range(0, settings.childCount).Select(i => settings.GetChild(i).gameObject).ToArray();
 
         GameObject form = Wire.Child(settings.gameObject, "SupportForm");
-        Label(form, "title", "support_title");
+        Wire.Label(form, "title", "support_title");
         GameObject fields = Wire.Child(Wire.Child(form, "Window"), "Fields");
         TMP_InputField name = Field(fields, "support_nameField", "support_name");
         TMP_InputField email = Field(fields, "support_emailField", "support_email");
@@ -56,8 +56,8 @@ public static class SceneSupport
         Toggle log = Toggle(fields, "support_attachLog", "support_attachlog", false);
         Toggle errors = Toggle(fields, "support_attachErrors", "support_attacherrors", false);
         GameObject buttons = Wire.Child(form.transform.Find("Window").gameObject, "Buttons");
-        Button send = Button(buttons, "support_sendButton", "support_send");
-        Button cancel = Button(buttons, "support_cancelButton", "confirm_cancel");
+        Button send = Wire.Button(buttons, "support_sendButton", "support_send");
+        Button cancel = Wire.Button(buttons, "support_cancelButton", "confirm_cancel");
         Chain(name, email, description, save, log, errors, send, cancel);
 
         SupportEmailButton support = send.gameObject.AddComponent<SupportEmailButton>();
@@ -73,19 +73,18 @@ public static class SceneSupport
         support.deactivateThisOnDone = form;
         support.activateTheseOnDone = settingsParts;
         support.sendingOverlay = Wire.Child(form, "sendingOverlay");
-        Label(support.sendingOverlay, "label", "support_sending");
+        Wire.Label(support.sendingOverlay, "label", "support_sending");
         cancel.onClick.AddListener(support.Cancel);
         menu.general_emailsupport.onClick.AddListener(() => form.SetActive(true));
         form.SetActive(false);
 
-
         GameObject about = canvas.GetComponentInChildren<HUD>(true).transform.Find("About").gameObject;
         GameObject version = Wire.Child(about, "version");
         version.AddComponent<VersionNumberDisplay>().textfield = version.AddComponent<TextMeshProUGUI>();
-        UrlOpenButton website = Button(about, "about_websiteButton", "about_website").gameObject.AddComponent<UrlOpenButton>();
+        UrlOpenButton website = Wire.Button(about, "about_websiteButton", "about_website").gameObject.AddComponent<UrlOpenButton>();
         website.url = "https://game-support.example/";
         website.GetComponent<Button>().onClick.AddListener(website.OpenUrl);
-        Button(about, "about_emailButton", "about_emailsupport").gameObject.AddComponent<SupportEmailButtonSimple>();
+        Wire.Button(about, "about_emailButton", "about_emailsupport").gameObject.AddComponent<SupportEmailButtonSimple>();
     }
 
     /// <summary>Down (and Tab) goes to the next part, up (and Shift-Tab) to the one before.</summary>
@@ -103,7 +102,7 @@ public static class SceneSupport
 
     static TMP_InputField Field(GameObject parent, string name, string id)
     {
-        Label(parent, name + "Label", id);
+        Wire.Label(parent, name + "Label", id);
         GameObject go = Wire.Child(parent, name);
         TMP_InputField field = go.AddComponent<TMP_InputField>();
         field.textComponent = Wire.Child(go, "Text").AddComponent<TextMeshProUGUI>();
@@ -114,23 +113,7 @@ public static class SceneSupport
     {
         Toggle toggle = Wire.Child(parent, name, typeof(Toggle)).GetComponent<Toggle>();
         toggle.SetIsOnWithoutNotify(on);
-        Label(toggle.gameObject, "label", id);
+        Wire.Label(toggle.gameObject, "label", id);
         return toggle;
-    }
-
-    static Button Button(GameObject parent, string name, string id)
-    {
-        GameObject go = Wire.Child(parent, name, typeof(Button));
-        go.AddComponent<Animator>();
-        Label(go, "label", id);
-        return go.GetComponent<Button>();
-    }
-
-    static void Label(GameObject parent, string name, string id)
-    {
-        GameObject go = Wire.Child(parent, name);
-        Localization.LocalizeLabel label = go.AddComponent<Localization.LocalizeLabel>();
-        label.label = go.AddComponent<TextMeshProUGUI>();
-        label.id = id;
     }
 }

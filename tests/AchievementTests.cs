@@ -94,28 +94,6 @@ public class AchievementTests
         Assert.Contains("trophies: SEE_TITLE_CARD, RETURN_TO_LOOSE_CHANGE_FROM_WEST, SEE_ENDING, HUG_A_FRIEND, READ_EVERY_CAPTION, HUG_EVERY_FRIEND\n", Program.Run("show"));
     }
 
-    /// <summary>A warp as the user makes it (WarpTests' postboxes): leaving by the entrance unlocks nothing, travelling to another postbox unlocks FAST_TRAVEL.</summary>
-    [Fact]
-    public void WarpingToAnotherPostboxUnlocksFastTravelButLeavingByTheEntranceDoesNot()
-    {
-        WarpTests.VisitAndFaceSortingOfficePostbox();
-        Program.Run("key UpArrow");
-        Program.Run("wait 3s");
-        Keys("Backspace");
-        Program.Run("wait 2s");
-        Assert.Equal(GameState.Gameplay, GameState.Current);
-        Assert.DoesNotContain("FAST_TRAVEL", Program.Run("show"));
-
-        Program.Run("key LeftArrow");
-        Program.Run("wait 3s");
-        Program.Run("key RightArrow 30");
-        Program.Run("key Return");
-        Program.Run("wait 3s");
-        string shown = Program.Run("show");
-        Assert.Contains("island Parcel Point (52)", shown);
-        Assert.Contains("trophies: FAST_TRAVEL\n", shown);
-    }
-
     [Fact]
     public void ComingFromTheEastOrSittingUnderTenSecondsUnlocksNothing()
     {

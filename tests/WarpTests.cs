@@ -8,7 +8,7 @@ public class WarpTests
     static readonly Vector3i sortingOffice = new Vector3i(61, 2, 2), letterboxReef = new Vector3i(62, 2, 16), parcelPoint = new Vector3i(78, 2, 0);
 
     /// <summary>Starts a game, visits the three postbox islands (the last being Sorting Office) and faces its postbox from the south.</summary>
-    internal static void VisitAndFaceSortingOfficePostbox()
+    static void VisitAndFaceSortingOfficePostbox()
     {
         Run.NewGame();
         foreach ((int uid, Vector3i at) in new[] { (52, parcelPoint), (51, letterboxReef), (50, sortingOffice) })
@@ -30,6 +30,13 @@ public class WarpTests
         Assert.Contains("postbox Sorting Office, postbox Letterbox Reef, postbox Parcel Point", browsing);
         Assert.Contains("warp mode: selected postbox Sorting Office", browsing);
         Assert.Equal(100f, GameplayCamera.OffsetCamera.distance, 1);
+        // Leaving by the postbox it entered is no warp: no FAST_TRAVEL trophy.
+        Program.Run("key Backspace");
+        Program.Run("wait 2s");
+        Assert.Equal(GameState.Gameplay, GameState.Current);
+        Assert.DoesNotContain("FAST_TRAVEL", Program.Run("show"));
+        Program.Run("key LeftArrow");
+        Program.Run("wait 3s");
 
         Program.Run("key RightArrow 30");
         Assert.Contains("warp mode: selected postbox Parcel Point", Program.Run("show"));
@@ -40,6 +47,7 @@ public class WarpTests
         Assert.Contains("island Parcel Point (52)", after);
         Assert.Contains("player at (78, 2, 1) facing >", after);
         Assert.Contains("Exiting Postbox", after);
+        Assert.Contains("trophies: FAST_TRAVEL\n", after);
     }
 
     [Fact]

@@ -74,7 +74,8 @@ static class Scenes
             Simulator simulator = Part<Simulator>(game, "Simulator");
             simulator.maximumStepIterations = 200;
             Part<Board>(game, "Board");
-            Part<History>(game, "History");
+            // Held undo/redo repeats after 0.4 s, then quicker down to every 0.1 s after 2 s.
+            Part<History>(game, "History").repeatTimeStepCurve = new AnimationCurve(new Keyframe(0f, 0.4f), new Keyframe(2f, 0.1f));
             Part<Solver>(game, "Solver");
             ScenePieceAnimations.Build(Part<PieceAnimator>(game, "PieceAnimator"));
             Progress progress = Part<Progress>(game, "Progress");

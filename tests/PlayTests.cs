@@ -56,6 +56,15 @@ public class PlayTests
         Keys("Left");
         Assert.True(player.sitting);
         Assert.Contains("sitting", Program.Run("show"));
+        // Held, Z undoes step after step back to where the ferry left the player, and Y redoes them all.
+        Program.Run("hold Z");
+        Program.Run("wait 3s");
+        Program.Run("release Z");
+        Assert.Equal(new Vector3i(1, 2, 0), player.position);
+        Program.Run("hold Y");
+        Program.Run("wait 3s");
+        Program.Run("release Y");
+        Assert.True(player.sitting);
     }
 
     [Fact]

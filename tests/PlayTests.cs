@@ -200,9 +200,10 @@ public class PlayTests
             Keys("Right Up Right");
             Assert.True(Globals.simulator.history.CanUndo());
             Program.Run("down hud_undoButton");
-            Program.Run("wait 1s");
+            Program.Run("wait 3s");
             Program.Run("up hud_undoButton");
-            Assert.NotEqual(new Vector3i(3, 2, 2), player.position);
+            // Held, it undoes every move back to where the ferry left the player.
+            Assert.Equal(new Vector3i(1, 2, 0), player.position);
             Keys("Up Right Right");
             Program.Run("click hud_resetButton");
             Program.Run("wait 2s");

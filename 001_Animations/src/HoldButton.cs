@@ -3,8 +3,9 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// A button that acts for as long as it is held: onPointerDown when pressed, onPointerUp when
-/// released, or when the button is hidden while still held.
+/// A button that acts for as long as it is held: onPointerDown when pressed and again each frame
+/// while held (as a held key is read each frame), onPointerUp when released, or when the button is
+/// hidden while still held.
 /// </summary>
 public class HoldButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 {
@@ -17,6 +18,14 @@ public class HoldButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     {
         held = true;
         onPointerDown.Invoke();
+    }
+
+    void Update()
+    {
+        if (held)
+        {
+            onPointerDown.Invoke();
+        }
     }
 
     public void OnPointerUp(PointerEventData eventData)

@@ -45,12 +45,15 @@ public static class Program
         return 0;
     }
 
-    /// <summary>Sets the screen and the save folder, and loads the splash scene as the engine would.</summary>
+    /// <summary>Sets the save folder and the screen (the kept mode and size, else 1600 x 900), and loads the splash scene as the engine would.</summary>
     public static void Start(string persistentDataPath)
     {
-        Screen.width = 1600;
-        Screen.height = 900;
         Application.persistentDataPath = persistentDataPath;
+        if (!Screen.Restore())
+        {
+            Screen.width = 1600;
+            Screen.height = 900;
+        }
         Engine.SceneBuilder = Scenes.Build;
         Engine.RunInitializeOnLoadMethods(typeof(Simulator).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);
         Engine.LoadScene("Splash");

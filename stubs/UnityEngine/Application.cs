@@ -181,15 +181,23 @@ namespace UnityEngine
 	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
 	public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
 
-	/// <summary>Screen size and mode; the host sets width/height (SetResolution or the setters).</summary>
+	/// <summary>
+	/// Screen size and mode; the host sets width/height (SetResolution or the setters). As the engine's player does, a
+	/// chosen mode and size are kept in its own preferences (the "Screen Manager" keys) and Restore brings them back at
+	/// the next start. Full screen, the display runs at the size set; windowed, it stays at the desktop's.
+	/// </summary>
 	public static class Screen
 	{
+		const string WidthKey = "Screen Manager Resolution Width", HeightKey = "Screen Manager Resolution Height", ModeKey = "Screen Manager Fullscreen mode";
+		static readonly Resolution desktop = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+		static Resolution fullScreenResolution = desktop;
+		static FullScreenMode mode = FullScreenMode.FullScreenWindow;
 		public static int width { get; set; } = 1920;
 		public static int height { get; set; } = 1080;
 		public static float dpi { get; set; } = 96f;
 		public static bool fullScreen { get { return fullScreenMode != FullScreenMode.Windowed; } set { fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; } }
-		public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-		public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+		public static FullScreenMode fullScreenMode { get { return mode; } set { mode = value; PlayerPrefs.SetInt(ModeKey, (int)value); } }
+		public static Resolution currentResolution { get { return fullScreen ? fullScreenResolution : desktop; } }
 		public static Resolution[] resolutions { get; set; } =
 		{
 			new Resolution { width = 1280, height = 720, refreshRate = 60 },
@@ -204,12 +212,27 @@ namespace UnityEngine
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 		public static int sleepTimeout { get; set; }
 		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed); }
-		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen); }
-		public static void SetResolution(int width, int height, FullScreenMode mode)
+		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed, preferredRefreshRate); }
+		public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate = 0)
 		{
 			Screen.width = width;
 			Screen.height = height;
 			fullScreenMode = mode;
+			if (mode != FullScreenMode.Windowed)
+				fullScreenResolution = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : desktop.refreshRate };
+			PlayerPrefs.SetInt(WidthKey, width);
+			PlayerPrefs.SetInt(HeightKey, height);
+		}
+
+		/// <summary>Host side, at the start: applies the kept mode and size, or with none kept the desktop full screen; false when none was kept.</summary>
+		public static bool Restore()
+		{
+			bool kept = PlayerPrefs.HasKey(WidthKey);
+			fullScreenResolution = desktop;
+			mode = (FullScreenMode)PlayerPrefs.GetInt(ModeKey, (int)FullScreenMode.FullScreenWindow);
+			if (kept)
+				SetResolution(PlayerPrefs.GetInt(WidthKey), PlayerPrefs.GetInt(HeightKey), mode);
+			return kept;
 		}
 	}
 

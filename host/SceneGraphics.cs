@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,9 +23,9 @@ static class SceneGraphics
         Wire.Label(graphics.windowModeToggle.gameObject, "label", "settings_windowed");
         graphics.resolutionDropDown = Dropdown(panel, "graphics_resolution", "settings_resolution", null);
         graphics.windowSizeDropDown = Dropdown(panel, "graphics_windowSize", "settings_windowsize", null);
-        graphics.antiAliasDropDown = Dropdown(panel, "graphics_antiAliasing", "settings_antialiasing", new[] { "Off", "2x", "4x", "8x" });
-        graphics.shadowDropDown = Dropdown(panel, "graphics_shadows", "settings_shadows", new[] { "Off", "On" });
-        graphics.vSyncDropDown = Dropdown(panel, "graphics_vSync", "settings_vsync", new[] { "Off", "1", "2" });
+        graphics.antiAliasDropDown = Dropdown(panel, "graphics_antiAliasing", "settings_antialiasing", new[] { "|settings_off", "2x", "4x", "8x" });
+        graphics.shadowDropDown = Dropdown(panel, "graphics_shadows", "settings_shadows", new[] { "|settings_off", "|settings_on" });
+        graphics.vSyncDropDown = Dropdown(panel, "graphics_vSync", "settings_vsync", new[] { "|settings_off", "1", "2" });
         // The two size dropdowns share their neighbours, the windowed toggle above and anti-aliasing below.
         Selectable[] column = { graphics.windowModeToggle, graphics.resolutionDropDown, graphics.antiAliasDropDown, graphics.shadowDropDown, graphics.vSyncDropDown };
         for (int i = 0; i < column.Length; i++)
@@ -57,8 +58,13 @@ static class SceneGraphics
         TMPDropDownWithLabelHighlight dropdown = Wire.Child(row, name, typeof(TMPDropDownWithLabelHighlight)).GetComponent<TMPDropDownWithLabelHighlight>();
         dropdown.outerLabel = row.transform.Find("label").GetComponent<TextMeshProUGUI>();
         dropdown.captionText = Wire.Child(dropdown.gameObject, "caption", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        // An option named "|id" is the string id, written in the chosen language; the others are shown as they are.
         if (options != null)
-            dropdown.AddOptions(new List<string>(options));
+        {
+            dropdown.AddOptions(options.Select(option => option.TrimStart('|')).ToList());
+            foreach (string option in options)
+                dropdown.localisationStrings.Add(option.StartsWith("|") ? option : null);
+        }
         return dropdown;
     }
 }

@@ -256,9 +256,10 @@ public class ControlRemapperMenu : MonoBehaviour, HUDSubMenuInterface
 
         if (!IsAllowed(item.remapItem, mapped))
         {
-            // Put the old binding back and listen again once the mapper has stopped.
+            // Put the old binding back and listen again once the mapper has stopped, within this
+            // frame, so a Back press on this key (Escape) still finds the row listening.
             Restore(mapped);
-            StartCoroutine(ListenAgainNextFrame(item));
+            StartCoroutine(ListenAgainAtEndOfFrame(item));
             return;
         }
 
@@ -287,9 +288,9 @@ public class ControlRemapperMenu : MonoBehaviour, HUDSubMenuInterface
         RefreshIcons();
     }
 
-    private System.Collections.IEnumerator ListenAgainNextFrame(ControlRemapperItem item)
+    private System.Collections.IEnumerator ListenAgainAtEndOfFrame(ControlRemapperItem item)
     {
-        yield return null;
+        yield return new WaitForEndOfFrame();
         if (item != null && gameObject.activeInHierarchy)
         {
             StartListening(item);

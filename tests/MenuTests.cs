@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -65,6 +66,10 @@ public class MenuTests
             Program.Run("click accessibility_gridView");
             Program.Run("choose general_language 1");
             Assert.Contains("الإعدادات", Program.Run("show"));
+            Program.Run("click tab_graphics");
+            Assert.Contains("| العربية | عادي | وضع النافذة | الدقة | 1920 x 1080 @ 60Hz | تنعيم الحواف | 2x | الظلال | تشغيل |", Program.Run("show"));
+            Program.Run("click graphics_shadows");
+            Assert.Contains("| تشغيل | إيقاف | تشغيل |", Program.Run("show"));
             Program.Run("quit");
 
             Restart(folder);
@@ -75,6 +80,7 @@ public class MenuTests
             string settings = Program.Run("show");
             Assert.Contains("accessibility_cameraTilt [ ]", settings);
             Assert.Contains("accessibility_gridView [x]", settings);
+            Assert.Contains("| العربية | عادي |", settings);
         }
         finally
         {
@@ -85,22 +91,68 @@ public class MenuTests
         }
     }
 
+    /// <summary>Escape while a row listens only stops listening; the new key takes the place of W, and the locked
+    /// UpArrow beside it still moves forward.</summary>
     [Fact]
     public void ARemappedKeyShowsInTheRemapperAndMovesThePlayer()
     {
         Player.GridMovement player = Run.NewGame();
         foreach (string line in "key Escape|wait 1s|click mainMenu_settingsButton|wait 1s|click controls_reassignKeyboard|wait 1s".Split('|'))
             Program.Run(line);
-        Assert.Contains("| Controls | Move forward | Move back", Program.Run("show"));
+        Assert.Contains("| Controls | Move forward | W | Move back | S", Program.Run("show"));
         // The first row is "Move forward": click it, then press the new key.
         Program.Run("click remap_button");
         Assert.Contains("Move forward | Press a key...", Program.Run("show"));
+        Program.Run("key Escape");
+        Assert.Contains("| Controls | Move forward | W | Move back", Program.Run("show"));
+        Program.Run("click remap_button");
         Program.Run("key T");
         Assert.Contains("Move forward | T | Move back", Program.Run("show"));
         foreach (string line in "key Escape|wait 1s|key Escape|wait 1s|click mainMenu_playButton|wait 2s|key T|wait 1s".Split('|'))
             Program.Run(line);
         Assert.Equal(GameState.Gameplay, GameState.Current);
         Assert.Equal(new Vector3i(1, 2, 1), player.position);
+        foreach (string line in "key UpArrow|wait 1s|key W|wait 1s".Split('|'))
+            Program.Run(line);
+        Assert.Equal(new Vector3i(1, 2, 2), player.position);
+    }
+
+    /// <summary>A key already on another row swaps: Undo takes W, and the arrow stays on Move forward.</summary>
+    [Fact]
+    public void RemappingOntoAKeyInUseHandsThatRowTheOldKey()
+    {
+        Run.ToMenu();
+        foreach (string line in "click mainMenu_settingsButton|wait 1s|click controls_reassignKeyboard|wait 1s|click remap_button|key Z".Split('|'))
+            Program.Run(line);
+        Assert.Contains("Move forward | Z | Move back | S | Move left | A | Move right | D | Interact | Space | Undo | W |", Program.Run("show"));
+    }
+
+    /// <summary>On a gamepad, "Move back" takes the stick's lower half and leaves the locked d-pad down.</summary>
+    [Fact]
+    public void RemappingAGamepadRowLeavesItsLockedDpadElement()
+    {
+        Run.ToMenu();
+        Rewired.Joystick pad = Rewired.ReInput.ConnectGamepad();
+        try
+        {
+            foreach (string line in "click mainMenu_settingsButton|wait 1s|click controls_reassignJoystick|wait 1s".Split('|'))
+                Program.Run(line);
+            ControlRemapperItem moveBack = Globals.simulator.hud.GetComponentsInChildren<ControlRemapperItem>()[1];
+            moveBack.button.onClick.Invoke();
+            Rewired.ReInput.SetGamepadElement("ActionTop3", 1f);
+            Program.Run("wait 2");
+            Rewired.ReInput.SetGamepadElement("ActionTop3", 0f);
+            Program.Run("wait 1");
+            var bound = new List<string>();
+            foreach (Rewired.ActionElementMap map in Globals.rewired.controllers.maps.GetMap(pad, 0, 0).ElementMapsWithAction(1))
+                if (map.axisContribution == Rewired.Pole.Negative)
+                    bound.Add(map.elementIdentifierName);
+            Assert.Equal(new[] { "ActionTop3", "DpadDown" }, bound);
+        }
+        finally
+        {
+            Rewired.ReInput.DisconnectGamepad(pad.id);
+        }
     }
 
     /// <summary>Strings.Get gives back the id itself for an id that the strings lack, and a label shows it.</summary>
@@ -302,6 +354,7 @@ public class MenuTests
         {
             Restart(folder);
             Run.ToMenu(folder);
+            Assert.Equal((1600, 900, true), (Screen.width, Screen.height, Screen.fullScreen));
             foreach (string line in "click mainMenu_settingsButton|wait 1s|key E|wait 1s|choose graphics_resolution 0|choose graphics_antiAliasing 2|choose graphics_shadows 0|choose graphics_vSync 2|click graphics_windowed|wait 1s".Split('|'))
                 Program.Run(line);
             Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
@@ -319,7 +372,10 @@ public class MenuTests
             Run.ToMenu(folder);
             Program.Run("click mainMenu_settingsButton");
             Program.Run("click tab_graphics");
-            Assert.Contains("Anti-aliasing | 4x | Shadows | Off | Vertical sync | 2", Program.Run("show"));
+            string panel = Program.Run("show");
+            Assert.Contains("Window size | 1280 x 720  | Anti-aliasing | 4x | Shadows | Off | Vertical sync | 2", panel);
+            Assert.Contains("graphics_windowed [x]", panel);
+            Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
         }
         finally
         {

@@ -67,13 +67,17 @@ public static class Prefabs
         ShouldBeLand shouldBeLand = MakePiece<ShouldBeLand>("should_be_land");
         ShouldBeWater shouldBeWater = MakePiece<ShouldBeWater>("should_be_water");
 
-        GameObject landmarkGroup = Engine.CreatePrefab("landmark");
-        landmarkGroup.AddComponent<LandmarkGroup>();
-        GameObject landmarkObject = Child(landmarkGroup, "landmark piece");
-        Landmark landmark = landmarkObject.AddComponent<Landmark>();
-        landmark.dimensions = new Vector3i(1, 4, 1);
-        Placeholder(landmarkObject, "art");
-        ByName["landmark"] = landmarkGroup;
+        // A caption exhibit's prefab is named by its exhibit id (Exhibits.tsv's id with "LM_" before it).
+        foreach (string exhibit in new[] { "LM_Carousel", "LM_Toaster" })
+        {
+            GameObject landmarkGroup = Engine.CreatePrefab(exhibit);
+            landmarkGroup.AddComponent<LandmarkGroup>();
+            GameObject landmarkObject = Child(landmarkGroup, exhibit + " piece");
+            Landmark landmark = landmarkObject.AddComponent<Landmark>();
+            landmark.dimensions = new Vector3i(1, 4, 1);
+            Placeholder(landmarkObject, "art");
+            ByName[exhibit] = landmarkGroup;
+        }
 
         Level level = Engine.CreatePrefab("Level").AddComponent<Level>();
         level.prefabs = prefabs;
@@ -101,7 +105,7 @@ public static class Prefabs
         prefabs.treeStump = stump;
         prefabs.singleHeightRockPlaceholder = rock;
         prefabs.doubleHeightRockPlaceholder = tallRock;
-        prefabs.landmarkGroupPlaceholder = landmarkGroup;
+        prefabs.landmarkGroupPlaceholder = ByName["LM_Carousel"];
         prefabs.prefabSwapSequences = new List<PiecePrefabs.PrefabSequence>();
         var byType = new List<PiecePrefabs.PieceTypeToPrefab>();
         foreach (Piece piece in new Piece[] { land, tree, tallTree, stump, tallStump, log, longLog, halfA, halfB, raft, longRaft,

@@ -7,10 +7,10 @@ using UnityEngine;
 /// </summary>
 static class SceneInteract
 {
-    /// <summary>Adds the "friend" landmark group prefab (one 1x4x1 landmark that hugs) to Prefabs.ByName.</summary>
+    /// <summary>Adds the "LM_Friend" landmark group prefab (one 1x4x1 landmark that hugs) to Prefabs.ByName.</summary>
     public static void Prefabs()
     {
-        GameObject group = Engine.CreatePrefab("friend");
+        GameObject group = Engine.CreatePrefab("LM_Friend");
         group.AddComponent<LandmarkGroup>();
         GameObject piece = Wire.Child(group, "friend piece");
         Landmark landmark = piece.AddComponent<Landmark>();
@@ -19,7 +19,7 @@ static class SceneInteract
         landmark.animator = piece.AddComponent<Animator>();
         landmark.animator.runtimeAnimatorController = RuntimeAnimatorController.Load("Friend");
         piece.AddComponent<Huggable>().animator = landmark.animator;
-        global::Prefabs.ByName["friend"] = group;
+        global::Prefabs.ByName["LM_Friend"] = group;
     }
 
     /// <summary>The overlay that says a friend was made, shown by its animator and hidden on its "HugOverlayDone" event.</summary>

@@ -19,7 +19,7 @@ static class SceneInteract3
         Wire.Set(villager, "animator", animator);
         global::Prefabs.ByName["villager_crab"] = crab;
 
-        Landmark landmark = Group("trophy", Landmark.InteractionBehaviour.TrophyCollectible);
+        Landmark landmark = Group("LM_Trophy", Landmark.InteractionBehaviour.TrophyCollectible);
         GameObject piece = landmark.gameObject;
         TrophyCollectible collectible = piece.AddComponent<TrophyCollectible>();
         collectible.animator = landmark.animator = piece.AddComponent<Animator>();
@@ -28,12 +28,12 @@ static class SceneInteract3
         collectible.plinth = Wire.Child(piece, "plinth");
         collectible.fireworkParticleSystems = new[] { Wire.Child(piece, "fireworks").AddComponent<ParticleSystem>() };
 
-        Group("bench", Landmark.InteractionBehaviour.Bench);
-        GameObject coffee = Group("coffee_hut", Landmark.InteractionBehaviour.CoffeeHut).gameObject;
+        Group("LM_Bench", Landmark.InteractionBehaviour.Bench);
+        GameObject coffee = Group("LM_CoffeeHut", Landmark.InteractionBehaviour.CoffeeHut).gameObject;
         CoffeeHut coffeeHut = coffee.AddComponent<CoffeeHut>();
         coffeeHut.cup = Wire.Child(coffee, "cup");
         coffeeHut.cupParticle = Wire.Child(coffee, "cup particle").AddComponent<ParticleSystem>();
-        GameObject popcorn = Group("popcorn_hut", Landmark.InteractionBehaviour.PopcornHut).gameObject;
+        GameObject popcorn = Group("LM_PopcornHut", Landmark.InteractionBehaviour.PopcornHut).gameObject;
         PopcornHut popcornHut = popcorn.AddComponent<PopcornHut>();
         popcornHut.bag = Wire.Child(popcorn, "bag");
         popcornHut.bagParticle = Wire.Child(popcorn, "bag particle").AddComponent<ParticleSystem>();

@@ -40,7 +40,7 @@ static class ScenePrompts
     }
 
     /// <summary>The swipe hint (the pool's prefab): a mark its animator slides from start to finish while fading it;
-    /// one guide: on island 1 "Landing", the log at (3, 2) lying north, swiped east once the player is idle.</summary>
+    /// one guide: on island 1 "Landing", the log at its grid's (3, 2) (level-local (3, -10)) lying north, swiped east once the player is idle.</summary>
     static void Swipes(TutorialPrompts tutorialPrompts)
     {
         GameObject prefab = Engine.MakePrefab(new GameObject("SwipePrompt"));
@@ -55,7 +55,7 @@ static class ScenePrompts
         Wire.Set(tutorialPrompts, "swipePromptPool", new SwipePromptPool { prefab = prefab });
         Wire.Set(tutorialPrompts, "swipePromptGuides", new[] { new TutorialPrompts.SwipePromptGuide
         {
-            islandId = 1, pieceType = PieceType.Log, pieceState = new Piece.PieceState { position = new Vector3i(3, 2, 2), direction = Vector3i.north },
+            islandId = 1, pieceType = PieceType.Log, pieceState = new Piece.PieceState { position = new Vector3i(3, 2, -10), direction = Vector3i.north },
             swipeOffset = Vector3i.east, waitForIdle = true,
         } });
     }

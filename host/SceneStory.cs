@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// <summary>
 /// The story's scene parts as the scene held them: the title card (ShowTitleScreen and the title image the
 /// camera frames), the finish-demo panel, the About menu's credits, and the outro ferry's landmark prefab
-/// ("ferry_outro" in the world data) with the credits prefab it rolls when it departs.
+/// ("LM_Ferry" in the world data) with the credits prefab it rolls when it departs.
 /// </summary>
 static class SceneStory
 {
@@ -54,7 +54,7 @@ static class SceneStory
     /// <summary>Called by Prefabs.Create. The outro ferry: a one-cell boat in the water whose deck is level with the land; the player boards it from the cell south of it.</summary>
     public static void Ferry()
     {
-        GameObject group = Engine.CreatePrefab("ferry_outro");
+        GameObject group = Engine.CreatePrefab("LM_Ferry");
         group.AddComponent<LandmarkGroup>();
         GameObject ferry = new GameObject("ferry");
         ferry.transform.SetParent(group.transform, false);
@@ -72,7 +72,7 @@ static class SceneStory
         FieldInfo field = typeof(FerryOutro).GetField("cameraFocuses", BindingFlags.Instance | BindingFlags.NonPublic);
         IList focuses = (IList)field.GetValue(outro) ?? (IList)Activator.CreateInstance(field.FieldType);
         Type focusType = field.FieldType.GetGenericArguments()[0];
-        foreach ((Vector3 position, string name) in new[] { (new Vector3(4, 2, 3), "Shore"), (new Vector3(36, 2, 1), "Title Bay"), (new Vector3(32, 2, 13), "Ferry Dock"), (new Vector3(4, 2, 3), "Home") })
+        foreach ((Vector3 position, string name) in new[] { (new Vector3(4, 2, 3), "Shore"), (new Vector3(32, 2, -5), "Title Bay"), (new Vector3(32, 2, 13), "Ferry Dock"), (new Vector3(4, 2, 3), "Home") })
         {
             object focus = Activator.CreateInstance(focusType, true);
             Wire.Set(focus, "position", position);
@@ -85,7 +85,7 @@ static class SceneStory
         GameObject credits = Engine.MakePrefab(new GameObject("Credits", typeof(RectTransform)));
         credits.AddComponent<Canvas>();
         outro.creditsResource = Credits(credits);
-        Prefabs.ByName["ferry_outro"] = group;
+        Prefabs.ByName["LM_Ferry"] = group;
     }
 
     /// <summary>Fills a credits scroller: a fading background, a title card below the middle, the scrolling list and the end card.</summary>

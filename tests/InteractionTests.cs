@@ -26,10 +26,13 @@ public class InteractionTests
         Assert.True(GameState.Is(GameState.ViewingCaption), shown);
         Assert.Contains("Carousel | A machine of wooden horses", shown);
         Assert.Contains("event:/World/View Caption", shown);
+        Assert.Contains("event:/Music/Carousel Cursed Music", shown);
         Program.Run("key DownArrow");
         Program.Run("wait 1s");
         Assert.Equal(GameState.Gameplay, GameState.Current);
-        Assert.DoesNotContain("Carousel", Program.Run("show"));
+        shown = Program.Run("show");
+        Assert.DoesNotContain("Carousel |", shown);
+        Assert.Contains("stopped: event:/Music/Carousel Cursed Music", shown);
     }
 
     [Fact]

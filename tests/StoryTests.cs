@@ -19,9 +19,9 @@ public class StoryTests
     {
         Run.NewGame();
         Program.Run("teleport 30");
-        Keys("Right Right Up Right Right Down");
+        Keys("Down Down Right");
         Assert.True(Globals.simulator.history.CanUndo());
-        Keys("Left");
+        Keys("Up");
         Assert.Equal(GameState.TitleScreen, GameState.Current);
         Assert.True(Globals.simulator.progress.profile.hasSeenTitleCard);
         Assert.False(Globals.simulator.history.CanUndo());
@@ -30,7 +30,7 @@ public class StoryTests
         // The raft has landed; the card stays until the player steps off the raft.
         Assert.Equal(GameState.Gameplay, GameState.Current);
         Assert.True(Object.FindObjectOfType<GameplayCamera>().title.activeInHierarchy);
-        Keys("Right");
+        Keys("Down");
         Program.Run("wait 1s");
         Assert.Equal(GameState.Gameplay, GameState.Current);
         Assert.False(Object.FindObjectOfType<GameplayCamera>().title.activeInHierarchy);
@@ -50,7 +50,7 @@ public class StoryTests
         Program.Run("click finishDemo_menuButton");
         Program.Run("wait 3s");
         Assert.Equal(GameState.Menu, GameState.Current);
-        Assert.Equal(new Vector3i(47, 2, 1), Globals.simulator.player.position);
+        Assert.Equal(new Vector3i(33, 2, -12), Globals.simulator.player.position);
         Assert.DoesNotContain("finishDemo_menuButton", Program.Run("show"));
     }
 

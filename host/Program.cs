@@ -13,6 +13,8 @@ using UnityEngine.EventSystems;
 public static class Program
 {
     public const float FrameTime = 1f / 60f;
+    /// <summary>The screen's width and height in pixels (`--screen WxH`).</summary>
+    public static int[] ScreenSize = { 1600, 900 };
     static readonly List<KeyCode> releaseNextFrame = new List<KeyCode>();
 
     public static int Main(string[] args)
@@ -23,7 +25,13 @@ public static class Program
         {
             if (args[i] == "--data") data = Path.GetFullPath(args[i + 1]);
             else if (args[i] == "--script") commands = new StreamReader(args[i + 1]);
-            else if (args[i] == "--platform") Application.isMobilePlatform = args[i + 1] == "mobile";
+            else if (args[i] == "--platform")
+            {
+                Application.isMobilePlatform = args[i + 1] == "mobile" || args[i + 1] == "iphone";
+                if (args[i + 1] == "iphone") Application.platform = RuntimePlatform.IPhonePlayer;
+            }
+            else if (args[i] == "--device") SystemInfo.deviceModel = args[i + 1];
+            else if (args[i] == "--screen") ScreenSize = Array.ConvertAll(args[i + 1].Split('x'), int.Parse);
             else if (args[i] == "--support-server") SceneSupport.StartServer(int.Parse(args[i + 1]));
         }
         Start(data);
@@ -48,8 +56,8 @@ public static class Program
     /// <summary>Sets the screen and the save folder, and loads the splash scene as the engine would.</summary>
     public static void Start(string persistentDataPath)
     {
-        Screen.width = 1600;
-        Screen.height = 900;
+        Screen.width = ScreenSize[0];
+        Screen.height = ScreenSize[1];
         Application.persistentDataPath = persistentDataPath;
         Engine.SceneBuilder = Scenes.Build;
         Engine.RunInitializeOnLoadMethods(typeof(Simulator).Assembly, RuntimeInitializeLoadType.BeforeSceneLoad);

@@ -43,7 +43,8 @@ public static class SceneSupport
         SettingsMenu menu = settings.GetComponent<SettingsMenu>();
         Wire.Button(settings.gameObject, "general_openSaveFolder", "settings_opensavefolder").gameObject.AddComponent<OpenFolderButton>().folderToOpen = OpenFolderButton.FolderToOpen.SaveFolder;
         Wire.Fill(menu, 0);
-        GameObject[] settingsParts = Enumerable.Range(0, settings.childCount).Select(i => settings.GetChild(i).gameObject).ToArray();
+        // The tabs' pages are left to the tabs: hiding the tabs hides their pages, showing them opens the first page.
+        GameObject[] settingsParts = Enumerable.Range(0, settings.childCount).Select(i => settings.GetChild(i).gameObject).Where(g => g.name != "Controls" && g.name != "Graphics").ToArray();
 
         GameObject form = Wire.Child(settings.gameObject, "SupportForm");
         Wire.Label(form, "title", "support_title");

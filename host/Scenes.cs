@@ -51,6 +51,7 @@ static class Scenes
             canvas.AddComponent<AppleSplashScreenManager>();
             Part<LoadingPanel>(canvas, "LoadingPanel").gameObject.AddComponent<CanvasGroup>();
             new GameObject("EventSystem", typeof(EventSystem));
+            ScenePlatform.Build(canvas);
             Wire.Scene(canvas);
         });
     }
@@ -125,9 +126,10 @@ static class Scenes
             Part<CreditsScroller>(hud, "CreditsScroller");
             Part<LoadMenuSpinner>(hud, "LoadMenuSpinner");
             SceneHud.Build(hud);
+            // The achievements button is for Game Center only.
+            hud.GetComponentInChildren<HUD>(true).mainMenu_achievementsButton.gameObject.AddComponent<AppleGameCenterOnly>();
             SceneSaves.Build(hud);
             SceneControls.Build(hud);
-            SceneSupport.Build(hud);
             SceneInteract3.Build(hud);
             new GameObject("EventSystem", typeof(EventSystem));
 
@@ -154,6 +156,7 @@ static class Scenes
             Globals.listener = offsetCamera.GetComponentInChildren<FMODUnity.StudioListener>();
             Globals.decorator = UnityEngine.Object.FindObjectOfType<Decorator>(true);
             SceneGraphics.Build(hud);
+            SceneSupport.Build(hud);
         });
     }
 }

@@ -31,6 +31,7 @@ public static class Show
         s.Append(SceneInteract3.Line());
         s.Append(SceneSound.Volumes());
         s.Append(SceneSupport.Opened());
+        s.Append(ScenePlatform.Line());
         s.Append(ScenePrompts.Line());
         return s.ToString();
     }

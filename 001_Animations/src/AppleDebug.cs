@@ -35,6 +35,20 @@ public class AppleDebug : MonoBehaviour
       }
    }
 
+   /// <summary>
+   /// Shows the buffered cloud log, at most once a second.
+   /// </summary>
+   private void Update()
+   {
+      coolDownTimer -= Time.unscaledDeltaTime;
+      if (hasNewLogText && coolDownTimer <= 0f)
+      {
+         debugText.text = debugLogText;
+         hasNewLogText = false;
+         coolDownTimer = 1f;
+      }
+   }
+
    public void LogText( string log )
    {
       debugText.text = debugText.text + log + "\n";
@@ -51,7 +65,7 @@ public class AppleDebug : MonoBehaviour
    }
 
    /// <summary>
-   /// Buffers into debugLogText, not the visible text. hasNewLogText marks that the buffer changed.
+   /// Buffers into debugLogText, which Update shows. hasNewLogText marks that the buffer changed.
    /// </summary>
    public void LogCloudData( string log )
    {

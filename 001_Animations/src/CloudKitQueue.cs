@@ -194,7 +194,8 @@ public class CloudKitQueue : MonoBehaviour
 
 	/// <summary>
 	/// Runs at most one operation across all queues at a time: a new item is dequeued only when no
-	/// current item is set and no commit is in flight.
+	/// current item is set and no commit is in flight. The platform's CloudKitBridge gets each item
+	/// with the *Processed call that ends it.
 	/// </summary>
 	private void Update ()
 	{
@@ -218,60 +219,70 @@ public class CloudKitQueue : MonoBehaviour
 				// item runs at a time.
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("jsonWriteQueue Save " + currentJsonWriteItem.key);
+				CloudKitBridge.Write (currentJsonWriteItem.key, currentJsonWriteItem.data, WriteJsonQueueItemProcessed);
 			}
 		} else if (binaryWriteQueue.Count > 0) {
 			if (!isProcessing ()) {
 				currentBinaryWriteItem = binaryWriteQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("binaryWriteQueue Save " + currentBinaryWriteItem.key);
+				CloudKitBridge.Write (currentBinaryWriteItem.key, currentBinaryWriteItem.data, WriteBinaryQueueItemProcessed);
 			}
 		} else if (binaryDuplicateQueue.Count > 0) {
 			if (!isProcessing ()) {
 				currentBinaryDuplicateItem = binaryDuplicateQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("binaryDuplicateQueue Duplicate " + currentBinaryDuplicateItem.key1 + " to " + currentBinaryDuplicateItem.key2);
+				CloudKitBridge.Duplicate (currentBinaryDuplicateItem.key1, currentBinaryDuplicateItem.key2, DuplicateBinaryQueueItemProcessed);
 			}
 		} else if (binaryCopyFromQueue.Count > 0) {
 			if (!isProcessing ()) {
 				currentBinaryCopyFromItem = binaryCopyFromQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("binaryCopyFromQueue Save " + currentBinaryCopyFromItem.key);
+				CloudKitBridge.CopyFrom (currentBinaryCopyFromItem.key, CopyFromBinaryQueueItemProcessed);
 			}
 		} else if (jsonCopyFromQueue.Count > 0) {
 			if (!isProcessing ()) {
 				currentJsonCopyFromItem = jsonCopyFromQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("jsonCopFromQueue Save " + currentJsonCopyFromItem.key);
+				CloudKitBridge.CopyFrom (currentJsonCopyFromItem.key, CopyFromJsonQueueItemProcessed);
 			}
 		} else if (binaryCopyToQueue.Count > 0) {
 			if (!isProcessing ()) {
 				currentBinaryCopyToItem = binaryCopyToQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("binaryCopyToQueue Save " + currentBinaryCopyToItem.key);
+				CloudKitBridge.CopyTo (currentBinaryCopyToItem.key, CopyToBinaryQueueItemProcessed);
 			}
 		} else if (jsonCopyToQueue.Count > 0) {
 			if (!isProcessing ()) {
 				currentJsonCopyToItem = jsonCopyToQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("jsonCopyToQueue Save " + currentJsonCopyToItem.key);
+				CloudKitBridge.CopyTo (currentJsonCopyToItem.key, CopyToJsonQueueItemProcessed);
 			}
 		} else if (binaryReadQueue.Count > 0) {
 			if (!isProcessing ()) {
 				currentBinaryReadItem = binaryReadQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("binaryReadQueue Load " + currentBinaryReadItem.key);
+				CloudKitBridge.Read (currentBinaryReadItem.key, ReadBinaryQueueItemProcessed);
 			}
 		} else if (jsonReadQueue.Count > 0) {
 			if (!isProcessing ()) {
 				currentJsonReadItem = jsonReadQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("jsonReadQueue Load " + currentJsonReadItem.key);
+				CloudKitBridge.Read (currentJsonReadItem.key, ReadJsonQueueItemProcessed);
 			}
 		} else if (deleteQueue.Count > 0) {
 			if (!isProcessing ()) {
 				currentDeleteItem = deleteQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
 				AppleDebug.instance.LogCloudData ("deleteQueue Delete " + currentDeleteItem.key);
+				CloudKitBridge.Delete (currentDeleteItem.key, DeleteQueueItemProcessed);
 			}
 		}
 

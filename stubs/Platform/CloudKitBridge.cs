@@ -1,93 +1,70 @@
-// Stand-in for the platform's CloudKit bridge behind the game's CloudKitQueue: each frame it takes the item the queue has made current, does it on a local "cloud" folder (<persistentDataPath>/cloudkit/) and answers through the queue's *Processed calls.
+// Stand-in for the platform's CloudKit bridge behind the game's CloudKitQueue: the queue hands it each item it makes current with the call that answers it; on its next frame the bridge does the item on a local "cloud" folder and makes that call.
 using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using UnityEngine;
 
-/// <summary>Put beside the game's CloudKitQueue. Local data is the file at persistentDataPath/key, cloud data the file at folder/key.</summary>
+/// <summary>
+/// Put beside the game's CloudKitQueue. The data of a key lives in two folders under
+/// persistentDataPath/cloudkit/: local/KEY (the device's copy) and cloud/KEY (the cloud's copy).
+/// Reads and copies answer with the cloud's and the device's data, in that order.
+/// </summary>
 public class CloudKitBridge : MonoBehaviour
 {
-	public string folder;
-
-	Type queue;
+	static Action pending;
 
 	void Update()
 	{
-		queue ??= AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("CloudKitQueue")).FirstOrDefault(t => t != null);
-		if (queue == null) return;
-		string cloud = string.IsNullOrEmpty(folder) ? Path.Combine(Application.persistentDataPath, "cloudkit") : folder;
-
-		object item;
-		if ((item = Current("currentJsonWriteItem")) != null)
-		{
-			Write(Path.Combine(cloud, Key(item)), System.Text.Encoding.UTF8.GetBytes((string)Field(item, "data")));
-			Answer("WriteJsonQueueItemProcessed", true);
-		}
-		else if ((item = Current("currentBinaryWriteItem")) != null)
-		{
-			Write(Path.Combine(cloud, Key(item)), (byte[])Field(item, "data"));
-			Answer("WriteBinaryQueueItemProcessed", true);
-		}
-		else if ((item = Current("currentBinaryDuplicateItem")) != null)
-		{
-			string to = Path.Combine(cloud, (string)Field(item, "key2"));
-			Write(to, Read(Path.Combine(cloud, (string)Field(item, "key1"))));
-			Answer("DuplicateBinaryQueueItemProcessed", Read(to), Read(Local((string)Field(item, "key2"))));
-		}
-		else if ((item = Current("currentBinaryCopyFromItem")) != null || (item = Current("currentJsonCopyFromItem")) != null)
-		{
-			bool json = Current("currentBinaryCopyFromItem") == null;
-			Write(Local(Key(item)), Read(Path.Combine(cloud, Key(item))));
-			Reply(json, json ? "CopyFromJsonQueueItemProcessed" : "CopyFromBinaryQueueItemProcessed", cloud, Key(item));
-		}
-		else if ((item = Current("currentBinaryCopyToItem")) != null || (item = Current("currentJsonCopyToItem")) != null)
-		{
-			bool json = Current("currentBinaryCopyToItem") == null;
-			Write(Path.Combine(cloud, Key(item)), Read(Local(Key(item))));
-			Reply(json, json ? "CopyToJsonQueueItemProcessed" : "CopyToBinaryQueueItemProcessed", cloud, Key(item));
-		}
-		else if ((item = Current("currentBinaryReadItem")) != null)
-			Reply(false, "ReadBinaryQueueItemProcessed", cloud, Key(item));
-		else if ((item = Current("currentJsonReadItem")) != null)
-			Reply(true, "ReadJsonQueueItemProcessed", cloud, Key(item));
-		else if ((item = Current("currentDeleteItem")) != null)
-		{
-			string path = Path.Combine(cloud, Key(item));
-			bool existed = File.Exists(path);
-			if (existed) File.Delete(path);
-			Answer("DeleteQueueItemProcessed", existed);
-		}
+		Action item = pending;
+		pending = null;
+		item?.Invoke();
 	}
 
-	object Current(string name) { return queue.GetField(name, BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null); }
+	public static void Write(string key, string data, Action<bool> done) { Write(key, Bytes(data), done); }
 
-	static object Field(object item, string name) { return item.GetType().GetField(name).GetValue(item); }
+	public static void Write(string key, byte[] data, Action<bool> done) { pending = () => { Put("local", key, data); Put("cloud", key, data); done(true); }; }
 
-	static string Key(object item) { return (string)Field(item, "key"); }
+	public static void Read(string key, Action<string, string> done) { pending = () => done(Text(Get("cloud", key)), Text(Get("local", key))); }
 
-	static string Local(string key) { return Path.Combine(Application.persistentDataPath, key); }
+	public static void Read(string key, Action<byte[], byte[]> done) { pending = () => done(Get("cloud", key), Get("local", key)); }
 
-	static byte[] Read(string path) { return File.Exists(path) ? File.ReadAllBytes(path) : null; }
+	public static void CopyTo(string key, Action<string, string> done) { pending = () => { Put("cloud", key, Get("local", key)); done(Text(Get("cloud", key)), Text(Get("local", key))); }; }
 
-	static void Write(string path, byte[] data)
+	public static void CopyTo(string key, Action<byte[], byte[]> done) { pending = () => { Put("cloud", key, Get("local", key)); done(Get("cloud", key), Get("local", key)); }; }
+
+	public static void CopyFrom(string key, Action<string, string> done) { pending = () => { Put("local", key, Get("cloud", key)); done(Text(Get("cloud", key)), Text(Get("local", key))); }; }
+
+	public static void CopyFrom(string key, Action<byte[], byte[]> done) { pending = () => { Put("local", key, Get("cloud", key)); done(Get("cloud", key), Get("local", key)); }; }
+
+	public static void Duplicate(string key1, string key2, Action<byte[], byte[]> done)
 	{
+		pending = () => { Put("cloud", key2, Get("cloud", key1)); Put("local", key2, Get("local", key1)); done(Get("cloud", key2), Get("local", key2)); };
+	}
+
+	/// <summary>Answers whether the cloud held the key.</summary>
+	public static void Delete(string key, Action<bool> done)
+	{
+		pending = () =>
+		{
+			bool existed = Get("cloud", key) != null;
+			Put("cloud", key, null);
+			Put("local", key, null);
+			done(existed);
+		};
+	}
+
+	static string PathOf(string side, string key) { return Path.Combine(Application.persistentDataPath, "cloudkit", side, key); }
+
+	static byte[] Get(string side, string key) { return File.Exists(PathOf(side, key)) ? File.ReadAllBytes(PathOf(side, key)) : null; }
+
+	static void Put(string side, string key, byte[] data)
+	{
+		string path = PathOf(side, key);
 		if (data == null) { if (File.Exists(path)) File.Delete(path); return; }
 		Directory.CreateDirectory(Path.GetDirectoryName(path));
 		File.WriteAllBytes(path, data);
 	}
 
-	void Reply(bool json, string method, string cloud, string key)
-	{
-		byte[] c = Read(Path.Combine(cloud, key)), l = Read(Local(key));
-		if (json) Answer(method, Text(c), Text(l));
-		else Answer(method, c, l);
-	}
+	static byte[] Bytes(string text) { return text == null ? null : System.Text.Encoding.UTF8.GetBytes(text); }
 
 	static string Text(byte[] b) { return b == null ? null : System.Text.Encoding.UTF8.GetString(b); }
-
-	void Answer(string method, params object[] args)
-	{
-		queue.GetMethod(method, BindingFlags.Public | BindingFlags.Static).Invoke(null, args);
-	}
 }

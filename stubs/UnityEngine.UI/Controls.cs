@@ -487,6 +487,8 @@ namespace UnityEngine.UI
 		[SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		[SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[NonSerialized] bool m_Focused;
+		[NonSerialized] bool m_AllSelected;
+		public bool onFocusSelectAll = true;
 
 		public TLabel textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
 		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
@@ -514,7 +516,8 @@ namespace UnityEngine.UI
 			if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
 		}
 
-		public void ActivateInputField() { if (IsActive() && IsInteractable()) m_Focused = true; }
+		// Focusing selects all the text (onFocusSelectAll), so what is typed next replaces it.
+		public void ActivateInputField() { if (IsActive() && IsInteractable() && !m_Focused) { m_Focused = true; m_AllSelected = onFocusSelectAll; } }
 		public void DeactivateInputField()
 		{
 			if (!m_Focused) return;
@@ -540,8 +543,9 @@ namespace UnityEngine.UI
 			bool submit = false;
 			foreach (char ch in typed)
 			{
+				if ((ch == '\n' || ch == '\r') && lineType != LineType.MultiLineNewline) { submit = true; break; }
+				if (m_AllSelected) { sb.Clear(); m_AllSelected = false; if (ch == '\b') continue; }
 				if (ch == '\b') { if (sb.Length > 0) sb.Length--; }
-				else if ((ch == '\n' || ch == '\r') && lineType != LineType.MultiLineNewline) { submit = true; break; }
 				else sb.Append(ch == '\r' ? '\n' : ch);
 			}
 			text = sb.ToString();

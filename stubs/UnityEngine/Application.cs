@@ -100,8 +100,29 @@ namespace UnityEngine
 		{
 			if (!unityLogger.logEnabled || type > unityLogger.filterLogType && type != LogType.Exception) return;
 			string text = message?.ToString() ?? "Null";
-			Engine.LogWriter?.WriteLine("[" + type + "] " + text);
+			WriteLine("[" + type + "] " + text);
 			Application.RaiseLog(text, stack, type);
+		}
+
+		static StreamWriter logFile;
+		/// <summary>
+		/// Each log line goes to the host's writer and to Application.consoleLogPath; the first line of a run
+		/// in a folder moves the log left there to Player-prev.log, as the engine does at start.
+		/// </summary>
+		static void WriteLine(string line)
+		{
+			Engine.LogWriter?.WriteLine(line);
+			lock (unityLogger)
+			{
+				string path = Application.consoleLogPath;
+				if (logFile == null || ((FileStream)logFile.BaseStream).Name != path)
+				{
+					logFile?.Dispose();
+					if (File.Exists(path)) File.Move(path, path.Replace(".log", "-prev.log"), true);
+					logFile = new StreamWriter(new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true };
+				}
+				logFile.WriteLine(line);
+			}
 		}
 		public static void Log(object message) { Write(LogType.Log, message); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message); }
@@ -114,7 +135,7 @@ namespace UnityEngine
 		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
 		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 		public static void LogErrorFormat(Object context, string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
-		public static void LogException(Exception exception) { Write(LogType.Exception, exception?.GetType().Name + ": " + exception?.Message, exception?.StackTrace ?? ""); Engine.LogWriter?.WriteLine(exception?.StackTrace); }
+		public static void LogException(Exception exception) { Write(LogType.Exception, exception?.GetType().Name + ": " + exception?.Message, exception?.StackTrace ?? ""); WriteLine(exception?.StackTrace); }
 		public static void LogException(Exception exception, Object context) { LogException(exception); }
 		public static void LogAssertion(object message) { Write(LogType.Assert, message); }
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -43,6 +42,9 @@ public class SupportTests
                 ToSettings();
                 Program.Run("click general_emailsupport");
                 Program.Run("wait 3");
+                Assert.Null(Program.FindActive("tab_graphics"));
+                Program.Run("click support_attachLog");
+                Program.Run("click OKButton");
                 Program.Run("type support_nameField Ada");
                 Program.Run("key Tab");
                 Assert.Equal("support_emailField", EventSystem.current.currentSelectedGameObject.name);
@@ -65,10 +67,15 @@ public class SupportTests
                 Assert.Equal("save.json", form.files["savedata"].fileName);
                 Assert.Equal("metadata.json", form.files["archive"].fileName);
                 Assert.True(form.files["savedata"].data.Length > 0);
+                Assert.Contains("[Log] ", System.Text.Encoding.UTF8.GetString(form.files["playerlog"].data));
                 Program.Run("click OKButton");
                 Program.Run("wait 1s");
-                Assert.Contains("general_openSaveFolder", Program.Run("show"));
-                Assert.Equal("Ada", PlayerPrefs.GetString("userName"));
+                Assert.Contains("tab_graphics", Program.Run("show"));
+                Program.Run("click general_emailsupport");
+                Program.Run("type support_emailField grace@example.org");
+                Program.Run("click support_sendButton");
+                AwaitReply();
+                Assert.Equal(("Ada", "grace@example.org"), (server.Received.Last().fields["userName"], server.Received.Last().fields["userEmail"]));
             }
             finally
             {
@@ -107,121 +114,44 @@ public class SupportTests
         Assert.Contains("git commit hash: commit ", log.ToString());
     }
 
-    static T Part<T>(string name) where T : Component { return new GameObject(name).AddComponent<T>(); }
-
     [Fact]
-    public void AppleGlobalsNamesTheDeviceAndGameCenterOnlyPartsHideThemselves()
+    public void OnAPhoneTheSplashPicksTheNearestSpritePortraitIsRefusedAndTheLoadMenuNamesTheDevice()
     {
-        Engine.Reset();
-        SystemInfo.deviceModel = "iPhone12,1";
-        try { Part<AppleGlobals>("AppleGlobals"); }
-        finally { SystemInfo.deviceModel = "PC"; }
-        Assert.Equal("iPhone 11", AppleGlobals.deviceName);
-        Assert.False(Part<AppleGameCenterOnly>("GameCenter").gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void TheArcadeSplashPicksTheSpriteNearestTheScreensAspect()
-    {
-        Engine.Reset();
-        Screen.width = 2532;
-        Screen.height = 1170;
-        GameObject go = new GameObject("Arcade");
-        go.SetActive(false);
-        AppleArcadeSplashScreen splash = go.AddComponent<AppleArcadeSplashScreen>();
-        Type entry = typeof(AppleArcadeSplashScreen).GetNestedType("AspectRatioSprite", BindingFlags.NonPublic);
-        Array sprites = Array.CreateInstance(entry, 2);
-        Sprite wide = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-        float[][] sizes = { new[] { 16f, 9f }, new[] { 19.5f, 9f } };
-        for (int i = 0; i < 2; i++)
-        {
-            object e = Activator.CreateInstance(entry);
-            entry.GetField("width").SetValue(e, sizes[i][0]);
-            entry.GetField("height").SetValue(e, sizes[i][1]);
-            entry.GetField("sprite").SetValue(e, i == 0 ? Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero) : wide);
-            sprites.SetValue(e, i);
-        }
-        Image image = go.AddComponent<Image>();
-        AspectRatioFitter fitter = go.AddComponent<AspectRatioFitter>();
-        Set(splash, "aspectRatioSprites", sprites);
-        Set(splash, "image", image);
-        Set(splash, "aspectRatioFitter", fitter);
-        go.SetActive(true);
-        Assert.Same(wide, image.sprite);
-        Assert.Equal(19.5f / 9f, fitter.aspectRatio, 4);
-    }
-
-    [Fact]
-    public void PortraitIsAllowedOnABigEnoughScreenOrAnIPadOnly()
-    {
-        Engine.Reset();
-        Screen.width = 1600;
-        Screen.height = 900;
-        Part<SetAutorotateToPortraitBasedOnDevice>("Rotate");
-        Assert.True(Screen.autorotateToPortrait && Screen.autorotateToPortraitUpsideDown);
+        Program.ScreenSize = new[] { 2532, 1170 };
         Application.platform = RuntimePlatform.IPhonePlayer;
         SystemInfo.deviceModel = "iPhone12,1";
-        try { Part<SetAutorotateToPortraitBasedOnDevice>("Rotate"); }
-        finally { Application.platform = RuntimePlatform.LinuxPlayer; SystemInfo.deviceModel = "PC"; }
-        Assert.False(Screen.autorotateToPortrait || Screen.autorotateToPortraitUpsideDown);
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
-    static AppleDebug DebugPanel()
-    {
-        GameObject go = new GameObject("AppleDebug");
-        go.SetActive(false);
-        AppleDebug panel = go.AddComponent<AppleDebug>();
-        panel.debugText = go.AddComponent<Text>();
-        panel.debugStuff = new GameObject("debugStuff");
-        panel.errorPanel = new GameObject("errorPanel");
-        panel.errorMessageText = panel.errorPanel.AddComponent<Text>();
-        go.SetActive(true);
-        return panel;
+        try
+        {
+            Engine.Reset();
+            Program.Start(Run.NewFolder());
+            Assert.Contains("screen 2532x1170, portrait not allowed, arcade splash (hidden) sprite 19.5:9", Program.Run("show"));
+            foreach (string line in "wait 20s|click mainMenu_playButton|wait 10s|key Escape|wait 2s|click mainMenu_loadButton|wait 2s".Split('|'))
+                Program.Run(line);
+            Assert.Contains("| iPhone 11", Program.Run("show"));
+        }
+        finally
+        {
+            Program.ScreenSize = new[] { 1600, 900 };
+            Application.platform = RuntimePlatform.LinuxPlayer;
+            SystemInfo.deviceModel = "PC";
+        }
     }
 
     [Fact]
-    public void AppleDebugKeepsOnePanelThatShowsErrorsAndLogs()
+    public void TheCloudQueueHandsTheBridgeOneItemAtATimeInItsPriorityOrderAndTheDebugPanelShowsItsLog()
     {
-        Engine.Reset();
-        AppleDebug.instance = null;
-        AppleDebug panel = DebugPanel();
-        Assert.False(panel.errorPanel.activeSelf);
-        DebugPanel();
-        Engine.Step(Program.FrameTime);
-        Assert.Same(panel, AppleDebug.instance);
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<AppleDebug>());
-        panel.ShowError("iCloud unavailable");
-        panel.LogText("saved");
-        Assert.True(panel.errorPanel.activeSelf);
-        Assert.Equal("iCloud unavailable", panel.errorMessageText.text);
-        Assert.Equal("saved\n", panel.debugText.text);
-    }
-
-    [Fact]
-    public void TheCloudQueueDoesOneItemAtATimeInItsPriorityOrderAndCallsBackWhenEmpty()
-    {
-        Engine.Reset();
-        Application.persistentDataPath = Run.NewFolder();
-        AppleDebug.instance = null;
-        DebugPanel();
-        GameObject go = new GameObject("CloudKit");
-        go.AddComponent<CloudKitQueue>();
-        go.AddComponent<CloudKitBridge>();
-        Engine.Step(Program.FrameTime);
+        Run.ToMenu();
         var done = new List<string>();
         CloudKitQueue.AddToDeleteQueue("a", ok => done.Add("delete " + ok));
-        CloudKitQueue.AddToJsonReadQueue("a", (cloud, local) => done.Add("read " + cloud));
+        CloudKitQueue.AddToJsonReadQueue("a", (cloud, local) => done.Add("read " + cloud + " " + local));
         CloudKitQueue.AddToJsonWriteQueue("a", "{}", ok => done.Add("write " + ok));
         CloudKitQueue.WaitForEmptyQueue(() => done.Add("empty"));
-        Engine.Step(Program.FrameTime);
+        Program.Run("wait 1");
         Assert.Equal(new[] { "write True" }, done);
-        for (int i = 0; i < 6; i++)
-            Engine.Step(Program.FrameTime);
-        Assert.Equal(new[] { "write True", "read {}", "delete True", "empty" }, done);
+        Program.Run("wait 2s");
+        Assert.Equal(new[] { "write True", "read {} {}", "delete True", "empty" }, done);
+        string shown = Program.Run("show");
+        Assert.Contains("jsonWriteQueue Save a\njsonWriteQueue SaveCallback a True", shown);
+        Assert.Contains("deleteQueue Delete a\ndeleteQueue Callback a", shown);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the platform's CloudKit bridge behind the game's CloudKitQueue: the queue hands it each item it makes current with the call that answers it; on its next frame the bridge does the item on a local "cloud" folder and makes that call.
+// Stand-in for the platform's CloudKit bridge behind the game's CloudKitQueue: the queue hands it each item it makes current with the call that answers it; in its next Update the bridge does the item on a local "cloud" folder and makes that call.
 using System;
 using System.IO;
 using UnityEngine;

@@ -26,7 +26,6 @@ public static class Prefabs
         prefabs.name = "PiecePrefabs";
 
         Land land = MakePiece<Land>("land");
-        SetField(land, "_height", 2);
 
         Log log = MakeLog("log", 1, TreeType.Short, SpawnTrunkPrefab.SpawnType.Short);
         Log halfA = MakeLog("log_half_a", 1, TreeType.Tall, SpawnTrunkPrefab.SpawnType.TallSplitA);
@@ -44,17 +43,15 @@ public static class Prefabs
         Raft longRaft = MakeRaft("raft_long", 2);
 
         Rock rock = MakePiece<Rock>("rock");
-        SetField(rock, "_height", 2);
         Rock tallRock = MakePiece<Rock>("rock_tall");
-        SetField(tallRock, "_height", 4);
+        Wire.Set(tallRock, "_height", 4);
 
         Obstacle obstacle = MakePiece<Obstacle>("obstacle");
-        SetField(obstacle, "_height", 2);
-        SetField(obstacle, "animator", obstacle.gameObject.AddComponent<Animator>());
+        Wire.Set(obstacle, "animator", obstacle.gameObject.AddComponent<Animator>());
 
         WarpPoint postbox = MakePiece<WarpPoint>("postbox");
         postbox.capabilities = WarpPoint.Capabilities.Entrance | WarpPoint.Capabilities.Exit;
-        SetField(postbox, "_height", 4);
+        Wire.Set(postbox, "_height", 4);
         postbox.animator = postbox.gameObject.AddComponent<Animator>();
         postbox.burstParticles = Child(postbox.gameObject, "burst").AddComponent<ParticleSystem>();
         Placeholder(postbox.gameObject, "art");
@@ -107,10 +104,10 @@ public static class Prefabs
         foreach (Piece piece in new Piece[] { land, tree, tallTree, stump, tallStump, log, longLog, halfA, halfB, raft, longRaft,
             rock, tallRock, obstacle, postbox, trigger, shallowWater, ramp, spawn, activeSpawn, shouldBeLand, shouldBeWater })
             byType.Add(new PiecePrefabs.PieceTypeToPrefab(piece.type, piece));
-        SetField(prefabs, "prefabsByPieceType", byType);
+        Wire.Set(prefabs, "prefabsByPieceType", byType);
         SceneInteract.Prefabs();
         SceneStory.Ferry();
-        SceneInteract3.Prefabs();
+        SceneLandmarks.Prefabs();
         return prefabs;
     }
 
@@ -157,21 +154,6 @@ public static class Prefabs
             t.tallCanopyParticleSystems, t.tallChopParticleSystems, t.tallHitParticleSystems })
             list.prefabs = new List<GameObject>();
         return biomes[name] = biome;
-    }
-
-    /// <summary>Sets a field, private or inherited, by name: the inspector's part for [SerializeField] values.</summary>
-    public static void SetField(object target, string field, object value)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
     }
 
     static P MakePiece<P>(string name) where P : Piece
@@ -235,7 +217,7 @@ public static class Prefabs
         TreeStump stump = MakePiece<TreeStump>(name);
         stump.treeType = treeType;
         stump.stump = Spawner<SpawnStumpPrefab>(stump, stump.transform, "stump");
-        SetField(stump.stump, "spawnType", stumpType);
+        Wire.Set(stump.stump, "spawnType", stumpType);
         return stump;
     }
 
@@ -247,7 +229,7 @@ public static class Prefabs
         tree.treeStumpPrefab = stump;
         bool tall = treeType == TreeType.Tall;
         tree.stump = Spawner<SpawnStumpPrefab>(tree, tree.transform, "stump");
-        SetField(tree.stump, "spawnType", tall ? SpawnStumpPrefab.SpawnType.Tall : SpawnStumpPrefab.SpawnType.Short);
+        Wire.Set(tree.stump, "spawnType", tall ? SpawnStumpPrefab.SpawnType.Tall : SpawnStumpPrefab.SpawnType.Short);
         tree.trunk = Spawner<SpawnTrunkPrefab>(tree, tree.transform, "trunk");
         tree.trunk.spawnType = tall ? SpawnTrunkPrefab.SpawnType.Tall : SpawnTrunkPrefab.SpawnType.Short;
         tree.canopy = Spawner<SpawnCanopyPrefab>(tree, tree.transform, "canopy");
@@ -264,8 +246,8 @@ public static class Prefabs
         raft.firstTrunk = Spawner<SpawnTrunkPrefab>(raft, raft.container, "first trunk");
         raft.secondTrunk = Spawner<SpawnTrunkPrefab>(raft, raft.container, "second trunk");
         // The raft spawns its trunks itself on redraw, from the logs it was made of.
-        SetField(raft.firstTrunk, "autoRedraw", false);
-        SetField(raft.secondTrunk, "autoRedraw", false);
+        Wire.Set(raft.firstTrunk, "autoRedraw", false);
+        Wire.Set(raft.secondTrunk, "autoRedraw", false);
         raft.waterTrail = Child(raft.gameObject, "water trail").AddComponent<TrailRenderer>();
         raft.raftStraps = Child(raft.container.gameObject, "straps");
         raft.raftStrapAnimators = new[] { raft.raftStraps.AddComponent<Animator>() };

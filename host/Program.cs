@@ -13,7 +13,6 @@ using UnityEngine.EventSystems;
 public static class Program
 {
     public const float FrameTime = 1f / 60f;
-    static readonly List<KeyCode> releaseNextFrame = new List<KeyCode>();
 
     public static int Main(string[] args)
     {
@@ -60,12 +59,7 @@ public static class Program
     public static void Frames(int count)
     {
         for (int i = 0; i < count && !Engine.QuitRequested; i++)
-        {
             Engine.Step(FrameTime);
-            foreach (KeyCode key in releaseNextFrame)
-                Input.SetKey(key, false);
-            releaseNextFrame.Clear();
-        }
     }
 
     /// <summary>Runs one command and returns what it prints.</summary>

@@ -33,7 +33,7 @@ static class Scenes
     {
         GameObject ferry = new GameObject("Ferry");
         Landmark landmark = ferry.AddComponent<Landmark>();
-        Wire.Set(landmark, "m_pieceState", new Piece.PieceState { position = new Vector3i(1, 0, -1), direction = Vector3i.north });
+        landmark.pieceState = new Piece.PieceState { position = new Vector3i(1, 0, -1), direction = Vector3i.north };
         FerryIntro intro = ferry.AddComponent<FerryIntro>();
         intro.animator = ferry.AddComponent<Animator>();
         intro.animator.runtimeAnimatorController = RuntimeAnimatorController.Load("Ferry");
@@ -66,8 +66,7 @@ static class Scenes
             OffsetCamera offsetCamera = SceneCamera.Rig(cameraRig, gameplayCamera, camera);
             // The listener sits just above the camera's ground point; warp mode raises it while it runs.
             Wire.Child(offsetCamera.gameObject, "Listener", typeof(FMODUnity.StudioListener)).transform.localPosition = Vector3.up * 0.25f;
-            Wire.Set(offsetCamera, "camera", camera);
-            Wire.Set(gameplayCamera, "camera", camera);
+            gameplayCamera.camera = camera;
             Camera thumbCam = Part<Camera>(camera.gameObject, "Thumbnail Camera");
 
             GameObject game = new GameObject("Game");
@@ -78,7 +77,7 @@ static class Scenes
             Part<Solver>(game, "Solver");
             ScenePieceAnimations.Build(Part<PieceAnimator>(game, "PieceAnimator"));
             Progress progress = Part<Progress>(game, "Progress");
-            Wire.Set(progress, "thumbCam", thumbCam);
+            progress.thumbCam = thumbCam;
             LoadLevels levelLoader = Part<LoadLevels>(game, "LoadLevels");
             levelLoader.despawnLevelsFrequency = 1f;
             SceneCamera.Streaming(levelLoader);
@@ -88,7 +87,6 @@ static class Scenes
             Wire.Set(Part<Sounds.Sounds>(game, "Sounds"), "sequences", Assets.SoundSequences);
             Part<Conductor>(game, "Conductor");
             Biomes biomes = Part<Biomes>(game, "Biomes");
-            Wire.Set(biomes, "defaultBiome", Prefabs.Biome("Meadow"));
             Part<Worldmap>(game, "Worldmap");
             FogMeshGenerator fog = Part<FogMeshGenerator>(game, "Fog");
             fog.outTex = new Texture2D(64, 64);
@@ -128,7 +126,7 @@ static class Scenes
             SceneSaves.Build(hud);
             SceneControls.Build(hud);
             SceneSupport.Build(hud);
-            SceneInteract3.Build(hud);
+            SceneLandmarks.Build(hud);
             new GameObject("EventSystem", typeof(EventSystem));
 
             PiecePrefabs prefabs = Prefabs.Create();

@@ -28,7 +28,7 @@ public static class Show
             s.AppendLine("buttons: " + string.Join(", ", buttons));
         s.Append(SceneSound.Log(FMODUnity.RuntimeManager.DrainLog()));
         s.Append(ShowTrophies.Line());
-        s.Append(SceneInteract3.Line());
+        s.Append(SceneLandmarks.Line());
         s.Append(SceneSound.Volumes());
         s.Append(SceneSupport.Opened());
         s.Append(ScenePrompts.Line());

@@ -62,7 +62,7 @@ public class SoundTests
             inBiome, inSet, inSequence,
             new Sound.Event { path = "event:/T/Any", biomes = new List<Biome>() },
         };
-        Prefabs.SetField(sound, "events", events);
+        Wire.Set(sound, "events", events);
         string Chosen() { RuntimeManager.DrainLog(); sound.Play(); return RuntimeManager.DrainLog().First(l => l.StartsWith("start ")).Substring(6); }
 
         Assert.Equal("event:/T/Any", Chosen());

@@ -2,10 +2,10 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// Villagers to talk to and the conversation mode with its pool of speech bubbles, as the scene and
-/// prefabs held them.
+/// The landmarks beyond exhibits and friends (a villager to talk to, the trophy, bench and huts), the
+/// conversation mode with its pool of speech bubbles and the trophy plaque, as the scene and prefabs held them.
 /// </summary>
-static class SceneInteract3
+static class SceneLandmarks
 {
     /// <summary>Adds "villager_crab" (the crab of the Beach, whose lines Conversations.tsv holds) to Prefabs.ByName.</summary>
     public static void Prefabs()

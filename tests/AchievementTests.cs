@@ -1,7 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using Persistence;
 using UnityEngine;
 using Xunit;
 
@@ -89,7 +87,7 @@ public class AchievementTests
         // the last profile behind the main menu, so the replay shows there.
         File.Delete(Path.Combine(folder, "achievements.txt"));
         SteamworksAchievements.Reset();
-        typeof(PersistenceMapper).GetField("localProfiles", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Run.ForgetSlots();
         Run.ToMenu(folder);
         Assert.Contains("trophies: SEE_TITLE_CARD, RETURN_TO_LOOSE_CHANGE_FROM_WEST, SEE_ENDING, HUG_A_FRIEND, READ_EVERY_CAPTION, HUG_EVERY_FRIEND\n", Program.Run("show"));
     }

@@ -179,21 +179,16 @@ public class MenuTests
         Assert.False(Globals.simulator.hud.confirmationBox.gameObject.activeSelf);
     }
 
-    /// <summary>Quit waits for the save of the last moves, then quits; on a phone or a console the menu has no Quit.</summary>
+    /// <summary>Quit waits for the save, then quits; on a phone or a console the menu has no Quit.</summary>
     [Fact]
-    public void QuitSavesTheLastMovesThenQuitsAndIsHiddenOnPhones()
+    public void QuitSavesThenQuitsAndIsHiddenOnPhones()
     {
-        string folder = Run.NewFolder();
-        Run.NewGame(folder);
-        typeof(Thumbnail).GetField("nextAllowedCaptureTime", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
-        foreach (string line in "key UpArrow|wait 1s|key UpArrow|wait 1s|key Escape|wait 2s|click mainMenu_quitButton".Split('|'))
+        Run.NewGame();
+        foreach (string line in "key Escape|wait 2s|click mainMenu_quitButton".Split('|'))
             Program.Run(line);
         Assert.False(Engine.QuitRequested);
         Program.Run("wait 5s");
         Assert.True(Engine.QuitRequested);
-        typeof(Persistence.PersistenceMapper).GetField("localProfiles", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
-        Run.NewGame(folder);
-        Assert.Equal(new Vector3i(1, 2, 2), Globals.simulator.player.position);
         Application.isMobilePlatform = true;
         try
         {

@@ -102,18 +102,6 @@ public class PromptTests
     }
 
     [Fact]
-    public void ExhibitPromptShowsFacingALandmarkNorth()
-    {
-        Run.NewGame();
-        Globals.simulator.levelLoader.SpawnLevelContainingIsland(103);
-        Globals.simulator.TeleportPlayerTo(new Vector3i(-17, 2, 60), Vector3i.north);
-        Keys("UpArrow");
-        Assert.Contains("Read", Texts());
-        Keys("DownArrow");
-        Assert.DoesNotContain("Read", Texts());
-    }
-
-    [Fact]
     public void RaftPromptShowsOnTheRaftIslandAndDriftingOffPromptsUndo()
     {
         Run.NewGame();

@@ -16,7 +16,7 @@ public class SaveJobsTests
     {
         typeof(Thumbnail).GetField("nextAllowedCaptureTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
         Program.Run("quit");
-        typeof(PersistenceMapper).GetField("localProfiles", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Run.ForgetSlots();
         Run.ToMenu(folder);
     }
 

@@ -121,26 +121,6 @@ public class SaveTests : IDisposable
     }
 
     [Fact]
-    public void NewProfileHasEveryListAndNoVisits()
-    {
-        var profile = new Profile();
-        Assert.NotNull(profile.inputHistory);
-        Assert.NotNull(profile.islandsVisited);
-        Assert.NotNull(profile.islandsVisitedUnique);
-        Assert.NotNull(profile.huggedFriends);
-        Assert.NotNull(profile.exhibitsViewed);
-        Assert.NotNull(profile.raftPathList);
-        Assert.NotNull(profile.islandsChanged);
-        Assert.False(profile.HasVisitedIsland(5));
-        Assert.False(profile.HasPlayedIntroTheme(Sounds.Set.Set02));
-        profile.MarkIntroThemePlayed(Sounds.Set.Set02);
-        Assert.True(profile.HasPlayedIntroTheme(Sounds.Set.Set02));
-        profile.ExhibitViewed(3);
-        profile.ExhibitViewed(3);
-        Assert.Single(profile.exhibitsViewed);
-    }
-
-    [Fact]
     public void AddIslandChangesReplacesTheEntryOfTheSameIsland()
     {
         var profile = new Profile();

@@ -28,6 +28,12 @@ public static class Run
         Program.Run("wait 10s");
         return Globals.simulator.player;
     }
+
+    /// <summary>Drops the save mapper's slot cache, which a new process on the same folder would not have.</summary>
+    public static void ForgetSlots()
+    {
+        typeof(Persistence.PersistenceMapper).GetField("localProfiles", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+    }
 }
 
 [Collection("Engine")]

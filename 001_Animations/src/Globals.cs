@@ -12,7 +12,6 @@ public static class Globals
     public static Localization.Sprites sprites;
     public static FMODUnity.StudioListener listener;
     public static Decorator decorator;
-    public static string deviceName = "";
 
     /// <summary>
     /// True once the application has begun to quit, so that objects being torn down skip work.

@@ -6,7 +6,6 @@ using ArabicSupport;
 using Localization;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Events = global::Events;
 using UnityEngine.UI;
 using Persistence;
 

@@ -352,7 +352,6 @@ public class Progress : MonoBehaviour
 
     public void Delete()
     {
-        // Reset game: removes the current slot; DeleteBySlotKey then starts over from the dummy slot.
         if (_currentProfileSaveSlot != null)
             DeleteBySlotKey(_currentProfileSaveSlot.slotId);
     }

@@ -12,18 +12,12 @@ public class SerializedLandmarkGroup
 
     /// <summary>
     /// Puts a copy of the prefab at the pose, takes each landmark's state from where it now
-    /// stands, and adds the group to the world. Returns null when the prefab holds no group.
+    /// stands, and adds the group to the world.
     /// </summary>
     public LandmarkGroup Spawn(World world)
     {
         GameObject gameObject = UnityEngine.Object.Instantiate(prefab, pieceState.ToTransformPosition(), pieceState.ToTransformRotation());
         LandmarkGroup landmarkGroup = gameObject.GetComponent<LandmarkGroup>();
-        if (landmarkGroup == null)
-        {
-            Debug.LogError($"Landmark group prefab {prefab.name} has no LandmarkGroup");
-            UnityEngine.Object.Destroy(gameObject);
-            return null;
-        }
         landmarkGroup.prefab = prefab;
         landmarkGroup.pieceState = pieceState;
         landmarkGroup.landmarks.Clear();

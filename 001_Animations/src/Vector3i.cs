@@ -67,11 +67,6 @@ public struct Vector3i : IEquatable<Vector3i>
         return new Vector3i(a.x * b, a.y * b, a.z * b);
     }
 
-    public static Vector3i operator *(int a, Vector3i b)
-    {
-        return b * a;
-    }
-
     /// <summary>
     /// Component-wise product; Sum of it gives the dot product.
     /// </summary>

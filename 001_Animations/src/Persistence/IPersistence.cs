@@ -10,7 +10,6 @@ namespace Persistence
 	{
 		void Save( T value, Action<bool> saveCallback);
 		void Load( Action<T, T> loadCallback);
-		void Delete( Action<bool> deleteCallback);
 		T Get();
 		void MarkDirty();
 	}

@@ -8,10 +8,9 @@ namespace PuzzleScript {
         public PrefabWithMessage[] prefabsWithMessages;
     }
 
-    // A prefab to place, and the message sent to it once placed.
+    // A prefab to place.
     [System.Serializable]
     public class PrefabWithMessage {
         public GameObject prefab;
-        public string message;
     }
 }

@@ -66,7 +66,6 @@ namespace RewiredConsts {
 		public const int DebugMode_1 = 19;
 		[Rewired.Dev.ActionIdFieldInfo(categoryName = "Default", friendlyName = "Debug Mode 2")]
 		public const int DebugMode_2 = 20;
-		// The HUD reads Menu and Cancel under these names.
 		public const int Pause = Menu;
 		public const int UICancel = Cancel;
 		/// <summary>

@@ -34,7 +34,7 @@ namespace Sounds {
             public Sounds.SequenceType sequences;
 
             /// <summary>
-            /// An empty biome list, Set.None or zero sequence flags each match anything. Otherwise
+            /// An empty biome list, Set.Any or zero sequence flags each match anything. Otherwise
             /// the current sequence's bits must all be included in the flags.
             /// </summary>
             public bool MatchesCurrentState() {

@@ -5,11 +5,8 @@ using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
-	public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
 
 	public interface IEventSystemHandler { }
-	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
@@ -17,13 +14,9 @@ namespace UnityEngine.EventSystems
 	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-	public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
 	public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
 	public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
 	public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-	public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
-	public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
-	public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 
 	public abstract class AbstractEventData
 	{
@@ -43,13 +36,6 @@ namespace UnityEngine.EventSystems
 			get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
 			set { m_EventSystem?.SetSelectedGameObject(value, this); }
 		}
-	}
-
-	public class AxisEventData : BaseEventData
-	{
-		public Vector2 moveVector;
-		public MoveDirection moveDir;
-		public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveDir = MoveDirection.None; }
 	}
 
 	public class PointerEventData : BaseEventData
@@ -118,22 +104,12 @@ namespace UnityEngine.EventSystems
 			return data as T;
 		}
 
-		public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
 		public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
 		public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
 		public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get; } = (h, d) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
 		public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, d) => h.OnUpdateSelected(d);
 		public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
 		public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
-		public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove(ValidateEventData<AxisEventData>(d));
-		public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
-		public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, d) => h.OnCancel(d);
 
 		static List<T> Handlers<T>(GameObject go) where T : IEventSystemHandler
 		{
@@ -156,22 +132,8 @@ namespace UnityEngine.EventSystems
 			return handlers.Count > 0;
 		}
 
-		public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-		{
-			GameObject handler = GetEventHandler<T>(root);
-			if (handler == null) return null;
-			Execute(handler, eventData, callbackFunction);
-			return handler;
-		}
-
 		public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler { return Handlers<T>(go).Count > 0; }
 
-		public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-		{
-			for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-				if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
-			return null;
-		}
 	}
 
 	public abstract class UIBehaviour : MonoBehaviour
@@ -199,7 +161,6 @@ namespace UnityEngine.EventSystems
 	{
 		public EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
 		public abstract void Process();
-		public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
 	}
 
 	public class EventSystem : UIBehaviour
@@ -251,17 +212,6 @@ namespace UnityEngine.EventSystems
 			raycastResults.AddRange(sorted);
 		}
 
-		public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
-		public bool IsPointerOverGameObject(int pointerId)
-		{
-			BaseInputModule m = currentInputModule;
-			if (m != null) return m.IsPointerOverGameObject(pointerId);
-			var data = new PointerEventData(this) { position = Input.mousePosition };
-			var hits = new List<RaycastResult>();
-			RaycastAll(data, hits);
-			return hits.Count > 0;
-		}
-
 		protected override void OnEnable() { base.OnEnable(); systems.Add(this); }
 		protected override void OnDisable() { systems.Remove(this); base.OnDisable(); }
 		protected override void Start()
@@ -278,6 +228,5 @@ namespace UnityEngine.EventSystems
 			if (m != null && m.IsActive()) m.Process();
 		}
 
-		public override string ToString() { return "<b>Selected:</b>" + currentSelectedGameObject; }
 	}
 }

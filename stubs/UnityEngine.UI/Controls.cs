@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
+	public class Slider : Selectable
 	{
 		public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
@@ -70,19 +70,6 @@ namespace UnityEngine.UI
 		}
 		protected override void OnEnable() { base.OnEnable(); Set(m_Value, false); UpdateVisuals(); }
 
-		float stepSize { get { return m_WholeNumbers ? 1f : (m_MaxValue - m_MinValue) * 0.1f; } }
-		public override void OnMove(AxisEventData eventData)
-		{
-			if (!IsActive() || !IsInteractable()) { base.OnMove(eventData); return; }
-			int dirAxis = eventData.moveDir == MoveDirection.Left || eventData.moveDir == MoveDirection.Right ? 0 : 1;
-			bool positive = eventData.moveDir == MoveDirection.Right || eventData.moveDir == MoveDirection.Up;
-			bool ownAxis = dirAxis == axis;
-			bool blocked = positive ? (dirAxis == 0 ? FindSelectableOnRight() : FindSelectableOnUp()) != null : (dirAxis == 0 ? FindSelectableOnLeft() : FindSelectableOnDown()) != null;
-			if (ownAxis && !(navigation.mode == Navigation.Mode.Explicit && blocked))
-				Set(value + (positive != reverse ? stepSize : -stepSize), true);
-			else base.OnMove(eventData);
-		}
-
 		void UpdateDrag(PointerEventData eventData)
 		{
 			RectTransform area = (m_HandleRect != null ? m_HandleRect.parent : m_FillRect != null ? m_FillRect.parent : transform) as RectTransform;
@@ -97,14 +84,9 @@ namespace UnityEngine.UI
 			base.OnPointerDown(eventData);
 			if (eventData != null && eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) UpdateDrag(eventData);
 		}
-		public virtual void OnDrag(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) UpdateDrag(eventData);
-		}
-		public virtual void OnInitializePotentialDrag(PointerEventData eventData) { eventData.useDragThreshold = false; }
 	}
 
-	public class Scrollbar : Selectable, IDragHandler
+	public class Scrollbar : Selectable
 	{
 		public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 		[Serializable] public class ScrollEvent : UnityEvent<float> { }
@@ -156,49 +138,18 @@ namespace UnityEngine.UI
 		}
 		protected override void OnEnable() { base.OnEnable(); UpdateVisuals(); }
 
-		public override void OnMove(AxisEventData eventData)
-		{
-			if (!IsActive() || !IsInteractable()) { base.OnMove(eventData); return; }
-			int dirAxis = eventData.moveDir == MoveDirection.Left || eventData.moveDir == MoveDirection.Right ? 0 : 1;
-			if (dirAxis != axis) { base.OnMove(eventData); return; }
-			bool positive = eventData.moveDir == MoveDirection.Right || eventData.moveDir == MoveDirection.Up;
-			float step = m_NumberOfSteps > 1 ? 1f / (m_NumberOfSteps - 1) : 0.1f;
-			Set(m_Value + (positive != reverse ? step : -step), true);
-		}
-
-		public virtual void OnDrag(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable() || m_HandleRect == null) return;
-			var area = m_HandleRect.parent as RectTransform;
-			Vector2 local;
-			if (area == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(area, eventData.position, eventData.pressEventCamera, out local)) return;
-			Rect r = area.rect;
-			float free = r.size[axis] * (1f - m_Size);
-			if (free <= 0f) return;
-			float n = Mathf.Clamp01((local[axis] - r.min[axis] - r.size[axis] * m_Size * 0.5f) / free);
-			Set(reverse ? 1f - n : n, true);
-		}
 	}
 
 	[RequireComponent(typeof(RectTransform))]
-	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+	public class ScrollRect : UIBehaviour
 	{
-		public enum MovementType { Unrestricted, Elastic, Clamped }
-		public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		[SerializeField] RectTransform m_Content, m_Viewport;
 		[SerializeField] Scrollbar m_HorizontalScrollbar, m_VerticalScrollbar;
 		public bool horizontal = true;
 		public bool vertical = true;
-		public MovementType movementType = MovementType.Elastic;
-		public float elasticity = 0.1f;
-		public bool inertia = true;
-		public float decelerationRate = 0.135f;
-		public float scrollSensitivity = 1f;
-		public ScrollbarVisibility horizontalScrollbarVisibility, verticalScrollbarVisibility;
 		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-		[NonSerialized] public Vector2 velocity;
 		[NonSerialized] Vector2 prevPosition = new Vector2(float.NaN, float.NaN);
 
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
@@ -269,7 +220,6 @@ namespace UnityEngine.UI
 		}
 		void SetHorizontalNormalizedPosition(float value) { SetNormalizedPosition(value, 0); }
 		void SetVerticalNormalizedPosition(float value) { SetNormalizedPosition(value, 1); }
-		public virtual void StopMovement() { velocity = Vector2.zero; }
 
 		protected override void OnEnable()
 		{
@@ -281,7 +231,6 @@ namespace UnityEngine.UI
 		{
 			Hook(m_HorizontalScrollbar, false, SetHorizontalNormalizedPosition);
 			Hook(m_VerticalScrollbar, false, SetVerticalNormalizedPosition);
-			velocity = Vector2.zero;
 			base.OnDisable();
 		}
 
@@ -307,38 +256,6 @@ namespace UnityEngine.UI
 			prevPosition = pos;
 		}
 
-		void MoveBy(Vector2 delta)
-		{
-			if (m_Content == null) return;
-			if (!horizontal) delta.x = 0f;
-			if (!vertical) delta.y = 0f;
-			Vector2 before = normalizedPosition;
-			m_Content.anchoredPosition += delta;
-			if (movementType == MovementType.Unrestricted) return;
-			Rect view, c;
-			Bounds(out view, out c);
-			for (int axis = 0; axis < 2; axis++)
-			{
-				float n = GetNormalized(axis);
-				if (c.size[axis] <= view.size[axis]) { if (delta[axis] != 0f) SetNormalizedPosition(before[axis], axis); }
-				else if (n < 0f || n > 1f) SetNormalizedPosition(Mathf.Clamp01(n), axis);
-			}
-		}
-		public virtual void OnBeginDrag(PointerEventData eventData) { velocity = Vector2.zero; }
-		public virtual void OnDrag(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left && IsActive()) MoveBy(eventData.delta / Mathf.Max(0.0001f, viewRect.lossyScale.x));
-		}
-		public virtual void OnEndDrag(PointerEventData eventData) { }
-		public virtual void OnScroll(PointerEventData data)
-		{
-			if (!IsActive()) return;
-			Vector2 d = data.scrollDelta;
-			d.y *= -1f;
-			if (vertical && !horizontal) { if (Mathf.Abs(d.x) > Mathf.Abs(d.y)) d.y = d.x; d.x = 0f; }
-			if (horizontal && !vertical) { if (Mathf.Abs(d.y) > Mathf.Abs(d.x)) d.x = d.y; d.y = 0f; }
-			MoveBy(d * scrollSensitivity);
-		}
 	}
 
 	[Serializable]
@@ -356,7 +273,7 @@ namespace UnityEngine.UI
 
 	// The shared part of the engine's two dropdowns: options, value and an item list the host can click.
 	// While open, a child "Dropdown List" holds one Toggle per option, named "Item <i>: <text>".
-	public abstract class DropdownCore<TOption, TLabel> : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+	public abstract class DropdownCore<TOption, TLabel> : Selectable, IPointerClickHandler
 		where TOption : DropdownOption, new() where TLabel : Component
 	{
 		[Serializable] public class DropdownEvent : UnityEvent<int> { }
@@ -374,7 +291,6 @@ namespace UnityEngine.UI
 		public TLabel captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
 		public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
 		public int value { get { return m_Value; } set { Set(value, true); } }
-		public bool IsExpanded { get { return m_List != null; } }
 		public void SetValueWithoutNotify(int input) { Set(input, false); }
 
 		protected abstract void SetLabel(TLabel label, string text);
@@ -448,8 +364,6 @@ namespace UnityEngine.UI
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
-		public virtual void OnSubmit(BaseEventData eventData) { Show(); }
-		public virtual void OnCancel(BaseEventData eventData) { Hide(); }
 	}
 
 	public class Dropdown : DropdownCore<Dropdown.OptionData, Text>
@@ -472,7 +386,7 @@ namespace UnityEngine.UI
 	}
 
 	// The shared part of the engine's two input fields.
-	public abstract class InputFieldCore<TLabel> : Selectable, IPointerClickHandler, ISubmitHandler, IUpdateSelectedHandler where TLabel : Component
+	public abstract class InputFieldCore<TLabel> : Selectable, IPointerClickHandler, IUpdateSelectedHandler where TLabel : Component
 	{
 		public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 		[Serializable] public class OnChangeEvent : UnityEvent<string> { }
@@ -530,7 +444,6 @@ namespace UnityEngine.UI
 			if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
 			ActivateInputField();
 		}
-		public virtual void OnSubmit(BaseEventData eventData) { if (IsActive() && IsInteractable() && !m_Focused) ActivateInputField(); }
 		// Typing while focused: Input.inputString is applied each frame; '\b' deletes, '\n' or '\r' submits a single line.
 		public virtual void OnUpdateSelected(BaseEventData eventData)
 		{

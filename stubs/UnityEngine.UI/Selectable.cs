@@ -82,14 +82,13 @@ namespace UnityEngine.UI
 		public string disabledTrigger = "Disabled";
 	}
 
-	public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
 	{
 		public enum Transition { None, ColorTint, SpriteSwap, Animation }
 		protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
 		static readonly List<Selectable> s_All = new List<Selectable>();
 		public static Selectable[] allSelectablesArray { get { s_All.RemoveAll(x => x == null); return s_All.ToArray(); } }
-		public static int allSelectableCount { get { return allSelectablesArray.Length; } }
 
 		[SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
 		[SerializeField] Transition m_Transition = Transition.ColorTint;
@@ -158,8 +157,6 @@ namespace UnityEngine.UI
 				return SelectionState.Normal;
 			}
 		}
-		protected bool IsHighlighted() { return IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection; }
-		protected bool IsPressed() { return IsActive() && IsInteractable() && isPointerDown; }
 
 		void Evaluate(bool instant)
 		{
@@ -229,21 +226,6 @@ namespace UnityEngine.UI
 		public virtual Selectable FindSelectableOnUp() { return FindOn(m_Navigation.selectOnUp, Vector3.up, Navigation.Mode.Vertical); }
 		public virtual Selectable FindSelectableOnDown() { return FindOn(m_Navigation.selectOnDown, Vector3.down, Navigation.Mode.Vertical); }
 
-		void Navigate(AxisEventData eventData, Selectable sel)
-		{
-			if (sel != null && sel.IsActive()) eventData.selectedObject = sel.gameObject;
-		}
-		public virtual void OnMove(AxisEventData eventData)
-		{
-			switch (eventData.moveDir)
-			{
-				case MoveDirection.Right: Navigate(eventData, FindSelectableOnRight()); break;
-				case MoveDirection.Up: Navigate(eventData, FindSelectableOnUp()); break;
-				case MoveDirection.Left: Navigate(eventData, FindSelectableOnLeft()); break;
-				case MoveDirection.Down: Navigate(eventData, FindSelectableOnDown()); break;
-			}
-		}
-
 		public virtual void OnPointerDown(PointerEventData eventData)
 		{
 			if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
@@ -270,7 +252,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
@@ -286,10 +268,9 @@ namespace UnityEngine.UI
 			if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
 			Press();
 		}
-		public virtual void OnSubmit(BaseEventData eventData) { Press(); }
 	}
 
-	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Toggle : Selectable, IPointerClickHandler
 	{
 		public enum ToggleTransition { None, Fade }
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
@@ -354,7 +335,6 @@ namespace UnityEngine.UI
 			if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
 			InternalToggle();
 		}
-		public virtual void OnSubmit(BaseEventData eventData) { InternalToggle(); }
 	}
 
 	public class ToggleGroup : UIBehaviour

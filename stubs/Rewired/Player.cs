@@ -64,28 +64,10 @@ namespace Rewired
 		public bool GetButtonUp(string actionName) { return GetButtonUp(Id(actionName)); }
 		public bool GetButtonPrev(int actionId) { return Pos(actionId, true); }
 
-		/// <summary>True on the press, then after the Default input behavior's buttonRepeatDelay every 1/buttonRepeatRate seconds while held.</summary>
-		public bool GetButtonRepeating(int actionId) { return Pos(actionId, false) && Repeats(actionId); }
-		public bool GetButtonRepeating(string actionName) { return GetButtonRepeating(Id(actionName)); }
-		public bool GetNegativeButtonRepeating(int actionId) { return Neg(actionId, false) && Repeats(actionId); }
-		public bool GetNegativeButtonRepeating(string actionName) { return GetNegativeButtonRepeating(Id(actionName)); }
-
-		bool Repeats(int actionId)
-		{
-			float t = held.TryGetValue(actionId, out float h) ? h : 0f;
-			if (t == 0f) return true;
-			InputBehavior b = controllers.maps.GetInputBehavior(0);
-			float step = 1f / Mathf.Max(b.buttonRepeatRate, 0.001f);
-			float since = t - b.buttonRepeatDelay, last = since - Time.unscaledDeltaTime;
-			return since >= 0f && (last < 0f || Mathf.Floor(since / step) != Mathf.Floor(last / step));
-		}
-
 		public bool GetNegativeButton(int actionId) { return Neg(actionId, false); }
-		public bool GetNegativeButton(string actionName) { return GetNegativeButton(Id(actionName)); }
 		public bool GetNegativeButtonDown(int actionId) { return Neg(actionId, false) && !Neg(actionId, true); }
 		public bool GetNegativeButtonDown(string actionName) { return GetNegativeButtonDown(Id(actionName)); }
 		public bool GetNegativeButtonUp(int actionId) { return !Neg(actionId, false) && Neg(actionId, true); }
-		public bool GetNegativeButtonUp(string actionName) { return GetNegativeButtonUp(Id(actionName)); }
 
 		IEnumerable<int> Ids { get { return ReInput.mapping.Actions.Select(a => a.id); } }
 		public bool GetAnyButton() { return Ids.Any(GetButton); }
@@ -156,7 +138,6 @@ namespace Rewired
 					behaviors[inputBehaviorId] = b = new InputBehavior { id = inputBehaviorId, name = inputBehaviorId == 0 ? "Default" : "Movement" };
 				return b;
 			}
-			public IList<InputBehavior> GetInputBehaviors() { GetInputBehavior(0); GetInputBehavior(1); return behaviors.Values.ToList(); }
 
 			IEnumerable<ControllerMap> Of(ControllerType type) { return owner.All().Where(c => c.type == type && c.map != null).Select(c => c.map); }
 
@@ -165,10 +146,7 @@ namespace Rewired
 				return categoryId == 0 && layoutId == 0 ? Of(type).FirstOrDefault(m => m.controllerId == controllerId) : null;
 			}
 			public ControllerMap GetMap(Controller controller, int categoryId, int layoutId) { return GetMap(controller.type, controller.id, categoryId, layoutId); }
-			public ControllerMap GetFirstMapInCategory(ControllerType type, int controllerId, int categoryId) { return GetMap(type, controllerId, categoryId, 0); }
-			public IEnumerable<ControllerMap> GetMaps(ControllerType type, int controllerId) { return Of(type).Where(m => m.controllerId == controllerId).ToList(); }
 			public IEnumerable<ControllerMap> GetAllMaps() { return owner.All().Where(c => c.map != null).Select(c => c.map).ToList(); }
-			public IEnumerable<ControllerMap> GetAllMaps(ControllerType type) { return Of(type).ToList(); }
 
 			public int GetElementMapsWithAction(ControllerType type, int actionId, bool skipDisabledMaps, List<ActionElementMap> results)
 			{
@@ -178,17 +156,6 @@ namespace Rewired
 						results.AddRange(m.ElementMapsWithAction(actionId));
 				return results.Count - before;
 			}
-
-			public ActionElementMap GetFirstElementMapWithAction(ControllerType type, int actionId, bool skipDisabledMaps)
-			{
-				var list = new List<ActionElementMap>();
-				GetElementMapsWithAction(type, actionId, skipDisabledMaps, list);
-				return list.FirstOrDefault();
-			}
-
-			public void SetAllMapsEnabled(bool state) { foreach (ControllerMap m in GetAllMaps()) m.enabled = state; }
-			public void SetMapsEnabled(bool state, int categoryId) { if (categoryId == 0) SetAllMapsEnabled(state); }
-			public void SetMapsEnabled(bool state, ControllerType type, int categoryId) { if (categoryId == 0) foreach (ControllerMap m in Of(type)) m.enabled = state; }
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace Rewired
 	/// The input map file: {"actions":[{"id","name","type":"Axis|Button","positiveName","negativeName"}],
 	/// "keyboard":[{"action":id,"key":"KeyCode name","contribution":"Positive|Negative"}],
 	/// "gamepad":[{"action":id,"element":"LeftStickX|ActionBottom1|DpadUp|...","range":"Full|Positive|Negative","contribution":"Positive|Negative","invert":false}]}.
-	/// Keys are read from UnityEngine.Input; the host feeds gamepads with SetGamepadElement / ConnectGamepad / DisconnectGamepad.
+	/// Keys are read from UnityEngine.Input; the host feeds gamepads with ConnectGamepad / DisconnectGamepad.
 	/// The state of a frame is taken at the first look in that frame.
 	/// </summary>
 	public static class ReInput
@@ -135,17 +135,6 @@ namespace Rewired
 			foreach (Player p in players.AllPlayers) p.controllers.RemoveController(j);
 			controllers.Forget(j);
 			ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs { name = j.name, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
-		}
-
-		/// <summary>Sets a gamepad element ("LeftStickX" -1..1, "ActionBottom1" 0/1, ...) for the coming frames; connects a gamepad first if none is.</summary>
-		public static void SetGamepadElement(string element, float value, int joystickId = -1)
-		{
-			Init();
-			if (controllers.joysticks.Count == 0) ConnectGamepad();
-			Joystick j = joystickId < 0 ? controllers.joysticks[0] : controllers.GetJoystick(joystickId);
-			int e = Joystick.ElementId(element);
-			if (j == null || e < 0) throw new ArgumentException("No gamepad element " + element + " on joystick " + joystickId);
-			j.SetElement(e, value);
 		}
 
 		/// <summary>Forgets players, controllers, remaps and the map file (it is read again on next use).</summary>

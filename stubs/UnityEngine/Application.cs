@@ -80,21 +80,17 @@ namespace UnityEngine
 	{
 		bool logEnabled { get; set; }
 		LogType filterLogType { get; set; }
-		void Log(LogType logType, object message);
 	}
 	public class Logger : ILogger
 	{
 		public bool logEnabled { get; set; } = true;
 		public LogType filterLogType { get; set; } = LogType.Log;
-		public void Log(LogType logType, object message) { Debug.Write(logType, message); }
-		public void Log(object message) { Debug.Write(LogType.Log, message); }
 	}
 
 	public static class Debug
 	{
 		public static ILogger unityLogger { get; } = new Logger();
 		public static bool isDebugBuild { get; set; }
-		public static bool developerConsoleVisible { get; set; }
 
 		internal static void Write(LogType type, object message, string stack = "")
 		{
@@ -104,30 +100,15 @@ namespace UnityEngine
 			Application.RaiseLog(text, stack, type);
 		}
 		public static void Log(object message) { Write(LogType.Log, message); }
-		public static void Log(object message, Object context) { Write(LogType.Log, message); }
 		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
-		public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
 		public static void LogError(object message) { Write(LogType.Error, message); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
 		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
-		public static void LogErrorFormat(Object context, string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception?.GetType().Name + ": " + exception?.Message, exception?.StackTrace ?? ""); Engine.LogWriter?.WriteLine(exception?.StackTrace); }
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
-		public static void LogAssertion(object message) { Write(LogType.Assert, message); }
-		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-		public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-		public static void Break() { }
 	}
 
 	public static class StackTraceUtility
@@ -161,9 +142,6 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue = 0) { return S.ints.TryGetValue(key, out int v) ? v : defaultValue; }
 		public static float GetFloat(string key, float defaultValue = 0f) { return S.floats.TryGetValue(key, out float v) ? v : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return S.strings.TryGetValue(key, out string v) ? v : defaultValue; }
-		public static bool HasKey(string key) { return S.ints.ContainsKey(key) || S.floats.ContainsKey(key) || S.strings.ContainsKey(key); }
-		public static void DeleteKey(string key) { Remove(key); }
-		public static void DeleteAll() { store = new Store(); loadedFrom = FilePath; }
 		public static void Save()
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
@@ -224,14 +202,6 @@ namespace UnityEngine
 	{
 		public static string deviceModel { get; set; } = "PC";
 		public static string deviceName { get; set; } = "stand-in";
-		public static string deviceUniqueIdentifier { get; set; } = "00000000000000000000000000000000";
-		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-		public static int systemMemorySize { get; set; } = 8192;
-		public static int graphicsMemorySize { get; set; } = 2048;
-		public static string graphicsDeviceName { get; set; } = "none";
-		public static string processorType { get; set; } = "cpu";
-		public static int processorCount { get { return Environment.ProcessorCount; } }
-		public static bool supportsVibration { get; set; }
 	}
 
 	/// <summary>Reads text assets from Resources/ beside the program; the host may add other assets by path.</summary>
@@ -260,12 +230,4 @@ namespace UnityEngine
 	}
 }
 
-namespace UnityEngine.Assertions
-{
-	public static class Assert
-	{
-		public static bool raiseExceptions = true;
-		public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogAssertion(message ?? "Assertion failed"); }
-		public static void IsFalse(bool condition, string message = null) { IsTrue(!condition, message); }
-	}
-}
+namespace UnityEngine.Assertions { internal static class Marker { } }

@@ -234,10 +234,10 @@ public class RaftJourneyTests
         Assert.Equal(GameState.RidingRaft, GameState.Current);
         Assert.Contains("start event:/Music/Raft Journey Short", started);
         Assert.Contains("start event:/Music/Raft Journey Long", started);
-        Program.Run("wait 30s");
+        Program.Run("wait 20s");
         Assert.Equal(GameState.Gameplay, GameState.Current);
         Assert.Equal(111, Globals.simulator.island.serializedIsland.id.uid);
-        Assert.Equal(new Vector3i(-78, 2, 79), Globals.simulator.player.position);
+        Assert.Equal(new Vector3i(-78, 2, 31), Globals.simulator.player.position);
         string show = Program.Run("show");
         Assert.Contains("Far Isle", show.Split('\n').First(l => l.StartsWith("levels:")));
         Assert.Contains("stopped: event:/Music/Raft Journey Long", show);

@@ -118,8 +118,6 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
-		public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) { return setParameterValue(name, value); }
-
 		public RESULT getParameterValue(string name, out float value, out float finalvalue)
 		{
 			var i = Live();
@@ -157,13 +155,6 @@ namespace FMOD.Studio
 			return RESULT.OK;
 		}
 
-		public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-		{
-			var i = Live();
-			attributes = i == null ? default : i.attributes;
-			return i == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
-		}
-
 		/// <summary>Moves the timeline: the instance then plays on from positionMs.</summary>
 		public RESULT setTimelinePosition(int positionMs)
 		{
@@ -172,13 +163,6 @@ namespace FMOD.Studio
 			i.timelineOffsetMs = positionMs;
 			if (positionMs == 0 && i.state == PLAYBACK_STATE.PLAYING) FMODUnity.RuntimeManager.Record("rewind", i.path);
 			return RESULT.OK;
-		}
-
-		public RESULT getTimelinePosition(out int positionMs)
-		{
-			var i = Live();
-			positionMs = i == null || i.state != PLAYBACK_STATE.PLAYING ? 0 : i.timelineOffsetMs + (int)((UnityEngine.Time.unscaledTime - i.startTime) * 1000f);
-			return i == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
 		}
 
 		/// <summary>The event path of the instance (a stand-in helper; FMOD reads it through the description).</summary>
@@ -307,14 +291,6 @@ namespace FMODUnity
 			return new EventInstance { s = s };
 		}
 
-		public static void PlayOneShot(string path, UnityEngine.Vector3 position = default)
-		{
-			var i = CreateInstance(path);
-			i.set3DAttributes(new FMOD.ATTRIBUTES_3D { position = new FMOD.VECTOR { x = position.x, y = position.y, z = position.z } });
-			i.start();
-			i.release();
-		}
-
 		public static VCA GetVCA(string path)
 		{
 			if (string.IsNullOrEmpty(path) || !path.StartsWith("vca:/", StringComparison.Ordinal)) throw new Exception("[FMOD] VCA not found '" + path + "'");
@@ -328,6 +304,5 @@ namespace FMODUnity
 	/// <summary>The listener component; the stand-in keeps only its object (its transform is where the listener is).</summary>
 	public class StudioListener : UnityEngine.MonoBehaviour
 	{
-		public UnityEngine.GameObject attenuationObject;
 	}
 }

@@ -67,7 +67,7 @@ namespace Rewired
 		public Vector2 screenPosition { get { return Input.mousePosition; } }
 	}
 
-	/// <summary>A gamepad; its elements are those of the gamepad template (ids 0..22), set by the host through ReInput.SetGamepadElement.</summary>
+	/// <summary>A gamepad; its elements are those of the gamepad template (ids 0..22), connected by the host through ReInput.ConnectGamepad.</summary>
 	public sealed class Joystick : Controller
 	{
 		internal static readonly string[] Elements =
@@ -84,15 +84,12 @@ namespace Rewired
 
 		public override ControllerType type { get { return ControllerType.Joystick; } }
 		public override IList<IControllerTemplate> Templates { get { return templates; } }
-		public int buttonCount { get { return Elements.Length - 6; } }
-		public int axisCount { get { return 6; } }
 
 		public static bool IsAxis(int element) { return element <= 3 || element == 11 || element == 13; }
 		public static string ElementName(int element) { return element >= 0 && element < Elements.Length ? Elements[element] : "None"; }
 		public static int ElementId(string name) { return Array.FindIndex(Elements, e => string.Equals(e, name, StringComparison.OrdinalIgnoreCase)); }
 
 		public float GetElement(int element) { return element >= 0 && element < values.Length ? values[element] : 0f; }
-		internal void SetElement(int element, float value) { values[element] = value; }
 
 		internal bool Tick()
 		{

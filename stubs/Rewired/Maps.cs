@@ -30,7 +30,6 @@ namespace Rewired
 		public string negativeDescriptiveName { get; internal set; }
 		public InputActionType type { get; internal set; }
 		public int categoryId { get; internal set; }
-		public bool userAssignable { get; internal set; } = true;
 	}
 
 	/// <summary>One binding: a key (keyboard) or an element (gamepad) feeding one action.</summary>
@@ -49,7 +48,6 @@ namespace Rewired
 		public KeyCode keyCode { get; internal set; }
 		public bool enabled { get; set; } = true;
 		public ControllerMap controllerMap { get; internal set; }
-		public string actionDescriptiveName { get { return ReInput.mapping.GetAction(actionId)?.descriptiveName; } }
 		public ControllerType controllerType { get { return controllerMap.controllerType; } }
 
 		/// <summary>This binding's signed contribution to its action now.</summary>
@@ -122,14 +120,10 @@ namespace Rewired
 		public ControllerType controllerType { get { return controller.type; } }
 		public int controllerId { get { return controller.id; } }
 		public IList<ActionElementMap> AllMaps { get { return maps.AsReadOnly(); } }
-		public int elementMapCount { get { return maps.Count; } }
 
 		public IEnumerable<ActionElementMap> ElementMapsWithAction(int actionId) { return maps.Where(m => m.actionId == actionId); }
 		public ActionElementMap[] GetElementMapsWithAction(int actionId) { return ElementMapsWithAction(actionId).ToArray(); }
-		public ActionElementMap GetFirstElementMapWithAction(int actionId) { return ElementMapsWithAction(actionId).FirstOrDefault(); }
 		public ActionElementMap GetElementMap(int elementMapId) { return maps.FirstOrDefault(m => m.id == elementMapId); }
-		public bool ContainsAction(int actionId) { return maps.Any(m => m.actionId == actionId); }
-		public IEnumerable<ActionElementMap> ElementMapsWithElement(int elementIdentifierId) { return maps.Where(m => m.elementIdentifierId == elementIdentifierId); }
 
 		/// <summary>Binds the assignment's key/element to its action, in place of the element map elementMapId when it exists.</summary>
 		public bool ReplaceOrCreateElementMap(ElementAssignment a)
@@ -157,8 +151,6 @@ namespace Rewired
 		}
 
 		public bool DeleteElementMap(int elementMapId) { return maps.RemoveAll(m => m.id == elementMapId) > 0; }
-		public bool DeleteElementMapsWithAction(int actionId) { return maps.RemoveAll(m => m.actionId == actionId) > 0; }
-		public void ClearElementMaps() { maps.Clear(); }
 	}
 
 	public class KeyboardMap : ControllerMap { }
@@ -172,7 +164,6 @@ namespace Rewired
 		public string name { get; internal set; }
 		public float buttonRepeatDelay { get; set; }
 		public float buttonRepeatRate { get; set; } = 30f;
-		public float buttonDeadZone { get; set; } = 0.5f;
 	}
 
 	public class InputMappedEventData { public InputMapper inputMapper; public ActionElementMap actionElementMap; }

@@ -62,7 +62,6 @@ namespace Rewired
 		public bool GetButtonDown(string actionName) { return GetButtonDown(Id(actionName)); }
 		public bool GetButtonUp(int actionId) { return !Pos(actionId, false) && Pos(actionId, true); }
 		public bool GetButtonUp(string actionName) { return GetButtonUp(Id(actionName)); }
-		public bool GetButtonPrev(int actionId) { return Pos(actionId, true); }
 
 		public bool GetNegativeButton(int actionId) { return Neg(actionId, false); }
 		public bool GetNegativeButtonDown(int actionId) { return Neg(actionId, false) && !Neg(actionId, true); }
@@ -122,7 +121,6 @@ namespace Rewired
 			}
 
 			public void RemoveController(Controller controller) { if (controller is Joystick j) joysticks.Remove(j); }
-			public void ClearAllControllers() { joysticks.Clear(); }
 		}
 
 		public class MapHelper
@@ -146,7 +144,6 @@ namespace Rewired
 				return categoryId == 0 && layoutId == 0 ? Of(type).FirstOrDefault(m => m.controllerId == controllerId) : null;
 			}
 			public ControllerMap GetMap(Controller controller, int categoryId, int layoutId) { return GetMap(controller.type, controller.id, categoryId, layoutId); }
-			public IEnumerable<ControllerMap> GetAllMaps() { return owner.All().Where(c => c.map != null).Select(c => c.map).ToList(); }
 
 			public int GetElementMapsWithAction(ControllerType type, int actionId, bool skipDisabledMaps, List<ActionElementMap> results)
 			{

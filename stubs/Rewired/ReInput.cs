@@ -159,12 +159,10 @@ namespace Rewired
 			internal readonly List<Player> players = new List<Player>();
 			internal Player system;
 
-			public int playerCount { get { Init(); return players.Count; } }
 			public IList<Player> Players { get { Init(); return players.AsReadOnly(); } }
 			public IList<Player> AllPlayers { get { Init(); return players.Concat(new[] { system }).ToList(); } }
 			public Player GetPlayer(int playerId) { Init(); return playerId == system.id ? system : players.FirstOrDefault(p => p.id == playerId); }
 			public Player GetPlayer(string name) { Init(); return AllPlayers.FirstOrDefault(p => p.name == name); }
-			public Player GetSystemPlayer() { Init(); return system; }
 		}
 
 		public class ControllerHelper
@@ -179,22 +177,9 @@ namespace Rewired
 			public Mouse Mouse { get { Init(); return mouse; } }
 			public IList<Joystick> Joysticks { get { Init(); return joysticks.AsReadOnly(); } }
 			public int joystickCount { get { Init(); return joysticks.Count; } }
-			public int controllerCount { get { return joystickCount + 2; } }
 
 			public Joystick GetJoystick(int joystickId) { Init(); return joysticks.FirstOrDefault(j => j.id == joystickId); }
-			public Controller GetController(ControllerType type, int controllerId)
-			{
-				Init();
-				switch (type)
-				{
-					case ControllerType.Keyboard: return keyboard;
-					case ControllerType.Mouse: return mouse;
-					case ControllerType.Joystick: return GetJoystick(controllerId);
-					default: return null;
-				}
-			}
 			public bool IsJoystickAssigned(int joystickId) { Init(); return players.AllPlayers.Any(p => p.controllers.ContainsController(ControllerType.Joystick, joystickId)); }
-			public bool IsControllerAssigned(ControllerType type, int controllerId) { return type != ControllerType.Joystick || IsJoystickAssigned(controllerId); }
 
 			public Controller GetLastActiveController() { Sync(); return lastActive; }
 			public ControllerType GetLastActiveControllerType() { Sync(); return lastActive?.type ?? ControllerType.Keyboard; }

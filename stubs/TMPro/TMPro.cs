@@ -20,12 +20,9 @@ namespace TMPro
 		public virtual string text { get { return m_text; } set { m_text = value ?? string.Empty; } }
 		public void SetText(string sourceText) { text = sourceText; }
 		public float fontSize { get { return m_fontSize; } set { m_fontSize = value; } }
-		public float fontSizeMin { get { return m_fontSizeMin; } set { m_fontSizeMin = value; } }
-		public float fontSizeMax { get { return m_fontSizeMax; } set { m_fontSizeMax = value; } }
 		public bool enableAutoSizing { get { return m_enableAutoSizing; } set { m_enableAutoSizing = value; } }
 		public bool isRightToLeftText { get { return m_isRightToLeft; } set { m_isRightToLeft = value; } }
 		public int maxVisibleCharacters { get { return m_maxVisibleCharacters; } set { m_maxVisibleCharacters = value; } }
-		public bool richText { get { return m_isRichText; } set { m_isRichText = value; } }
 
 		// With auto-sizing, the width and height are those of the largest size allowed.
 		float MeasureSize { get { return m_enableAutoSizing ? m_fontSizeMax : m_fontSize; } }
@@ -56,9 +53,6 @@ namespace TMPro
 		[SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
 		[SerializeField] SelectionEvent m_OnSelect = new SelectionEvent();
 		[SerializeField] SelectionEvent m_OnDeselect = new SelectionEvent();
-		public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
-		public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
-		public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
 
 		protected override void SetLabel(TMP_Text label, string text) { label.text = text; }
 		protected override void OnSubmitted() { m_OnSubmit.Invoke(text); }

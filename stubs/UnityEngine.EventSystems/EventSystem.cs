@@ -41,26 +41,16 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData : BaseEventData
 	{
 		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-		public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { eligibleForClick = false; pointerId = -1; }
 
-		public GameObject pointerEnter;
 		public GameObject lastPress;
-		public GameObject rawPointerPress;
-		public GameObject pointerDrag;
-		public RaycastResult pointerCurrentRaycast;
 		public RaycastResult pointerPressRaycast;
-		public List<GameObject> hovered = new List<GameObject>();
 		public bool eligibleForClick;
 		public int pointerId;
 		public Vector2 position;
 		public Vector2 delta;
-		public Vector2 pressPosition;
-		public float clickTime;
-		public int clickCount;
 		public Vector2 scrollDelta;
-		public bool useDragThreshold = true;
 		public bool dragging;
 		public InputButton button;
 		GameObject m_PointerPress;
@@ -70,9 +60,6 @@ namespace UnityEngine.EventSystems
 			get { return m_PointerPress; }
 			set { if (m_PointerPress != value) { lastPress = m_PointerPress; m_PointerPress = value; } }
 		}
-		public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-		public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
-		public Camera enterEventCamera { get { return pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null; } }
 		public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; } }
 	}
 
@@ -83,7 +70,6 @@ namespace UnityEngine.EventSystems
 		public float distance;
 		public float index;
 		public int depth;
-		public int sortingLayer;
 		public int sortingOrder;
 		public Vector3 worldPosition;
 		public Vector3 worldNormal;
@@ -152,7 +138,6 @@ namespace UnityEngine.EventSystems
 		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 		public abstract Camera eventCamera { get; }
 		public virtual int sortOrderPriority { get { return int.MinValue; } }
-		public virtual int renderOrderPriority { get { return int.MinValue; } }
 		protected override void OnEnable() { base.OnEnable(); all.Add(this); }
 		protected override void OnDisable() { all.Remove(this); base.OnDisable(); }
 	}
@@ -173,8 +158,6 @@ namespace UnityEngine.EventSystems
 		}
 
 		[SerializeField] GameObject m_FirstSelected;
-		public bool sendNavigationEvents = true;
-		public int pixelDragThreshold = 10;
 		[NonSerialized] GameObject m_CurrentSelected;
 		[NonSerialized] bool m_SelectionGuard;
 		[NonSerialized] BaseEventData m_DummyData;

@@ -98,8 +98,6 @@ namespace UnityEngine.Networking
 		public bool isDone { get; private set; }
 		public bool isNetworkError { get { return result == Result.ConnectionError; } }
 		public bool isHttpError { get { return result == Result.ProtocolError; } }
-		public float downloadProgress { get { return isDone ? 1f : 0f; } }
-		public float uploadProgress { get { return isDone ? 1f : 0f; } }
 
 		public UnityWebRequest() { }
 		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
@@ -129,10 +127,7 @@ namespace UnityEngine.Networking
 		}
 
 		public static string EscapeURL(string s) { return s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+"); }
-		public static string UnEscapeURL(string s) { return s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' ')); }
 
-		public void SetRequestHeader(string name, string value) { headers[name] = value; }
-		public string GetResponseHeader(string name) { return responseHeaders != null && responseHeaders.TryGetValue(name, out string v) ? v : null; }
 		Dictionary<string, string> responseHeaders;
 
 		/// <summary>Starts the HttpClient call; the returned operation is done when it has finished (the frame loop polls isDone).</summary>
@@ -183,8 +178,6 @@ namespace UnityEngine.Networking
 			});
 			return op;
 		}
-
-		public void Abort() { }
 
 		public void Dispose()
 		{

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public Vector4 tangent;
 		public Color32 color;
 		public Vector4 uv0, uv1, uv2, uv3;
-		public static UIVertex simpleVert = new UIVertex { color = new Color32(255, 255, 255, 255), normal = Vector3.back, tangent = new Vector4(1f, 0f, 0f, -1f) };
 	}
 
 	[Serializable]
@@ -36,15 +35,10 @@ namespace UnityEngine.UI
 	{
 		readonly List<UIVertex> verts = new List<UIVertex>();
 		readonly List<int> indices = new List<int>();
-		public int currentVertCount { get { return verts.Count; } }
-		public int currentIndexCount { get { return indices.Count; } }
 		public void Clear() { verts.Clear(); indices.Clear(); }
 		public void AddVert(UIVertex v) { verts.Add(v); }
 		public void AddVert(Vector3 position, Color32 color, Vector4 uv0) { verts.Add(new UIVertex { position = position, color = color, uv0 = uv0, normal = Vector3.back }); }
 		public void AddTriangle(int idx0, int idx1, int idx2) { indices.Add(idx0); indices.Add(idx1); indices.Add(idx2); }
-		public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = verts[i]; }
-		public void SetUIVertex(UIVertex vertex, int i) { verts[i] = vertex; }
-		public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); foreach (int i in indices) stream.Add(verts[i]); }
 		public void Dispose() { Clear(); }
 	}
 
@@ -62,10 +56,6 @@ namespace UnityEngine.UI
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetMaterialDirty() { }
-		public virtual void SetLayoutDirty() { }
 		public virtual void SetNativeSize() { }
 
 		// The mesh a graphic would draw: a quad over its rect unless a subclass builds its own.
@@ -89,24 +79,19 @@ namespace UnityEngine.UI
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable = true;
 	}
 
 	public class Image : MaskableGraphic
 	{
 		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-		public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
 
 		[SerializeField] Sprite m_Sprite;
 		[NonSerialized] Sprite m_OverrideSprite;
 		[SerializeField] float m_FillAmount = 1f;
 		public Type type = Type.Simple;
-		public bool preserveAspect;
-		public FillMethod fillMethod = FillMethod.Radial360;
 
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } set { m_OverrideSprite = value; } }
-		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
 		public override Texture mainTexture { get { return overrideSprite != null ? overrideSprite.texture : null; } }
 
 		public float pixelsPerUnit
@@ -174,10 +159,6 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas))]
 	public class GraphicRaycaster : BaseRaycaster
 	{
-		public enum BlockingObjects { None = 0, TwoD = 1, ThreeD = 2, All = 3 }
-		public bool ignoreReversedGraphics = true;
-		public BlockingObjects blockingObjects = BlockingObjects.None;
-
 		Canvas canvas { get { return GetComponent<Canvas>(); } }
 		public override Camera eventCamera
 		{
@@ -225,9 +206,6 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas))]
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-		public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-		public enum Unit { Centimeters, Millimeters, Inches, Points, Picas }
 	}
 
 	[RequireComponent(typeof(RectTransform))]
@@ -236,7 +214,6 @@ namespace UnityEngine.UI
 		public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
 		[SerializeField] AspectMode m_AspectMode = AspectMode.None;
 		[SerializeField] float m_AspectRatio = 1f;
-		public AspectMode aspectMode { get { return m_AspectMode; } set { m_AspectMode = value; Apply(); } }
 		public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; Apply(); } }
 
 		protected override void OnEnable() { base.OnEnable(); Apply(); }

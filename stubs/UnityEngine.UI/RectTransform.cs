@@ -10,7 +10,6 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public enum Axis { Horizontal = 0, Vertical = 1 }
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 		public delegate void ReapplyDrivenProperties(RectTransform driven);
 		public static event ReapplyDrivenProperties reapplyDrivenProperties;
 
@@ -125,7 +124,6 @@ namespace UnityEngine
 			s[i] = size - ParentRect.size[i] * (m_AnchorMax[i] - m_AnchorMin[i]);
 			sizeDelta = s;
 		}
-		public void ForceUpdateRectTransforms() { }
 	}
 
 	public static class RectTransformUtility
@@ -166,7 +164,6 @@ namespace UnityEngine
 		public bool overrideSorting;
 		public int sortingOrder;
 		public float referencePixelsPerUnit = 100f;
-		public float planeDistance = 100f;
 		[SerializeField] float m_ScaleFactor = 1f;
 		[NonSerialized] Vector2 drivenScreen;
 		[NonSerialized] bool driving;
@@ -181,7 +178,6 @@ namespace UnityEngine
 				if (rt != null && rt.parent == null) DriveRoot(rt);
 			}
 		}
-		public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
 		public Canvas rootCanvas
 		{
 			get

@@ -17,7 +17,6 @@ namespace UnityEngine.UI
 		[SerializeField] Selectable m_SelectOnUp, m_SelectOnDown, m_SelectOnLeft, m_SelectOnRight;
 
 		public Mode mode { get { return m_Mode; } set { m_Mode = value; } }
-		public bool wrapAround { get { return m_WrapAround; } set { m_WrapAround = value; } }
 		public Selectable selectOnUp { get { return m_SelectOnUp; } set { m_SelectOnUp = value; } }
 		public Selectable selectOnDown { get { return m_SelectOnDown; } set { m_SelectOnDown = value; } }
 		public Selectable selectOnLeft { get { return m_SelectOnLeft; } set { m_SelectOnLeft = value; } }
@@ -38,11 +37,6 @@ namespace UnityEngine.UI
 
 		public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
 		public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
-		public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
-		public Color selectedColor { get { return m_SelectedColor; } set { m_SelectedColor = value; } }
-		public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
-		public float colorMultiplier { get { return m_ColorMultiplier; } set { m_ColorMultiplier = value; } }
-		public float fadeDuration { get { return m_FadeDuration; } set { m_FadeDuration = value; } }
 
 		public static ColorBlock defaultColorBlock
 		{
@@ -67,12 +61,6 @@ namespace UnityEngine.UI
 	}
 
 	[Serializable]
-	public struct SpriteState
-	{
-		public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite;
-	}
-
-	[Serializable]
 	public class AnimationTriggers
 	{
 		public string normalTrigger = "Normal";
@@ -93,7 +81,6 @@ namespace UnityEngine.UI
 		[SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
 		[SerializeField] Transition m_Transition = Transition.ColorTint;
 		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-		[SerializeField] SpriteState m_SpriteState;
 		[SerializeField] AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
 		[SerializeField] bool m_Interactable = true;
 		[SerializeField] Graphic m_TargetGraphic;
@@ -104,7 +91,6 @@ namespace UnityEngine.UI
 		public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
 		public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
 		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-		public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
 		public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
 		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
 		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
@@ -275,7 +261,6 @@ namespace UnityEngine.UI
 		public enum ToggleTransition { None, Fade }
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
-		public ToggleTransition toggleTransition = ToggleTransition.Fade;
 		public Graphic graphic;
 		[SerializeField] ToggleGroup m_Group;
 		[SerializeField] bool m_IsOn;
@@ -361,13 +346,5 @@ namespace UnityEngine.UI
 				if (t.isOn) { if (first == null) first = t; else t.isOn = false; }
 		}
 		public bool AnyTogglesOn() { return m_Toggles.Exists(t => t.isOn); }
-		public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.FindAll(t => t.isOn); }
-		public void SetAllTogglesOff(bool sendCallback = true)
-		{
-			bool old = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle t in m_Toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-			m_AllowSwitchOff = old;
-		}
 	}
 }

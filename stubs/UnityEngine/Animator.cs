@@ -16,12 +16,8 @@ namespace UnityEngine
 		public float speed { get; internal set; }
 		public float speedMultiplier { get; internal set; }
 		public bool loop { get; internal set; }
-		public int shortNameHash { get { return Animator.StringToHash(stateName ?? ""); } }
-		public int fullPathHash { get { return Animator.StringToHash(layerName + "." + stateName); } }
-		public int tagHash { get { return Animator.StringToHash(tagName ?? ""); } }
 
 		public bool IsName(string name) { return stateName != null && (name == stateName || name == layerName + "." + stateName); }
-		public bool IsTag(string tag) { return tagName != null && tag == tagName; }
 	}
 
 	public class Animator : Behaviour

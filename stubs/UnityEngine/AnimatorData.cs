@@ -29,7 +29,6 @@ namespace UnityEngine
 		[NonSerialized] internal List<ControllerData.Curve> curves = new List<ControllerData.Curve>();
 
 		public float length { get { return clipLength; } }
-		public bool isLooping { get { return loop; } }
 
 		// The engine hands out copies: editing an element of the array changes nothing until the array is assigned back.
 		public AnimationEvent[] events

@@ -3,8 +3,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
@@ -14,9 +12,6 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
         public float depth;
-        public int cullingMask = -1;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture;
 
         float? customAspect;
@@ -24,14 +19,12 @@ namespace UnityEngine
 
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
         public static Camera[] allCameras => Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public float aspect
         {
             get { return customAspect ?? (pixelHeight > 0 ? pixelWidth / (float)pixelHeight : 1f); }
             set { customAspect = value; }
         }
-        public void ResetAspect() { customAspect = null; }
 
         int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
         int TargetHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -66,7 +59,6 @@ namespace UnityEngine
             }
             set { customProjection = value; }
         }
-        public void ResetProjectionMatrix() { customProjection = null; }
 
         // Camera space looks down -z, as in the engine; the transform's scale is ignored.
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
@@ -106,15 +98,6 @@ namespace UnityEngine
             nearPoint = inv.MultiplyPoint(new Vector3(x, y, -1f));
             farPoint = inv.MultiplyPoint(new Vector3(x, y, 1f));
         }
-
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            Unproject(position, out Vector3 n, out Vector3 f);
-            float t = (-position.z - n.z) / (f.z - n.z);
-            return cameraToWorldMatrix.MultiplyPoint3x4(Vector3.LerpUnclamped(n, f, t));
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         public Ray ViewportPointToRay(Vector3 position)
         {

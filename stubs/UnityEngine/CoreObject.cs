@@ -111,7 +111,6 @@ namespace UnityEngine
 		internal TextAsset(byte[] bytes) { data = bytes; content = System.Text.Encoding.UTF8.GetString(bytes); }
 		public string text { get { return content; } }
 		public byte[] bytes { get { return data; } }
-		public long dataSize { get { return data.Length; } }
 		public override string ToString() { return content; }
 	}
 }

@@ -77,9 +77,6 @@ namespace UnityEngine
 			return Divide(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale);
 		}
 
-		public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-		public void SetLocalPositionAndRotation(Vector3 position, Quaternion rotation) { localPosition = position; localRotation = rotation; }
-
 		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
 		public void Translate(Vector3 translation, Space relativeTo) { position += relativeTo == Space.World ? translation : TransformDirection(translation); }
 		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
@@ -141,7 +138,6 @@ namespace UnityEngine
 		}
 		internal void LinkChild(Transform child) { child.parentTransform = this; children.Add(child); }
 
-		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null, true); }
 		public Transform Find(string n)
 		{
 			Transform t = this;
@@ -154,7 +150,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string n) { return Find(n); }
 		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentTransform) if (t == p) return true; return false; }
 
 		List<Transform> Siblings { get { return parentTransform != null ? parentTransform.children : null; } }

@@ -63,9 +63,6 @@ namespace UnityEngine
 		public static bool touchSupported { get; set; }
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static bool simulateMouseWithTouches { get; set; } = true;
-		public static bool imeIsSelected { get { return false; } }
-		public static string compositionString { get { return ""; } }
-		public static Vector2 compositionCursorPos { get; set; }
 		public static Vector3 acceleration { get; set; }
 
 		// host side
@@ -118,11 +115,9 @@ namespace UnityEngine
 		public static bool GetButton(string name) { return GetAxis(name) != 0; }
 		public static bool GetButtonDown(string name) { return false; }
 		public static bool GetButtonUp(string name) { return false; }
-		public static string[] GetJoystickNames() { return new string[0]; }
 
 		public static int touchCount { get { return touchList.Length; } }
 		public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
 		public static Touch GetTouch(int index) { return touchList[index]; }
-		public static void ResetInputAxes() { axes.Clear(); }
 	}
 }

@@ -51,8 +51,6 @@ namespace UnityEngine
 
         public int length => m_Curve.Length;
         public Keyframe this[int index] => m_Curve[index];
-        public WrapMode preWrapMode { get { return m_PreInfinity; } set { m_PreInfinity = value; } }
-        public WrapMode postWrapMode { get { return m_PostInfinity; } set { m_PostInfinity = value; } }
 
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
         public int AddKey(Keyframe key)
@@ -64,13 +62,6 @@ namespace UnityEngine
             list.Insert(i, key);
             m_Curve = list.ToArray();
             return i;
-        }
-
-        public void RemoveKey(int index)
-        {
-            var list = new List<Keyframe>(m_Curve);
-            list.RemoveAt(index);
-            m_Curve = list.ToArray();
         }
 
         public float Evaluate(float time)

@@ -36,8 +36,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int particleCount { get { return isPlaying ? emitted : 0; } }
-
 		void OnEnable()
 		{
 			if (playOnAwake) Play();

@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
 
         // The shape's box in the collider's own (transform-local) space.
         internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
@@ -30,7 +29,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int AllLayers = -1;
         public const int DefaultRaycastLayers = -5;
 
         static bool Live(Collider c) => c != null && c.enabled && c.gameObject.activeInHierarchy;
@@ -45,13 +43,6 @@ namespace UnityEngine
                 if (c.bounds.SqrDistance(position) <= radius * radius) results[count++] = c;
             }
             return count;
-        }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers)
-        {
-            var buffer = new Collider[Object.FindObjectsOfType<Collider>().Length];
-            int n = OverlapSphereNonAlloc(position, radius, buffer, layerMask);
-            return buffer.Take(n).ToArray();
         }
 
         // The shortest move of colliderA, posed at (positionA, rotationA), that separates it from colliderB: along one world axis.

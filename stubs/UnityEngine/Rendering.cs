@@ -110,17 +110,12 @@ namespace UnityEngine
         public void SetTexture(int id, Texture value) => values.textures[id] = value;
         public Texture GetTexture(string name) => values.Tex(Shader.PropertyToID(name));
         public Texture GetTexture(int id) => values.Tex(id);
-
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public sealed class MaterialPropertyBlock
     {
         internal PropertyValues values = new PropertyValues();
 
-        public bool isEmpty => values.Empty;
         public void Clear() => values.Clear();
 
         public void SetFloat(string name, float value) => values.floats[Shader.PropertyToID(name)] = value;
@@ -196,7 +191,6 @@ namespace UnityEngine
             set { sharedMaterials = value; }
         }
 
-        public bool HasPropertyBlock() => block != null && !block.Empty;
         public void SetPropertyBlock(MaterialPropertyBlock properties) { block = properties?.values.Copy(); }
         public void GetPropertyBlock(MaterialPropertyBlock dest)
         {
@@ -222,10 +216,6 @@ namespace UnityEngine
     {
         Vector3[] positions = new Vector3[0];
         public float widthMultiplier = 1f;
-        public float startWidth = 1f;
-        public float endWidth = 1f;
-        public Color startColor = Color.white;
-        public Color endColor = Color.white;
         public bool useWorldSpace = true;
         public bool loop;
 
@@ -247,7 +237,6 @@ namespace UnityEngine
             positions = p;
         }
         public Vector3 GetPosition(int index) => positions[index];
-        public void SetPositions(Vector3[] values) { positions = (Vector3[])values.Clone(); }
         public int GetPositions(Vector3[] results)
         {
             int n = System.Math.Min(results.Length, positions.Length);
@@ -288,6 +277,5 @@ namespace UnityEngine
         public float aspectRatio = 1f;
         public float nearClipPlane = 0.1f;
         public float farClipPlane = 100f;
-        public int ignoreLayers;
     }
 }

@@ -52,13 +52,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetTriangles(int[] tris, int submesh, bool calculateBounds)
-        {
-            subMeshCount = Math.Max(subMeshCount, submesh + 1);
-            m_SubMeshes[submesh] = (int[])tris.Clone();
-            if (calculateBounds) RecalculateBounds();
-        }
-
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
         {

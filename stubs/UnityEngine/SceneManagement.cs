@@ -14,10 +14,7 @@ namespace UnityEngine.SceneManagement
 		public string name { get { return sceneName; } }
 		public int buildIndex { get { return Engine.BuildScenes.IndexOf(sceneName); } }
 		public string path { get { return "Assets/Scenes/" + sceneName + ".unity"; } }
-		public bool isLoaded { get { return handle != 0; } }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 		public bool IsValid() { return handle != 0; }
-		public GameObject[] GetRootGameObjects() { return handle == SceneManager.activeHandle ? Engine.RootObjects().Where(g => !g.dontDestroyOnLoad).ToArray() : new GameObject[0]; }
 		public bool Equals(Scene other) { return handle == other.handle; }
 		public override bool Equals(object o) { return o is Scene s && Equals(s); }
 		public override int GetHashCode() { return handle; }
@@ -36,13 +33,6 @@ namespace UnityEngine.SceneManagement
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 		public static event Action<Scene> sceneUnloaded;
 		public static event Action<Scene, Scene> activeSceneChanged;
-
-		public static int sceneCount { get { return active.handle == 0 ? 0 : 1; } }
-		public static int sceneCountInBuildSettings { get { return Engine.BuildScenes.Count; } }
-		public static Scene GetActiveScene() { return active; }
-		public static Scene GetSceneAt(int index) { return active; }
-		public static Scene GetSceneByName(string name) { return active.name == name ? active : default(Scene); }
-		public static bool SetActiveScene(Scene scene) { return scene == active; }
 
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 		public static void LoadScene(int sceneBuildIndex) { LoadScene(Engine.BuildScenes[sceneBuildIndex], LoadSceneMode.Single); }

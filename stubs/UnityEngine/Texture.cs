@@ -8,15 +8,11 @@ using Unity.Collections;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, BGRA32 = 14 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
 
     public class Texture : Object
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
-        public FilterMode filterMode = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
     }
 
     public class Texture2D : Texture
@@ -54,8 +50,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool Reinitialize(int width, int height) { return Resize(width, height); }
-
         // Byte offsets of r, g, b, a inside one pixel (-1 when the format lacks the channel).
         static readonly int[] Alpha8Channels = { -1, -1, -1, 0 }, RGB24Channels = { 0, 1, 2, -1 }, ARGB32Channels = { 1, 2, 3, 0 }, BGRA32Channels = { 2, 1, 0, 3 }, RGBA32Channels = { 0, 1, 2, 3 };
 
@@ -80,12 +74,6 @@ namespace UnityEngine
             if (ch[3] >= 0) data[o + ch[3]] = c.a;
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= width || y >= height) return;
-            Store(x, y, color, Channels());
-        }
-
         public Color GetPixel(int x, int y)
         {
             if (data.Length == 0) return Color.clear;
@@ -103,15 +91,6 @@ namespace UnityEngine
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                     Store(x, y, colors[y * width + x], ch);
-        }
-
-        public Color[] GetPixels()
-        {
-            var result = new Color[width * height];
-            for (int y = 0; y < height; y++)
-                for (int x = 0; x < width; x++)
-                    result[y * width + x] = GetPixel(x, y);
-            return result;
         }
 
         public void Apply() { }
@@ -246,9 +225,6 @@ namespace UnityEngine
         public bool Create() { created = true; return true; }
         public void Release() { created = false; }
         public bool IsCreated() { return created; }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) { return new RenderTexture(width, height, depthBuffer); }
-        public static void ReleaseTemporary(RenderTexture temp) { temp?.Release(); }
     }
 
     public class Sprite : Object

@@ -15,7 +15,6 @@ public static class Program
     public const float FrameTime = 1f / 60f;
     /// <summary>The screen's width and height in pixels (`--screen WxH`).</summary>
     public static int[] ScreenSize = { 1600, 900 };
-    static readonly List<KeyCode> releaseNextFrame = new List<KeyCode>();
 
     public static int Main(string[] args)
     {
@@ -71,12 +70,7 @@ public static class Program
     public static void Frames(int count)
     {
         for (int i = 0; i < count && !Engine.QuitRequested; i++)
-        {
             Engine.Step(FrameTime);
-            foreach (KeyCode key in releaseNextFrame)
-                Input.SetKey(key, false);
-            releaseNextFrame.Clear();
-        }
     }
 
     /// <summary>Runs one command and returns what it prints.</summary>

@@ -11,12 +11,11 @@ using Xunit;
 [Collection("Engine")]
 public class SaveJobsTests
 {
-    /// <summary>Quits and starts again on the folder, dropping what a new process would not have: the capture clock of an earlier test's time and the mapper's slot cache.</summary>
+    /// <summary>Quits and starts again on the folder, dropping the capture clock of an earlier test's time, which a new process would not have.</summary>
     static void QuitAndStartAgain(string folder)
     {
         typeof(Thumbnail).GetField("nextAllowedCaptureTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
         Program.Run("quit");
-        typeof(PersistenceMapper).GetField("localProfiles", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         Run.ToMenu(folder);
     }
 

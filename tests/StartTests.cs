@@ -12,10 +12,11 @@ public static class Run
         return folder;
     }
 
-    /// <summary>Starts the program on a save folder and waits until the main menu shows.</summary>
+    /// <summary>Starts the program on a save folder, as a new process without the save mapper's slot cache, and waits until the main menu shows.</summary>
     public static void ToMenu(string folder = null)
     {
         Engine.Reset();
+        typeof(Persistence.PersistenceMapper).GetField("localProfiles", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         Program.Start(folder ?? NewFolder());
         Program.Run("wait 20s");
     }

@@ -84,8 +84,6 @@ namespace Rewired
 
 		public override ControllerType type { get { return ControllerType.Joystick; } }
 		public override IList<IControllerTemplate> Templates { get { return templates; } }
-		public int buttonCount { get { return Elements.Length - 6; } }
-		public int axisCount { get { return 6; } }
 
 		public static bool IsAxis(int element) { return element <= 3 || element == 11 || element == 13; }
 		public static string ElementName(int element) { return element >= 0 && element < Elements.Length ? Elements[element] : "None"; }

@@ -17,7 +17,6 @@ namespace UnityEngine.UI
 		[SerializeField] Selectable m_SelectOnUp, m_SelectOnDown, m_SelectOnLeft, m_SelectOnRight;
 
 		public Mode mode { get { return m_Mode; } set { m_Mode = value; } }
-		public bool wrapAround { get { return m_WrapAround; } set { m_WrapAround = value; } }
 		public Selectable selectOnUp { get { return m_SelectOnUp; } set { m_SelectOnUp = value; } }
 		public Selectable selectOnDown { get { return m_SelectOnDown; } set { m_SelectOnDown = value; } }
 		public Selectable selectOnLeft { get { return m_SelectOnLeft; } set { m_SelectOnLeft = value; } }
@@ -38,11 +37,6 @@ namespace UnityEngine.UI
 
 		public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
 		public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
-		public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
-		public Color selectedColor { get { return m_SelectedColor; } set { m_SelectedColor = value; } }
-		public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
-		public float colorMultiplier { get { return m_ColorMultiplier; } set { m_ColorMultiplier = value; } }
-		public float fadeDuration { get { return m_FadeDuration; } set { m_FadeDuration = value; } }
 
 		public static ColorBlock defaultColorBlock
 		{
@@ -67,12 +61,6 @@ namespace UnityEngine.UI
 	}
 
 	[Serializable]
-	public struct SpriteState
-	{
-		public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite;
-	}
-
-	[Serializable]
 	public class AnimationTriggers
 	{
 		public string normalTrigger = "Normal";
@@ -82,19 +70,17 @@ namespace UnityEngine.UI
 		public string disabledTrigger = "Disabled";
 	}
 
-	public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
 	{
 		public enum Transition { None, ColorTint, SpriteSwap, Animation }
 		protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
 		static readonly List<Selectable> s_All = new List<Selectable>();
 		public static Selectable[] allSelectablesArray { get { s_All.RemoveAll(x => x == null); return s_All.ToArray(); } }
-		public static int allSelectableCount { get { return allSelectablesArray.Length; } }
 
 		[SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
 		[SerializeField] Transition m_Transition = Transition.ColorTint;
 		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-		[SerializeField] SpriteState m_SpriteState;
 		[SerializeField] AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
 		[SerializeField] bool m_Interactable = true;
 		[SerializeField] Graphic m_TargetGraphic;
@@ -105,7 +91,6 @@ namespace UnityEngine.UI
 		public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
 		public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
 		public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-		public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; } }
 		public AnimationTriggers animationTriggers { get { return m_AnimationTriggers; } set { m_AnimationTriggers = value; } }
 		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
 		public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
@@ -158,8 +143,6 @@ namespace UnityEngine.UI
 				return SelectionState.Normal;
 			}
 		}
-		protected bool IsHighlighted() { return IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection; }
-		protected bool IsPressed() { return IsActive() && IsInteractable() && isPointerDown; }
 
 		void Evaluate(bool instant)
 		{
@@ -229,21 +212,6 @@ namespace UnityEngine.UI
 		public virtual Selectable FindSelectableOnUp() { return FindOn(m_Navigation.selectOnUp, Vector3.up, Navigation.Mode.Vertical); }
 		public virtual Selectable FindSelectableOnDown() { return FindOn(m_Navigation.selectOnDown, Vector3.down, Navigation.Mode.Vertical); }
 
-		void Navigate(AxisEventData eventData, Selectable sel)
-		{
-			if (sel != null && sel.IsActive()) eventData.selectedObject = sel.gameObject;
-		}
-		public virtual void OnMove(AxisEventData eventData)
-		{
-			switch (eventData.moveDir)
-			{
-				case MoveDirection.Right: Navigate(eventData, FindSelectableOnRight()); break;
-				case MoveDirection.Up: Navigate(eventData, FindSelectableOnUp()); break;
-				case MoveDirection.Left: Navigate(eventData, FindSelectableOnLeft()); break;
-				case MoveDirection.Down: Navigate(eventData, FindSelectableOnDown()); break;
-			}
-		}
-
 		public virtual void OnPointerDown(PointerEventData eventData)
 		{
 			if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
@@ -270,7 +238,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable] public class ButtonClickedEvent : UnityEvent { }
 		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
@@ -286,15 +254,13 @@ namespace UnityEngine.UI
 			if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
 			Press();
 		}
-		public virtual void OnSubmit(BaseEventData eventData) { Press(); }
 	}
 
-	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Toggle : Selectable, IPointerClickHandler
 	{
 		public enum ToggleTransition { None, Fade }
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
-		public ToggleTransition toggleTransition = ToggleTransition.Fade;
 		public Graphic graphic;
 		[SerializeField] ToggleGroup m_Group;
 		[SerializeField] bool m_IsOn;
@@ -354,7 +320,6 @@ namespace UnityEngine.UI
 			if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
 			InternalToggle();
 		}
-		public virtual void OnSubmit(BaseEventData eventData) { InternalToggle(); }
 	}
 
 	public class ToggleGroup : UIBehaviour
@@ -381,13 +346,5 @@ namespace UnityEngine.UI
 				if (t.isOn) { if (first == null) first = t; else t.isOn = false; }
 		}
 		public bool AnyTogglesOn() { return m_Toggles.Exists(t => t.isOn); }
-		public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.FindAll(t => t.isOn); }
-		public void SetAllTogglesOff(bool sendCallback = true)
-		{
-			bool old = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (Toggle t in m_Toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-			m_AllowSwitchOff = old;
-		}
 	}
 }

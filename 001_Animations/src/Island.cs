@@ -460,7 +460,8 @@ public class Island : MonoBehaviour, IIsland
         // Delete pieces according to changes
         foreach (Profiles.Profile.RemovedPiece removedPiece in changes.piecesRemoved)
         {
-            Piece piece = originalPieces.MatchPieceFromState(TransformPieceState(removedPiece.pieceState));
+            // Both logs of a one-cell raft share its cell, so a piece already removed is passed over.
+            Piece piece = originalPieces.FindAll(p => p.board != null).MatchPieceFromState(TransformPieceState(removedPiece.pieceState));
             if (!piece)
                 return false;
             // A removed piece is deactivated but kept, so that resets can recreate it.

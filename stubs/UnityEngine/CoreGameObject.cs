@@ -168,7 +168,7 @@ namespace UnityEngine
 			if (!includeInactive && !owner.activeInHierarchy) yield break;
 			foreach (Transform t in transform.SelfAndDescendants())
 			{
-				if (!includeInactive && !t.gameObject.selfActive) continue;
+				if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
 				foreach (Component c in t.gameObject.components.ToArray())
 					if (type.IsInstanceOfType(c) && !c.destroyed) yield return c;
 			}

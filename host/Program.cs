@@ -94,9 +94,15 @@ public static class Program
                 return "";
             case "click":
             {
-                GameObject target = FindActive(rest);
+                // click NAME [N]: clicks the Nth active object of that name (default the first), then one frame runs.
+                int nth;
+                if (words.Length > 2 && int.TryParse(words[words.Length - 1], out nth))
+                    rest = rest.Substring(0, rest.LastIndexOf(' ')).Trim();
+                else
+                    nth = 1;
+                GameObject target = FindActive(rest, nth);
                 if (target == null)
-                    return "? no active object named " + rest + "\n";
+                    return "? no active object named " + rest + (nth > 1 ? " number " + nth : "") + "\n";
                 ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
                 Frames(1);
                 return "";
@@ -172,8 +178,8 @@ public static class Program
         }
     }
 
-    public static GameObject FindActive(string name)
+    public static GameObject FindActive(string name, int nth = 1)
     {
-        return Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Transform>(false)).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+        return Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Transform>(false)).Select(t => t.gameObject).Where(g => g.name == name).Skip(nth - 1).FirstOrDefault();
     }
 }

@@ -2,8 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The load menu's backup list as the scene held it: a pool of equally spaced backup rows (each a toggle
-/// with its texts) in a scroll view whose viewport shows three rows.
+/// The load menu as the scene held it: the slot rows and the new-game row in the scroll view's content,
+/// each button two levels below its row; the row template a prefab; the two conflict rows in the conflict
+/// view. Its backup list: a pool of equally spaced backup rows (each a toggle with its texts) in a scroll
+/// view whose viewport shows three rows.
 /// </summary>
 static class SceneSaves
 {
@@ -12,6 +14,17 @@ static class SceneSaves
 
     public static void Build(GameObject hud)
     {
+        LoadMenu load = hud.GetComponentInChildren<LoadMenu>(true);
+        load.scrollWindow = Wire.Child(load.gameObject, "scrollWindow", typeof(ScrollRect)).GetComponent<ScrollRect>();
+        load.scrollWindow.viewport = (RectTransform)Wire.Child(load.scrollWindow.gameObject, "Viewport").transform;
+        load.scrollWindow.content = load.saveSlotParentTransform = (RectTransform)Wire.Child(load.scrollWindow.viewport.gameObject, "Content").transform;
+        load.newGameButton = Wire.Child(Wire.Child(Wire.Child(load.saveSlotParentTransform.gameObject, "newGameRow"), "buttons"), "newGameButton", typeof(Button)).GetComponent<Button>();
+        load.saveSlotUIPrefab = SaveSlot(Engine.MakePrefab(new GameObject("saveSlotUI", typeof(RectTransform))));
+        load.conflictResolutionMenu = Wire.Child(load.gameObject, "conflictResolutionMenu");
+        load.conflictSlotA = SaveSlot(Wire.Child(load.conflictResolutionMenu, "conflictSlotA"));
+        load.conflictSlotB = SaveSlot(Wire.Child(load.conflictResolutionMenu, "conflictSlotB"));
+        load.conflictResolutionMenu.SetActive(false);
+
         BackupSavesMenu backups = hud.GetComponentInChildren<BackupSavesMenu>(true);
         ScrollRect scroll = Wire.Child(backups.gameObject, "myScrollRect", typeof(ScrollRect)).GetComponent<ScrollRect>();
         backups.myScrollRect = scroll;
@@ -34,5 +47,16 @@ static class SceneSaves
             button.canvasGroup = row.GetComponent<CanvasGroup>();
             backups.saveButtons[i] = button;
         }
+    }
+
+    static SaveSlotUI SaveSlot(GameObject row)
+    {
+        SaveSlotUI slot = row.AddComponent<SaveSlotUI>();
+        GameObject buttons = Wire.Child(row, "buttons");
+        slot.loadButton = Wire.Child(buttons, "loadButton", typeof(Button)).GetComponent<Button>();
+        slot.backupButton = Wire.Child(buttons, "backupButton", typeof(Button)).GetComponent<Button>();
+        slot.deleteButton = Wire.Child(buttons, "deleteButton", typeof(Button)).GetComponent<Button>();
+        Wire.Fill(slot, 0);
+        return slot;
     }
 }

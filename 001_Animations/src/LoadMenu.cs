@@ -258,8 +258,8 @@ public class LoadMenu : MonoBehaviour
             if (currentSaveSlotUI != null)
             {
                 var showSlotNumber = false;
-                currentSaveSlotUI.FillWithSaveData(profileData, isCurrentUser, showSlotNumber, "");
                 currentSaveSlotUI.gameObject.SetActive(true);
+                currentSaveSlotUI.FillWithSaveData(profileData, isCurrentUser, showSlotNumber, "");
                 
                 SetupSlotUIListeners(currentSaveSlotUI);
                 

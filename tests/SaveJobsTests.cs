@@ -118,33 +118,77 @@ public class SaveJobsTests
     }
 
     [Fact]
-    public void LoadMenuListsTwoNewGamesLoadsEitherAndDeletesOne()
+    public void TheRaftOfTwoLogsOnOneCellComesBackAfterQuitAndStartAgainWithoutEitherLog()
     {
         string folder = Run.NewFolder();
         Run.NewGame(folder);
-        uint first = CurrentSlot();
-        Program.Run("key UpArrow");
-        Program.Run("wait 1s");
-        OpenLoadMenu();
-        Program.Run("click newGameButton");
-        Program.Run("wait 10s");
-        uint second = CurrentSlot();
-        Assert.NotEqual(first, second);
+        // Rolls the log at (7,4) onto the log in the bay at (7,3), rides the raft to Far Shore and walks ashore.
+        foreach (string key in "Right Up Up Up Up Up Up Right Right Right Right Right Down Down Down Left Right Up".Split(' '))
+        {
+            Program.Run("key " + key + "Arrow");
+            Program.Run(key == "Left" ? "wait 4s" : "wait 1s");
+        }
+        Assert.Equal(new Vector3i(11, 2, 4), Globals.simulator.player.position);
 
-        SaveSlotUI[] slots = OpenLoadMenu();
-        Assert.Equal(new[] { first, second }, slots.Select(SlotOf).OrderBy(s => s == second));
-        Assert.Contains("Time played: 0.00:00:", string.Join("|", slots.SelectMany(s => s.GetComponentsInChildren<TMPro.TMP_Text>()).Select(t => t.text)));
-        Click(slots.First(s => SlotOf(s) == first).loadButton);
+        QuitAndStartAgain(folder);
+        Program.Run("click mainMenu_playButton");
         Program.Run("wait 5s");
-        Assert.Equal(first, CurrentSlot());
-        Assert.Equal(new Vector3i(1, 2, 1), Globals.simulator.player.position);
+        Assert.Equal(new Vector3i(11, 2, 4), Globals.simulator.player.position);
+        Assert.IsType<Raft>(Globals.simulator.board.GetPhysicalPieceBelow(new Vector3i(10, 8, 3)));
+        Program.Run("teleport 1");
+        Assert.Contains("\n  #####Lo~~~R\n", Board());
+    }
 
-        slots = OpenLoadMenu();
-        Click(slots.First(s => SlotOf(s) == second).deleteButton);
+    [Fact]
+    public void LoadMenuListsThreeNewGamesLoadsTheSecondAndThirdByNumberAndDeletesOne()
+    {
+        string folder = Run.NewFolder();
+        Run.NewGame(folder);
+        foreach (string key in new[] { "UpArrow", "RightArrow", "LeftArrow" })
+        {
+            if (key != "UpArrow")
+            {
+                OpenLoadMenu();
+                Program.Run("click newGameButton");
+                Program.Run("wait 10s");
+            }
+            // A step tells the slots apart (a game without a step or a felled tree starts with the ferry again).
+            Program.Run("key " + key);
+            Program.Run("wait 1s");
+        }
+
+        // Three rows with their thumbnails; not the row template, the conflict rows or the new-game row; the HUD stays.
+        var errors = new System.Collections.Generic.List<string>();
+        Application.LogCallback onLog = (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+        Application.logMessageReceived += onLog;
+        SaveSlotUI[] slots = OpenLoadMenu();
+        Application.logMessageReceived -= onLog;
+        Assert.Empty(errors);
+        Assert.Equal(3, slots.Length);
+        Assert.All(slots, s => Assert.Equal(663, s.thumbImage.sprite.texture.width));
+        string buttons = Program.Run("show").Split("buttons: ")[1].Split('\n')[0];
+        Assert.Equal(3, buttons.Split(", ").Count(b => b == "loadButton"));
+        Assert.DoesNotContain("newGameButton", buttons);
+        Assert.Contains("menu_backButton", buttons);
+
+        Vector3i[] positions = { new Vector3i(1, 2, 1), new Vector3i(2, 2, 0), new Vector3i(0, 2, 0) };
+        foreach (int n in new[] { 2, 3 })
+        {
+            if (n == 3)
+                OpenLoadMenu();
+            Program.Run("click loadButton " + n);
+            Program.Run("wait 5s");
+            Assert.Equal(SlotOf(slots[n - 1]), CurrentSlot());
+            Assert.Equal(positions[n - 1], Globals.simulator.player.position);
+        }
+
+        uint second = SlotOf(OpenLoadMenu()[1]);
+        Program.Run("click deleteButton 2");
         Program.Run("click OKButton");
         Program.Run("wait 2s");
         Assert.False(Directory.Exists(Path.Combine(folder, second.ToString())));
-        Assert.Equal(new[] { first }, PersistenceMapper.GetMetadata().dataList.Select(d => d.slotUniqueID));
+        Assert.Equal(2, PersistenceMapper.GetMetadata().dataList.Count);
+        Assert.Contains("newGameButton", Program.Run("show"));
     }
 
     [Fact]

@@ -142,6 +142,8 @@ public class SaveJobsTests
     [Fact]
     public void LoadMenuListsThreeNewGamesLoadsTheSecondAndThirdByNumberAndDeletesOne()
     {
+        // A new process has no capture clock from an earlier test's time.
+        typeof(Thumbnail).GetField("nextAllowedCaptureTime", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
         string folder = Run.NewFolder();
         Run.NewGame(folder);
         foreach (string key in new[] { "UpArrow", "RightArrow", "LeftArrow" })

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The developers' tools that the Play scene held with a way in from the start: the trailer camera panel
-/// (gamepad buttons 3/0/1, triggers and sticks) and the friend hugger ('.' key). The Solver is on "Game"
+/// (gamepad buttons 3/0/1, triggers and sticks), the friend hugger ('.' key) and DebugTeleport (`debugteleport`, `teleport`). The Solver is on "Game"
 /// already; the `solve` and `tilepatterns` commands do what the engine's inspector did.
 /// </summary>
 static class SceneDevTools
@@ -31,6 +31,7 @@ static class SceneDevTools
         controls.minimumTriggerZoomSpeed = 0.1f;
         controls.maximumTriggerZoomSpeed = 2f;
         Wire.Child(game, "AutoHugger", typeof(AutoHugger));
+        Wire.Child(game, "DebugTeleport", typeof(DebugTeleport));
         // The solver's overlay quad is a prefab of the scene's: made again for each load of the scene.
         LevelEditorReferences references = Assets.LevelEditorReferences;
         if (references.quad == null)

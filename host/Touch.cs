@@ -6,8 +6,8 @@ using UnityEngine;
 
 /// <summary>
 /// The engine's part of touch: a finger put down on the screen point where the game camera shows a
-/// grid cell's top, moved over frames and lifted; the mouse follows the first touch, as the engine
-/// does with simulateMouseWithTouches. ScreenInput turns it into the cursor events.
+/// grid cell's top, moved over frames and lifted; the mouse follows the first touch (its position and
+/// button 0), as the engine does with simulateMouseWithTouches. ScreenInput turns it into the cursor events.
 /// Commands: `tap X Z`, `drag X1 Z1 X2 Z2 [hold]` (also `swipe`; `hold` keeps the finger down until `lift`), `mouse X Y` (a click at a screen point).
 /// </summary>
 static class TouchInput
@@ -52,13 +52,16 @@ static class TouchInput
         return "";
     }
 
-    /// <summary>The screen point of the cell's top (its highest platform, else the water); a tree is touched at its foot.</summary>
+    /// <summary>
+    /// The screen point of the cell's top (its highest platform, else the water): land at its surface, where a tap
+    /// walks to; a piece on it at the top of its column, on the line the game's finger test measures from (a tree at its foot).
+    /// </summary>
     static Vector3 Cell(int x, int z)
     {
         Vector3i cell = new Vector3i(x, 0, z);
         Piece top = Globals.simulator.board.GetHighestPlatformAt(cell);
         if (top != null)
-            cell.y = top.position.y + (top.type == PieceType.Tree ? 0 : top.height);
+            cell.y = top.type == PieceType.Tree ? top.position.y : top.type == PieceType.Land ? top.position.y + top.height : top.bounds.max.y;
         Vector3 point = Camera.main.WorldToScreenPoint(cell.ToVector3());
         point.z = 0f;
         return point;
@@ -67,6 +70,7 @@ static class TouchInput
     static void Finger(Vector3 point, TouchPhase phase)
     {
         Input.SetMousePosition(point);
+        Input.SetMouseButton(0, phase != TouchPhase.Ended);
         Input.SetTouches(phase == TouchPhase.Ended ? new UnityEngine.Touch[0] : new[] { new UnityEngine.Touch { fingerId = 0, position = point, rawPosition = point, phase = phase, tapCount = 1 } });
     }
 

@@ -35,14 +35,26 @@ public static class Program
                 continue;
             Console.WriteLine("> " + line);
             try { Console.Write(Run(line)); }
-            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+            catch (Exception e) when ((e is ArgumentException || e is FormatException || e is IndexOutOfRangeException) && !ThrownByTheGame(e))
             {
                 Console.WriteLine("? " + e.Message);
+            }
+            catch (Exception e)
+            {
+                // An exception from the game's code is logged with its stack, as the engine logs a script's, and the
+                // program goes on; written straight to the log, as the solver mutes the logger while it runs.
+                Engine.LogWriter?.WriteLine("[Exception] " + e);
             }
         }
         if (!Engine.QuitRequested)
             Run("quit");
         return 0;
+    }
+
+    /// <summary>Whether a frame of the exception's stack is in the game's scripts or the engine, not only in the command's own parsing.</summary>
+    static bool ThrownByTheGame(Exception e)
+    {
+        return new System.Diagnostics.StackTrace(e).GetFrames().Any(f => f.GetMethod()?.DeclaringType?.Assembly is System.Reflection.Assembly a && (a == typeof(Simulator).Assembly || a == typeof(Engine).Assembly));
     }
 
     /// <summary>Sets the screen and the save folder, and loads the splash scene as the engine would.</summary>
@@ -138,11 +150,16 @@ public static class Program
             }
             case "choose":
             {
-                // choose NAME INDEX: picks the option of the named dropdown.
+                // choose NAME INDEX: picks the option of the named dropdown (TextMesh Pro's or the engine's own).
                 GameObject target = FindActive(words[1]);
-                if (target == null || target.GetComponent<TMPro.TMP_Dropdown>() == null)
+                TMPro.TMP_Dropdown dropdown = target == null ? null : target.GetComponent<TMPro.TMP_Dropdown>();
+                UnityEngine.UI.Dropdown uiDropdown = target == null ? null : target.GetComponent<UnityEngine.UI.Dropdown>();
+                if (dropdown == null && uiDropdown == null)
                     return "? no active dropdown named " + words[1] + "\n";
-                target.GetComponent<TMPro.TMP_Dropdown>().value = int.Parse(words[2]);
+                if (dropdown != null)
+                    dropdown.value = int.Parse(words[2]);
+                else
+                    uiDropdown.value = int.Parse(words[2]);
                 Frames(1);
                 return "";
             }
@@ -154,8 +171,16 @@ public static class Program
             }
             case "tap": case "drag": case "swipe": case "mouse": case "lift": return TouchInput.Run(words);
             case "teleport": return TeleportCommand.Run(words);
+            case "debugteleport": return TeleportCommand.Toggle();
+            case "scroll":
+                // scroll DY: turns the mouse wheel by DY notches for one frame (up is positive).
+                Input.SetScroll(new Vector2(0f, float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)));
+                Frames(1);
+                return "";
             case "solve":
                 // solve: runs the scene's Solver on the current island, as the engine's inspector did; it logs its moves and counts.
+                if (UnityEngine.Object.FindObjectOfType<Solver>() == null)
+                    return "? no game running\n";
                 UnityEngine.Object.FindObjectOfType<Solver>().solve();
                 Frames(1);
                 return "";

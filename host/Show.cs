@@ -76,10 +76,12 @@ public static class Show
     static void Grid(StringBuilder s, Island island, Player.GridMovement player)
     {
         Dictionary<(int, int), (int y, char c)> top = new Dictionary<(int, int), (int, char)>();
+        // The island's own bounds, widened only by its pieces in view (not by a raft that drifted away for good).
         Boundsi area = island.originalBounds;
+        Boundsi view = GameplayCamera.MainCamera.GetBounds();
         foreach (Piece piece in island.board.Pieces)
         {
-            if (piece == null)
+            if (piece == null || !view.IntersectsFlat(piece.bounds) && !island.originalBounds.IntersectsFlat(piece.bounds))
                 continue;
             Boundsi b = piece.bounds;
             area = Boundsi.Union(area, b);

@@ -18,4 +18,18 @@ public static class Globals
     /// True once the application has begun to quit, so that objects being torn down skip work.
     /// </summary>
     public static bool quitting;
+
+    /// <summary>Clears the flag at each start and sets it when the engine raises Application.quitting.</summary>
+    [UnityEngine.RuntimeInitializeOnLoadMethod(UnityEngine.RuntimeInitializeLoadType.BeforeSceneLoad)]
+    private static void WatchForQuit()
+    {
+        quitting = false;
+        UnityEngine.Application.quitting -= OnQuitting;
+        UnityEngine.Application.quitting += OnQuitting;
+    }
+
+    private static void OnQuitting()
+    {
+        quitting = true;
+    }
 }

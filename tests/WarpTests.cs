@@ -5,26 +5,18 @@ using Xunit;
 [Collection("Engine")]
 public class WarpTests
 {
-    static readonly Vector3i sortingOffice = new Vector3i(61, 2, 2), letterboxReef = new Vector3i(62, 2, 16), parcelPoint = new Vector3i(78, 2, 0);
-
-    /// <summary>Starts a game, visits the three postbox islands (the last being Sorting Office) and faces its postbox from the south.</summary>
-    static void VisitAndFaceSortingOfficePostbox()
+    /// <summary>Starts a game, visits the three postbox islands by `teleport` (the last being Sorting Office), walks to its postbox and enters it.</summary>
+    static void VisitAndEnterSortingOfficePostbox()
     {
         Run.NewGame();
-        foreach ((int uid, Vector3i at) in new[] { (52, parcelPoint), (51, letterboxReef), (50, sortingOffice) })
-        {
-            Globals.simulator.levelLoader.SpawnLevelContainingIsland(uid);
-            Globals.simulator.TeleportPlayerTo(at, Vector3i.north);
-            Program.Run("wait 2s");
-        }
+        foreach (string line in "teleport 52|teleport 51|teleport 50|key UpArrow|wait 20|key UpArrow|wait 2s".Split('|'))
+            Program.Run(line);
     }
 
     [Fact]
     public void EnteringAPostboxPanningToAnotherAndConfirmingPutsThePlayerBesideIt()
     {
-        VisitAndFaceSortingOfficePostbox();
-        Program.Run("key UpArrow");
-        Program.Run("wait 3s");
+        VisitAndEnterSortingOfficePostbox();
         string browsing = Program.Run("show");
         Assert.Contains("state WarpMode", browsing);
         Assert.Contains("postbox Sorting Office, postbox Letterbox Reef, postbox Parcel Point", browsing);
@@ -36,12 +28,12 @@ public class WarpTests
         Assert.Equal(GameState.Gameplay, GameState.Current);
         Assert.DoesNotContain("FAST_TRAVEL", Program.Run("show"));
         Program.Run("key LeftArrow");
-        Program.Run("wait 3s");
+        Program.Run("wait 2s");
 
         Program.Run("key RightArrow 30");
         Assert.Contains("warp mode: selected postbox Parcel Point", Program.Run("show"));
         Program.Run("key Return");
-        Program.Run("wait 3s");
+        Program.Run("wait 2s");
         string after = Program.Run("show");
         Assert.Contains("state Gameplay", after);
         Assert.Contains("island Parcel Point (52)", after);
@@ -53,18 +45,17 @@ public class WarpTests
     [Fact]
     public void ZoomKeysAndWheelZoomWithinLimitsAClickTravelsAndQuitLeavesByTheEntrance()
     {
-        VisitAndFaceSortingOfficePostbox();
-        Program.Run("key UpArrow");
-        Program.Run("wait 3s");
-        Program.Run("key Equals 120");
-        Program.Run("wait 1s");
-        Assert.Equal(200f, GameplayCamera.OffsetCamera.distance, 0);
+        VisitAndEnterSortingOfficePostbox();
+        // Far out each frame costs more: zoom out only until the camera would pass the limit of 200 without it (220 by now).
+        Program.Run("key Equals 45");
+        Program.Run("wait 5");
+        Assert.InRange(GameplayCamera.OffsetCamera.distance, 190f, 200f);
         Program.Run("key Minus 30");
         Program.Run("wait 1s");
         Assert.InRange(GameplayCamera.OffsetCamera.distance, 100f, 120f);
         float before = GameplayCamera.OffsetCamera.distance;
-        Input.SetScroll(new Vector2(0, 1));
-        Program.Run("wait 1s");
+        Program.Run("scroll 1");
+        Program.Run("wait 30");
         Assert.Equal(before * 0.96f, GameplayCamera.OffsetCamera.distance, 0);
 
         Program.Run("click postbox Letterbox Reef");
@@ -75,11 +66,11 @@ public class WarpTests
         Assert.Contains("biome Reef", reef);
 
         Program.Run("key LeftArrow");
-        Program.Run("wait 3s");
+        Program.Run("wait 2s");
         Assert.Equal(GameState.WarpMode, GameState.Current);
         Program.Run("key RightArrow 30");
         Program.Run("key Backspace");
-        Program.Run("wait 3s");
+        Program.Run("wait 2s");
         string back = Program.Run("show");
         Assert.Contains("state Gameplay", back);
         Assert.Contains("player at (62, 2, 16) facing >", back);

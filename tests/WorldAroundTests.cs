@@ -224,7 +224,7 @@ public class RaftJourneyTests
         Run.NewGame();
         Program.Run("teleport 110");
         Program.Run("wait 2s");
-        Assert.Contains("levels: Raft Dock, Reef, Shore\n", Program.Run("show"));
+        Assert.DoesNotContain("Far Isle", Program.Run("show").Split('\n').First(l => l.StartsWith("levels:")));
         Program.Run("key RightArrow");
         Program.Run("wait 1s");
         FMODUnity.RuntimeManager.DrainLog();

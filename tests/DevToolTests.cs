@@ -64,8 +64,10 @@ public class DevToolTests
         Assert.True(trailer.container.activeSelf);
 
         Program.Run("slide trailer_analogueStickPanSpeed 0.75");
+        Program.Run("choose trailer_toggleTransitionEase 2");
         Program.Run("wait 1s");
         Assert.Contains("\"analogueStickPanSpeed\":0.75", File.ReadAllText(Path.Combine(folder, "trailer_camera_controls")));
+        Assert.Contains("\"toggleTransitionEase\":2", File.ReadAllText(Path.Combine(folder, "trailer_camera_controls")));
 
         GameplayCamera camera = Object.FindObjectOfType<GameplayCamera>();
         // A trigger reads 1 at rest once moved, and -1..1 pressed maps to zooming in at up to half speed.

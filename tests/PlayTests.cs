@@ -250,13 +250,16 @@ public class PlayTests
     {
         Run.NewGame();
         Raft raft = Object.FindObjectsOfType<Raft>().Single(r => r.island != null && r.island.serializedIsland.id.uid == 2);
-        // Island 2's raft lies south of raised land with open water beyond: pushing off it sends the raft off for good.
-        Globals.simulator.TeleportPlayerTo(raft.position + new Vector3i(0, 2, 0), Vector3i.north);
-        Keys("Up");
+        // Island 2's raft lies south of raised land with open water beyond: from its spawn point the player walks
+        // onto the raft, and pushing off the land sends the raft off for good.
+        Program.Run("teleport 2");
+        Keys("Down Right Right Right Right Up");
         Program.Run("wait 2s");
         Assert.Equal(GameState.RidingRaftForever, GameState.Current);
         Assert.Equal(16, raft.position.x);
         Assert.True(raft.position.z < -1000);
+        // The screen shows the island, not every row of water down to the raft.
+        Assert.Contains("island Far Shore (2)  x 11..16, z 5..0\n", Program.Run("show"));
         Keys("Z");
         Assert.Equal(new Vector3i(16, 0, 0), raft.position);
         Assert.Equal(new Vector3i(16, 2, 0), player.position);

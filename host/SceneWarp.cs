@@ -30,29 +30,24 @@ static class SceneWarp
         button.animator.runtimeAnimatorController = RuntimeAnimatorController.Load("WarpModeButton");
         button.button = Wire.Child(prefab, name, typeof(Image), typeof(Button)).GetComponent<Button>();
         button.rotationTransform = (RectTransform)Wire.Child(button.button.gameObject, "rotation", typeof(Image)).transform;
-        if (exit)
-            prefab.AddComponent<PostboxButtonName>();
         return prefab;
     }
 
-    /// <summary>Prints the selected warp button while warp mode runs.</summary>
+    /// <summary>Prints, while warp mode runs, each kind of postbox button with their islands in order (`click warpExitButton N`), and the selected one.</summary>
     public static void Append(StringBuilder s)
     {
         WarpMode warpMode = Object.FindObjectOfType<WarpMode>(true);
         if (warpMode == null || !warpMode.enabled)
             return;
-        var selected = warpMode.GetComponentsInChildren<WarpModeButton>(false).Where(b => b.animator.GetCurrentAnimatorStateInfo(0).IsName("Highlighted")).Select(b => b.button.name);
-        s.AppendLine($"warp mode: selected {string.Join(", ", selected)}");
+        WarpModeButton[] buttons = warpMode.GetComponentsInChildren<WarpModeButton>(false);
+        var postboxes = buttons.Where(b => b.button.name.StartsWith("warpExit")).GroupBy(b => b.button.name).Select(g => g.Key + " " + string.Join(", ", g.Select(IslandOf)));
+        var selected = buttons.Where(b => b.animator.GetCurrentAnimatorStateInfo(0).IsName("Highlighted")).Select(IslandOf);
+        s.AppendLine($"warp mode: {string.Join("; ", postboxes)}; selected {string.Join(", ", selected)}");
     }
-}
 
-/// <summary>Names a postbox button after the island of its postbox, so that `click` can find it.</summary>
-class PostboxButtonName : MonoBehaviour
-{
-    void LateUpdate()
+    static string IslandOf(WarpModeButton button)
     {
-        WarpModeButton button = GetComponent<WarpModeButton>();
         SerializedIsland island = Globals.simulator.levelLoader.serializedWorld.GetSerializedIslandIntersectingFlat(new Boundsi(button.position, button.position));
-        button.button.name = "postbox " + (island != null ? island.name : button.position.ToString());
+        return island != null ? island.name : button.button.name + " " + button.position;
     }
 }

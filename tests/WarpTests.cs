@@ -19,8 +19,7 @@ public class WarpTests
         VisitAndEnterSortingOfficePostbox();
         string browsing = Program.Run("show");
         Assert.Contains("state WarpMode", browsing);
-        Assert.Contains("postbox Sorting Office, postbox Letterbox Reef, postbox Parcel Point", browsing);
-        Assert.Contains("warp mode: selected postbox Sorting Office", browsing);
+        Assert.Contains("warp mode: warpExitButton Sorting Office, Letterbox Reef, Parcel Point; selected Sorting Office", browsing);
         Assert.Equal(100f, GameplayCamera.OffsetCamera.distance, 1);
         // Leaving by the postbox it entered is no warp: no FAST_TRAVEL trophy.
         Program.Run("key Backspace");
@@ -31,7 +30,7 @@ public class WarpTests
         Program.Run("wait 2s");
 
         Program.Run("key RightArrow 30");
-        Assert.Contains("warp mode: selected postbox Parcel Point", Program.Run("show"));
+        Assert.Contains("; selected Parcel Point", Program.Run("show"));
         Program.Run("key Return");
         Program.Run("wait 2s");
         string after = Program.Run("show");
@@ -58,7 +57,7 @@ public class WarpTests
         Program.Run("wait 30");
         Assert.Equal(before * 0.96f, GameplayCamera.OffsetCamera.distance, 0);
 
-        Program.Run("click postbox Letterbox Reef");
+        Program.Run("click warpExitButton 2");
         Program.Run("wait 3s");
         string reef = Program.Run("show");
         Assert.Contains("island Letterbox Reef (51)", reef);

@@ -101,6 +101,9 @@ public static class Show
                 row.Append(x == p.x && z == p.z ? facing[0] : top.TryGetValue((x, z), out var cell) ? cell.c : '~');
             s.AppendLine(row.ToString());
         }
-        s.AppendLine($"player at {p} facing {facing}{(player.sitting ? " sitting" : "")}");
+        // On the way to a cell (a raft ride), where the player is seen.
+        Vector3 seen = player.transform.position;
+        string moving = Mathf.Abs(seen.x - p.x) > 0.5f || Mathf.Abs(seen.z - p.z) > 0.5f ? $", seen at ({seen.x:0.0}, {seen.z:0.0})" : "";
+        s.AppendLine($"player at {p} facing {facing}{(player.sitting ? " sitting" : "")}{moving}");
     }
 }

@@ -13,6 +13,7 @@ namespace UnityEngine
 		internal bool dontDestroyOnLoad;
 		internal bool isPrefabRoot;
 		internal bool pendingDestroy;
+		internal bool destroying;
 		Transform cachedTransform;
 
 		public string tag = "Untagged";
@@ -35,7 +36,7 @@ namespace UnityEngine
 			get
 			{
 				for (Transform t = cachedTransform; t != null; t = t.parentTransform)
-					if (!t.gameObject.selfActive) return false;
+					if (!t.gameObject.selfActive || t.gameObject.destroying) return false;
 				return true;
 			}
 		}

@@ -18,11 +18,10 @@ public class Archive
     public void SetProfile (Profiles.Profile profile)
     {
 		int profileSlot = -1;
-		// A saveIndex inside the list reuses that slot. Otherwise a new entry is appended, so the
+		// An entry whose index matches saveIndex is reused. Otherwise a new entry is appended, so the
 		// slot becomes Count - 1, which can differ from saveIndex when indices are skipped.
-		if (profileList.Count > profile.saveIndex) {
-			profileSlot = profile.saveIndex;
-		} else {
+		profileSlot = profileList.FindIndex (p => p.index == profile.saveIndex);
+		if (profileSlot == -1) {
 			profileList.Add (new ProfileData (profile));
 			profileSlot = profileList.Count - 1;
 		}

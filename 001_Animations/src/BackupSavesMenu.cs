@@ -79,7 +79,7 @@ public class BackupSavesMenu : MonoBehaviour
 
 	public void OpenSaveSlot(uint _saveSlot)
 	{
-		scrollBarHandImage = myScrollRect.verticalScrollbar.targetGraphic;
+		if (scrollBarHandImage == null) scrollBarHandImage = myScrollRect.verticalScrollbar.targetGraphic;
 		scrollBarHandMinHeightImage = minimumHeightDragbar.GetComponent<Image>();
 		saveSlotKey = _saveSlot;
 		justEnabled = true;

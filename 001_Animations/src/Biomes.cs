@@ -66,6 +66,11 @@ public class Biomes : MonoBehaviour {
     Events.biomeChanged?.Invoke();
 
     if (setImmediately) {
+      if (biomePropertyTransition != null) {
+        StopCoroutine(biomePropertyTransition);
+        biomePropertyTransition = null;
+      }
+
       properties.FetchValuesFrom(currentBiome.landMaterial);
       properties.FetchValuesFrom(currentBiome.fogMaterial);
 

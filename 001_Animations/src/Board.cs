@@ -1865,7 +1865,7 @@ public class Board : MonoBehaviour
 		for (int i = 0; i < allPieces.Length; i++)
 		{
 			Piece piece = allPieces[i];
-			if ((piece.position - p).IsCardinalOrIntercardinal())
+			if (piece.IsPhysical() && (piece.position - p).IsCardinalOrIntercardinal())
 			{
 				result.Add(piece);
 			}
@@ -1961,6 +1961,10 @@ public class Board : MonoBehaviour
 			// The walker is moved onto the land's top surface; that cell is marked visited too so
 			// it is not explored twice under another height.
 			Vector3i vector3i6 = new Vector3i(vector3i5.x, piece.position.y + piece.height, vector3i5.z);
+			if (vector3i6 == end)
+			{
+				return true;
+			}
 			Piece physicalPieceAt = GetPhysicalPieceAt(vector3i6);
 			hashSet.Add(vector3i6);
 			// A cell with a physical piece standing on it blocks the path, so no neighbours are

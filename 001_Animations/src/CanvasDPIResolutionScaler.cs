@@ -16,7 +16,7 @@ public class CanvasDPIResolutionScaler : UIBehaviour
 	// Common DPI values for screen types: http://dpi.lv/
 	public bool alwaysUseFallbackDPI = false;
 	/// <summary>
-	/// The DPI always comes from fallbackDPI, because no device DPI is read in this class.
+	/// The DPI used when the device reports none, or when alwaysUseFallbackDPI is set.
 	/// </summary>
 	public float fallbackDPI = 96;
 	public float referenceDPI = 96;
@@ -57,7 +57,7 @@ public class CanvasDPIResolutionScaler : UIBehaviour
 	// Prefer to call this manually when the Canvas size changes.
 	public void UpdateScaleFactor(RectTransform rekt)
 	{
-		_dpi = fallbackDPI;
+		_dpi = Screen.dpi;
 
 		if (alwaysUseFallbackDPI || _dpi == 0)
 		{

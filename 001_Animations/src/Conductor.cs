@@ -111,6 +111,12 @@ public class Conductor : MonoBehaviour
         Events.captionShown -= OnCaptionShown;
         Events.trophyPlaqueShown -= OnCaptionShown;
         Events.captionHidden -= OnCaptionHidden;
+        Events.startedUndoing -= sounds.undo.Play;
+        Events.startedUndoing -= sounds.undoLoop.Play;
+        Events.stoppedUndoing -= sounds.undoLoop.Stop;
+        Events.startedRedoing -= sounds.redo.Play;
+        Events.startedRedoing -= sounds.undoLoop.Play;
+        Events.stoppedRedoing -= sounds.undoLoop.Stop;
         Events.treeChopped -= OnTreeChopped;
         Events.biomeChanged -= AutoPlayWeatherAmbience;
         Events.gameStateChanged -= AutoPlayWeatherAmbience;

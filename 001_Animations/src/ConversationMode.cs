@@ -103,6 +103,7 @@ public class ConversationBubble : MonoBehaviour
 	{
 		state = State.Idle;
 		text.maxVisibleCharacters = text.text.Length;
+		sounds.conversing.SetParameter("End", 1);
 	}
 
 	public void Close()

@@ -759,7 +759,7 @@ float Smoothify(float d, float dLim, float smoother)
                 max = delta;
             }
             otherMin = RP2.start.x;
-            otherMax = RP2.start.x + RP2.offz;
+            otherMax = RP2.start.x + RP2.offx;
             if(otherMin > otherMax) {
                 delta = otherMax;
                 otherMax = otherMin;

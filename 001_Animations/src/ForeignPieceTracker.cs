@@ -163,13 +163,13 @@ public class ForeignPieceTracker : MonoBehaviour {
                 ForeignLogRemoved change = foreignLogsRemoved[plIndex];
                 if (change.logReference.log.pieceState == change.pieceState
                         && change.logReference.log.logState == change.logState) {
-                    // This removes the log from the island board held in the reference, not from
+                    // This adds the log back to the island board held in the reference, not to
                     // the log's current board.
-                    change.logReference.island.board.RemovePiece(change.logReference.log);
-                    change.logReference.log.gameObject.SetActive(false);
-                    history.PushStateChange(new Piece.PieceRemoved(
-                        change.logReference.log.board,
-                        change.logReference.log));
+                    change.logReference.island.board.AddPiece(change.logReference.log);
+                    change.logReference.log.gameObject.SetActive(true);
+                    history.PushStateChange(new Piece.PieceCreated(
+                        change.logReference.island.board,
+                        change.logReference.log, false));
                 }
 
                 --plIndex;
@@ -214,9 +214,11 @@ public class ForeignPieceTracker : MonoBehaviour {
             }
         }
 
-        // The moved and raft lists are cleared and the counter is reset. Created and removed
-        // entries stay in their lists, and their old indexes can match the new numbers that start
-        // again from zero.
+        // All lists are cleared and the counter is reset, so new numbers start again from zero.
+        foreignPiecesCreated.Clear();
+        foreignPiecesRemoved.Clear();
+        foreignLogsCreated.Clear();
+        foreignLogsRemoved.Clear();
         foreignPiecesMoved.Clear();
         foreignLogsMoved.Clear();
         raftsFormedFromForeignLogs.Clear();

@@ -1065,8 +1065,11 @@ public class GameplayCamera : MonoBehaviour
 		Vector3i delta = simulator.player.stagedPosition - simulator.player.position;
 		// Divides the delta by the absolute value of its component sum. This gives a unit step
 		// only when a single axis moved: (0,0,-2) becomes (0,0,-1). An opposite diagonal such as
-		// (1,0,-1) sums to zero and would divide by zero.
-		Vector3i normal = delta / Mathf.Abs(Vector3i.Sum(delta));
+		// (1,0,-1) sums to zero and is skipped.
+		int sum = Mathf.Abs(Vector3i.Sum(delta));
+		if(sum == 0)
+			return;
+		Vector3i normal = delta / sum;
 
 		if(normal == Vector3i.zero)
 			return;

@@ -359,7 +359,7 @@ public class GhostLogManager : MonoBehaviour
         {
             if (target.type != PieceType.Log)
             {
-                currentLogType = LogType.None;
+                SetType(LogType.None);
                 wasRolling = false;
             }
             if (target.height > 2)

@@ -20,6 +20,7 @@ public class HidePiecesBehindFog : MonoBehaviour
         if (Time.time > nextVisibilityCheck)
         {
             nextVisibilityCheck = Time.time + 1f / checkFrequency;
+            UpdatePiecesVisibility();
         }
     }
 

@@ -136,13 +136,16 @@ public class LoadLevels : MonoBehaviour
 		{
 			spawnedSerializedLandmarkGroups.Add(item);
 			LandmarkGroup landmarkGroup = item.Spawn(simulator.world);
-			// landmarkGroup may be null here, but Redraw below is called on it regardless.
+			// landmarkGroup may be null here, so it is checked before use.
 			if (landmarkGroup != null && landmarkGroup.isFriend)
 			{
 				landmarkGroup.friendIndex = friendsSpawned;
 				friendsSpawned++;
 			}
-			landmarkGroup.Redraw();
+			if (landmarkGroup != null)
+			{
+				landmarkGroup.Redraw();
+			}
 			yield return null;
 		}
 		unspawnedSerializedLandmarkGroups.Clear();

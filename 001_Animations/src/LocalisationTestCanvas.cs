@@ -43,6 +43,11 @@ public class LocalisationTestCanvas : MonoBehaviour
         Events.load += PopulateExhibitions;
     }
 
+    private void OnDestroy()
+    {
+        Events.load -= PopulateExhibitions;
+    }
+
     void OnEnable()
     {
         UpdateValues();

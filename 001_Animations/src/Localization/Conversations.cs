@@ -30,8 +30,8 @@ namespace Localization {
 		List<DisplayNameByPlaceAndCharacter> displayNames;
 
 		public string GetDisplayName( string place, string character) {
-			// The lookup matches place and character, but Import stores only the first name seen
-			// per character, whatever the place.
+			// The lookup matches place and character; Import stores the first name seen for each
+			// place and character.
 			DisplayNameByPlaceAndCharacter d = displayNames.Find(x => x.place == place && x.character == character);
 			if( d == null) return null;
 
@@ -70,7 +70,7 @@ namespace Localization {
 
 			string[] lines = tsv.Split('\n');
 			for( int l = 0; l < lines.Length; l++) {
-				string[] parts = lines[l].Split('\t');
+				string[] parts = lines[l].TrimEnd('\r').Split('\t');
 
 				// Only the first row is checked for a header.
 				if( l == 0) {
@@ -92,7 +92,7 @@ namespace Localization {
 				bool repeatable = parts.Length > 9 && parts[9] != "0";
 
 				if (!string.IsNullOrEmpty(name)) {
-					if( displayNames.Find(x=>x.character == character) == null) {
+					if( displayNames.Find(x=>x.place == place && x.character == character) == null) {
 						displayNames.Add(new DisplayNameByPlaceAndCharacter() {
 							place = place,
 							character = character,

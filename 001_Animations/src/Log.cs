@@ -244,7 +244,7 @@ public class Log : Piece {
         }
     }
     public IEnumerable<Vector3i> GetTops(PieceState forPieceState, LogState forLogState) {
-        return GetPositions(this.length, forPieceState, forLogState);
+        return GetTops(this.length, forPieceState, forLogState);
     }
 
     public static Boundsi GetLogBounds(int length, PieceState forPieceState, LogState forLogState) {

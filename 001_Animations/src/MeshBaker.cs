@@ -23,6 +23,7 @@ public class MeshBaker : MonoBehaviour
 
     private bool mixed;
     private bool baked;
+    private bool mixedSinceBake;
 
     private void Awake()
     {
@@ -80,6 +81,7 @@ public class MeshBaker : MonoBehaviour
     public void Mix()
     {
         mixed = true;
+        mixedSinceBake = true;
         // Sized for every queued entry. Null pooled instances and renderers without a MeshFilter
         // leave default, empty slots.
         combineInstances = new CombineInstance[unbakedRenderers.Count + unbakedPooledRenderers.Count + unbakedDoughs.Count];
@@ -115,7 +117,7 @@ public class MeshBaker : MonoBehaviour
     public void Bake()
     {
         // Nothing has been added since the last bake, so the current mesh is still valid.
-        if (mixed && baked)
+        if (mixed && baked && !mixedSinceBake)
         {
             return;
         }
@@ -128,6 +130,7 @@ public class MeshBaker : MonoBehaviour
         // The previous mesh is destroyed before a new one is built so it does not leak.
         Unbake();
         baked = true;
+        mixedSinceBake = false;
         mesh = new Mesh();
         // Merges into a single submesh and applies each instance's transform.
         mesh.CombineMeshes(combineInstances, true, true);

@@ -70,7 +70,7 @@ public class Obstacle : Piece {
         // disable animator if it's not on the player's current island.
         islandIsActive = this.island == island;
         // Animators are disabled off the player's island.
-        animator.enabled = islandIsActive;
+        if (animator != null) animator.enabled = islandIsActive;
     }
 
     // MARK: Special visuals

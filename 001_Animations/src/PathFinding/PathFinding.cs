@@ -715,7 +715,7 @@ namespace PathFinding {
 				}
 
 				// In the middle of a jump
-				if(!newPlatform) {
+				if(newPlatform) {
 					if(direction != Vector3i.south) {
 						Vector3i newPosition = position + Vector3i.north;
 						int newDistanceFromStart = current.distanceFromStart + 1;

@@ -840,10 +840,7 @@ namespace PathFinding
         //unsets if slide interactions was too slow
         void UnsetProjectionLimiter(bool updatePreview = false)
         {
-            // The flag is cleared before it is tested, so everything after the early return never
-            // runs.
-            projectionLimited = false;
-
+            // Only a limited projection has anything to lift.
             if (!projectionLimited)
                 return;
 
@@ -1190,13 +1187,12 @@ namespace PathFinding
             if (Mathf.Sign(delta.z) != offsetSign.z)
                 delta.z = 0;
             touchOffset -= delta;
-            // For nonzero values, Mathf.Sign(v) equals v only when v is exactly ±1, so almost any
-            // nonzero component is reset to 0 here. Only a component of ±1 survives.
-            if (Mathf.Sign(touchOffset.x) != touchOffset.x)
+            // A component that has been used up past zero is reset to 0.
+            if (Mathf.Sign(touchOffset.x) != offsetSign.x)
                 touchOffset.x = 0;
-            if (Mathf.Sign(touchOffset.y) != touchOffset.y)
+            if (Mathf.Sign(touchOffset.y) != offsetSign.y)
                 touchOffset.y = 0;
-            if (Mathf.Sign(touchOffset.z) != touchOffset.z)
+            if (Mathf.Sign(touchOffset.z) != offsetSign.z)
                 touchOffset.z = 0;
         }
 

@@ -154,8 +154,8 @@ namespace Persistence
 		{
 			if( isDirty)
 			{
-				// isDirty is never cleared here, so every later Get re-reads the file and returns
-				// a new object.
+				// isDirty is cleared once the file has been re-read, so later calls return the
+				// cached object.
 				string json = File.ReadAllText( path);
 				if( path.Contains( "save"))
 				{
@@ -170,6 +170,7 @@ namespace Persistence
 				{
 		            (data as ProfileSaveSlot).profile.Maxify(true);
 				}
+				isDirty = false;
 			}
 			return data;
 		}

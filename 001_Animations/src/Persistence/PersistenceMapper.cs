@@ -471,6 +471,19 @@ namespace Persistence
 					// Marking the slot dirty makes the next Get re-read the restored file instead
 					// of returning the cached profile.
 					vkp.Value.MarkDirty();
+
+					// The restored save carries an older saveIndex, so it takes the newest index
+					// from metadata to keep later archives from overwriting existing ones.
+					ProfileSaveSlot psf = vkp.Value.Get();
+					foreach( ProfileData pd in localMetadata.Get().dataList)
+					{
+						if( pd.slotUniqueID == slotId)
+						{
+							psf.profile.saveIndex = pd.index;
+						}
+					}
+					UpdateMetadata( psf.profile);
+					vkp.Value.Save( psf, SavedLocalProfileCallback);
 				}
 			}
 

@@ -286,8 +286,7 @@ public class PieceAnimationWithHelper : PieceAnimation {
             }
         }
 
-        // Forward speed is restored after the rewind; the raft overload does not restore it and
-        // leaves the animator reversed.
+        // Forward speed is restored after the rewind; the raft overload restores it the same way.
         helper.animator.SetFloat(AKEY.speed, 1);
     }
 
@@ -304,6 +303,8 @@ public class PieceAnimationWithHelper : PieceAnimation {
                 break;
             }
         }
+
+        helper.animator.SetFloat(AKEY.speed, 1);
     }
 
     protected override void OnPlay() {

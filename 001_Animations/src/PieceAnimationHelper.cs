@@ -63,6 +63,7 @@ public class PieceAnimationHelper : MonoBehaviour {
           // low frame rate
           added = true;
           evt.time = clip.length;
+          clip.events = events;
 
           break;
         }

@@ -75,9 +75,16 @@ public class PiecesCollection : IEnumerable<Piece>, IList<Piece>
         EnsureDictionaryExists();
         var element = pieceTypeToElement[piece.type];
         typeToElement[piece.GetType()] = element;
-        // The same index is used in the per-type list; this can be out of range there, since that
-        // list is shorter.
-        element.pieces.Insert(index, piece);
+        // The per-type index is the number of pieces of the same type before index in the main list.
+        int typeIndex = 0;
+        for (int i = 0; i < index; i++)
+        {
+            if (pieces[i].type == piece.type)
+            {
+                typeIndex++;
+            }
+        }
+        element.pieces.Insert(typeIndex, piece);
     }
 
     /// <summary>

@@ -313,13 +313,12 @@ namespace Player
                 bool touchingPerpendicularLog = touchingPieces.Count == 1 && touchingPieces[0].type == PieceType.Log && (touchingPieces[0] as Log).direction.IsPerpendicularTo(moveDirection);
                 bool sittable = touchingPieces.Count == 0 || touchingPerpendicularLog;
                 // Peek is only the fallback; the sit/stand and balance checks below can overwrite
-                // it. piece is not null here because a null platform makes queuedPosition equal
-                // position only after GetPositionAfterMove found a platform.
-                if (sittable && !preventSitting && piece.animations.Count == 0)
+                // it. piece can be null here when nothing lies below the player.
+                if (sittable && !preventSitting && piece && piece.animations.Count == 0)
                     queuedMove = MoveType.Peek;
                 // Sitting toggles: a sitting player queues Stand and keeps facing the same way, a
                 // standing one queues Sit. Logs and tree stumps never allow it.
-                if (!log && !onTreeStump && sittable && !preventSitting && piece.animations.Count == 0)
+                if (!log && !onTreeStump && sittable && !preventSitting && piece && piece.animations.Count == 0)
                 {
                     queuedSitting = !sitting;
                     queuedMove = queuedSitting ? MoveType.Sit : MoveType.Stand;
@@ -969,13 +968,13 @@ namespace Player
             stagedInteractionResult = stagedInteraction.callback();
             onTrigger = null;
             stagedInteraction = default;
-            // MoveForwards moves the player one more step only when the column at queuedPosition
-            // is clear.
+            // MoveForwards moves the player one more step only when the column at the target
+            // position is clear.
             if (stagedInteractionResult.extraBehaviour == Simulator.InteractionExtraBehaviour.MoveForwards)
             {
                 Piece piece, platformUnderTarget;
                 var posAfterMove = GetPositionAfterMove(stagedPosition, stagedDirection, out piece, out platformUnderTarget);
-                if (board.GetPhysicalPiecesIntersecting(new Boundsi(queuedPosition, queuedPosition + Vector3i.up * (height - 1))).Count == 0)
+                if (board.GetPhysicalPiecesIntersecting(new Boundsi(posAfterMove, posAfterMove + Vector3i.up * (height - 1))).Count == 0)
                     stagedPosition = posAfterMove;
             }
             if (stagedInteractionResult.extraBehaviour == Simulator.InteractionExtraBehaviour.RideRaftGroup)
@@ -1304,7 +1303,9 @@ namespace Player
                 sounds.playerTurnLeft.Play();
             transformPosition = position;
             transformRotation = Quaternion.LookRotation(forward, Vector3.up);
-            yield break;
+            yield return null;
+            moveTransition = null;
+            PerformQueuedMove();
         }
 
         private IEnumerator Chop(Vector3 position, Vector3 forward)

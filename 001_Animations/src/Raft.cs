@@ -166,7 +166,7 @@ public class Raft : Piece
 
 	public IEnumerable<Vector3i> GetTops(PieceState forPieceState)
 	{
-		return GetPositions(length, forPieceState);
+		return GetTops(length, forPieceState);
 	}
 
 	/// <summary>

@@ -22,12 +22,22 @@ public class ScreenshotThumbImage : Image
     Sprite blurredPlaceholder;
     UnityWebRequest uwr;
     Sprite loadingSprite;
+    Sprite loadedFileSprite;
     public RectTransform loadingSpinner;
     float loadSpinnerSpeed = 90f;
     protected override void OnDisable()
     {
         base.OnDisable();
         uwr = null;
+    }
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+        if (loadedFileSprite != null)
+        {
+            Destroy(loadedFileSprite.texture);
+            Destroy(loadedFileSprite);
+        }
     }
     protected override void Start()
     {
@@ -163,7 +173,13 @@ public class ScreenshotThumbImage : Image
             Texture2D texFromJPG = new Texture2D(2, 2);
             ImageConversion.LoadImage(texFromJPG, potentialJPG);
 
-            sprite = Sprite.Create(texFromJPG, new Rect(0, 0, texFromJPG.width, texFromJPG.height), new Vector2(0.5f, 0.5f), 100f);
+            if (loadedFileSprite != null)
+            {
+                Destroy(loadedFileSprite.texture);
+                Destroy(loadedFileSprite);
+            }
+            loadedFileSprite = Sprite.Create(texFromJPG, new Rect(0, 0, texFromJPG.width, texFromJPG.height), new Vector2(0.5f, 0.5f), 100f);
+            sprite = loadedFileSprite;
         }
         yield return null;
     }

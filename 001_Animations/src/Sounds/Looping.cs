@@ -365,19 +365,19 @@ namespace Sounds {
             }
 
             var e = GetEvent();
-            if (e == activeEvent) {
+            if (e == null || e == activeEvent) {
                 return;
             }
 
             var oldEvent = activeEvent;
-            // If no event matches any more, e is null and the lookups below fail.
+            // If no event matches any more, the current event keeps playing.
             activeEvent = e;
             TransitionEventVolume(oldEvent, 0, true);
             if (!instances.ContainsKey(activeEvent)) {
                 instances.Add(activeEvent, FMODUnity.RuntimeManager.CreateInstance(activeEvent.path));
             }
 
-            var instance = instances[activeEvent];
+            var instance = GetInstance(activeEvent);
             instance.getPlaybackState(out var state);
             // If was stopped, then start.  (Usually for the first time)
             if (state == PLAYBACK_STATE.STOPPED || state == PLAYBACK_STATE.STOPPING) {

@@ -194,7 +194,7 @@ public class TabNavigation : MonoBehaviour
                 Selectable curr = child.GetComponentInChildren<Selectable>();
                 // A child with no Selectable sets top to null, and a later child can then replace
                 // it.
-                if (topSelectable == backButtonSelectable)
+                if (topSelectable == backButtonSelectable || topSelectable == null)
                 {
                     topSelectable = curr;
                 }

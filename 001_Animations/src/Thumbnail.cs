@@ -117,19 +117,24 @@ public class Thumbnail
         camera.targetTexture = thumbnailTexture;
         RenderTexture.active = thumbnailTexture;
 
-        camera.Render();
-        // ReadPixels copies from RenderTexture.active, which is why it is set to the thumbnail
-        // target first.
-        texture.ReadPixels(new Rect(0, 0, Size.x, Size.y), 0, 0);
-        texture.Apply();
+        try
+        {
+            camera.Render();
+            // ReadPixels copies from RenderTexture.active, which is why it is set to the thumbnail
+            // target first.
+            texture.ReadPixels(new Rect(0, 0, Size.x, Size.y), 0, 0);
+            texture.Apply();
 
-        SaveToFile(Encode(texture), path);
+            SaveToFile(Encode(texture), path);
+        }
+        finally
+        {
+            GameplayCamera.MainCamera.enabled = true;
+            camera.enabled = false;
 
-        GameplayCamera.MainCamera.enabled = true;
-        camera.enabled = false;
-
-        camera.targetTexture = previousTargetTexture;
-        RenderTexture.active = previousActive;
+            camera.targetTexture = previousTargetTexture;
+            RenderTexture.active = previousActive;
+        }
     }
 
     private static void CaptureNew(Camera camera, string path)
@@ -269,18 +274,24 @@ public class Thumbnail
         camera.targetTexture = thumbnailTexture;
         RenderTexture.active = thumbnailTexture;
 
-        camera.Render();
-        texture.ReadPixels(new Rect(0, 0, Size.x, Size.y), 0, 0);
-        texture.Apply();
+        byte[] Encoded;
+        try
+        {
+            camera.Render();
+            texture.ReadPixels(new Rect(0, 0, Size.x, Size.y), 0, 0);
+            texture.Apply();
 
-        // Encoded before the cameras are restored, while the texture still holds this frame.
-        byte[] Encoded = Encode(texture);
+            // Encoded before the cameras are restored, while the texture still holds this frame.
+            Encoded = Encode(texture);
+        }
+        finally
+        {
+            GameplayCamera.MainCamera.enabled = true;
+            camera.enabled = false;
 
-        GameplayCamera.MainCamera.enabled = true;
-        camera.enabled = false;
-
-        camera.targetTexture = previousTargetTexture;
-        RenderTexture.active = previousActive;
+            camera.targetTexture = previousTargetTexture;
+            RenderTexture.active = previousActive;
+        }
 
         return Encoded;
     }

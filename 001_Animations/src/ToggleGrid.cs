@@ -21,6 +21,11 @@ public class ToggleGrid : MonoBehaviour
         renderer.enabled = Config.gridView;
     }
 
+    private void OnDestroy()
+    {
+        Events.gridViewChanged -= OnGridViewSettingChanged;
+    }
+
     private void Update()
     {
         // Ignored while in the menu so the button does nothing there.

@@ -222,7 +222,7 @@ public class TrailerCameraControls : MonoBehaviour
         float targetZoom = Mathf.Lerp(minimumTriggerZoomSpeed, maximumTriggerZoomSpeed, (state.triggerZoomSpeed * state.triggerZoomSpeed)) * (targetZoomOut - targetZoomIn);
         // The blend factor is scaled by deltaTime times 60 so smoothing stays about the same at
         // different frame rates.
-        zoomSpeed = Mathf.Lerp(zoomSpeed, targetZoom, Mathf.Lerp(minimumTriggerZoomSpeed, maximumTriggerZoomSpeed, (state.triggerZoomSmoothing * state.triggerZoomSmoothing) * Time.unscaledDeltaTime * 60.0f));
+        zoomSpeed = Mathf.Lerp(zoomSpeed, targetZoom, Mathf.Lerp(minimumTriggerZoomSmoothing, maximumTriggerZoomSmoothing, (state.triggerZoomSmoothing * state.triggerZoomSmoothing) * Time.unscaledDeltaTime * 60.0f));
 
         // Multiplicative, so zoom changes by a proportion of its current value and never crosses
         // zero for small steps.

@@ -35,8 +35,8 @@ public class UnsortedArray<T> : IEnumerable<T>, IList<T> where T : UnityEngine.O
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     void Extend()
     {
-        // Capacity doubles, so an initial size of 0 would stay 0 and Add would throw.
-        T[] tmp = new T[array.Length * 2];
+        // Capacity doubles; an empty array grows to a single slot.
+        T[] tmp = new T[System.Math.Max(1, array.Length * 2)];
         array.CopyTo(tmp, 0);
         array = tmp;
     }

@@ -1080,6 +1080,7 @@ public class WarpMode : MonoBehaviour, IInitializePotentialDragHandler, IBeginDr
 			if (playerEntered)
 				break;
 			yield return null;
+			elapsed += Time.deltaTime;
 		}
 
 		float initialCameraDistance = offsetCamera.distance;

@@ -167,10 +167,10 @@ namespace LightBuzz.Jpeg
                         switch (IntPtr.Size)
                         {
                             case 4:
-                                NativeMethods.LB_tjDecompress2_x86(m_DecompressorHandle, (IntPtr)pJpegSrc, (uint)jpegSize, (IntPtr)pRawDst, info.Width, info.Stride, info.Height, (int)destinationFormat, 2);
+                                NativeMethods.LB_tjDecompress2_x86(m_DecompressorHandle, (IntPtr)pJpegSrc, (uint)jpegSize, (IntPtr)pRawDst, info.Width, info.Stride, info.Height, (int)destinationFormat, (int)flag);
                                 break;
                             case 8:
-                                NativeMethods.LB_tjDecompress2_x64(m_DecompressorHandle, (IntPtr)pJpegSrc, jpegSize, (IntPtr)pRawDst, info.Width, info.Stride, info.Height, (int)destinationFormat, 2);
+                                NativeMethods.LB_tjDecompress2_x64(m_DecompressorHandle, (IntPtr)pJpegSrc, jpegSize, (IntPtr)pRawDst, info.Width, info.Stride, info.Height, (int)destinationFormat, (int)flag);
                                 break;
                             default:
                                 throw new JpegException("Invalid platform!");
@@ -225,10 +225,10 @@ namespace LightBuzz.Jpeg
                         switch (platform)
                         {
                             case 4:
-                                NativeMethods.LB_tjDecompress2_x86(m_DecompressorHandle, (IntPtr)pJpegSrc, (uint)jpegSize, (IntPtr)pRawDst, width, stride, height, (int)destinationFormat, 2);
+                                NativeMethods.LB_tjDecompress2_x86(m_DecompressorHandle, (IntPtr)pJpegSrc, (uint)jpegSize, (IntPtr)pRawDst, width, stride, height, (int)destinationFormat, (int)flag);
                                 break;
                             case 8:
-                                NativeMethods.LB_tjDecompress2_x64(m_DecompressorHandle, (IntPtr)pJpegSrc, jpegSize, (IntPtr)pRawDst, width, stride, height, (int)destinationFormat, 2);
+                                NativeMethods.LB_tjDecompress2_x64(m_DecompressorHandle, (IntPtr)pJpegSrc, jpegSize, (IntPtr)pRawDst, width, stride, height, (int)destinationFormat, (int)flag);
                                 break;
                             default:
                                 throw new JpegException("Invalid platform!");

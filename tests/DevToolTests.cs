@@ -98,6 +98,26 @@ public class DevToolTests
         camera.trailerCameraOffset = Vector3.zero;
     }
 
+    /// <summary>The zoom's smoothing slider blends within the scene's smoothing range (0.02 to 0.5), as the pan's does:
+    /// at 1 a trigger pressed fully takes half of its zoom speed in the first frame, not all of it.</summary>
+    [Fact]
+    public void TheTriggerZoomSmoothingBlendsWithinTheSmoothingRange()
+    {
+        Run.NewGame();
+        GameplayCamera camera = Object.FindObjectOfType<GameplayCamera>();
+        Program.Run("key JoystickButton3");
+        Program.Run("slide trailer_triggerZoomSpeed 1");
+        Program.Run("slide trailer_triggerZoomSmoothing 1");
+        Program.Run("axis Zoom Out 1");
+        Program.Run("wait 1");
+        Assert.Equal(1f, camera.trailerCameraZoom);
+        // The full zoom speed is 2 (the scene's maximum); half of it for one frame of 1/60 s.
+        Program.Run("axis Zoom Out -1");
+        Program.Run("wait 1");
+        Program.Run("axis Zoom Out 0");
+        Assert.Equal(1f - 1f / 60f, camera.trailerCameraZoom, 4);
+    }
+
     /// <summary>
     /// AutoReset, the expo build's idle reset, which the host's Play scene does not hold: added to the running
     /// scene with its references filled as the host fills the scene's (Wire.Fill), its panel hidden as at rest.

@@ -256,6 +256,17 @@ public class PlayTests
     }
 
     [Fact]
+    public void BetweenTwoRocksATurnEndsAndTheNextKeyTurnsThePlayerBack()
+    {
+        // (6, 4) on island 1 has a rock north (6, 5) and south (6, 3): each key there only turns the player.
+        NewGameAt(5, 4, "Up Up Up Right Up Up Up");
+        Keys("Right Up");
+        Assert.Equal((new Vector3i(6, 2, 4), Vector3i.north, false), (player.position, player.direction, player.moving));
+        Keys("Down");
+        Assert.Equal((new Vector3i(6, 2, 4), Vector3i.south), (player.position, player.direction));
+    }
+
+    [Fact]
     public void ARaftPushedIntoAnOpenLaneDriftsAwayForGood()
     {
         Run.NewGame();

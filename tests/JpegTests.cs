@@ -25,6 +25,25 @@ public class JpegTests
     }
 
     [Fact]
+    public void RowsDecodeInTheOrderTheFlagAsks()
+    {
+        int width = 16, height = 16;
+        byte[] pixels = new byte[width * height * 3];
+        for (int i = 0; i < pixels.Length; i++) pixels[i] = (byte)(i / (width * 3) * 16);
+        byte[] jpeg;
+        using (var encoder = new JpegEncoder()) jpeg = encoder.Encode(pixels, width, height, 95, PixelFormat.RGB, Flag.NONE);
+        using (var decoder = new JpegDecoder())
+        {
+            JpegImage image = decoder.Decode(jpeg, PixelFormat.RGB, Flag.NONE);
+            Assert.InRange(image.Data[0], 0, 8);
+            byte[] buffer = null;
+            decoder.Decode(jpeg, PixelFormat.RGB, Flag.NONE, ref buffer);
+            Assert.InRange(buffer[0], 0, 8);
+            Assert.InRange(decoder.Decode(jpeg, PixelFormat.RGB, Flag.BOTTOMUP).Data[0], 232, 248);
+        }
+    }
+
+    [Fact]
     public void WrongBitmapSizeIsRefused()
     {
         using (var encoder = new JpegEncoder())

@@ -81,6 +81,22 @@ public class InteractionTests
     }
 
     [Fact]
+    public void AKeyWhileAVillagersLineTypesShowsItAllAndEndsTheTypingSound()
+    {
+        Run.NewGame();
+        Program.Run("teleport 90");
+        Villager crab = Object.FindObjectsOfType<Villager>().First(v => v.island != null);
+        FaceAndPress(crab, Vector3i.north, "UpArrow");
+        Program.Run("key Space");
+        Program.Run("wait 6");
+        Program.Run("key Space");
+        Program.Run("wait 1");
+        string shown = Program.Run("show");
+        Assert.Contains("Mind the logs. They roll.", shown);
+        Assert.Contains("event:/World/Conversing End=1", shown);
+    }
+
+    [Fact]
     public void CollectingATrophyShowsItsPlaqueUntilAKeyPocketsIt()
     {
         Run.NewGame();

@@ -126,7 +126,7 @@ public class World : MonoBehaviour
 
 	public int GetIslandsIntersectingFlatNonAlloc(ref Boundsi bounds, IIsland[] buffer)
 	{
-		int num = 0;
+		int matchCount = 0;
 		int count = islands.Count;
 		for (int i = 0; i < count; i++)
 		{
@@ -136,14 +136,14 @@ public class World : MonoBehaviour
 				// Always returns the full match count, even past the buffer size; a result larger
 				// than buffer.Length means some matches were dropped and the caller needs a bigger
 				// buffer.
-				if (buffer.Length > num)
+				if (buffer.Length > matchCount)
 				{
-					buffer[num] = island;
+					buffer[matchCount] = island;
 				}
-				num++;
+				matchCount++;
 			}
 		}
-		return num;
+		return matchCount;
 	}
 
 	/// <summary>
@@ -152,40 +152,40 @@ public class World : MonoBehaviour
 	/// </summary>
 	public int GetSerializedIslandsIntersectingFlatNonAlloc(ref Boundsi bounds, IIsland[] buffer)
 	{
-		int num = 0;
+		int matchCount = 0;
 		SerializedWorld serializedWorld = Globals.simulator.levelLoader.serializedWorld;
 		int count = serializedWorld.serializedLevels.Count;
 		for (int i = 0; i < count; i++)
 		{
 			SerializedLevel serializedLevel = serializedWorld.serializedLevels[i];
-			int count2 = serializedLevel.serializedIslands.Count;
-			for (int j = 0; j < count2; j++)
+			int islandCount = serializedLevel.serializedIslands.Count;
+			for (int j = 0; j < islandCount; j++)
 			{
 				SerializedIsland serializedIsland = serializedLevel.serializedIslands[j];
 				if (serializedIsland.worldBounds.IntersectsFlat(bounds))
 				{
-					if (buffer.Length > num)
+					if (buffer.Length > matchCount)
 					{
-						buffer[num] = serializedIsland;
+						buffer[matchCount] = serializedIsland;
 					}
-					num++;
+					matchCount++;
 				}
 			}
 		}
-		return num;
+		return matchCount;
 	}
 
 	public Island GetClosestIslandTo(Boundsi bounds)
 	{
-		float num = float.PositiveInfinity;
+		float closestDistance = float.PositiveInfinity;
 		// With no islands, or none closer than infinity, the starting island is returned.
 		Island result = startingIsland;
 		foreach (Island island in islands)
 		{
-			float num2 = Boundsi.DistanceFlat(island.board.BoundsRef, bounds);
-			if (num2 < num)
+			float distance = Boundsi.DistanceFlat(island.board.BoundsRef, bounds);
+			if (distance < closestDistance)
 			{
-				num = num2;
+				closestDistance = distance;
 				result = island;
 			}
 		}

@@ -15,51 +15,50 @@ namespace TilePatternGenerator
         {
             // Treats i as 8 neighbour bits, bit 0 north and then clockwise, with corners on odd
             // bits.
-            List<int> list = new List<int>();
+            List<int> patterns = new List<int>();
             for (int i = 0; i < 256; i++)
             {
-                int num = i;
+                int pattern = i;
                 // A corner only counts when both edge neighbours beside it are filled; e.g. bit 1
                 // stays only if bits 0 and 2 are set (mask 7), so lone corners are folded into the
                 // edge-only pattern.
-                if ((num & 2) != 0 && (num & 7) != 7)
+                if ((pattern & 2) != 0 && (pattern & 7) != 7)
                 {
-                    num -= 2;
+                    pattern -= 2;
                 }
-                if ((num & 8) != 0 && (num & 0x1C) != 28)
+                if ((pattern & 8) != 0 && (pattern & 0x1C) != 28)
                 {
-                    num -= 8;
+                    pattern -= 8;
                 }
-                if ((num & 0x20) != 0 && (num & 0x70) != 112)
+                if ((pattern & 0x20) != 0 && (pattern & 0x70) != 112)
                 {
-                    num -= 32;
+                    pattern -= 32;
                 }
                 // The last corner wraps around, pairing bit 7 with bits 6 and 0 (0xC1).
-                if ((num & 0x80) != 0 && (num & 0xC1) != 193)
+                if ((pattern & 0x80) != 0 && (pattern & 0xC1) != 193)
                 {
-                    num -= 128;
+                    pattern -= 128;
                 }
                 // Keeps a pattern only if none of its quarter-turn rotations is already listed,
                 // leaving one representative per rotation class.
-                if (!list.Contains(num) && !list.Contains(Rotate(num, 1)) && !list.Contains(Rotate(num, 2)) && !list.Contains(Rotate(num, 3)))
+                if (!patterns.Contains(pattern) && !patterns.Contains(Rotate(pattern, 1)) && !patterns.Contains(Rotate(pattern, 2)) && !patterns.Contains(Rotate(pattern, 3)))
                 {
-                    list.Add(num);
+                    patterns.Add(pattern);
                 }
             }
-            foreach (int item in list)
+            foreach (int pattern in patterns)
             {
-                Debug.Log(string.Format("{0}\n{1}", Print(item), item));
+                Debug.Log(string.Format("{0}\n{1}", Print(pattern), pattern));
             }
-            Island[] componentsInChildren = GetComponentsInChildren<Island>();
-            foreach (Island island in componentsInChildren)
+            foreach (Island island in GetComponentsInChildren<Island>())
             {
                 // Islands from earlier runs are destroyed before rebuilding, so re-enabling does
                 // not stack duplicates.
                 Object.Destroy(island.gameObject);
             }
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < patterns.Count; j++)
             {
-                GenerateIsland(list[j], j);
+                GenerateIsland(patterns[j], j);
             }
         }
 

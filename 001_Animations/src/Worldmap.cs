@@ -88,7 +88,7 @@ public class Worldmap : MonoBehaviour
     {
         get
         {
-            if (IsEnabled && (bool)WarpMode.currentWarpMode)
+            if (IsEnabled && WarpMode.currentWarpMode)
             {
                 return true;
             }
@@ -145,14 +145,14 @@ public class Worldmap : MonoBehaviour
 
     private void FixedUpdate()
     {
-        bool flag = IsActive || forcefullyShow;
-        meshRenderer.enabled = flag;
+        bool showMap = IsActive || forcefullyShow;
+        meshRenderer.enabled = showMap;
         meshRenderer.sharedMaterial.mainTexture = settings.texture;
-        waterRenderer.enabled = !flag;
-        Vector3 b = Vector3.Lerp(settings.bounds.min, settings.bounds.max, 0.5f);
+        waterRenderer.enabled = !showMap;
+        Vector3 centre = Vector3.Lerp(settings.bounds.min, settings.bounds.max, 0.5f);
         // The baked bounds' centre and size are offset by the hand-tuned adjustment before the
         // quad is placed.
-        Bounds bounds = new Bounds(b + settings.adjustment.center, (Vector3)settings.bounds.size + settings.adjustment.size);
+        Bounds bounds = new Bounds(centre + settings.adjustment.center, (Vector3)settings.bounds.size + settings.adjustment.size);
         Vector3 position = new Vector3(Mathf.Lerp(bounds.min.x, bounds.max.x, 0.5f), Mathf.Lerp(bounds.min.y, bounds.max.y, 0.5f), Mathf.Lerp(bounds.min.z, bounds.max.z, 0.5f));
         // The quad is scaled by world X and Z extents into local X and Y, so it is assumed to be
         // rotated to lie flat.
@@ -175,20 +175,20 @@ public class Worldmap : MonoBehaviour
             {
                 continue;
             }
-            bool flag2 = piece.isBakedToWorldmap;
+            bool hideUnderMap = piece.isBakedToWorldmap;
             // These piece types are always hidden under the map, even if not flagged as baked.
             if (piece is Obstacle || piece is Log || piece is TreeLog || piece is TreeStump || piece is Raft)
             {
-                flag2 = true;
+                hideUnderMap = true;
             }
-            if (!flag2)
+            if (!hideUnderMap)
             {
                 continue;
             }
             for (int j = 0; j < piece.renderers.Count; j++)
             {
                 Renderer renderer = piece.renderers[j];
-                if ((bool)renderer)
+                if (renderer)
                 {
                     renderer.gameObject.SetActive(!lastIsActive);
                 }

@@ -137,16 +137,16 @@ public class HUD : MonoBehaviour
         if (Globals.simulator.hud.confirmationBox.gameObject.activeSelf)
             return;
 
-        AlertQueueItem obj = AlertQueue[0];
+        AlertQueueItem alert = AlertQueue[0];
         AlertQueue.RemoveAt(0);
-        if (obj.isConfirmationBox == true)
+        if (alert.isConfirmationBox == true)
         {
             // The localization key is resolved when the dialog is shown, not when it was queued,
             // so a language change in between is picked up.
-            Globals.simulator.hud.ShowConfirmation(Globals.strings.Get(obj.localizationString) + (string.IsNullOrEmpty(obj.extraStringToAppend) ? "" : obj.extraStringToAppend), obj.OK, obj.Cancel);
+            Globals.simulator.hud.ShowConfirmation(Globals.strings.Get(alert.localizationString) + (string.IsNullOrEmpty(alert.extraStringToAppend) ? "" : alert.extraStringToAppend), alert.OK, alert.Cancel);
             return;
         }
-        Globals.simulator.hud.ShowAlert(Globals.strings.Get(obj.localizationString) + (string.IsNullOrEmpty(obj.extraStringToAppend) ? "" : obj.extraStringToAppend), obj.OK);
+        Globals.simulator.hud.ShowAlert(Globals.strings.Get(alert.localizationString) + (string.IsNullOrEmpty(alert.extraStringToAppend) ? "" : alert.extraStringToAppend), alert.OK);
     }
 
     void Awake()

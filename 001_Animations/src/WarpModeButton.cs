@@ -83,10 +83,10 @@ public class WarpModeButton : MonoBehaviour
     {
         if (lerp)
         {
-            float num = rotationTransform.localEulerAngles.z;
+            float currentAngle = rotationTransform.localEulerAngles.z;
             // The target is rebased to within 180 degrees of the current angle, so the step always
             // takes the short way round instead of spinning past 0/360.
-            rotation = num + Mathf.DeltaAngle(num, rotation);
+            rotation = currentAngle + Mathf.DeltaAngle(currentAngle, rotation);
             // Moves at most 12 degrees per call, so a per-frame caller reaches the target over
             // several frames.
             rotationTransform.localEulerAngles = Vector3.forward * Mathf.MoveTowardsAngle(rotationTransform.localEulerAngles.z, rotation, 12f);

@@ -53,8 +53,8 @@ public class HideWhenIntersecting : MonoBehaviour
 	bool IsIntersectingOnBoard(Board board, Boundsi bounds)
 	{
 		if (type == PieceType.None) return false;
-		var num = board.GetPhysicalPiecesIntersectingNonAlloc(bounds, result);
-		for (int i = 0; i < num; i++)
+		var hitCount = board.GetPhysicalPiecesIntersectingNonAlloc(bounds, result);
+		for (int i = 0; i < hitCount; i++)
 		{
 			var other = result[i];
 			if (other == piece) continue;

@@ -17,7 +17,7 @@ public class OpenFolderButton : MonoBehaviour
 	private void Start()
 	{
 		button = GetComponent<Button>();
-		if ((bool)button)
+		if (button)
 		{
 			button.onClick.AddListener(StartSubmit);
 		}

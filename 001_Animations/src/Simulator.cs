@@ -757,41 +757,41 @@ public class Simulator : MonoBehaviour
                             pieceAnimator.Stop(log.animations);
                             if (log.standing)
                             {
-                                var result1 = MoveLogOrRaftGroup(log, direction, null);
+                                var moved = MoveLogOrRaftGroup(log, direction, null);
                                 if ((result & RaftGroupInWaterPushResult.Blocked) != 0)
                                 {
                                     progress.profile.logsPushed++;
-                                    if (!result1)
+                                    if (!moved)
                                     {
                                         UpdateToIslandUnder(log, log.island != platformUnderPlayer.island);
                                     }
-                                    return ApplyInteraction(result1 && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, result1 ? InteractionResultHint.Pushed : InteractionResultHint.None);
+                                    return ApplyInteraction(moved && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, moved ? InteractionResultHint.Pushed : InteractionResultHint.None);
                                 }
                             }
                             else if (log.direction.IsPerpendicularTo(direction))
                             {
-                                var result1 = MoveLogOrRaftGroup(log, direction, null);
+                                var moved = MoveLogOrRaftGroup(log, direction, null);
                                 if ((result & RaftGroupInWaterPushResult.Blocked) != 0)
                                 {
                                     progress.profile.logsPushed++;
-                                    if (!result1)
+                                    if (!moved)
                                     {
                                         UpdateToIslandUnder(log, log.island != platformUnderPlayer.island);
                                     }
-                                    return ApplyInteraction(result1 && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, result1 ? InteractionResultHint.Rolled : InteractionResultHint.None);
+                                    return ApplyInteraction(moved && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, moved ? InteractionResultHint.Rolled : InteractionResultHint.None);
                                 }
                             }
                             else
                             {
                                 if ((result & RaftGroupInWaterPushResult.Blocked) != 0)
                                 {
-                                    var result1 = MoveLogOrRaftGroup(log, direction, null);
+                                    var moved = MoveLogOrRaftGroup(log, direction, null);
                                     progress.profile.logsPushed++;
-                                    if (!result1)
+                                    if (!moved)
                                     {
                                         UpdateToIslandUnder(log, log.island != platformUnderPlayer.island);
                                     }
-                                    return ApplyInteraction(result1 && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, result1 ? InteractionResultHint.Lifted : InteractionResultHint.None);
+                                    return ApplyInteraction(moved && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, moved ? InteractionResultHint.Lifted : InteractionResultHint.None);
                                 }
                             }
                         }
@@ -800,10 +800,10 @@ public class Simulator : MonoBehaviour
                             var raft = pieceToPushOff as Raft;
                             pieceAnimator.Stop(raft.animations);
                             pieceAnimator.PushUnassignedAnimationList();
-                            var result1 = MoveRaftOrRaftGroup(raft, direction);
+                            var moved = MoveRaftOrRaftGroup(raft, direction);
                             var platformUnderTarget = board.GetPhysicalPieceBelow(new Vector3i(position.x, raft.position.y, position.z) + direction);
                             progress.profile.raftsPushed++;
-                            return ApplyInteraction(result1 && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, result1 ? InteractionResultHint.Pushed : InteractionResultHint.None);
+                            return ApplyInteraction(moved && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, moved ? InteractionResultHint.Pushed : InteractionResultHint.None);
                         }
                         progress.profile.raftsRidden++;
                         // The raft actually moved: the player rides it, and forever when the group

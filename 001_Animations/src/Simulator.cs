@@ -2684,32 +2684,32 @@ public class Simulator : MonoBehaviour
             {
                 if (platformUnderTarget.type == PieceType.Log)
                 {
-                    var log1 = platformUnderTarget as Log;
-                    if (log1.length == 1 || log1.direction.IsParallelTo(log.direction))
+                    var logUnderTarget = platformUnderTarget as Log;
+                    if (logUnderTarget.length == 1 || logUnderTarget.direction.IsParallelTo(log.direction))
                     {
-                        pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderNonDirectional(log1), animation1, log);
+                        pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderNonDirectional(logUnderTarget), animation1, log);
                     }
                     else
                     {
                         if (log.length == 1)
                         {
-                            pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(log1, targetPieceState.position.AtWater() == log1.position.AtWater() ? log1.direction : -log1.direction), animation1, log);
+                            pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(logUnderTarget, targetPieceState.position.AtWater() == logUnderTarget.position.AtWater() ? logUnderTarget.direction : -logUnderTarget.direction), animation1, log);
                         }
                         else
                         {
-                            var containsFirstSubtile = target.ContainsFlat(log1.position);
-                            var containsSecondSubtile = target.ContainsFlat(log1.position + log1.direction);
+                            var containsFirstSubtile = target.ContainsFlat(logUnderTarget.position);
+                            var containsSecondSubtile = target.ContainsFlat(logUnderTarget.position + logUnderTarget.direction);
                             if (containsFirstSubtile && containsSecondSubtile)
                             {
-                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(log1, direction), animation1, log);
+                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(logUnderTarget, direction), animation1, log);
                             }
                             else if (containsFirstSubtile)
                             {
-                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(log1, log1.direction), animation1, log);
+                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(logUnderTarget, logUnderTarget.direction), animation1, log);
                             }
                             else if (containsSecondSubtile)
                             {
-                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(log1, -log1.direction), animation1, log);
+                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(logUnderTarget, -logUnderTarget.direction), animation1, log);
                             }
                         }
                     }

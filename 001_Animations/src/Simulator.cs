@@ -3676,12 +3676,12 @@ public class Simulator : MonoBehaviour
             {
                 for (var i = 0; i < island1.board.Count; i++)
                 {
-                    var piece1 = island1.board[i];
-                    if (piece1 == piece)
+                    var otherPiece = island1.board[i];
+                    if (otherPiece == piece)
                         continue;
-                    if (!piece1.IsPhysical())
+                    if (!otherPiece.IsPhysical())
                         continue;
-                    if (!piece1.bounds.Intersects(piece.bounds))
+                    if (!otherPiece.bounds.Intersects(piece.bounds))
                         continue;
                     return true;
                 }

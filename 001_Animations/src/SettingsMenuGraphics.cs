@@ -67,10 +67,10 @@ public class SettingsMenuGraphics : MonoBehaviour
         vSyncDropDown.onValueChanged.RemoveListener(OnVSyncChanged);
     }
 
-    private void OnVSyncChanged(int arg0)
+    private void OnVSyncChanged(int vSyncCount)
     {
-        QualitySettings.vSyncCount = arg0;
-        Config.graphicQVSync = arg0;
+        QualitySettings.vSyncCount = vSyncCount;
+        Config.graphicQVSync = vSyncCount;
     }
 
     /// <summary>
@@ -102,15 +102,15 @@ public class SettingsMenuGraphics : MonoBehaviour
         return 0;
     }
 
-    private void OnShadowChanged(int arg0)
+    private void OnShadowChanged(int index)
     {
-        QualitySettings.shadows = availableShadowQualities[arg0];
-        Config.graphicQShadow = (int)availableShadowQualities[arg0];
+        QualitySettings.shadows = availableShadowQualities[index];
+        Config.graphicQShadow = (int)availableShadowQualities[index];
     }
 
-    private void OnAntiAliasChanged(int arg0)
+    private void OnAntiAliasChanged(int index)
     {
-        int correctedAA = IndexToAntiAlias(arg0);
+        int correctedAA = IndexToAntiAlias(index);
         QualitySettings.antiAliasing = correctedAA;
         Config.graphicQAA = correctedAA;
     }

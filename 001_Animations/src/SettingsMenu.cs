@@ -101,7 +101,7 @@ public class SettingsMenu : MonoBehaviour
         Config.islandCoordinates = value;
     }
 
-    private void SetPlaqueZoom(int arg0)
+    private void SetPlaqueZoom(int index)
     {
         if (updatingValues)
         {

@@ -110,7 +110,7 @@ public class SettingsMenu : MonoBehaviour
 
         // Dropdown index maps to zoom as (index - 1) * 0.5: index 0 gives -0.5, 1 gives 0, 2 gives
         // 0.5. Anything below -0.02 is then replaced by -0.2, so index 0 stores -0.2.
-        float fontSizeEvenStart = ((float)general_fontsize.value - 1f) * 0.5f;
+        float fontSizeEvenStart = (general_fontsize.value - 1f) * 0.5f;
         if (fontSizeEvenStart < -0.02f)
         {
             fontSizeEvenStart = -0.2f;
@@ -291,9 +291,8 @@ public class SettingsMenu : MonoBehaviour
             return;
         }
 
-        int newValue = (int)value;
         // Index is valid because the option list was built from languages.All() in the same order.
-        Config.language = languages.All()[newValue].id;
+        Config.language = languages.All()[value].id;
 
         if (Config.languageData.styleSheet.hasDyslexiaFont)
         {

@@ -57,9 +57,9 @@ public class SupportEmailButton : MonoBehaviour
         emailField.SetTextWithoutNotify(PlayerPrefs.GetString("userEmail", "").Trim(new char[] { '\r', '\n' }));
     }
 
-    void ShowPrivacyWarning(bool arg0)
+    void ShowPrivacyWarning(bool show)
     {
-        if (arg0)
+        if (show)
         {
             Globals.simulator.hud.ShowAlert("Player logs contain file paths and other system data.", null);
         }

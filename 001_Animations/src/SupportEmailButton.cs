@@ -118,8 +118,8 @@ public class SupportEmailButton : MonoBehaviour
             didSomethingSelectedExist && 
             EventSystem.current.currentSelectedGameObject.GetComponent<TMP_InputField>() != null)
         {
-            rewiredDown = Globals.rewired.GetButtonDown(1);
-            rewiredUp = Globals.rewired.GetNegativeButtonDown(1);
+            rewiredDown = Globals.rewired.GetButtonDown(RewiredConsts.Action.Move_Vertical);
+            rewiredUp = Globals.rewired.GetNegativeButtonDown(RewiredConsts.Action.Move_Vertical);
         }
         if (((rewiredUp || rewiredDown || Input.GetKeyDown(KeyCode.Tab))) && didSomethingSelectedExist)
         {

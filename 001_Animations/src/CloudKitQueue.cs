@@ -71,14 +71,14 @@ public class CloudKitQueue : MonoBehaviour
 
 	public class CloudQueueBinaryDuplicateItem
 	{
-		public string key1;
-		public string key2;
+		public string sourceKey;
+		public string destinationKey;
 		public Action <byte [], byte []> callback;
 		
 		public CloudQueueBinaryDuplicateItem (string k1, string k2, Action <byte [], byte []> c)
 		{
-			key1 = k1;
-			key2 = k2;
+			sourceKey = k1;
+			destinationKey = k2;
 			callback = c;
 		}
 	}
@@ -232,8 +232,8 @@ public class CloudKitQueue : MonoBehaviour
 			if (!isProcessing ()) {
 				currentBinaryDuplicateItem = binaryDuplicateQueue.Dequeue ();
 				queueStartTime = DateTime.UtcNow.Ticks;
-				AppleDebug.instance.LogCloudData ("binaryDuplicateQueue Duplicate " + currentBinaryDuplicateItem.key1 + " to " + currentBinaryDuplicateItem.key2);
-				CloudKitBridge.Duplicate (currentBinaryDuplicateItem.key1, currentBinaryDuplicateItem.key2, DuplicateBinaryQueueItemProcessed);
+				AppleDebug.instance.LogCloudData ("binaryDuplicateQueue Duplicate " + currentBinaryDuplicateItem.sourceKey + " to " + currentBinaryDuplicateItem.destinationKey);
+				CloudKitBridge.Duplicate (currentBinaryDuplicateItem.sourceKey, currentBinaryDuplicateItem.destinationKey, DuplicateBinaryQueueItemProcessed);
 			}
 		} else if (binaryCopyFromQueue.Count > 0) {
 			if (!isProcessing ()) {
@@ -339,12 +339,12 @@ public class CloudKitQueue : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Completion for a duplicate item; the log line reports the destination key, key2.
+	/// Completion for a duplicate item; the log line reports the destination key, destinationKey.
 	/// </summary>
 	public static void DuplicateBinaryQueueItemProcessed (byte [] cloudData, byte [] localData)
 	{
 		float sec = (DateTime.UtcNow.Ticks - queueStartTime) / (float) TimeSpan.TicksPerSecond;
-		AppleDebug.instance.LogCloudData ("duplicateBinaryueue LoadCallback " + currentBinaryDuplicateItem.key2 + " ("+sec+" sec)");
+		AppleDebug.instance.LogCloudData ("duplicateBinaryueue LoadCallback " + currentBinaryDuplicateItem.destinationKey + " ("+sec+" sec)");
 		try
 		{
 			if (currentBinaryDuplicateItem.callback != null)

@@ -13,7 +13,7 @@ public class SplashToMenu : MonoBehaviour
         SceneManager.activeSceneChanged += SceneManagerOnactiveSceneChanged;
     }
 
-    private void SceneManagerOnactiveSceneChanged(Scene arg0, Scene arg1)
+    private void SceneManagerOnactiveSceneChanged(Scene previous, Scene current)
     {
         StartCoroutine(WaitAFewFramesAndDestroy());
     }

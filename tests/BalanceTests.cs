@@ -3,7 +3,7 @@ using FMODUnity;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Balancing on a log lying in the water (World.balance.json, island 120 "Log Ford"; issue 8).</summary>
+/// <summary>Balancing on a log lying in the water (World.balance.json, island 120 "Log Ford").</summary>
 [Collection("Engine")]
 public class BalanceTests
 {

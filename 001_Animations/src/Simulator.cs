@@ -757,41 +757,41 @@ public class Simulator : MonoBehaviour
                             pieceAnimator.Stop(log.animations);
                             if (log.standing)
                             {
-                                var result1 = MoveLogOrRaftGroup(log, direction, null);
+                                var moved = MoveLogOrRaftGroup(log, direction, null);
                                 if ((result & RaftGroupInWaterPushResult.Blocked) != 0)
                                 {
                                     progress.profile.logsPushed++;
-                                    if (!result1)
+                                    if (!moved)
                                     {
                                         UpdateToIslandUnder(log, log.island != platformUnderPlayer.island);
                                     }
-                                    return ApplyInteraction(result1 && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, result1 ? InteractionResultHint.Pushed : InteractionResultHint.None);
+                                    return ApplyInteraction(moved && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, moved ? InteractionResultHint.Pushed : InteractionResultHint.None);
                                 }
                             }
                             else if (log.direction.IsPerpendicularTo(direction))
                             {
-                                var result1 = MoveLogOrRaftGroup(log, direction, null);
+                                var moved = MoveLogOrRaftGroup(log, direction, null);
                                 if ((result & RaftGroupInWaterPushResult.Blocked) != 0)
                                 {
                                     progress.profile.logsPushed++;
-                                    if (!result1)
+                                    if (!moved)
                                     {
                                         UpdateToIslandUnder(log, log.island != platformUnderPlayer.island);
                                     }
-                                    return ApplyInteraction(result1 && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, result1 ? InteractionResultHint.Rolled : InteractionResultHint.None);
+                                    return ApplyInteraction(moved && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, moved ? InteractionResultHint.Rolled : InteractionResultHint.None);
                                 }
                             }
                             else
                             {
                                 if ((result & RaftGroupInWaterPushResult.Blocked) != 0)
                                 {
-                                    var result1 = MoveLogOrRaftGroup(log, direction, null);
+                                    var moved = MoveLogOrRaftGroup(log, direction, null);
                                     progress.profile.logsPushed++;
-                                    if (!result1)
+                                    if (!moved)
                                     {
                                         UpdateToIslandUnder(log, log.island != platformUnderPlayer.island);
                                     }
-                                    return ApplyInteraction(result1 && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, result1 ? InteractionResultHint.Lifted : InteractionResultHint.None);
+                                    return ApplyInteraction(moved && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, moved ? InteractionResultHint.Lifted : InteractionResultHint.None);
                                 }
                             }
                         }
@@ -800,10 +800,10 @@ public class Simulator : MonoBehaviour
                             var raft = pieceToPushOff as Raft;
                             pieceAnimator.Stop(raft.animations);
                             pieceAnimator.PushUnassignedAnimationList();
-                            var result1 = MoveRaftOrRaftGroup(raft, direction);
+                            var moved = MoveRaftOrRaftGroup(raft, direction);
                             var platformUnderTarget = board.GetPhysicalPieceBelow(new Vector3i(position.x, raft.position.y, position.z) + direction);
                             progress.profile.raftsPushed++;
-                            return ApplyInteraction(result1 && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, result1 ? InteractionResultHint.Pushed : InteractionResultHint.None);
+                            return ApplyInteraction(moved && CanPlayerMoveBetweenPlatforms(direction, platformUnderPlayer, platformUnderTarget) ? InteractionExtraBehaviour.MoveForwards : InteractionExtraBehaviour.None, pieceToPushOff, moved ? InteractionResultHint.Pushed : InteractionResultHint.None);
                         }
                         progress.profile.raftsRidden++;
                         // The raft actually moved: the player rides it, and forever when the group
@@ -2684,32 +2684,32 @@ public class Simulator : MonoBehaviour
             {
                 if (platformUnderTarget.type == PieceType.Log)
                 {
-                    var log1 = platformUnderTarget as Log;
-                    if (log1.length == 1 || log1.direction.IsParallelTo(log.direction))
+                    var logUnderTarget = platformUnderTarget as Log;
+                    if (logUnderTarget.length == 1 || logUnderTarget.direction.IsParallelTo(log.direction))
                     {
-                        pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderNonDirectional(log1), animation1, log);
+                        pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderNonDirectional(logUnderTarget), animation1, log);
                     }
                     else
                     {
                         if (log.length == 1)
                         {
-                            pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(log1, targetPieceState.position.AtWater() == log1.position.AtWater() ? log1.direction : -log1.direction), animation1, log);
+                            pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(logUnderTarget, targetPieceState.position.AtWater() == logUnderTarget.position.AtWater() ? logUnderTarget.direction : -logUnderTarget.direction), animation1, log);
                         }
                         else
                         {
-                            var containsFirstSubtile = target.ContainsFlat(log1.position);
-                            var containsSecondSubtile = target.ContainsFlat(log1.position + log1.direction);
+                            var containsFirstSubtile = target.ContainsFlat(logUnderTarget.position);
+                            var containsSecondSubtile = target.ContainsFlat(logUnderTarget.position + logUnderTarget.direction);
                             if (containsFirstSubtile && containsSecondSubtile)
                             {
-                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(log1, direction), animation1, log);
+                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(logUnderTarget, direction), animation1, log);
                             }
                             else if (containsFirstSubtile)
                             {
-                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(log1, log1.direction), animation1, log);
+                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(logUnderTarget, logUnderTarget.direction), animation1, log);
                             }
                             else if (containsSecondSubtile)
                             {
-                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(log1, -log1.direction), animation1, log);
+                                pieceAnimator.PlayOnTrigger(new Animations.DipLogUnderDirectional(logUnderTarget, -logUnderTarget.direction), animation1, log);
                             }
                         }
                     }
@@ -3676,12 +3676,12 @@ public class Simulator : MonoBehaviour
             {
                 for (var i = 0; i < island1.board.Count; i++)
                 {
-                    var piece1 = island1.board[i];
-                    if (piece1 == piece)
+                    var otherPiece = island1.board[i];
+                    if (otherPiece == piece)
                         continue;
-                    if (!piece1.IsPhysical())
+                    if (!otherPiece.IsPhysical())
                         continue;
-                    if (!piece1.bounds.Intersects(piece.bounds))
+                    if (!otherPiece.bounds.Intersects(piece.bounds))
                         continue;
                     return true;
                 }

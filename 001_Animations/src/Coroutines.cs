@@ -6,7 +6,7 @@ public static class Coroutines
     /// <summary>
     /// Runs a routine until it's finished but takes no more than the given amount of time per frame.
     /// </summary>
-    public static IEnumerator RunForTimePerFrame(IEnumerator routine, float ms)
+    public static IEnumerator RunForTimePerFrame(IEnumerator routine, float seconds)
     {
         float lastYieldTime = Time.realtimeSinceStartup;
 
@@ -22,7 +22,7 @@ public static class Coroutines
             }
             else
             {
-                if (Time.realtimeSinceStartup - lastYieldTime > ms)
+                if (Time.realtimeSinceStartup - lastYieldTime > seconds)
                 {
                     yield return null;
                     lastYieldTime = Time.realtimeSinceStartup;

@@ -71,15 +71,15 @@ public class LoadLevels : MonoBehaviour
 
 	private void Awake()
 	{
-		int num = 0;
+		int editorOnlyCount = 0;
 		for (int i = 0; i < serializedWorld.serializedLevels.Count; i++)
 		{
 			if (serializedWorld.serializedLevels[i].editorOnly)
 			{
-				num++;
+				editorOnlyCount++;
 			}
 		}
-		Debug.Log($"Found {serializedWorld.serializedLevels.Count} levels ({num} editor-only)");
+		Debug.Log($"Found {serializedWorld.serializedLevels.Count} levels ({editorOnlyCount} editor-only)");
 		for (int j = 0; j < serializedWorld.serializedLevels.Count; j++)
 		{
 			SerializedLevel serializedLevel = serializedWorld.serializedLevels[j];
@@ -159,7 +159,7 @@ public class LoadLevels : MonoBehaviour
 		{
 			return;
 		}
-		int num = unspawnedSerializedLevels.Count;
+		int previousUnspawnedCount = unspawnedSerializedLevels.Count;
 		for (int i = 0; i < unspawnedSerializedLevels.Count; i++)
 		{
 			SerializedLevel serializedLevel = unspawnedSerializedLevels[i];
@@ -167,8 +167,8 @@ public class LoadLevels : MonoBehaviour
 			// Spawning removes the level from this list, so the index is pulled back by however
 			// many entries left it (one or more when conjoined levels spawn too), so no level is
 			// skipped.
-			i -= num - unspawnedSerializedLevels.Count;
-			num = unspawnedSerializedLevels.Count;
+			i -= previousUnspawnedCount - unspawnedSerializedLevels.Count;
+			previousUnspawnedCount = unspawnedSerializedLevels.Count;
 		}
 	}
 
@@ -208,26 +208,26 @@ public class LoadLevels : MonoBehaviour
 		{
 			return false;
 		}
-		int num = 0;
-		int num2 = unspawnedSerializedLevels.Count;
+		int levelsSpawned = 0;
+		int previousUnspawnedCount = unspawnedSerializedLevels.Count;
 		for (int i = 0; i < unspawnedSerializedLevels.Count; i++)
 		{
 			SerializedLevel serializedLevel = unspawnedSerializedLevels[i];
 			if (ShouldSpawn(serializedLevel) && serializedLevel.loadedBounds.ContainsFlat(point))
 			{
 				Coroutines.RunUntilFinish(SpawnSerializedLevelCoroutine(serializedLevel), 10000);
-				num++;
-				if (num == maxSpawnCount)
+				levelsSpawned++;
+				if (levelsSpawned == maxSpawnCount)
 				{
 					break;
 				}
 				// Step the index back by the number of entries removed during the spawn (conjoined
 				// levels can remove several), so the next unvisited level is not skipped.
-				i -= num2 - unspawnedSerializedLevels.Count;
-				num2 = unspawnedSerializedLevels.Count;
+				i -= previousUnspawnedCount - unspawnedSerializedLevels.Count;
+				previousUnspawnedCount = unspawnedSerializedLevels.Count;
 			}
 		}
-		return num > 0;
+		return levelsSpawned > 0;
 	}
 
 	public IEnumerator SpawnLevelsContainingFlatCoroutine(Vector3i point, int maxSpawnCount = 0)
@@ -263,26 +263,26 @@ public class LoadLevels : MonoBehaviour
 		{
 			return false;
 		}
-		int num = 0;
-		int num2 = unspawnedSerializedLevels.Count;
+		int levelsSpawned = 0;
+		int previousUnspawnedCount = unspawnedSerializedLevels.Count;
 		for (int i = 0; i < unspawnedSerializedLevels.Count; i++)
 		{
 			SerializedLevel serializedLevel = unspawnedSerializedLevels[i];
 			if (ShouldSpawn(serializedLevel) && serializedLevel.loadedBounds.IntersectsFlat(bounds))
 			{
 				Coroutines.RunUntilFinish(SpawnSerializedLevelCoroutine(serializedLevel), 10000);
-				num++;
-				if (num == maxSpawnCount)
+				levelsSpawned++;
+				if (levelsSpawned == maxSpawnCount)
 				{
 					break;
 				}
 				// Step the index back by the number of entries the spawn removed, so the next
 				// unvisited level is not skipped.
-				i -= num2 - unspawnedSerializedLevels.Count;
-				num2 = unspawnedSerializedLevels.Count;
+				i -= previousUnspawnedCount - unspawnedSerializedLevels.Count;
+				previousUnspawnedCount = unspawnedSerializedLevels.Count;
 			}
 		}
-		return num > 0;
+		return levelsSpawned > 0;
 	}
 
 	public IEnumerator SpawnLevelsIntersectingFlatCoroutine(Boundsi bounds, int maxSpawnCount = 0)
@@ -373,24 +373,24 @@ public class LoadLevels : MonoBehaviour
 				int previouslyUnspawnedSerializedLevels = unspawnedSerializedLevels.Count;
 				for (int j = 0; j < unspawnedSerializedLevels.Count; j++)
 				{
-					SerializedLevel serializedLevel2 = unspawnedSerializedLevels[j];
-					if (!serializedLevel2.conjoined)
+					SerializedLevel conjoinedLevel = unspawnedSerializedLevels[j];
+					if (!conjoinedLevel.conjoined)
 					{
 						continue;
 					}
-					bool flag = false;
-					foreach (SerializedIsland serializedIsland in serializedLevel2.serializedIslands)
+					bool touchesIsland = false;
+					foreach (SerializedIsland serializedIsland in conjoinedLevel.serializedIslands)
 					{
 						if (bounds.IntersectsFlat(serializedIsland.CalculateLandBounds()))
 						{
-							flag = true;
+							touchesIsland = true;
 							break;
 						}
 					}
-					if (flag)
+					if (touchesIsland)
 					{
-						Spawn(serializedLevel2);
-						// Spawn removes serializedLevel2 from the list being walked, so the index
+						Spawn(conjoinedLevel);
+						// Spawn removes conjoinedLevel from the list being walked, so the index
 						// is adjusted to avoid skipping the entry that slid into its place.
 						j -= previouslyUnspawnedSerializedLevels - unspawnedSerializedLevels.Count;
 						previouslyUnspawnedSerializedLevels = unspawnedSerializedLevels.Count;
@@ -403,23 +403,23 @@ public class LoadLevels : MonoBehaviour
 		int count = islands.Count;
 		for (int k = previouslySpawnedIslandCount; k < count; k++)
 		{
-			Island island2 = islands[k];
-			progress.LoadIntoIsland(island2);
+			Island island = islands[k];
+			progress.LoadIntoIsland(island);
 		}
 		for (int l = previouslySpawnedIslandCount; l < count; l++)
 		{
-			Island island3 = islands[l];
-			simulator.ResetIslandIfInInvalidState(island3);
+			Island island = islands[l];
+			simulator.ResetIslandIfInInvalidState(island);
 		}
 		// Progress is loaded and invalid islands reset before the first yield, so no frame sees a
 		// spawned island without its saved state.
 		yield return null;
 		for (int i = previouslySpawnedIslandCount; i < count; i++)
 		{
-			Island island4 = islands[i];
-			island4.UpdateIsBakedToWorldmap();
-			island4.Redraw();
-			Events.islandSpawned?.Invoke(island4);
+			Island island = islands[i];
+			island.UpdateIsBakedToWorldmap();
+			island.Redraw();
+			Events.islandSpawned?.Invoke(island);
 			// One island is redrawn per frame to spread the cost.
 			yield return null;
 		}
@@ -458,7 +458,7 @@ public class LoadLevels : MonoBehaviour
 
 	public Island SpawnStartingIsland()
 	{
-		if ((bool)world.startingIsland)
+		if (world.startingIsland)
 		{
 			return world.startingIsland;
 		}
@@ -505,9 +505,9 @@ public class LoadLevels : MonoBehaviour
 
 	public void DespawnAllLevels()
 	{
-		for (int num = spawnedLevels.Count - 1; num >= 0; num--)
+		for (int i = spawnedLevels.Count - 1; i >= 0; i--)
 		{
-			Level level = spawnedLevels[num];
+			Level level = spawnedLevels[i];
 			DespawnLevelInternal(level);
 		}
 		spawnedLevels.Clear();

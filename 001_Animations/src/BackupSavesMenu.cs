@@ -105,7 +105,7 @@ public class BackupSavesMenu : MonoBehaviour
 		// Puts the scroll-down target one viewport below the first button, 11 units lower, so
 		// moving past the last visible row selects it. E.g. 5 rows of 40 starting at y=-10 give
 		// y=-221.
-		y = (float)inViewButtonCount * (0f - buttonHeight) + (saveButtons[0].transform as RectTransform).anchoredPosition.y - 11f;
+		y = inViewButtonCount * (0f - buttonHeight) + (saveButtons[0].transform as RectTransform).anchoredPosition.y - 11f;
 		(scrollDowner.transform as RectTransform).anchoredPosition = Vector2.up * y;
 	}
 
@@ -124,7 +124,7 @@ public class BackupSavesMenu : MonoBehaviour
 				// there is nowhere to scroll, so the view is left alone.
 				if (!(scrollUpper == lastSelected) || !(previousButtonOffset < 0.1f))
 				{
-					if (!(scrollDowner == lastSelected) || !(previousButtonOffset >= (float)((float)buttonIndexToFullArchiveIndex.Count - (float)inViewButtonCount - 0.1f)))
+					if (!(scrollDowner == lastSelected) || !(previousButtonOffset >= (float)buttonIndexToFullArchiveIndex.Count - inViewButtonCount - 0.1f))
 					{
 						// Only keyboard or controller selection scrolls the view; a mouse click or
 						// touch would otherwise jump the list under the pointer.
@@ -144,25 +144,25 @@ public class BackupSavesMenu : MonoBehaviour
 				}
 				else if (lastSelected == scrollDowner)
 				{
-					int num = Mathf.Min(inViewButtonCount - 1, saveButtons.Length - 1);
+					int lastRowIndex = Mathf.Min(inViewButtonCount - 1, saveButtons.Length - 1);
 					if (loadedArchiveData)
 					{
 						// Stops on the last real entry when the archive holds fewer backups than
 						// visible rows.
-						num = Mathf.Min(num, currentArchive.profileList.Count - 1);
+						lastRowIndex = Mathf.Min(lastRowIndex, currentArchive.profileList.Count - 1);
 					}
-					EventSystem.current.SetSelectedGameObject(saveButtons[num].gameObject);
-					lastSelected = saveButtons[num].gameObject;
-					Globals.simulator.hud.previousSelectedGameObject = saveButtons[num].gameObject;
+					EventSystem.current.SetSelectedGameObject(saveButtons[lastRowIndex].gameObject);
+					lastSelected = saveButtons[lastRowIndex].gameObject;
+					Globals.simulator.hud.previousSelectedGameObject = saveButtons[lastRowIndex].gameObject;
 				}
 				// With key navigation, moving focus also ticks the toggle, so the details panel
 				// follows the cursor.
 				if (HUD.AllowKeyNavigation)
 				{
-					BackupSaveButton component = lastSelected.GetComponent<BackupSaveButton>();
-					if (component != null)
+					BackupSaveButton saveButton = lastSelected.GetComponent<BackupSaveButton>();
+					if (saveButton != null)
 					{
-						component.myToggle.isOn = true;
+						saveButton.myToggle.isOn = true;
 					}
 				}
 			}
@@ -249,13 +249,13 @@ public class BackupSavesMenu : MonoBehaviour
 		// Turns the scrollbar value into a whole-row offset and steps the container by rows, so
 		// the pooled buttons stay aligned. E.g. content 800, viewport 200, value 0.5, row 40 gives
 		// offset 7.
-		int num = Mathf.FloorToInt((contentSize.y - myScrollRect.viewport.rect.height) * (1f - scrollAmount) / buttonHeight);
-		buttonContainerTransform.anchoredPosition = Vector2.down * ((float)num * buttonHeight);
+		int rowOffset = Mathf.FloorToInt((contentSize.y - myScrollRect.viewport.rect.height) * (1f - scrollAmount) / buttonHeight);
+		buttonContainerTransform.anchoredPosition = Vector2.down * (rowOffset * buttonHeight);
 		// Buttons are refilled only when the row offset changes, not on every pixel of scrolling.
-		if (previousButtonOffset != (float)num)
+		if (previousButtonOffset != rowOffset)
 		{
-			UpdateButtonDataUsingOffset(num);
-			previousButtonOffset = num;
+			UpdateButtonDataUsingOffset(rowOffset);
+			previousButtonOffset = rowOffset;
 		}
 	}
 
@@ -265,26 +265,26 @@ public class BackupSavesMenu : MonoBehaviour
 		{
 			offset = 0;
 		}
-		int num = offset;
+		int rowIndex = offset;
 		int count = buttonIndexToFullArchiveIndex.Count;
 		int index = 0;
 		BackupSaveButton backupSaveButton = null;
-		int num2 = -1;
+		int focusedArchiveIndex = -1;
 		// Remembers which archive entry had focus so focus can follow that entry to whichever
 		// button now shows it.
 		for (int i = 0; i < saveButtons.Length; i++)
 		{
 			if (saveButtons[i].gameObject == lastSelected)
 			{
-				num2 = saveButtons[i].ArchiveIndex;
+				focusedArchiveIndex = saveButtons[i].ArchiveIndex;
 				break;
 			}
 		}
 		for (int j = 0; j < saveButtons.Length; j++)
 		{
-			if (num < count)
+			if (rowIndex < count)
 			{
-				index = buttonIndexToFullArchiveIndex[num];
+				index = buttonIndexToFullArchiveIndex[rowIndex];
 				ProfileData pData = currentArchive.profileList[index];
 				backupSaveButton = saveButtons[j];
 				// The button is deactivated while refilled and then reactivated, so it shows its
@@ -306,7 +306,7 @@ public class BackupSavesMenu : MonoBehaviour
 				}
 				backupSaveButton.gameObject.SetActive(value: true);
 				backupSaveButton.Show();
-				if (pData.index == num2)
+				if (pData.index == focusedArchiveIndex)
 				{
 					lastSelected = backupSaveButton.gameObject;
 					EventSystem.current.SetSelectedGameObject(lastSelected);
@@ -317,7 +317,7 @@ public class BackupSavesMenu : MonoBehaviour
 			{
 				saveButtons[j].Hide();
 			}
-			num++;
+			rowIndex++;
 		}
 		if (selectedButton != null)
 		{
@@ -372,25 +372,25 @@ public class BackupSavesMenu : MonoBehaviour
 		bool isFirstButton = true;
 		UpdateDragBarMinHeight();
 		// Walks the archive from last to first, so the newest backups are listed at the top.
-		for (int num = count - 1; num >= 0; num--)
+		for (int i = count - 1; i >= 0; i--)
 		{
-			ProfileData profileData = currentArchive.profileList[num];
+			ProfileData profileData = currentArchive.profileList[i];
 			contentSize.y += buttonHeight;
 			// An entry whose stored index is one higher than its position has its index moved down
 			// by one to match its position.
-			if (profileData.index != num && profileData.index == num + 1)
+			if (profileData.index != i && profileData.index == i + 1)
 			{
 				profileData.index--;
 			}
-			buttonIndexToFullArchiveIndex.Add(Convert.ToInt16(num));
+			buttonIndexToFullArchiveIndex.Add(Convert.ToInt16(i));
 			// Only the first pool-size entries get buttons now; later ones are shown by scrolling
 			// through the mapping.
 			if (saveButtons.Length > currentButtonCount)
 			{
-				BackupSaveButton obj = saveButtons[currentButtonCount];
+				BackupSaveButton saveButton = saveButtons[currentButtonCount];
 				Globals.simulator.hud.SetBackButtonNavigation(saveButtons[currentButtonCount].myToggle, loadButton);
-				obj.FillWithSaveData(profileData, profileData.index);
-				obj.Show();
+				saveButton.FillWithSaveData(profileData, profileData.index);
+				saveButton.Show();
 				currentButtonCount++;
 				myScrollRect.content.sizeDelta = contentSize;
 				if (isFirstButton)
@@ -443,39 +443,39 @@ public class BackupSavesMenu : MonoBehaviour
 
 	private bool MoveBackupIntoView(RectTransform slotRectTransform, bool force = false)
 	{
-		Vector2 vector = slotRectTransform.localPosition;
-		vector.y += (slotRectTransform.parent as RectTransform).localPosition.y;
-		Vector2 vector2 = -vector;
+		Vector2 slotPosition = slotRectTransform.localPosition;
+		slotPosition.y += (slotRectTransform.parent as RectTransform).localPosition.y;
+		Vector2 targetPosition = -slotPosition;
 		Vector2 anchoredPosition = myScrollRect.content.anchoredPosition;
 		// Aims for a margin of 1.2 row heights, half above the row.
-		float num = slotRectTransform.rect.height * 1.2f;
-		vector2.y -= num * 0.5f;
-		float num2 = vector2.y - anchoredPosition.y;
-		vector2.x = anchoredPosition.x;
+		float margin = slotRectTransform.rect.height * 1.2f;
+		targetPosition.y -= margin * 0.5f;
+		float scrollDelta = targetPosition.y - anchoredPosition.y;
+		targetPosition.x = anchoredPosition.x;
 		// The row is above the view, so the content is scrolled up to it, never past the top.
-		if (num2 < -1f | force)
+		if (scrollDelta < -1f | force)
 		{
-			if (vector2.y < 0f)
+			if (targetPosition.y < 0f)
 			{
-				vector2.y = 0f;
+				targetPosition.y = 0f;
 			}
-			myScrollRect.content.anchoredPosition = vector2;
+			myScrollRect.content.anchoredPosition = targetPosition;
 			return true;
 		}
 		// The row is below the view, so it is brought to the bottom edge, held between the top and
 		// the last full page.
-		if (num2 + num > myScrollRect.viewport.rect.height)
+		if (scrollDelta + margin > myScrollRect.viewport.rect.height)
 		{
-			vector2.y -= myScrollRect.viewport.rect.height - num;
-			if (vector2.y < 0f)
+			targetPosition.y -= myScrollRect.viewport.rect.height - margin;
+			if (targetPosition.y < 0f)
 			{
-				vector2.y = 0f;
+				targetPosition.y = 0f;
 			}
-			if (vector2.y > contentSize.y - myScrollRect.viewport.rect.height)
+			if (targetPosition.y > contentSize.y - myScrollRect.viewport.rect.height)
 			{
-				vector2.y = contentSize.y - myScrollRect.viewport.rect.height;
+				targetPosition.y = contentSize.y - myScrollRect.viewport.rect.height;
 			}
-			myScrollRect.content.anchoredPosition = vector2;
+			myScrollRect.content.anchoredPosition = targetPosition;
 			return true;
 		}
 		return false;

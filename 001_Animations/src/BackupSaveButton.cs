@@ -51,14 +51,14 @@ public class BackupSaveButton : MonoBehaviour
 	/// The flag stops Toggled from reacting. Toggled also clears it, in case the callback runs
 	/// during the assignment.
 	/// </summary>
-	public void SetIsOnWithoutEvent(bool val)
+	public void SetIsOnWithoutEvent(bool isOn)
 	{
 		ignoreToggleEvent = true;
-		myToggle.isOn = val;
+		myToggle.isOn = isOn;
 		ignoreToggleEvent = false;
 	}
 
-	void Toggled(bool arg0)
+	void Toggled(bool isOn)
 	{
 		if (ignoreToggleEvent)
 		{
@@ -66,7 +66,7 @@ public class BackupSaveButton : MonoBehaviour
 			ignoreToggleEvent = false;
 			return;
 		}
-		if (arg0)
+		if (isOn)
 		{
 			backupSaveMenu.OnBackupSelected(this);
 			Globals.sounds.forwardSelect.Play();

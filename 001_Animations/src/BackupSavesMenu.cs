@@ -180,7 +180,7 @@ public class BackupSavesMenu : MonoBehaviour
 		// re-entering this method.
 		if (selectedButton != null && selectedButton != saveButton)
 		{
-			selectedButton.SetIsOnWithoutEvent(val: false);
+			selectedButton.SetIsOnWithoutEvent(isOn: false);
 		}
 		selectedButton = saveButton;
 		currentSelectedIndex = selectedButton.ArchiveIndex;
@@ -295,14 +295,14 @@ public class BackupSavesMenu : MonoBehaviour
 				// ticked while scrolling.
 				if (pData.index == currentSelectedIndex)
 				{
-					backupSaveButton.SetIsOnWithoutEvent(val: true);
+					backupSaveButton.SetIsOnWithoutEvent(isOn: true);
 					selectedButton = backupSaveButton;
 					currentSelectedIndex = selectedButton.ArchiveIndex;
 					SetupBackAndLoadNavigationFromSaveButton(selectedButton);
 				}
 				else
 				{
-					backupSaveButton.SetIsOnWithoutEvent(val: false);
+					backupSaveButton.SetIsOnWithoutEvent(isOn: false);
 				}
 				backupSaveButton.gameObject.SetActive(value: true);
 				backupSaveButton.Show();
@@ -395,7 +395,7 @@ public class BackupSavesMenu : MonoBehaviour
 				myScrollRect.content.sizeDelta = contentSize;
 				if (isFirstButton)
 				{
-					saveButtons[0].SetIsOnWithoutEvent(val: true);
+					saveButtons[0].SetIsOnWithoutEvent(isOn: true);
 					OnBackupSelected(saveButtons[0]);
 					EventSystem.current.SetSelectedGameObject(saveButtons[0].myToggle.gameObject);
 					Globals.simulator.hud.previousSelectedGameObject = saveButtons[0].myToggle.gameObject;

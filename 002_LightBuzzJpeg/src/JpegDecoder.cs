@@ -43,10 +43,10 @@ namespace LightBuzz.Jpeg
         {
             if (compressedData == null) { throw new JpegException("NULL bitmap array!"); }
             byte[] startbytes = new byte[] { compressedData[0], compressedData[1] };
-            byte[] endbytes = new byte[] { compressedData[2], compressedData[3] };
-            ushort StartOfImage = BitConverter.ToUInt16(startbytes, 0);
-            ushort APPO = BitConverter.ToUInt16(endbytes, 0);
-            return StartOfImage == 0xD8FF && ((APPO & 0xE0FF) == 0xE0FF);
+            byte[] nextMarkerBytes = new byte[] { compressedData[2], compressedData[3] };
+            ushort startOfImage = BitConverter.ToUInt16(startbytes, 0);
+            ushort nextMarker = BitConverter.ToUInt16(nextMarkerBytes, 0);
+            return startOfImage == 0xD8FF && ((nextMarker & 0xE0FF) == 0xE0FF);
 
         }
         /// <summary>
@@ -56,7 +56,7 @@ namespace LightBuzz.Jpeg
         public void GetImageInfo(IntPtr jpegBuffer, ulong jpegBufferSize, PixelFormat destinationFormat, out int width, out int height, out int stride, out int bufferSize, out int colorSpace)
         {
 
-            int uinwidth;
+            int subsampling;
             int ret;
 
             // The 32-bit entry point takes the JPEG size as a uint, and the 64-bit one takes a
@@ -64,10 +64,10 @@ namespace LightBuzz.Jpeg
             switch (IntPtr.Size)
             {
                 case 4:
-                    ret = NativeMethods.LB_tjDecompressHeader3_x86(m_DecompressorHandle, jpegBuffer, (uint)jpegBufferSize, out width, out height, out uinwidth, out colorSpace);
+                    ret = NativeMethods.LB_tjDecompressHeader3_x86(m_DecompressorHandle, jpegBuffer, (uint)jpegBufferSize, out width, out height, out subsampling, out colorSpace);
                     break;
                 case 8:
-                    ret = NativeMethods.LB_tjDecompressHeader3_x64(m_DecompressorHandle, jpegBuffer, jpegBufferSize, out width, out height, out uinwidth, out colorSpace);
+                    ret = NativeMethods.LB_tjDecompressHeader3_x64(m_DecompressorHandle, jpegBuffer, jpegBufferSize, out width, out height, out subsampling, out colorSpace);
                     break;
                 default:
                     throw new JpegException("Invalid platform!");
@@ -221,8 +221,7 @@ namespace LightBuzz.Jpeg
                     }
                     fixed (byte* pRawDst = buffer)
                     {
-                        var platform = IntPtr.Size;
-                        switch (platform)
+                        switch (IntPtr.Size)
                         {
                             case 4:
                                 NativeMethods.LB_tjDecompress2_x86(m_DecompressorHandle, (IntPtr)pJpegSrc, (uint)jpegSize, (IntPtr)pRawDst, width, stride, height, (int)destinationFormat, (int)flag);

@@ -67,7 +67,7 @@ public class GameplayCamera : MonoBehaviour
 	/// </summary>
 	private static Island[] buffer = new Island[2<<10];
 
-	private const int ShiftPanAction = 16;
+	private const int ShiftPanAction = RewiredConsts.Action.Pan;
 
 	public Camera camera;
 	public OffsetCamera offsetCamera;

@@ -29,7 +29,7 @@ public class ToggleGrid : MonoBehaviour
     private void Update()
     {
         // Ignored while in the menu so the button does nothing there.
-        if (Globals.rewired.GetButtonUp(17) && GameState.Is(GameState.Menu) == false)
+        if (Globals.rewired.GetButtonUp(RewiredConsts.Action.Show_Grid) && GameState.Is(GameState.Menu) == false)
         {
             Config.gridView = !Config.gridView;
         }

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using static UnityEngine.UI.CanvasScaler;
-using StopWatch = System.Diagnostics.Stopwatch;
 
 /// <summary>
 /// Image that swaps its sprite for a save's JPEG thumbnail, falling back to the sprite set in the

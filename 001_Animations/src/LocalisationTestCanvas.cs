@@ -63,7 +63,7 @@ public class LocalisationTestCanvas : MonoBehaviour
 
     private void NextExhibit()
     {
-        if (exhibitDropdown.options.Count <= ((int)(exhibitDropdown.value + 1)))
+        if (exhibitDropdown.options.Count <= exhibitDropdown.value + 1)
             return;
         
         exhibitDropdown.value++;

@@ -327,9 +327,9 @@ public class Log : Piece {
         PieceTweener.TweenTo(this, GetLogTransformPosition(this.pieceState, this.logState), pieceState.ToTransformRotation(), GetLogTransformLocalPosition(this.logState), target, GetLogTransformLocalScale(this.logState));
     }
 
-    public void TweenToTransformFromState(Vector3 vector) {
+    public void TweenToTransformFromState(Vector3 targetForward) {
         // Aims the log's forward at the given vector without the flip used in the other overload.
-        Quaternion target = Quaternion.FromToRotation(logTransform.forward, vector) * logTransform.rotation;
+        Quaternion target = Quaternion.FromToRotation(logTransform.forward, targetForward) * logTransform.rotation;
         PieceTweener.TweenTo(this, GetLogTransformPosition(this.pieceState, this.logState), pieceState.ToTransformRotation(), GetLogTransformLocalPosition(this.logState), target, GetLogTransformLocalScale(this.logState));
     }
 

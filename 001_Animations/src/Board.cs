@@ -53,11 +53,11 @@ public class Board : MonoBehaviour
 		}
 		set
 		{
-			if ((bool)value)
+			if (value)
 			{
 				value.AddChild(this);
 			}
-			else if ((bool)parent)
+			else if (parent)
 			{
 				parent.RemoveChild(this);
 			}
@@ -352,7 +352,7 @@ public class Board : MonoBehaviour
 		for (int i = 0; i < num; i++)
 		{
 			Piece piece = children[i].GetPiece(type);
-			if ((bool)piece)
+			if (piece)
 			{
 				return piece;
 			}
@@ -371,7 +371,7 @@ public class Board : MonoBehaviour
 		for (int i = 0; i < num; i++)
 		{
 			P val = children[i].GetPiece<P>();
-			if ((bool)val)
+			if (val)
 			{
 				return val;
 			}
@@ -572,7 +572,7 @@ public class Board : MonoBehaviour
 			if (board.bounds.Contains(p))
 			{
 				Piece physicalPieceAt = board.GetPhysicalPieceAt(p);
-				if ((bool)physicalPieceAt)
+				if (physicalPieceAt)
 				{
 					return physicalPieceAt;
 				}
@@ -600,7 +600,7 @@ public class Board : MonoBehaviour
 			if (board.bounds.Contains(p))
 			{
 				P pieceAt = board.GetPieceAt<P>(p);
-				if ((bool)pieceAt)
+				if (pieceAt)
 				{
 					return pieceAt;
 				}
@@ -685,7 +685,7 @@ public class Board : MonoBehaviour
 			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
 			{
 				Piece pieceAdjacentTo = board.GetPieceAdjacentTo(p);
-				if ((bool)pieceAdjacentTo)
+				if (pieceAdjacentTo)
 				{
 					return pieceAdjacentTo;
 				}
@@ -713,7 +713,7 @@ public class Board : MonoBehaviour
 			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
 			{
 				P pieceAdjacentTo = board.GetPieceAdjacentTo<P>(p);
-				if ((bool)pieceAdjacentTo)
+				if (pieceAdjacentTo)
 				{
 					return pieceAdjacentTo;
 				}
@@ -746,7 +746,7 @@ public class Board : MonoBehaviour
 			if (board.bounds.ContainsFlat(p + Vector3i.north) || board.bounds.ContainsFlat(p + Vector3i.east) || board.bounds.ContainsFlat(p + Vector3i.south) || board.bounds.ContainsFlat(p + Vector3i.west))
 			{
 				P pieceAdjacentToFlat = board.GetPieceAdjacentToFlat<P>(p);
-				if ((bool)pieceAdjacentToFlat)
+				if (pieceAdjacentToFlat)
 				{
 					return pieceAdjacentToFlat;
 				}
@@ -821,7 +821,7 @@ public class Board : MonoBehaviour
 		{
 			Vector3i vp = new Vector3i(p.x, p.y - i, p.z);
 			Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
-			if ((bool)physicalPieceDirectlyBeneath)
+			if (physicalPieceDirectlyBeneath)
 			{
 				return physicalPieceDirectlyBeneath;
 			}
@@ -845,7 +845,7 @@ public class Board : MonoBehaviour
 					Vector3i vector3i = new Vector3i(j, b.min.y, k);
 					Vector3i vp = new Vector3i(vector3i.x, vector3i.y - i, vector3i.z);
 					Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
-					if ((bool)physicalPieceDirectlyBeneath)
+					if (physicalPieceDirectlyBeneath)
 					{
 						list.AddOnce(physicalPieceDirectlyBeneath);
 					}
@@ -869,7 +869,7 @@ public class Board : MonoBehaviour
 				Vector3i vector3i = new Vector3i(i, b.min.y, j);
 				Vector3i vp = new Vector3i(vector3i.x, vector3i.y, vector3i.z);
 				Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
-				if ((bool)physicalPieceDirectlyBeneath)
+				if (physicalPieceDirectlyBeneath)
 				{
 					list.AddOnce(physicalPieceDirectlyBeneath);
 				}
@@ -1062,7 +1062,7 @@ public class Board : MonoBehaviour
 					Vector3i vector3i = new Vector3i(j, b.min.y, k);
 					Vector3i vp = new Vector3i(vector3i.x, vector3i.y - i, vector3i.z);
 					P pieceDirectlyBeneath = GetPieceDirectlyBeneath<P>(vp);
-					if ((bool)pieceDirectlyBeneath)
+					if (pieceDirectlyBeneath)
 					{
 						list.AddOnce(pieceDirectlyBeneath);
 					}
@@ -1240,7 +1240,7 @@ public class Board : MonoBehaviour
 		{
 			Vector3i p2 = p + direction * i;
 			Piece physicalPieceIntersecting = GetPhysicalPieceIntersecting(p2, maximumDrop);
-			if ((bool)physicalPieceIntersecting)
+			if (physicalPieceIntersecting)
 			{
 				return physicalPieceIntersecting;
 			}
@@ -1548,7 +1548,7 @@ public class Board : MonoBehaviour
 			{
 				Vector3i p = new Vector3i(i, y, j);
 				Piece physicalPieceAt = GetPhysicalPieceAt(p);
-				if ((bool)physicalPieceAt)
+				if (physicalPieceAt)
 				{
 					list.AddOnce(physicalPieceAt);
 				}
@@ -1567,7 +1567,7 @@ public class Board : MonoBehaviour
 			{
 				Vector3i p = new Vector3i(i, y, j);
 				P pieceAt = GetPieceAt<P>(p);
-				if ((bool)pieceAt)
+				if (pieceAt)
 				{
 					list.AddOnce(pieceAt);
 				}
@@ -1596,7 +1596,7 @@ public class Board : MonoBehaviour
 			{
 				Vector3i p = new Vector3i(i, y, j);
 				Piece physicalPieceAt = GetPhysicalPieceAt(p);
-				if ((bool)physicalPieceAt && !result.Contains(physicalPieceAt))
+				if (physicalPieceAt && !result.Contains(physicalPieceAt))
 				{
 					result.AddOnce(physicalPieceAt);
 					GetPhysicalPiecesStackedOn(physicalPieceAt.bounds, result);

@@ -308,8 +308,8 @@ public class Board : MonoBehaviour
 	public Piece GetRaftPieceContainingPosition(bool includeChildren, Vector3i position)
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<Raft>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.ContainsFlat(position))
@@ -319,12 +319,12 @@ public class Board : MonoBehaviour
 		}
 		if (includeChildren)
 		{
-			int num2 = children.Length;
-			for (int j = 0; j < num2; j++)
+			int childCount = children.Length;
+			for (int j = 0; j < childCount; j++)
 			{
 				UnsortedArray<Piece> piecesArray2 = children[j].GetPiecesArray<Raft>();
-				num = piecesArray2.Length;
-				for (int i = 0; i < num; i++)
+				pieceCount = piecesArray2.Length;
+				for (int i = 0; i < pieceCount; i++)
 				{
 					Piece piece2 = piecesArray2[i];
 					if (piece2.bounds.ContainsFlat(position))
@@ -348,8 +348,8 @@ public class Board : MonoBehaviour
 		{
 			return piecesArray[0];
 		}
-		int num = children.Length;
-		for (int i = 0; i < num; i++)
+		int childCount = children.Length;
+		for (int i = 0; i < childCount; i++)
 		{
 			Piece piece = children[i].GetPiece(type);
 			if (piece)
@@ -367,8 +367,8 @@ public class Board : MonoBehaviour
 		{
 			return (P)piecesArray[0];
 		}
-		int num = children.Length;
-		for (int i = 0; i < num; i++)
+		int childCount = children.Length;
+		for (int i = 0; i < childCount; i++)
 		{
 			P val = children[i].GetPiece<P>();
 			if (val)
@@ -401,8 +401,8 @@ public class Board : MonoBehaviour
 	{
 		List<P> list = new List<P>();
 		FillMyPiecesIntoList(list);
-		int num = children.Length;
-		for (int i = 0; i < num; i++)
+		int childCount = children.Length;
+		for (int i = 0; i < childCount; i++)
 		{
 			children[i].FillMyPiecesIntoList(list);
 		}
@@ -412,8 +412,8 @@ public class Board : MonoBehaviour
 	private void FillMyPiecesIntoList<P>(List<P> result) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			result.Add((P)piecesArray[i]);
 		}
@@ -455,8 +455,8 @@ public class Board : MonoBehaviour
 	{
 		ref Piece[] all = ref allPieces.All;
 		int length = allPieces.Length;
-		int num = children.Length;
-		int num2;
+		int childCount = children.Length;
+		int childPieceCount;
 		for (int i = 0; i < length; i++)
 		{
 			Piece piece = all[i];
@@ -465,14 +465,14 @@ public class Board : MonoBehaviour
 				return piece;
 			}
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.Contains(position))
 			{
 				ref Piece[] all2 = ref board.allPieces.All;
-				num2 = board.allPieces.Length;
-				for (int i = 0; i < num2; i++)
+				childPieceCount = board.allPieces.Length;
+				for (int i = 0; i < childPieceCount; i++)
 				{
 					Piece piece2 = all2[i];
 					if (piece2.bounds.ContainsFlat(position))
@@ -488,9 +488,9 @@ public class Board : MonoBehaviour
 	public P GetPieceAtFlat<P>(Vector3i position) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		int num2 = children.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		int childCount = children.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.ContainsFlat(position))
@@ -498,14 +498,14 @@ public class Board : MonoBehaviour
 				return (P)piece;
 			}
 		}
-		for (int j = 0; j < num2; j++)
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.Contains(position))
 			{
 				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-				num = piecesArray2.Length;
-				for (int i = 0; i < num; i++)
+				pieceCount = piecesArray2.Length;
+				for (int i = 0; i < pieceCount; i++)
 				{
 					Piece piece2 = piecesArray2[i];
 					if (piece2.bounds.ContainsFlat(position))
@@ -537,8 +537,8 @@ public class Board : MonoBehaviour
 			{
 				continue;
 			}
-			int count2 = board.physicalPieces.Count;
-			for (int i = 0; i < count2; i++)
+			int childPieceCount = board.physicalPieces.Count;
+			for (int i = 0; i < childPieceCount; i++)
 			{
 				Piece piece2 = board.physicalPieces[i];
 				if (piece2.bounds.ContainsFlat(p))
@@ -584,8 +584,8 @@ public class Board : MonoBehaviour
 	public P GetPieceAt<P>(Vector3i p) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.IsDirectlyAbove(p))
@@ -593,8 +593,8 @@ public class Board : MonoBehaviour
 				return (P)piece;
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.Contains(p))
@@ -654,8 +654,8 @@ public class Board : MonoBehaviour
 	public void GetPiecesAt<P>(Vector3i p, List<P> result) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.IsDirectlyAbove(p))
@@ -697,8 +697,8 @@ public class Board : MonoBehaviour
 	public P GetPieceAdjacentTo<P>(Vector3i p) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if ((piece.position - p).IsCardinal())
@@ -706,8 +706,8 @@ public class Board : MonoBehaviour
 				return (P)piece;
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
@@ -728,8 +728,8 @@ public class Board : MonoBehaviour
 	public P GetPieceAdjacentToFlat<P>(Vector3i p) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			Vector3i vector3i = piece.position - p;
@@ -739,8 +739,8 @@ public class Board : MonoBehaviour
 				return (P)piece;
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.ContainsFlat(p + Vector3i.north) || board.bounds.ContainsFlat(p + Vector3i.east) || board.bounds.ContainsFlat(p + Vector3i.south) || board.bounds.ContainsFlat(p + Vector3i.west))
@@ -800,8 +800,8 @@ public class Board : MonoBehaviour
 	public void GetPiecesAdjacentTo<P>(Vector3i p, List<P> result) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if ((piece.position - p).IsCardinal())
@@ -897,8 +897,8 @@ public class Board : MonoBehaviour
 			{
 				continue;
 			}
-			int count2 = board.physicalPieces.Count;
-			for (int i = 0; i < count2; i++)
+			int childPieceCount = board.physicalPieces.Count;
+			for (int i = 0; i < childPieceCount; i++)
 			{
 				Piece piece2 = board.physicalPieces[i];
 				if (piece2.bounds.IsDirectlyBelow(search))
@@ -932,8 +932,8 @@ public class Board : MonoBehaviour
 		for (int j = 0; j < count; j++)
 		{
 			Board board = children[j];
-			int count2 = board.physicalPieces.Count;
-			for (int i = 0; i < count2; i++)
+			int childPieceCount = board.physicalPieces.Count;
+			for (int i = 0; i < childPieceCount; i++)
 			{
 				Piece piece2 = board.physicalPieces[i];
 				if (piece2.bounds.ContainsFlat(p) && piece2.position.y + piece2.height > num)
@@ -968,8 +968,8 @@ public class Board : MonoBehaviour
 		for (int j = 0; j < count; j++)
 		{
 			Board board = children[j];
-			int count2 = board.physicalPieces.Count;
-			for (int i = 0; i < count2; i++)
+			int childPieceCount = board.physicalPieces.Count;
+			for (int i = 0; i < childPieceCount; i++)
 			{
 				Piece piece2 = board.physicalPieces[i];
 				if (piece2.bounds.ContainsFlat(p) && piece2.position.y < num)
@@ -1011,8 +1011,8 @@ public class Board : MonoBehaviour
 	public P GetPieceBelow<P>(Vector3i p) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			for (int j = 0; j <= p.y; j++)
 			{
@@ -1024,8 +1024,8 @@ public class Board : MonoBehaviour
 				}
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			for (int i = 0; i <= p.y; i++)
@@ -1036,8 +1036,8 @@ public class Board : MonoBehaviour
 					continue;
 				}
 				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-				num = piecesArray2.Length;
-				for (int k = 0; k < num; k++)
+				pieceCount = piecesArray2.Length;
+				for (int k = 0; k < pieceCount; k++)
 				{
 					Piece piece2 = piecesArray2[k];
 					if (piece2.bounds.IsDirectlyBelow(vector3i))
@@ -1079,8 +1079,8 @@ public class Board : MonoBehaviour
 	private P GetPieceDirectlyBeneath<P>(Vector3i search) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.IsDirectlyBelow(search))
@@ -1088,8 +1088,8 @@ public class Board : MonoBehaviour
 				return (P)piece;
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (!board.bounds.ContainsFlat(search))
@@ -1097,8 +1097,8 @@ public class Board : MonoBehaviour
 				continue;
 			}
 			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			num = piecesArray2.Length;
-			for (int k = 0; k < num; k++)
+			pieceCount = piecesArray2.Length;
+			for (int k = 0; k < pieceCount; k++)
 			{
 				Piece piece2 = piecesArray2[k];
 				if (piece2.bounds.IsDirectlyBelow(search))
@@ -1117,13 +1117,13 @@ public class Board : MonoBehaviour
 	public Piece GetPhysicalPieceIntersecting(Vector3i p, int maximumDrop, PieceType type)
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray(type);
-		int num = piecesArray.Length;
-		int num2 = children.Length;
+		int pieceCount = piecesArray.Length;
+		int childCount = children.Length;
 		for (int i = 0; i < maximumDrop; i++)
 		{
 			Vector3i p2 = new Vector3i(p.x, p.y - i, p.z);
-			int num3;
-			for (int j = 0; j < num; j++)
+			int childPieceCount;
+			for (int j = 0; j < pieceCount; j++)
 			{
 				Piece piece = piecesArray[j];
 				if (piece.IsPhysical() && piece.top.y >= p2.y && piece.position.y < p2.y && piece.bounds.ContainsFlat(p2))
@@ -1131,7 +1131,7 @@ public class Board : MonoBehaviour
 					return piece;
 				}
 			}
-			for (int k = 0; k < num2; k++)
+			for (int k = 0; k < childCount; k++)
 			{
 				Board board = children[k];
 				// Children are filtered by the starting column p; since the drop is straight down,
@@ -1141,8 +1141,8 @@ public class Board : MonoBehaviour
 					continue;
 				}
 				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray(type);
-				num3 = piecesArray2.Length;
-				for (int j = 0; j < num3; j++)
+				childPieceCount = piecesArray2.Length;
+				for (int j = 0; j < childPieceCount; j++)
 				{
 					Piece piece2 = piecesArray2[j];
 					if (piece2.IsPhysical() && piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
@@ -1177,8 +1177,8 @@ public class Board : MonoBehaviour
 				{
 					continue;
 				}
-				int count2 = board.physicalPieces.Count;
-				for (int j = 0; j < count2; j++)
+				int childPieceCount = board.physicalPieces.Count;
+				for (int j = 0; j < childPieceCount; j++)
 				{
 					Piece piece2 = board.physicalPieces[j];
 					if (piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
@@ -1194,12 +1194,12 @@ public class Board : MonoBehaviour
 	public P GetPieceIntersecting<P>(Vector3i p, int maximumDrop) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
+		int pieceCount = piecesArray.Length;
 		for (int i = 0; i < maximumDrop; i++)
 		{
 			Vector3i p2 = new Vector3i(p.x, p.y - i, p.z);
-			int num2;
-			for (int j = 0; j < num; j++)
+			int childCount;
+			for (int j = 0; j < pieceCount; j++)
 			{
 				Piece piece = piecesArray[j];
 				if (piece.top.y >= p2.y && piece.position.y < p2.y && piece.bounds.ContainsFlat(p2))
@@ -1207,8 +1207,8 @@ public class Board : MonoBehaviour
 					return (P)piece;
 				}
 			}
-			num2 = children.Length;
-			for (int k = 0; k < num2; k++)
+			childCount = children.Length;
+			for (int k = 0; k < childCount; k++)
 			{
 				Board board = children[k];
 				if (!board.bounds.ContainsFlat(p))
@@ -1216,8 +1216,8 @@ public class Board : MonoBehaviour
 					continue;
 				}
 				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-				int num3 = piecesArray2.Length;
-				for (int j = 0; j < num3; j++)
+				int childPieceCount = piecesArray2.Length;
+				for (int j = 0; j < childPieceCount; j++)
 				{
 					Piece piece2 = piecesArray2[j];
 					if (piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
@@ -1302,8 +1302,8 @@ public class Board : MonoBehaviour
 				}
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (!board.bounds.Intersects(b))
@@ -1334,8 +1334,8 @@ public class Board : MonoBehaviour
 	{
 		int num = 0;
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num2 = piecesArray.Length;
-		for (int i = 0; i < num2; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.Intersects(b))
@@ -1355,8 +1355,8 @@ public class Board : MonoBehaviour
 				continue;
 			}
 			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			num2 = piecesArray2.Length;
-			for (int k = 0; k < num2; k++)
+			pieceCount = piecesArray2.Length;
+			for (int k = 0; k < pieceCount; k++)
 			{
 				Piece piece2 = piecesArray2[k];
 				if (piece2.bounds.Intersects(b))
@@ -1376,8 +1376,8 @@ public class Board : MonoBehaviour
 	{
 		List<P> list = new List<P>();
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.Intersects(b))
@@ -1385,8 +1385,8 @@ public class Board : MonoBehaviour
 				list.Add((P)piece);
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (!board.bounds.Intersects(b))
@@ -1394,8 +1394,8 @@ public class Board : MonoBehaviour
 				continue;
 			}
 			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			num = piecesArray2.Length;
-			for (int k = 0; k < num; k++)
+			pieceCount = piecesArray2.Length;
+			for (int k = 0; k < pieceCount; k++)
 			{
 				Piece piece2 = piecesArray2[k];
 				if (piece2.bounds.Intersects(b))
@@ -1446,8 +1446,8 @@ public class Board : MonoBehaviour
 	{
 		List<P> list = new List<P>();
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.IntersectsFlat(b))
@@ -1455,8 +1455,8 @@ public class Board : MonoBehaviour
 				list.Add((P)piece);
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (!board.bounds.IntersectsFlat(b))
@@ -1464,8 +1464,8 @@ public class Board : MonoBehaviour
 				continue;
 			}
 			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			num = piecesArray2.Length;
-			for (int k = 0; k < num; k++)
+			pieceCount = piecesArray2.Length;
+			for (int k = 0; k < pieceCount; k++)
 			{
 				Piece piece2 = piecesArray2[k];
 				if (piece2.bounds.IntersectsFlat(b))
@@ -1803,8 +1803,8 @@ public class Board : MonoBehaviour
 	public void GetDirectionsAdjacentTo<P>(Vector3i p, List<Vector3i> result) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Vector3i vector3i = piecesArray[i].position - p;
 			if (vector3i.IsCardinal())
@@ -1916,8 +1916,8 @@ public class Board : MonoBehaviour
 		// Land from this board and its children is gathered once so the inner loop does not
 		// rebuild it for every cell popped.
 		List<Piece> list = GetPiecesArray<Land>().ToList();
-		int j = children.Length;
-		for (int k = 0; k < j; k++)
+		int childCount = children.Length;
+		for (int k = 0; k < childCount; k++)
 		{
 			list.AddRange(children[k].GetPiecesArray<Land>());
 		}

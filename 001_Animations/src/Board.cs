@@ -916,15 +916,15 @@ public class Board : MonoBehaviour
 	/// </summary>
 	public Piece GetHighestPlatformAt(Vector3i p)
 	{
-		int num = 0;
+		int highestTop = 0;
 		Piece result = null;
 		int count = physicalPieces.Count;
 		for (int i = 0; i < count; i++)
 		{
 			Piece piece = physicalPieces[i];
-			if (piece.bounds.ContainsFlat(p) && piece.position.y + piece.height > num)
+			if (piece.bounds.ContainsFlat(p) && piece.position.y + piece.height > highestTop)
 			{
-				num = piece.position.y + piece.height;
+				highestTop = piece.position.y + piece.height;
 				result = piece;
 			}
 		}
@@ -936,9 +936,9 @@ public class Board : MonoBehaviour
 			for (int i = 0; i < childPieceCount; i++)
 			{
 				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.ContainsFlat(p) && piece2.position.y + piece2.height > num)
+				if (piece2.bounds.ContainsFlat(p) && piece2.position.y + piece2.height > highestTop)
 				{
-					num = piece2.position.y + piece2.height;
+					highestTop = piece2.position.y + piece2.height;
 					result = piece2;
 				}
 			}
@@ -952,15 +952,15 @@ public class Board : MonoBehaviour
 	/// </summary>
 	public Piece GetLowestPlatformAt(Vector3i p)
 	{
-		int num = int.MaxValue;
+		int lowestBase = int.MaxValue;
 		Piece result = null;
 		int count = physicalPieces.Count;
 		for (int i = 0; i < count; i++)
 		{
 			Piece piece = physicalPieces[i];
-			if (piece.bounds.ContainsFlat(p) && piece.position.y < num)
+			if (piece.bounds.ContainsFlat(p) && piece.position.y < lowestBase)
 			{
-				num = piece.position.y;
+				lowestBase = piece.position.y;
 				result = piece;
 			}
 		}
@@ -972,9 +972,9 @@ public class Board : MonoBehaviour
 			for (int i = 0; i < childPieceCount; i++)
 			{
 				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.ContainsFlat(p) && piece2.position.y < num)
+				if (piece2.bounds.ContainsFlat(p) && piece2.position.y < lowestBase)
 				{
-					num = piece2.position.y;
+					lowestBase = piece2.position.y;
 					result = piece2;
 				}
 			}
@@ -1289,16 +1289,16 @@ public class Board : MonoBehaviour
 	/// </summary>
 	public int GetPhysicalPiecesIntersectingNonAlloc(Boundsi b, Piece[] result)
 	{
-		int num = 0;
+		int found = 0;
 		for (int i = 0; i < physicalPieces.Count; i++)
 		{
 			Piece piece = physicalPieces[i];
 			if (piece.bounds.Intersects(b))
 			{
-				result[num++] = piece;
-				if (num == result.Length)
+				result[found++] = piece;
+				if (found == result.Length)
 				{
-					return num;
+					return found;
 				}
 			}
 		}
@@ -1315,24 +1315,24 @@ public class Board : MonoBehaviour
 				Piece piece2 = board.physicalPieces[k];
 				if (piece2.bounds.Intersects(b))
 				{
-					result[num++] = piece2;
-					if (num == result.Length)
+					result[found++] = piece2;
+					if (found == result.Length)
 					{
-						return num;
+						return found;
 					}
 				}
 			}
 		}
-		return num;
+		return found;
 	}
 
 	/// <summary>
 	/// Same early stop when the buffer fills; the caller must pass a buffer with at least one slot,
-	/// because num is only checked after a write.
+	/// because found is only checked after a write.
 	/// </summary>
 	public int GetPiecesIntersectingNonAlloc<P>(Boundsi b, P[] buffer) where P : Piece
 	{
-		int num = 0;
+		int found = 0;
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
 		int pieceCount = piecesArray.Length;
 		for (int i = 0; i < pieceCount; i++)
@@ -1340,10 +1340,10 @@ public class Board : MonoBehaviour
 			Piece piece = piecesArray[i];
 			if (piece.bounds.Intersects(b))
 			{
-				buffer[num++] = (P)piece;
-				if (num == buffer.Length)
+				buffer[found++] = (P)piece;
+				if (found == buffer.Length)
 				{
-					return num;
+					return found;
 				}
 			}
 		}
@@ -1361,15 +1361,15 @@ public class Board : MonoBehaviour
 				Piece piece2 = piecesArray2[k];
 				if (piece2.bounds.Intersects(b))
 				{
-					buffer[num++] = (P)piece2;
-					if (num == buffer.Length)
+					buffer[found++] = (P)piece2;
+					if (found == buffer.Length)
 					{
-						return num;
+						return found;
 					}
 				}
 			}
 		}
-		return num;
+		return found;
 	}
 
 	public List<P> GetPiecesIntersecting<P>(Boundsi b) where P : Piece

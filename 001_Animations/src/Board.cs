@@ -322,14 +322,14 @@ public class Board : MonoBehaviour
 			int childCount = children.Length;
 			for (int j = 0; j < childCount; j++)
 			{
-				UnsortedArray<Piece> piecesArray2 = children[j].GetPiecesArray<Raft>();
-				pieceCount = piecesArray2.Length;
+				UnsortedArray<Piece> childPiecesArray = children[j].GetPiecesArray<Raft>();
+				pieceCount = childPiecesArray.Length;
 				for (int i = 0; i < pieceCount; i++)
 				{
-					Piece piece2 = piecesArray2[i];
-					if (piece2.bounds.ContainsFlat(position))
+					Piece childPiece = childPiecesArray[i];
+					if (childPiece.bounds.ContainsFlat(position))
 					{
-						return piece2;
+						return childPiece;
 					}
 				}
 			}
@@ -470,14 +470,14 @@ public class Board : MonoBehaviour
 			Board board = children[j];
 			if (board.bounds.Contains(position))
 			{
-				ref Piece[] all2 = ref board.allPieces.All;
+				ref Piece[] childPieces = ref board.allPieces.All;
 				childPieceCount = board.allPieces.Length;
 				for (int i = 0; i < childPieceCount; i++)
 				{
-					Piece piece2 = all2[i];
-					if (piece2.bounds.ContainsFlat(position))
+					Piece childPiece = childPieces[i];
+					if (childPiece.bounds.ContainsFlat(position))
 					{
-						return piece2;
+						return childPiece;
 					}
 				}
 			}
@@ -503,14 +503,14 @@ public class Board : MonoBehaviour
 			Board board = children[j];
 			if (board.bounds.Contains(position))
 			{
-				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-				pieceCount = piecesArray2.Length;
+				ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+				pieceCount = childPiecesArray.Length;
 				for (int i = 0; i < pieceCount; i++)
 				{
-					Piece piece2 = piecesArray2[i];
-					if (piece2.bounds.ContainsFlat(position))
+					Piece childPiece = childPiecesArray[i];
+					if (childPiece.bounds.ContainsFlat(position))
 					{
-						return (P)piece2;
+						return (P)childPiece;
 					}
 				}
 			}
@@ -540,10 +540,10 @@ public class Board : MonoBehaviour
 			int childPieceCount = board.physicalPieces.Count;
 			for (int i = 0; i < childPieceCount; i++)
 			{
-				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.ContainsFlat(p))
+				Piece childPiece = board.physicalPieces[i];
+				if (childPiece.bounds.ContainsFlat(p))
 				{
-					return piece2;
+					return childPiece;
 				}
 			}
 		}
@@ -900,10 +900,10 @@ public class Board : MonoBehaviour
 			int childPieceCount = board.physicalPieces.Count;
 			for (int i = 0; i < childPieceCount; i++)
 			{
-				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.IsDirectlyBelow(search))
+				Piece childPiece = board.physicalPieces[i];
+				if (childPiece.bounds.IsDirectlyBelow(search))
 				{
-					return piece2;
+					return childPiece;
 				}
 			}
 		}
@@ -935,11 +935,11 @@ public class Board : MonoBehaviour
 			int childPieceCount = board.physicalPieces.Count;
 			for (int i = 0; i < childPieceCount; i++)
 			{
-				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.ContainsFlat(p) && piece2.position.y + piece2.height > highestTop)
+				Piece childPiece = board.physicalPieces[i];
+				if (childPiece.bounds.ContainsFlat(p) && childPiece.position.y + childPiece.height > highestTop)
 				{
-					highestTop = piece2.position.y + piece2.height;
-					result = piece2;
+					highestTop = childPiece.position.y + childPiece.height;
+					result = childPiece;
 				}
 			}
 		}
@@ -971,11 +971,11 @@ public class Board : MonoBehaviour
 			int childPieceCount = board.physicalPieces.Count;
 			for (int i = 0; i < childPieceCount; i++)
 			{
-				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.ContainsFlat(p) && piece2.position.y < lowestBase)
+				Piece childPiece = board.physicalPieces[i];
+				if (childPiece.bounds.ContainsFlat(p) && childPiece.position.y < lowestBase)
 				{
-					lowestBase = piece2.position.y;
-					result = piece2;
+					lowestBase = childPiece.position.y;
+					result = childPiece;
 				}
 			}
 		}
@@ -1035,14 +1035,14 @@ public class Board : MonoBehaviour
 				{
 					continue;
 				}
-				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-				pieceCount = piecesArray2.Length;
+				ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+				pieceCount = childPiecesArray.Length;
 				for (int k = 0; k < pieceCount; k++)
 				{
-					Piece piece2 = piecesArray2[k];
-					if (piece2.bounds.IsDirectlyBelow(vector3i))
+					Piece childPiece = childPiecesArray[k];
+					if (childPiece.bounds.IsDirectlyBelow(vector3i))
 					{
-						return (P)piece2;
+						return (P)childPiece;
 					}
 				}
 			}
@@ -1096,14 +1096,14 @@ public class Board : MonoBehaviour
 			{
 				continue;
 			}
-			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			pieceCount = piecesArray2.Length;
+			ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+			pieceCount = childPiecesArray.Length;
 			for (int k = 0; k < pieceCount; k++)
 			{
-				Piece piece2 = piecesArray2[k];
-				if (piece2.bounds.IsDirectlyBelow(search))
+				Piece childPiece = childPiecesArray[k];
+				if (childPiece.bounds.IsDirectlyBelow(search))
 				{
-					return (P)piece2;
+					return (P)childPiece;
 				}
 			}
 		}
@@ -1140,14 +1140,14 @@ public class Board : MonoBehaviour
 				{
 					continue;
 				}
-				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray(type);
-				childPieceCount = piecesArray2.Length;
+				ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray(type);
+				childPieceCount = childPiecesArray.Length;
 				for (int j = 0; j < childPieceCount; j++)
 				{
-					Piece piece2 = piecesArray2[j];
-					if (piece2.IsPhysical() && piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
+					Piece childPiece = childPiecesArray[j];
+					if (childPiece.IsPhysical() && childPiece.top.y >= p2.y && childPiece.position.y < p2.y && childPiece.bounds.ContainsFlat(p2))
 					{
-						return piece2;
+						return childPiece;
 					}
 				}
 			}
@@ -1180,10 +1180,10 @@ public class Board : MonoBehaviour
 				int childPieceCount = board.physicalPieces.Count;
 				for (int j = 0; j < childPieceCount; j++)
 				{
-					Piece piece2 = board.physicalPieces[j];
-					if (piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
+					Piece childPiece = board.physicalPieces[j];
+					if (childPiece.top.y >= p2.y && childPiece.position.y < p2.y && childPiece.bounds.ContainsFlat(p2))
 					{
-						return piece2;
+						return childPiece;
 					}
 				}
 			}
@@ -1215,14 +1215,14 @@ public class Board : MonoBehaviour
 				{
 					continue;
 				}
-				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-				int childPieceCount = piecesArray2.Length;
+				ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+				int childPieceCount = childPiecesArray.Length;
 				for (int j = 0; j < childPieceCount; j++)
 				{
-					Piece piece2 = piecesArray2[j];
-					if (piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
+					Piece childPiece = childPiecesArray[j];
+					if (childPiece.top.y >= p2.y && childPiece.position.y < p2.y && childPiece.bounds.ContainsFlat(p2))
 					{
-						return (P)piece2;
+						return (P)childPiece;
 					}
 				}
 			}
@@ -1274,10 +1274,10 @@ public class Board : MonoBehaviour
 			}
 			for (int k = 0; k < board.physicalPieces.Count; k++)
 			{
-				Piece piece2 = board.physicalPieces[k];
-				if (piece2.bounds.Intersects(b))
+				Piece childPiece = board.physicalPieces[k];
+				if (childPiece.bounds.Intersects(b))
 				{
-					result.AddOnce(piece2);
+					result.AddOnce(childPiece);
 				}
 			}
 		}
@@ -1312,10 +1312,10 @@ public class Board : MonoBehaviour
 			}
 			for (int k = 0; k < board.physicalPieces.Count; k++)
 			{
-				Piece piece2 = board.physicalPieces[k];
-				if (piece2.bounds.Intersects(b))
+				Piece childPiece = board.physicalPieces[k];
+				if (childPiece.bounds.Intersects(b))
 				{
-					result[found++] = piece2;
+					result[found++] = childPiece;
 					if (found == result.Length)
 					{
 						return found;
@@ -1354,14 +1354,14 @@ public class Board : MonoBehaviour
 			{
 				continue;
 			}
-			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			pieceCount = piecesArray2.Length;
+			ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+			pieceCount = childPiecesArray.Length;
 			for (int k = 0; k < pieceCount; k++)
 			{
-				Piece piece2 = piecesArray2[k];
-				if (piece2.bounds.Intersects(b))
+				Piece childPiece = childPiecesArray[k];
+				if (childPiece.bounds.Intersects(b))
 				{
-					buffer[found++] = (P)piece2;
+					buffer[found++] = (P)childPiece;
 					if (found == buffer.Length)
 					{
 						return found;
@@ -1393,14 +1393,14 @@ public class Board : MonoBehaviour
 			{
 				continue;
 			}
-			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			pieceCount = piecesArray2.Length;
+			ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+			pieceCount = childPiecesArray.Length;
 			for (int k = 0; k < pieceCount; k++)
 			{
-				Piece piece2 = piecesArray2[k];
-				if (piece2.bounds.Intersects(b))
+				Piece childPiece = childPiecesArray[k];
+				if (childPiece.bounds.Intersects(b))
 				{
-					list.Add((P)piece2);
+					list.Add((P)childPiece);
 				}
 			}
 		}
@@ -1433,10 +1433,10 @@ public class Board : MonoBehaviour
 			}
 			for (int k = 0; k < board.physicalPieces.Count; k++)
 			{
-				Piece piece2 = board.physicalPieces[k];
-				if (piece2.bounds.IntersectsFlat(b))
+				Piece childPiece = board.physicalPieces[k];
+				if (childPiece.bounds.IntersectsFlat(b))
 				{
-					result.Add(piece2);
+					result.Add(childPiece);
 				}
 			}
 		}
@@ -1463,14 +1463,14 @@ public class Board : MonoBehaviour
 			{
 				continue;
 			}
-			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			pieceCount = piecesArray2.Length;
+			ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+			pieceCount = childPiecesArray.Length;
 			for (int k = 0; k < pieceCount; k++)
 			{
-				Piece piece2 = piecesArray2[k];
-				if (piece2.bounds.IntersectsFlat(b))
+				Piece childPiece = childPiecesArray[k];
+				if (childPiece.bounds.IntersectsFlat(b))
 				{
-					list.Add((P)piece2);
+					list.Add((P)childPiece);
 				}
 			}
 		}
@@ -1499,10 +1499,10 @@ public class Board : MonoBehaviour
 				{
 					continue;
 				}
-				Piece piece2 = board.physicalPieces[k];
-				if (IsPieceOnscreen(piece2))
+				Piece childPiece = board.physicalPieces[k];
+				if (IsPieceOnscreen(childPiece))
 				{
-					onscreen.Add(piece2);
+					onscreen.Add(childPiece);
 				}
 			}
 		}
@@ -1708,44 +1708,44 @@ public class Board : MonoBehaviour
 			}
 			for (int k = 0; k < board.Count; k++)
 			{
-				Piece piece2 = board[k];
-				if (raftGroup.stack.Contains(piece2) || !piece2.IsPhysical())
+				Piece childPiece = board[k];
+				if (raftGroup.stack.Contains(childPiece) || !childPiece.IsPhysical())
 				{
 					continue;
 				}
-				Boundsi bounds2 = piece2.bounds;
-				if (!bounds2.IntersectsFlat(b))
+				Boundsi childBounds = childPiece.bounds;
+				if (!childBounds.IntersectsFlat(b))
 				{
 					continue;
 				}
-				if (bounds2.min.y == b.max.y + 1)
+				if (childBounds.min.y == b.max.y + 1)
 				{
-					raftGroup.stack.Add(piece2);
-					if (!AddToRaftGroupAround(bounds2, raftGroup))
+					raftGroup.stack.Add(childPiece);
+					if (!AddToRaftGroupAround(childBounds, raftGroup))
 					{
 						return false;
 					}
 				}
-				if (bounds2.max.y != b.min.y - 1)
+				if (childBounds.max.y != b.min.y - 1)
 				{
 					continue;
 				}
-				if (piece2.type != PieceType.Player && piece2.type != PieceType.Log && piece2.type != PieceType.Raft)
+				if (childPiece.type != PieceType.Player && childPiece.type != PieceType.Log && childPiece.type != PieceType.Raft)
 				{
 					return false;
 				}
-				if (piece2.type == PieceType.Raft && piece2.position.y == 0)
+				if (childPiece.type == PieceType.Raft && childPiece.position.y == 0)
 				{
-					raftGroup.rafts.Add(piece2 as Raft);
+					raftGroup.rafts.Add(childPiece as Raft);
 				}
 				// In child boards a log lying at height zero as a support makes the group
 				// unmovable; this check runs only for child boards.
-				if (piece2.type == PieceType.Log && piece2.position.y == 0)
+				if (childPiece.type == PieceType.Log && childPiece.position.y == 0)
 				{
 					return false;
 				}
-				raftGroup.stack.Add(piece2);
-				if (!AddToRaftGroupAround(bounds2, raftGroup))
+				raftGroup.stack.Add(childPiece);
+				if (!AddToRaftGroupAround(childBounds, raftGroup))
 				{
 					return false;
 				}
@@ -1830,8 +1830,8 @@ public class Board : MonoBehaviour
 			{
 				if (i != j)
 				{
-					Boundsi bounds2 = pieces[j].bounds;
-					if (bounds.IntersectsFlat(bounds2) && bounds.max.y <= bounds2.min.y)
+					Boundsi otherBounds = pieces[j].bounds;
+					if (bounds.IntersectsFlat(otherBounds) && bounds.max.y <= otherBounds.min.y)
 					{
 						pieces.RemoveAt(i);
 						i--;

@@ -221,30 +221,30 @@ public class Board : MonoBehaviour
 	/// </summary>
 	public P CreatePiece<P>(P piece) where P : Piece
 	{
-		P component = CreateGameObject(piece.gameObject).GetComponent<P>();
-		component.prefab = piece.gameObject;
-		return component;
+		P clone = CreateGameObject(piece.gameObject).GetComponent<P>();
+		clone.prefab = piece.gameObject;
+		return clone;
 	}
 
 	public P CreatePiece<P>(P piece, Vector3i position, Vector3i direction) where P : Piece
 	{
-		P val = CreatePiece(piece);
-		val.position = position;
-		val.direction = direction;
-		val.SetTransformFromState();
-		val.StoreOriginalState();
-		return val;
+		P clone = CreatePiece(piece);
+		clone.position = position;
+		clone.direction = direction;
+		clone.SetTransformFromState();
+		clone.StoreOriginalState();
+		return clone;
 	}
 
 	public Log CreateLog(Log log, Vector3i position, Vector3i direction, bool standing)
 	{
-		Log log2 = CreatePiece(log);
-		log2.position = position;
-		log2.direction = direction;
-		log2.standing = standing;
-		log2.SetTransformFromState();
-		log2.StoreOriginalState();
-		return log2;
+		Log clone = CreatePiece(log);
+		clone.position = position;
+		clone.direction = direction;
+		clone.standing = standing;
+		clone.SetTransformFromState();
+		clone.StoreOriginalState();
+		return clone;
 	}
 
 	/// <summary>
@@ -370,10 +370,10 @@ public class Board : MonoBehaviour
 		int childCount = children.Length;
 		for (int i = 0; i < childCount; i++)
 		{
-			P val = children[i].GetPiece<P>();
-			if (val)
+			P piece = children[i].GetPiece<P>();
+			if (piece)
 			{
-				return val;
+				return piece;
 			}
 		}
 		return null;

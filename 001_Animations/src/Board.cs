@@ -1514,22 +1514,22 @@ public class Board : MonoBehaviour
 	/// </summary>
 	private bool IsPieceOnscreen(Piece piece)
 	{
-		int num = piece.top.y;
-		int num2 = piece.position.y;
+		int topY = piece.top.y;
+		int baseY = piece.position.y;
 		Camera mainCamera = GameplayCamera.MainCamera;
 		for (int i = piece.bounds.min.x; i <= piece.bounds.max.x; i++)
 		{
 			for (int j = piece.bounds.min.z; j <= piece.bounds.max.z; j++)
 			{
-				Vector2 vector = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, num, (float)j + 0.5f));
-				Vector2 vector2 = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, num, (float)j - 0.5f));
-				if (vector.x >= 0f && vector2.x <= 1f && vector.y >= 0f && vector2.y <= 1f)
+				Vector2 maxCorner = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, topY, (float)j + 0.5f));
+				Vector2 minCorner = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, topY, (float)j - 0.5f));
+				if (maxCorner.x >= 0f && minCorner.x <= 1f && maxCorner.y >= 0f && minCorner.y <= 1f)
 				{
 					return true;
 				}
-				vector = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, num2, (float)j + 0.5f));
-				vector2 = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, num2, (float)j - 0.5f));
-				if (vector.x >= 0f && vector2.x <= 1f && vector.y >= 0f && vector2.y <= 1f)
+				maxCorner = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, baseY, (float)j + 0.5f));
+				minCorner = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, baseY, (float)j - 0.5f));
+				if (maxCorner.x >= 0f && minCorner.x <= 1f && maxCorner.y >= 0f && minCorner.y <= 1f)
 				{
 					return true;
 				}

@@ -1521,14 +1521,14 @@ public class Board : MonoBehaviour
 		{
 			for (int j = piece.bounds.min.z; j <= piece.bounds.max.z; j++)
 			{
-				Vector2 maxCorner = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, topY, (float)j + 0.5f));
-				Vector2 minCorner = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, topY, (float)j - 0.5f));
+				Vector2 maxCorner = mainCamera.WorldToViewportPoint(new Vector3(i + 0.5f, topY, j + 0.5f));
+				Vector2 minCorner = mainCamera.WorldToViewportPoint(new Vector3(i - 0.5f, topY, j - 0.5f));
 				if (maxCorner.x >= 0f && minCorner.x <= 1f && maxCorner.y >= 0f && minCorner.y <= 1f)
 				{
 					return true;
 				}
-				maxCorner = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, baseY, (float)j + 0.5f));
-				minCorner = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, baseY, (float)j - 0.5f));
+				maxCorner = mainCamera.WorldToViewportPoint(new Vector3(i + 0.5f, baseY, j + 0.5f));
+				minCorner = mainCamera.WorldToViewportPoint(new Vector3(i - 0.5f, baseY, j - 0.5f));
 				if (maxCorner.x >= 0f && minCorner.x <= 1f && maxCorner.y >= 0f && minCorner.y <= 1f)
 				{
 					return true;

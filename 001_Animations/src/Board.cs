@@ -732,9 +732,9 @@ public class Board : MonoBehaviour
 		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
-			Vector3i vector3i = piece.position - p;
-			vector3i = vector3i.AtWater();
-			if (vector3i.IsCardinal())
+			Vector3i offset = piece.position - p;
+			offset = offset.AtWater();
+			if (offset.IsCardinal())
 			{
 				return (P)piece;
 			}
@@ -1777,10 +1777,10 @@ public class Board : MonoBehaviour
 	{
 		for (int i = 0; i < allPieces.Length; i++)
 		{
-			Vector3i vector3i = allPieces[i].position - p;
-			if (vector3i.IsCardinal() && !result.Contains(vector3i))
+			Vector3i direction = allPieces[i].position - p;
+			if (direction.IsCardinal() && !result.Contains(direction))
 			{
-				result.Add(vector3i);
+				result.Add(direction);
 			}
 		}
 	}
@@ -1806,10 +1806,10 @@ public class Board : MonoBehaviour
 		int pieceCount = piecesArray.Length;
 		for (int i = 0; i < pieceCount; i++)
 		{
-			Vector3i vector3i = piecesArray[i].position - p;
-			if (vector3i.IsCardinal())
+			Vector3i direction = piecesArray[i].position - p;
+			if (direction.IsCardinal())
 			{
-				result.Add(vector3i);
+				result.Add(direction);
 			}
 		}
 	}

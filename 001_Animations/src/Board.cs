@@ -1888,23 +1888,23 @@ public class Board : MonoBehaviour
 			return true;
 		}
 		Stack<Vector3i> stack = new Stack<Vector3i>();
-		HashSet<Vector3i> hashSet = new HashSet<Vector3i>();
+		HashSet<Vector3i> visited = new HashSet<Vector3i>();
 		Raft raft = platformUnderStart as Raft;
 		// A two-long raft starts the search from the cells around both of its tiles, with raft.top
 		// taken as one end and north (rotated by the raft's direction) as the way to its other
 		// end.
 		if (raft != null && raft.length == 2)
 		{
-			Vector3i vector3i = Vector3i.Rotate(Vector3i.north, raft.direction);
-			Vector3i vector3i2 = Vector3i.Rotate(Vector3i.south, raft.direction);
-			Vector3i vector3i3 = Vector3i.Rotate(Vector3i.east, raft.direction);
-			Vector3i vector3i4 = Vector3i.Rotate(Vector3i.west, raft.direction);
-			stack.Push(raft.top + vector3i2);
-			stack.Push(raft.top + vector3i3);
-			stack.Push(raft.top + vector3i4);
-			stack.Push(raft.top + vector3i + vector3i);
-			stack.Push(raft.top + vector3i3 + vector3i);
-			stack.Push(raft.top + vector3i4 + vector3i);
+			Vector3i rotatedNorth = Vector3i.Rotate(Vector3i.north, raft.direction);
+			Vector3i rotatedSouth = Vector3i.Rotate(Vector3i.south, raft.direction);
+			Vector3i rotatedEast = Vector3i.Rotate(Vector3i.east, raft.direction);
+			Vector3i rotatedWest = Vector3i.Rotate(Vector3i.west, raft.direction);
+			stack.Push(raft.top + rotatedSouth);
+			stack.Push(raft.top + rotatedEast);
+			stack.Push(raft.top + rotatedWest);
+			stack.Push(raft.top + rotatedNorth + rotatedNorth);
+			stack.Push(raft.top + rotatedEast + rotatedNorth);
+			stack.Push(raft.top + rotatedWest + rotatedNorth);
 		}
 		else
 		{
@@ -1915,37 +1915,37 @@ public class Board : MonoBehaviour
 		}
 		// Land from this board and its children is gathered once so the inner loop does not
 		// rebuild it for every cell popped.
-		List<Piece> list = GetPiecesArray<Land>().ToList();
+		List<Piece> landPieces = GetPiecesArray<Land>().ToList();
 		int childCount = children.Length;
 		for (int k = 0; k < childCount; k++)
 		{
-			list.AddRange(children[k].GetPiecesArray<Land>());
+			landPieces.AddRange(children[k].GetPiecesArray<Land>());
 		}
-		int count = list.Count;
+		int count = landPieces.Count;
 		while (stack.Count != 0)
 		{
-			Vector3i vector3i5 = stack.Pop();
-			if (hashSet.Contains(vector3i5))
+			Vector3i cell = stack.Pop();
+			if (visited.Contains(cell))
 			{
 				continue;
 			}
-			if (vector3i5 == end)
+			if (cell == end)
 			{
 				return true;
 			}
-			hashSet.Add(vector3i5);
+			visited.Add(cell);
 			Piece piece = null;
 			// Scans from the cell's height down to zero for land directly below; the first land
 			// piece in list order wins, not the nearest one.
 			for (int l = 0; l < count; l++)
 			{
-				for (int m = 0; m <= vector3i5.y; m++)
+				for (int m = 0; m <= cell.y; m++)
 				{
-					Vector3i vp = new Vector3i(vector3i5.x, vector3i5.y - m, vector3i5.z);
-					Piece piece2 = list[l];
-					if (piece2.bounds.IsDirectlyBelow(vp))
+					Vector3i vp = new Vector3i(cell.x, cell.y - m, cell.z);
+					Piece candidate = landPieces[l];
+					if (candidate.bounds.IsDirectlyBelow(vp))
 					{
-						piece = piece2;
+						piece = candidate;
 						break;
 					}
 				}
@@ -1960,21 +1960,21 @@ public class Board : MonoBehaviour
 			}
 			// The walker is moved onto the land's top surface; that cell is marked visited too so
 			// it is not explored twice under another height.
-			Vector3i vector3i6 = new Vector3i(vector3i5.x, piece.position.y + piece.height, vector3i5.z);
-			if (vector3i6 == end)
+			Vector3i landTop = new Vector3i(cell.x, piece.position.y + piece.height, cell.z);
+			if (landTop == end)
 			{
 				return true;
 			}
-			Piece physicalPieceAt = GetPhysicalPieceAt(vector3i6);
-			hashSet.Add(vector3i6);
+			Piece physicalPieceAt = GetPhysicalPieceAt(landTop);
+			visited.Add(landTop);
 			// A cell with a physical piece standing on it blocks the path, so no neighbours are
 			// pushed from there.
 			if (!physicalPieceAt)
 			{
-				stack.Push(vector3i6 + Vector3i.north);
-				stack.Push(vector3i6 + Vector3i.east);
-				stack.Push(vector3i6 + Vector3i.south);
-				stack.Push(vector3i6 + Vector3i.west);
+				stack.Push(landTop + Vector3i.north);
+				stack.Push(landTop + Vector3i.east);
+				stack.Push(landTop + Vector3i.south);
+				stack.Push(landTop + Vector3i.west);
 			}
 		}
 		return false;

@@ -842,8 +842,7 @@ public class Board : MonoBehaviour
 			{
 				for (int k = b.min.z; k <= b.max.z; k++)
 				{
-					Vector3i vector3i = new Vector3i(j, b.min.y, k);
-					Vector3i vp = new Vector3i(vector3i.x, vector3i.y - i, vector3i.z);
+					Vector3i vp = new Vector3i(j, b.min.y - i, k);
 					Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
 					if (physicalPieceDirectlyBeneath)
 					{
@@ -866,8 +865,7 @@ public class Board : MonoBehaviour
 		{
 			for (int j = b.min.z; j <= b.max.z; j++)
 			{
-				Vector3i vector3i = new Vector3i(i, b.min.y, j);
-				Vector3i vp = new Vector3i(vector3i.x, vector3i.y, vector3i.z);
+				Vector3i vp = new Vector3i(i, b.min.y, j);
 				Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
 				if (physicalPieceDirectlyBeneath)
 				{
@@ -1059,8 +1057,7 @@ public class Board : MonoBehaviour
 			{
 				for (int k = b.min.z; k <= b.max.z; k++)
 				{
-					Vector3i vector3i = new Vector3i(j, b.min.y, k);
-					Vector3i vp = new Vector3i(vector3i.x, vector3i.y - i, vector3i.z);
+					Vector3i vp = new Vector3i(j, b.min.y - i, k);
 					P pieceDirectlyBeneath = GetPieceDirectlyBeneath<P>(vp);
 					if (pieceDirectlyBeneath)
 					{

@@ -53,11 +53,11 @@ public class Board : MonoBehaviour
 		}
 		set
 		{
-			if ((bool)value)
+			if (value)
 			{
 				value.AddChild(this);
 			}
-			else if ((bool)parent)
+			else if (parent)
 			{
 				parent.RemoveChild(this);
 			}
@@ -221,30 +221,30 @@ public class Board : MonoBehaviour
 	/// </summary>
 	public P CreatePiece<P>(P piece) where P : Piece
 	{
-		P component = CreateGameObject(piece.gameObject).GetComponent<P>();
-		component.prefab = piece.gameObject;
-		return component;
+		P clone = CreateGameObject(piece.gameObject).GetComponent<P>();
+		clone.prefab = piece.gameObject;
+		return clone;
 	}
 
 	public P CreatePiece<P>(P piece, Vector3i position, Vector3i direction) where P : Piece
 	{
-		P val = CreatePiece(piece);
-		val.position = position;
-		val.direction = direction;
-		val.SetTransformFromState();
-		val.StoreOriginalState();
-		return val;
+		P clone = CreatePiece(piece);
+		clone.position = position;
+		clone.direction = direction;
+		clone.SetTransformFromState();
+		clone.StoreOriginalState();
+		return clone;
 	}
 
 	public Log CreateLog(Log log, Vector3i position, Vector3i direction, bool standing)
 	{
-		Log log2 = CreatePiece(log);
-		log2.position = position;
-		log2.direction = direction;
-		log2.standing = standing;
-		log2.SetTransformFromState();
-		log2.StoreOriginalState();
-		return log2;
+		Log clone = CreatePiece(log);
+		clone.position = position;
+		clone.direction = direction;
+		clone.standing = standing;
+		clone.SetTransformFromState();
+		clone.StoreOriginalState();
+		return clone;
 	}
 
 	/// <summary>
@@ -308,8 +308,8 @@ public class Board : MonoBehaviour
 	public Piece GetRaftPieceContainingPosition(bool includeChildren, Vector3i position)
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<Raft>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.ContainsFlat(position))
@@ -319,17 +319,17 @@ public class Board : MonoBehaviour
 		}
 		if (includeChildren)
 		{
-			int num2 = children.Length;
-			for (int j = 0; j < num2; j++)
+			int childCount = children.Length;
+			for (int j = 0; j < childCount; j++)
 			{
-				UnsortedArray<Piece> piecesArray2 = children[j].GetPiecesArray<Raft>();
-				num = piecesArray2.Length;
-				for (int i = 0; i < num; i++)
+				UnsortedArray<Piece> childPiecesArray = children[j].GetPiecesArray<Raft>();
+				pieceCount = childPiecesArray.Length;
+				for (int i = 0; i < pieceCount; i++)
 				{
-					Piece piece2 = piecesArray2[i];
-					if (piece2.bounds.ContainsFlat(position))
+					Piece childPiece = childPiecesArray[i];
+					if (childPiece.bounds.ContainsFlat(position))
 					{
-						return piece2;
+						return childPiece;
 					}
 				}
 			}
@@ -348,11 +348,11 @@ public class Board : MonoBehaviour
 		{
 			return piecesArray[0];
 		}
-		int num = children.Length;
-		for (int i = 0; i < num; i++)
+		int childCount = children.Length;
+		for (int i = 0; i < childCount; i++)
 		{
 			Piece piece = children[i].GetPiece(type);
-			if ((bool)piece)
+			if (piece)
 			{
 				return piece;
 			}
@@ -367,13 +367,13 @@ public class Board : MonoBehaviour
 		{
 			return (P)piecesArray[0];
 		}
-		int num = children.Length;
-		for (int i = 0; i < num; i++)
+		int childCount = children.Length;
+		for (int i = 0; i < childCount; i++)
 		{
-			P val = children[i].GetPiece<P>();
-			if ((bool)val)
+			P piece = children[i].GetPiece<P>();
+			if (piece)
 			{
-				return val;
+				return piece;
 			}
 		}
 		return null;
@@ -401,8 +401,8 @@ public class Board : MonoBehaviour
 	{
 		List<P> list = new List<P>();
 		FillMyPiecesIntoList(list);
-		int num = children.Length;
-		for (int i = 0; i < num; i++)
+		int childCount = children.Length;
+		for (int i = 0; i < childCount; i++)
 		{
 			children[i].FillMyPiecesIntoList(list);
 		}
@@ -412,8 +412,8 @@ public class Board : MonoBehaviour
 	private void FillMyPiecesIntoList<P>(List<P> result) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			result.Add((P)piecesArray[i]);
 		}
@@ -455,8 +455,8 @@ public class Board : MonoBehaviour
 	{
 		ref Piece[] all = ref allPieces.All;
 		int length = allPieces.Length;
-		int num = children.Length;
-		int num2;
+		int childCount = children.Length;
+		int childPieceCount;
 		for (int i = 0; i < length; i++)
 		{
 			Piece piece = all[i];
@@ -465,19 +465,19 @@ public class Board : MonoBehaviour
 				return piece;
 			}
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.Contains(position))
 			{
-				ref Piece[] all2 = ref board.allPieces.All;
-				num2 = board.allPieces.Length;
-				for (int i = 0; i < num2; i++)
+				ref Piece[] childPieces = ref board.allPieces.All;
+				childPieceCount = board.allPieces.Length;
+				for (int i = 0; i < childPieceCount; i++)
 				{
-					Piece piece2 = all2[i];
-					if (piece2.bounds.ContainsFlat(position))
+					Piece childPiece = childPieces[i];
+					if (childPiece.bounds.ContainsFlat(position))
 					{
-						return piece2;
+						return childPiece;
 					}
 				}
 			}
@@ -488,9 +488,9 @@ public class Board : MonoBehaviour
 	public P GetPieceAtFlat<P>(Vector3i position) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		int num2 = children.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		int childCount = children.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.ContainsFlat(position))
@@ -498,19 +498,19 @@ public class Board : MonoBehaviour
 				return (P)piece;
 			}
 		}
-		for (int j = 0; j < num2; j++)
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.Contains(position))
 			{
-				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-				num = piecesArray2.Length;
-				for (int i = 0; i < num; i++)
+				ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+				pieceCount = childPiecesArray.Length;
+				for (int i = 0; i < pieceCount; i++)
 				{
-					Piece piece2 = piecesArray2[i];
-					if (piece2.bounds.ContainsFlat(position))
+					Piece childPiece = childPiecesArray[i];
+					if (childPiece.bounds.ContainsFlat(position))
 					{
-						return (P)piece2;
+						return (P)childPiece;
 					}
 				}
 			}
@@ -537,13 +537,13 @@ public class Board : MonoBehaviour
 			{
 				continue;
 			}
-			int count2 = board.physicalPieces.Count;
-			for (int i = 0; i < count2; i++)
+			int childPieceCount = board.physicalPieces.Count;
+			for (int i = 0; i < childPieceCount; i++)
 			{
-				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.ContainsFlat(p))
+				Piece childPiece = board.physicalPieces[i];
+				if (childPiece.bounds.ContainsFlat(p))
 				{
-					return piece2;
+					return childPiece;
 				}
 			}
 		}
@@ -572,7 +572,7 @@ public class Board : MonoBehaviour
 			if (board.bounds.Contains(p))
 			{
 				Piece physicalPieceAt = board.GetPhysicalPieceAt(p);
-				if ((bool)physicalPieceAt)
+				if (physicalPieceAt)
 				{
 					return physicalPieceAt;
 				}
@@ -584,8 +584,8 @@ public class Board : MonoBehaviour
 	public P GetPieceAt<P>(Vector3i p) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.IsDirectlyAbove(p))
@@ -593,14 +593,14 @@ public class Board : MonoBehaviour
 				return (P)piece;
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.Contains(p))
 			{
 				P pieceAt = board.GetPieceAt<P>(p);
-				if ((bool)pieceAt)
+				if (pieceAt)
 				{
 					return pieceAt;
 				}
@@ -654,8 +654,8 @@ public class Board : MonoBehaviour
 	public void GetPiecesAt<P>(Vector3i p, List<P> result) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.IsDirectlyAbove(p))
@@ -685,7 +685,7 @@ public class Board : MonoBehaviour
 			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
 			{
 				Piece pieceAdjacentTo = board.GetPieceAdjacentTo(p);
-				if ((bool)pieceAdjacentTo)
+				if (pieceAdjacentTo)
 				{
 					return pieceAdjacentTo;
 				}
@@ -697,8 +697,8 @@ public class Board : MonoBehaviour
 	public P GetPieceAdjacentTo<P>(Vector3i p) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if ((piece.position - p).IsCardinal())
@@ -706,14 +706,14 @@ public class Board : MonoBehaviour
 				return (P)piece;
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.Contains(p + Vector3i.north) || board.bounds.Contains(p + Vector3i.east) || board.bounds.Contains(p + Vector3i.south) || board.bounds.Contains(p + Vector3i.west))
 			{
 				P pieceAdjacentTo = board.GetPieceAdjacentTo<P>(p);
-				if ((bool)pieceAdjacentTo)
+				if (pieceAdjacentTo)
 				{
 					return pieceAdjacentTo;
 				}
@@ -728,25 +728,25 @@ public class Board : MonoBehaviour
 	public P GetPieceAdjacentToFlat<P>(Vector3i p) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
-			Vector3i vector3i = piece.position - p;
-			vector3i = vector3i.AtWater();
-			if (vector3i.IsCardinal())
+			Vector3i offset = piece.position - p;
+			offset = offset.AtWater();
+			if (offset.IsCardinal())
 			{
 				return (P)piece;
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (board.bounds.ContainsFlat(p + Vector3i.north) || board.bounds.ContainsFlat(p + Vector3i.east) || board.bounds.ContainsFlat(p + Vector3i.south) || board.bounds.ContainsFlat(p + Vector3i.west))
 			{
 				P pieceAdjacentToFlat = board.GetPieceAdjacentToFlat<P>(p);
-				if ((bool)pieceAdjacentToFlat)
+				if (pieceAdjacentToFlat)
 				{
 					return pieceAdjacentToFlat;
 				}
@@ -800,8 +800,8 @@ public class Board : MonoBehaviour
 	public void GetPiecesAdjacentTo<P>(Vector3i p, List<P> result) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if ((piece.position - p).IsCardinal())
@@ -821,7 +821,7 @@ public class Board : MonoBehaviour
 		{
 			Vector3i vp = new Vector3i(p.x, p.y - i, p.z);
 			Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
-			if ((bool)physicalPieceDirectlyBeneath)
+			if (physicalPieceDirectlyBeneath)
 			{
 				return physicalPieceDirectlyBeneath;
 			}
@@ -842,10 +842,9 @@ public class Board : MonoBehaviour
 			{
 				for (int k = b.min.z; k <= b.max.z; k++)
 				{
-					Vector3i vector3i = new Vector3i(j, b.min.y, k);
-					Vector3i vp = new Vector3i(vector3i.x, vector3i.y - i, vector3i.z);
+					Vector3i vp = new Vector3i(j, b.min.y - i, k);
 					Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
-					if ((bool)physicalPieceDirectlyBeneath)
+					if (physicalPieceDirectlyBeneath)
 					{
 						list.AddOnce(physicalPieceDirectlyBeneath);
 					}
@@ -866,10 +865,9 @@ public class Board : MonoBehaviour
 		{
 			for (int j = b.min.z; j <= b.max.z; j++)
 			{
-				Vector3i vector3i = new Vector3i(i, b.min.y, j);
-				Vector3i vp = new Vector3i(vector3i.x, vector3i.y, vector3i.z);
+				Vector3i vp = new Vector3i(i, b.min.y, j);
 				Piece physicalPieceDirectlyBeneath = GetPhysicalPieceDirectlyBeneath(vp);
-				if ((bool)physicalPieceDirectlyBeneath)
+				if (physicalPieceDirectlyBeneath)
 				{
 					list.AddOnce(physicalPieceDirectlyBeneath);
 				}
@@ -897,13 +895,13 @@ public class Board : MonoBehaviour
 			{
 				continue;
 			}
-			int count2 = board.physicalPieces.Count;
-			for (int i = 0; i < count2; i++)
+			int childPieceCount = board.physicalPieces.Count;
+			for (int i = 0; i < childPieceCount; i++)
 			{
-				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.IsDirectlyBelow(search))
+				Piece childPiece = board.physicalPieces[i];
+				if (childPiece.bounds.IsDirectlyBelow(search))
 				{
-					return piece2;
+					return childPiece;
 				}
 			}
 		}
@@ -916,15 +914,15 @@ public class Board : MonoBehaviour
 	/// </summary>
 	public Piece GetHighestPlatformAt(Vector3i p)
 	{
-		int num = 0;
+		int highestTop = 0;
 		Piece result = null;
 		int count = physicalPieces.Count;
 		for (int i = 0; i < count; i++)
 		{
 			Piece piece = physicalPieces[i];
-			if (piece.bounds.ContainsFlat(p) && piece.position.y + piece.height > num)
+			if (piece.bounds.ContainsFlat(p) && piece.position.y + piece.height > highestTop)
 			{
-				num = piece.position.y + piece.height;
+				highestTop = piece.position.y + piece.height;
 				result = piece;
 			}
 		}
@@ -932,14 +930,14 @@ public class Board : MonoBehaviour
 		for (int j = 0; j < count; j++)
 		{
 			Board board = children[j];
-			int count2 = board.physicalPieces.Count;
-			for (int i = 0; i < count2; i++)
+			int childPieceCount = board.physicalPieces.Count;
+			for (int i = 0; i < childPieceCount; i++)
 			{
-				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.ContainsFlat(p) && piece2.position.y + piece2.height > num)
+				Piece childPiece = board.physicalPieces[i];
+				if (childPiece.bounds.ContainsFlat(p) && childPiece.position.y + childPiece.height > highestTop)
 				{
-					num = piece2.position.y + piece2.height;
-					result = piece2;
+					highestTop = childPiece.position.y + childPiece.height;
+					result = childPiece;
 				}
 			}
 		}
@@ -952,15 +950,15 @@ public class Board : MonoBehaviour
 	/// </summary>
 	public Piece GetLowestPlatformAt(Vector3i p)
 	{
-		int num = int.MaxValue;
+		int lowestBase = int.MaxValue;
 		Piece result = null;
 		int count = physicalPieces.Count;
 		for (int i = 0; i < count; i++)
 		{
 			Piece piece = physicalPieces[i];
-			if (piece.bounds.ContainsFlat(p) && piece.position.y < num)
+			if (piece.bounds.ContainsFlat(p) && piece.position.y < lowestBase)
 			{
-				num = piece.position.y;
+				lowestBase = piece.position.y;
 				result = piece;
 			}
 		}
@@ -968,14 +966,14 @@ public class Board : MonoBehaviour
 		for (int j = 0; j < count; j++)
 		{
 			Board board = children[j];
-			int count2 = board.physicalPieces.Count;
-			for (int i = 0; i < count2; i++)
+			int childPieceCount = board.physicalPieces.Count;
+			for (int i = 0; i < childPieceCount; i++)
 			{
-				Piece piece2 = board.physicalPieces[i];
-				if (piece2.bounds.ContainsFlat(p) && piece2.position.y < num)
+				Piece childPiece = board.physicalPieces[i];
+				if (childPiece.bounds.ContainsFlat(p) && childPiece.position.y < lowestBase)
 				{
-					num = piece2.position.y;
-					result = piece2;
+					lowestBase = childPiece.position.y;
+					result = childPiece;
 				}
 			}
 		}
@@ -1011,8 +1009,8 @@ public class Board : MonoBehaviour
 	public P GetPieceBelow<P>(Vector3i p) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			for (int j = 0; j <= p.y; j++)
 			{
@@ -1024,8 +1022,8 @@ public class Board : MonoBehaviour
 				}
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			for (int i = 0; i <= p.y; i++)
@@ -1035,14 +1033,14 @@ public class Board : MonoBehaviour
 				{
 					continue;
 				}
-				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-				num = piecesArray2.Length;
-				for (int k = 0; k < num; k++)
+				ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+				pieceCount = childPiecesArray.Length;
+				for (int k = 0; k < pieceCount; k++)
 				{
-					Piece piece2 = piecesArray2[k];
-					if (piece2.bounds.IsDirectlyBelow(vector3i))
+					Piece childPiece = childPiecesArray[k];
+					if (childPiece.bounds.IsDirectlyBelow(vector3i))
 					{
-						return (P)piece2;
+						return (P)childPiece;
 					}
 				}
 			}
@@ -1059,10 +1057,9 @@ public class Board : MonoBehaviour
 			{
 				for (int k = b.min.z; k <= b.max.z; k++)
 				{
-					Vector3i vector3i = new Vector3i(j, b.min.y, k);
-					Vector3i vp = new Vector3i(vector3i.x, vector3i.y - i, vector3i.z);
+					Vector3i vp = new Vector3i(j, b.min.y - i, k);
 					P pieceDirectlyBeneath = GetPieceDirectlyBeneath<P>(vp);
-					if ((bool)pieceDirectlyBeneath)
+					if (pieceDirectlyBeneath)
 					{
 						list.AddOnce(pieceDirectlyBeneath);
 					}
@@ -1079,8 +1076,8 @@ public class Board : MonoBehaviour
 	private P GetPieceDirectlyBeneath<P>(Vector3i search) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.IsDirectlyBelow(search))
@@ -1088,22 +1085,22 @@ public class Board : MonoBehaviour
 				return (P)piece;
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (!board.bounds.ContainsFlat(search))
 			{
 				continue;
 			}
-			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			num = piecesArray2.Length;
-			for (int k = 0; k < num; k++)
+			ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+			pieceCount = childPiecesArray.Length;
+			for (int k = 0; k < pieceCount; k++)
 			{
-				Piece piece2 = piecesArray2[k];
-				if (piece2.bounds.IsDirectlyBelow(search))
+				Piece childPiece = childPiecesArray[k];
+				if (childPiece.bounds.IsDirectlyBelow(search))
 				{
-					return (P)piece2;
+					return (P)childPiece;
 				}
 			}
 		}
@@ -1117,13 +1114,13 @@ public class Board : MonoBehaviour
 	public Piece GetPhysicalPieceIntersecting(Vector3i p, int maximumDrop, PieceType type)
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray(type);
-		int num = piecesArray.Length;
-		int num2 = children.Length;
+		int pieceCount = piecesArray.Length;
+		int childCount = children.Length;
 		for (int i = 0; i < maximumDrop; i++)
 		{
 			Vector3i p2 = new Vector3i(p.x, p.y - i, p.z);
-			int num3;
-			for (int j = 0; j < num; j++)
+			int childPieceCount;
+			for (int j = 0; j < pieceCount; j++)
 			{
 				Piece piece = piecesArray[j];
 				if (piece.IsPhysical() && piece.top.y >= p2.y && piece.position.y < p2.y && piece.bounds.ContainsFlat(p2))
@@ -1131,7 +1128,7 @@ public class Board : MonoBehaviour
 					return piece;
 				}
 			}
-			for (int k = 0; k < num2; k++)
+			for (int k = 0; k < childCount; k++)
 			{
 				Board board = children[k];
 				// Children are filtered by the starting column p; since the drop is straight down,
@@ -1140,14 +1137,14 @@ public class Board : MonoBehaviour
 				{
 					continue;
 				}
-				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray(type);
-				num3 = piecesArray2.Length;
-				for (int j = 0; j < num3; j++)
+				ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray(type);
+				childPieceCount = childPiecesArray.Length;
+				for (int j = 0; j < childPieceCount; j++)
 				{
-					Piece piece2 = piecesArray2[j];
-					if (piece2.IsPhysical() && piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
+					Piece childPiece = childPiecesArray[j];
+					if (childPiece.IsPhysical() && childPiece.top.y >= p2.y && childPiece.position.y < p2.y && childPiece.bounds.ContainsFlat(p2))
 					{
-						return piece2;
+						return childPiece;
 					}
 				}
 			}
@@ -1177,13 +1174,13 @@ public class Board : MonoBehaviour
 				{
 					continue;
 				}
-				int count2 = board.physicalPieces.Count;
-				for (int j = 0; j < count2; j++)
+				int childPieceCount = board.physicalPieces.Count;
+				for (int j = 0; j < childPieceCount; j++)
 				{
-					Piece piece2 = board.physicalPieces[j];
-					if (piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
+					Piece childPiece = board.physicalPieces[j];
+					if (childPiece.top.y >= p2.y && childPiece.position.y < p2.y && childPiece.bounds.ContainsFlat(p2))
 					{
-						return piece2;
+						return childPiece;
 					}
 				}
 			}
@@ -1194,12 +1191,12 @@ public class Board : MonoBehaviour
 	public P GetPieceIntersecting<P>(Vector3i p, int maximumDrop) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
+		int pieceCount = piecesArray.Length;
 		for (int i = 0; i < maximumDrop; i++)
 		{
 			Vector3i p2 = new Vector3i(p.x, p.y - i, p.z);
-			int num2;
-			for (int j = 0; j < num; j++)
+			int childCount;
+			for (int j = 0; j < pieceCount; j++)
 			{
 				Piece piece = piecesArray[j];
 				if (piece.top.y >= p2.y && piece.position.y < p2.y && piece.bounds.ContainsFlat(p2))
@@ -1207,22 +1204,22 @@ public class Board : MonoBehaviour
 					return (P)piece;
 				}
 			}
-			num2 = children.Length;
-			for (int k = 0; k < num2; k++)
+			childCount = children.Length;
+			for (int k = 0; k < childCount; k++)
 			{
 				Board board = children[k];
 				if (!board.bounds.ContainsFlat(p))
 				{
 					continue;
 				}
-				ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-				int num3 = piecesArray2.Length;
-				for (int j = 0; j < num3; j++)
+				ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+				int childPieceCount = childPiecesArray.Length;
+				for (int j = 0; j < childPieceCount; j++)
 				{
-					Piece piece2 = piecesArray2[j];
-					if (piece2.top.y >= p2.y && piece2.position.y < p2.y && piece2.bounds.ContainsFlat(p2))
+					Piece childPiece = childPiecesArray[j];
+					if (childPiece.top.y >= p2.y && childPiece.position.y < p2.y && childPiece.bounds.ContainsFlat(p2))
 					{
-						return (P)piece2;
+						return (P)childPiece;
 					}
 				}
 			}
@@ -1240,7 +1237,7 @@ public class Board : MonoBehaviour
 		{
 			Vector3i p2 = p + direction * i;
 			Piece physicalPieceIntersecting = GetPhysicalPieceIntersecting(p2, maximumDrop);
-			if ((bool)physicalPieceIntersecting)
+			if (physicalPieceIntersecting)
 			{
 				return physicalPieceIntersecting;
 			}
@@ -1274,10 +1271,10 @@ public class Board : MonoBehaviour
 			}
 			for (int k = 0; k < board.physicalPieces.Count; k++)
 			{
-				Piece piece2 = board.physicalPieces[k];
-				if (piece2.bounds.Intersects(b))
+				Piece childPiece = board.physicalPieces[k];
+				if (childPiece.bounds.Intersects(b))
 				{
-					result.AddOnce(piece2);
+					result.AddOnce(childPiece);
 				}
 			}
 		}
@@ -1289,21 +1286,21 @@ public class Board : MonoBehaviour
 	/// </summary>
 	public int GetPhysicalPiecesIntersectingNonAlloc(Boundsi b, Piece[] result)
 	{
-		int num = 0;
+		int found = 0;
 		for (int i = 0; i < physicalPieces.Count; i++)
 		{
 			Piece piece = physicalPieces[i];
 			if (piece.bounds.Intersects(b))
 			{
-				result[num++] = piece;
-				if (num == result.Length)
+				result[found++] = piece;
+				if (found == result.Length)
 				{
-					return num;
+					return found;
 				}
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (!board.bounds.Intersects(b))
@@ -1312,38 +1309,38 @@ public class Board : MonoBehaviour
 			}
 			for (int k = 0; k < board.physicalPieces.Count; k++)
 			{
-				Piece piece2 = board.physicalPieces[k];
-				if (piece2.bounds.Intersects(b))
+				Piece childPiece = board.physicalPieces[k];
+				if (childPiece.bounds.Intersects(b))
 				{
-					result[num++] = piece2;
-					if (num == result.Length)
+					result[found++] = childPiece;
+					if (found == result.Length)
 					{
-						return num;
+						return found;
 					}
 				}
 			}
 		}
-		return num;
+		return found;
 	}
 
 	/// <summary>
 	/// Same early stop when the buffer fills; the caller must pass a buffer with at least one slot,
-	/// because num is only checked after a write.
+	/// because found is only checked after a write.
 	/// </summary>
 	public int GetPiecesIntersectingNonAlloc<P>(Boundsi b, P[] buffer) where P : Piece
 	{
-		int num = 0;
+		int found = 0;
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num2 = piecesArray.Length;
-		for (int i = 0; i < num2; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.Intersects(b))
 			{
-				buffer[num++] = (P)piece;
-				if (num == buffer.Length)
+				buffer[found++] = (P)piece;
+				if (found == buffer.Length)
 				{
-					return num;
+					return found;
 				}
 			}
 		}
@@ -1354,30 +1351,30 @@ public class Board : MonoBehaviour
 			{
 				continue;
 			}
-			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			num2 = piecesArray2.Length;
-			for (int k = 0; k < num2; k++)
+			ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+			pieceCount = childPiecesArray.Length;
+			for (int k = 0; k < pieceCount; k++)
 			{
-				Piece piece2 = piecesArray2[k];
-				if (piece2.bounds.Intersects(b))
+				Piece childPiece = childPiecesArray[k];
+				if (childPiece.bounds.Intersects(b))
 				{
-					buffer[num++] = (P)piece2;
-					if (num == buffer.Length)
+					buffer[found++] = (P)childPiece;
+					if (found == buffer.Length)
 					{
-						return num;
+						return found;
 					}
 				}
 			}
 		}
-		return num;
+		return found;
 	}
 
 	public List<P> GetPiecesIntersecting<P>(Boundsi b) where P : Piece
 	{
 		List<P> list = new List<P>();
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.Intersects(b))
@@ -1385,22 +1382,22 @@ public class Board : MonoBehaviour
 				list.Add((P)piece);
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (!board.bounds.Intersects(b))
 			{
 				continue;
 			}
-			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			num = piecesArray2.Length;
-			for (int k = 0; k < num; k++)
+			ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+			pieceCount = childPiecesArray.Length;
+			for (int k = 0; k < pieceCount; k++)
 			{
-				Piece piece2 = piecesArray2[k];
-				if (piece2.bounds.Intersects(b))
+				Piece childPiece = childPiecesArray[k];
+				if (childPiece.bounds.Intersects(b))
 				{
-					list.Add((P)piece2);
+					list.Add((P)childPiece);
 				}
 			}
 		}
@@ -1433,10 +1430,10 @@ public class Board : MonoBehaviour
 			}
 			for (int k = 0; k < board.physicalPieces.Count; k++)
 			{
-				Piece piece2 = board.physicalPieces[k];
-				if (piece2.bounds.IntersectsFlat(b))
+				Piece childPiece = board.physicalPieces[k];
+				if (childPiece.bounds.IntersectsFlat(b))
 				{
-					result.Add(piece2);
+					result.Add(childPiece);
 				}
 			}
 		}
@@ -1446,8 +1443,8 @@ public class Board : MonoBehaviour
 	{
 		List<P> list = new List<P>();
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
 			Piece piece = piecesArray[i];
 			if (piece.bounds.IntersectsFlat(b))
@@ -1455,22 +1452,22 @@ public class Board : MonoBehaviour
 				list.Add((P)piece);
 			}
 		}
-		int num2 = children.Length;
-		for (int j = 0; j < num2; j++)
+		int childCount = children.Length;
+		for (int j = 0; j < childCount; j++)
 		{
 			Board board = children[j];
 			if (!board.bounds.IntersectsFlat(b))
 			{
 				continue;
 			}
-			ref UnsortedArray<Piece> piecesArray2 = ref board.GetPiecesArray<P>();
-			num = piecesArray2.Length;
-			for (int k = 0; k < num; k++)
+			ref UnsortedArray<Piece> childPiecesArray = ref board.GetPiecesArray<P>();
+			pieceCount = childPiecesArray.Length;
+			for (int k = 0; k < pieceCount; k++)
 			{
-				Piece piece2 = piecesArray2[k];
-				if (piece2.bounds.IntersectsFlat(b))
+				Piece childPiece = childPiecesArray[k];
+				if (childPiece.bounds.IntersectsFlat(b))
 				{
-					list.Add((P)piece2);
+					list.Add((P)childPiece);
 				}
 			}
 		}
@@ -1499,10 +1496,10 @@ public class Board : MonoBehaviour
 				{
 					continue;
 				}
-				Piece piece2 = board.physicalPieces[k];
-				if (IsPieceOnscreen(piece2))
+				Piece childPiece = board.physicalPieces[k];
+				if (IsPieceOnscreen(childPiece))
 				{
-					onscreen.Add(piece2);
+					onscreen.Add(childPiece);
 				}
 			}
 		}
@@ -1514,22 +1511,22 @@ public class Board : MonoBehaviour
 	/// </summary>
 	private bool IsPieceOnscreen(Piece piece)
 	{
-		int num = piece.top.y;
-		int num2 = piece.position.y;
+		int topY = piece.top.y;
+		int baseY = piece.position.y;
 		Camera mainCamera = GameplayCamera.MainCamera;
 		for (int i = piece.bounds.min.x; i <= piece.bounds.max.x; i++)
 		{
 			for (int j = piece.bounds.min.z; j <= piece.bounds.max.z; j++)
 			{
-				Vector2 vector = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, num, (float)j + 0.5f));
-				Vector2 vector2 = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, num, (float)j - 0.5f));
-				if (vector.x >= 0f && vector2.x <= 1f && vector.y >= 0f && vector2.y <= 1f)
+				Vector2 maxCorner = mainCamera.WorldToViewportPoint(new Vector3(i + 0.5f, topY, j + 0.5f));
+				Vector2 minCorner = mainCamera.WorldToViewportPoint(new Vector3(i - 0.5f, topY, j - 0.5f));
+				if (maxCorner.x >= 0f && minCorner.x <= 1f && maxCorner.y >= 0f && minCorner.y <= 1f)
 				{
 					return true;
 				}
-				vector = mainCamera.WorldToViewportPoint(new Vector3((float)i + 0.5f, num2, (float)j + 0.5f));
-				vector2 = mainCamera.WorldToViewportPoint(new Vector3((float)i - 0.5f, num2, (float)j - 0.5f));
-				if (vector.x >= 0f && vector2.x <= 1f && vector.y >= 0f && vector2.y <= 1f)
+				maxCorner = mainCamera.WorldToViewportPoint(new Vector3(i + 0.5f, baseY, j + 0.5f));
+				minCorner = mainCamera.WorldToViewportPoint(new Vector3(i - 0.5f, baseY, j - 0.5f));
+				if (maxCorner.x >= 0f && minCorner.x <= 1f && maxCorner.y >= 0f && minCorner.y <= 1f)
 				{
 					return true;
 				}
@@ -1548,7 +1545,7 @@ public class Board : MonoBehaviour
 			{
 				Vector3i p = new Vector3i(i, y, j);
 				Piece physicalPieceAt = GetPhysicalPieceAt(p);
-				if ((bool)physicalPieceAt)
+				if (physicalPieceAt)
 				{
 					list.AddOnce(physicalPieceAt);
 				}
@@ -1567,7 +1564,7 @@ public class Board : MonoBehaviour
 			{
 				Vector3i p = new Vector3i(i, y, j);
 				P pieceAt = GetPieceAt<P>(p);
-				if ((bool)pieceAt)
+				if (pieceAt)
 				{
 					list.AddOnce(pieceAt);
 				}
@@ -1596,7 +1593,7 @@ public class Board : MonoBehaviour
 			{
 				Vector3i p = new Vector3i(i, y, j);
 				Piece physicalPieceAt = GetPhysicalPieceAt(p);
-				if ((bool)physicalPieceAt && !result.Contains(physicalPieceAt))
+				if (physicalPieceAt && !result.Contains(physicalPieceAt))
 				{
 					result.AddOnce(physicalPieceAt);
 					GetPhysicalPiecesStackedOn(physicalPieceAt.bounds, result);
@@ -1708,44 +1705,44 @@ public class Board : MonoBehaviour
 			}
 			for (int k = 0; k < board.Count; k++)
 			{
-				Piece piece2 = board[k];
-				if (raftGroup.stack.Contains(piece2) || !piece2.IsPhysical())
+				Piece childPiece = board[k];
+				if (raftGroup.stack.Contains(childPiece) || !childPiece.IsPhysical())
 				{
 					continue;
 				}
-				Boundsi bounds2 = piece2.bounds;
-				if (!bounds2.IntersectsFlat(b))
+				Boundsi childBounds = childPiece.bounds;
+				if (!childBounds.IntersectsFlat(b))
 				{
 					continue;
 				}
-				if (bounds2.min.y == b.max.y + 1)
+				if (childBounds.min.y == b.max.y + 1)
 				{
-					raftGroup.stack.Add(piece2);
-					if (!AddToRaftGroupAround(bounds2, raftGroup))
+					raftGroup.stack.Add(childPiece);
+					if (!AddToRaftGroupAround(childBounds, raftGroup))
 					{
 						return false;
 					}
 				}
-				if (bounds2.max.y != b.min.y - 1)
+				if (childBounds.max.y != b.min.y - 1)
 				{
 					continue;
 				}
-				if (piece2.type != PieceType.Player && piece2.type != PieceType.Log && piece2.type != PieceType.Raft)
+				if (childPiece.type != PieceType.Player && childPiece.type != PieceType.Log && childPiece.type != PieceType.Raft)
 				{
 					return false;
 				}
-				if (piece2.type == PieceType.Raft && piece2.position.y == 0)
+				if (childPiece.type == PieceType.Raft && childPiece.position.y == 0)
 				{
-					raftGroup.rafts.Add(piece2 as Raft);
+					raftGroup.rafts.Add(childPiece as Raft);
 				}
 				// In child boards a log lying at height zero as a support makes the group
 				// unmovable; this check runs only for child boards.
-				if (piece2.type == PieceType.Log && piece2.position.y == 0)
+				if (childPiece.type == PieceType.Log && childPiece.position.y == 0)
 				{
 					return false;
 				}
-				raftGroup.stack.Add(piece2);
-				if (!AddToRaftGroupAround(bounds2, raftGroup))
+				raftGroup.stack.Add(childPiece);
+				if (!AddToRaftGroupAround(childBounds, raftGroup))
 				{
 					return false;
 				}
@@ -1777,10 +1774,10 @@ public class Board : MonoBehaviour
 	{
 		for (int i = 0; i < allPieces.Length; i++)
 		{
-			Vector3i vector3i = allPieces[i].position - p;
-			if (vector3i.IsCardinal() && !result.Contains(vector3i))
+			Vector3i direction = allPieces[i].position - p;
+			if (direction.IsCardinal() && !result.Contains(direction))
 			{
-				result.Add(vector3i);
+				result.Add(direction);
 			}
 		}
 	}
@@ -1803,13 +1800,13 @@ public class Board : MonoBehaviour
 	public void GetDirectionsAdjacentTo<P>(Vector3i p, List<Vector3i> result) where P : Piece
 	{
 		ref UnsortedArray<Piece> piecesArray = ref GetPiecesArray<P>();
-		int num = piecesArray.Length;
-		for (int i = 0; i < num; i++)
+		int pieceCount = piecesArray.Length;
+		for (int i = 0; i < pieceCount; i++)
 		{
-			Vector3i vector3i = piecesArray[i].position - p;
-			if (vector3i.IsCardinal())
+			Vector3i direction = piecesArray[i].position - p;
+			if (direction.IsCardinal())
 			{
-				result.Add(vector3i);
+				result.Add(direction);
 			}
 		}
 	}
@@ -1830,8 +1827,8 @@ public class Board : MonoBehaviour
 			{
 				if (i != j)
 				{
-					Boundsi bounds2 = pieces[j].bounds;
-					if (bounds.IntersectsFlat(bounds2) && bounds.max.y <= bounds2.min.y)
+					Boundsi otherBounds = pieces[j].bounds;
+					if (bounds.IntersectsFlat(otherBounds) && bounds.max.y <= otherBounds.min.y)
 					{
 						pieces.RemoveAt(i);
 						i--;
@@ -1888,23 +1885,23 @@ public class Board : MonoBehaviour
 			return true;
 		}
 		Stack<Vector3i> stack = new Stack<Vector3i>();
-		HashSet<Vector3i> hashSet = new HashSet<Vector3i>();
+		HashSet<Vector3i> visited = new HashSet<Vector3i>();
 		Raft raft = platformUnderStart as Raft;
 		// A two-long raft starts the search from the cells around both of its tiles, with raft.top
 		// taken as one end and north (rotated by the raft's direction) as the way to its other
 		// end.
 		if (raft != null && raft.length == 2)
 		{
-			Vector3i vector3i = Vector3i.Rotate(Vector3i.north, raft.direction);
-			Vector3i vector3i2 = Vector3i.Rotate(Vector3i.south, raft.direction);
-			Vector3i vector3i3 = Vector3i.Rotate(Vector3i.east, raft.direction);
-			Vector3i vector3i4 = Vector3i.Rotate(Vector3i.west, raft.direction);
-			stack.Push(raft.top + vector3i2);
-			stack.Push(raft.top + vector3i3);
-			stack.Push(raft.top + vector3i4);
-			stack.Push(raft.top + vector3i + vector3i);
-			stack.Push(raft.top + vector3i3 + vector3i);
-			stack.Push(raft.top + vector3i4 + vector3i);
+			Vector3i rotatedNorth = Vector3i.Rotate(Vector3i.north, raft.direction);
+			Vector3i rotatedSouth = Vector3i.Rotate(Vector3i.south, raft.direction);
+			Vector3i rotatedEast = Vector3i.Rotate(Vector3i.east, raft.direction);
+			Vector3i rotatedWest = Vector3i.Rotate(Vector3i.west, raft.direction);
+			stack.Push(raft.top + rotatedSouth);
+			stack.Push(raft.top + rotatedEast);
+			stack.Push(raft.top + rotatedWest);
+			stack.Push(raft.top + rotatedNorth + rotatedNorth);
+			stack.Push(raft.top + rotatedEast + rotatedNorth);
+			stack.Push(raft.top + rotatedWest + rotatedNorth);
 		}
 		else
 		{
@@ -1915,37 +1912,37 @@ public class Board : MonoBehaviour
 		}
 		// Land from this board and its children is gathered once so the inner loop does not
 		// rebuild it for every cell popped.
-		List<Piece> list = GetPiecesArray<Land>().ToList();
-		int j = children.Length;
-		for (int k = 0; k < j; k++)
+		List<Piece> landPieces = GetPiecesArray<Land>().ToList();
+		int childCount = children.Length;
+		for (int k = 0; k < childCount; k++)
 		{
-			list.AddRange(children[k].GetPiecesArray<Land>());
+			landPieces.AddRange(children[k].GetPiecesArray<Land>());
 		}
-		int count = list.Count;
+		int count = landPieces.Count;
 		while (stack.Count != 0)
 		{
-			Vector3i vector3i5 = stack.Pop();
-			if (hashSet.Contains(vector3i5))
+			Vector3i cell = stack.Pop();
+			if (visited.Contains(cell))
 			{
 				continue;
 			}
-			if (vector3i5 == end)
+			if (cell == end)
 			{
 				return true;
 			}
-			hashSet.Add(vector3i5);
+			visited.Add(cell);
 			Piece piece = null;
 			// Scans from the cell's height down to zero for land directly below; the first land
 			// piece in list order wins, not the nearest one.
 			for (int l = 0; l < count; l++)
 			{
-				for (int m = 0; m <= vector3i5.y; m++)
+				for (int m = 0; m <= cell.y; m++)
 				{
-					Vector3i vp = new Vector3i(vector3i5.x, vector3i5.y - m, vector3i5.z);
-					Piece piece2 = list[l];
-					if (piece2.bounds.IsDirectlyBelow(vp))
+					Vector3i vp = new Vector3i(cell.x, cell.y - m, cell.z);
+					Piece candidate = landPieces[l];
+					if (candidate.bounds.IsDirectlyBelow(vp))
 					{
-						piece = piece2;
+						piece = candidate;
 						break;
 					}
 				}
@@ -1960,21 +1957,21 @@ public class Board : MonoBehaviour
 			}
 			// The walker is moved onto the land's top surface; that cell is marked visited too so
 			// it is not explored twice under another height.
-			Vector3i vector3i6 = new Vector3i(vector3i5.x, piece.position.y + piece.height, vector3i5.z);
-			if (vector3i6 == end)
+			Vector3i landTop = new Vector3i(cell.x, piece.position.y + piece.height, cell.z);
+			if (landTop == end)
 			{
 				return true;
 			}
-			Piece physicalPieceAt = GetPhysicalPieceAt(vector3i6);
-			hashSet.Add(vector3i6);
+			Piece physicalPieceAt = GetPhysicalPieceAt(landTop);
+			visited.Add(landTop);
 			// A cell with a physical piece standing on it blocks the path, so no neighbours are
 			// pushed from there.
 			if (!physicalPieceAt)
 			{
-				stack.Push(vector3i6 + Vector3i.north);
-				stack.Push(vector3i6 + Vector3i.east);
-				stack.Push(vector3i6 + Vector3i.south);
-				stack.Push(vector3i6 + Vector3i.west);
+				stack.Push(landTop + Vector3i.north);
+				stack.Push(landTop + Vector3i.east);
+				stack.Push(landTop + Vector3i.south);
+				stack.Push(landTop + Vector3i.west);
 			}
 		}
 		return false;

@@ -139,6 +139,22 @@ public class SaveJobsTests
     }
 
     [Fact]
+    public void TimeWaitedAfterTheRaftLandsCountsInTimePlayedAfterQuit()
+    {
+        string folder = Run.NewFolder();
+        Run.NewGame(folder);
+        // Rides the raft of two logs to Far Shore; landing starts a new undo line and saves without syncing.
+        foreach (string key in "Right Up Up Up Up Up Up Right Right Right Right Right Down Down Down Left Right".Split(' '))
+        {
+            Program.Run("key " + key + "Arrow");
+            Program.Run(key == "Left" ? "wait 4s" : "wait 1s");
+        }
+        Program.Run("wait 20s");
+        QuitAndStartAgain(folder);
+        Assert.InRange(PersistenceMapper.GetMetadata().dataList.Single().playtime, 45f, 60f);
+    }
+
+    [Fact]
     public void LoadMenuListsThreeNewGamesLoadsTheSecondAndThirdByNumberAndDeletesOne()
     {
         // A new process has no capture clock from an earlier test's time.

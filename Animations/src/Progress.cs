@@ -339,10 +339,8 @@ public class Progress : MonoBehaviour
         }
 
         islandsWithUnsavedChanges.Clear();
-        // Both flags are cleared even when sync is false; Save sets hasUnsavedChanges again right
-        // after.
+        // Only the unsaved flag is cleared here; Save clears the unsynced one when it syncs.
         hasUnsavedChanges = false;
-        hasUnsyncedChanges = false;
     }
     
     public void ResetCurrentSlot()

@@ -54,6 +54,10 @@ public class JpegTests
     public void BufferThatIsNotJpegIsRefused()
     {
         using (var decoder = new JpegDecoder())
+        {
             Assert.Throws<JpegException>(() => decoder.Decode(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, PixelFormat.RGB, Flag.NONE));
+            // A JPEG start whose header cannot be read decodes to nothing, also through the overload that gives the size.
+            Assert.Null(decoder.Decode(new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 0, 0, 0, 0 }));
+        }
     }
 }

@@ -114,6 +114,12 @@ namespace LightBuzz.Jpeg
         public byte[] Decode(byte[] compressedData, PixelFormat destinationFormat, Flag flag, out int width, out int height)
         {
             var result = Decode(compressedData, destinationFormat, flag);
+            if (result == null)
+            {
+                width = 0;
+                height = 0;
+                return null;
+            }
             width = result.Info.Width;
             height = result.Info.Height;
             return result.Data;

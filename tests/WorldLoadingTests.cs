@@ -57,6 +57,7 @@ public class WorldLoadingTests
         islandPrefab.meshBaker = meshBaker;
         GameObject land = Prefab<Land>("land").gameObject;
         GameObject rock = Prefab<Rock>("rock").gameObject;
+        GameObject shouldBeLand = Prefab<ShouldBeLand>("should_be_land").gameObject;
 
         PiecePrefabs prefabs = ScriptableObject.CreateInstance<PiecePrefabs>();
         prefabs.level = levelPrefab;
@@ -79,8 +80,8 @@ public class WorldLoadingTests
         serializedWorld.serializedLevels.Add(serializedLevel);
         SerializedIsland first = SerializedIsland(1, serializedLevel, new Boundsi(new Vector3i(0, 0, 0), new Vector3i(1, 3, 0)),
             SerializedPiece(land, 0, 0, 0), SerializedPiece(land, 1, 0, 0), SerializedPiece(rock, 1, 2, 0));
-        SerializedIsland second = SerializedIsland(2, serializedLevel, new Boundsi(new Vector3i(5, 0, 5), new Vector3i(5, 1, 6)),
-            SerializedPiece(land, 5, 0, 5), SerializedPiece(land, 5, 0, 6));
+        SerializedIsland second = SerializedIsland(2, serializedLevel, new Boundsi(new Vector3i(5, 0, 5), new Vector3i(5, 1, 7)),
+            SerializedPiece(land, 5, 0, 5), SerializedPiece(land, 5, 0, 6), SerializedPiece(shouldBeLand, 5, 0, 7));
         serializedWorld.startingSerializedIsland = first;
 
         // The scene: the parts of it that spawning a level touches.
@@ -169,6 +170,9 @@ public class WorldLoadingTests
         Assert.Same(world.GetIsland(2), world.board.GetPhysicalPieceAt(new Vector3i(15, 0, 26)).island);
         Assert.Equal(new Boundsi(new Vector3i(10, 0, 20), new Vector3i(11, 3, 20)), firstIsland.originalBounds);
         Assert.Equal(serializedLevel, firstIsland.level.serializedLevel);
+        // The second island's bounds cover its land and its should-be-land cell, half a cell around each centre.
+        Bounds secondBounds = world.GetIsland(2).GetBounds().Value;
+        Assert.Equal((new Vector3(14.5f, 0, 24.5f), new Vector3(15.5f, 0, 27.5f)), (secondBounds.min, secondBounds.max));
         Assert.Equal(0, Engine.ExceptionCount);
 
         Engine.Reset();

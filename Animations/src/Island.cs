@@ -210,16 +210,7 @@ public class Island : MonoBehaviour, IIsland
 
             Vector3 min = piece.transform.position - new Vector3(0.5f, 0f, 0.5f);
             Vector3 max = piece.transform.position + new Vector3(0.5f, 0f, 0.5f);
-            // The ShouldBeLand extent is inverted, so it only grows the bounds through its centre
-            // and adds no half cell. A piece at (3,0,5) contributes min (3.5,0,5.5) and max
-            // (2.5,0,4.5).
-            if (piece.type == PieceType.ShouldBeLand)
-            {
-                Vector3 swap = min;
-                min = max;
-                max = swap;
-            }
-            else if (piece.type == PieceType.Tree && ((TreeLog)piece).logPrefab.length > 1)
+            if (piece.type == PieceType.Tree && ((TreeLog)piece).logPrefab.length > 1)
             {
                 // Trees whose logs are longer than one cell reach 0.4 further toward +z.
                 max.z += .4f;

@@ -17,7 +17,7 @@ namespace Persistence
 		static Metadata cloudMetadata;
 
 		static Dictionary<uint, IPersistence<ProfileSaveSlot>> localProfiles;
-		static Dictionary<uint, IPersistence<ProfileSaveSlot>> cloudProfiles;
+		static Dictionary<uint, IPersistence<ProfileSaveSlot>> cloudProfiles = new Dictionary<uint, IPersistence<ProfileSaveSlot>>();
 		static bool hasMetadata;
 
 		public static bool hasSavedOnce;

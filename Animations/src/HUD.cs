@@ -206,9 +206,14 @@ public class HUD : MonoBehaviour
         progress_resetGameButton.onClick.RemoveListener(ResetGame);
         simulator.onStateChange.RemoveListener(AutoSetButtonInteractivity);
         Events.islandCoordinatesChanged -= UpdateIslandNameVisibility;
+        HUDActive = false;
+    }
 
-        // The listeners added in Start are removed only if Start actually ran. This keeps a
-        // disable before Start from unsubscribing delegates that were never added.
+    void OnDestroy()
+    {
+        // Start does not run again on a later enable, so the listeners added in Start stay
+        // through a disable and are removed here, only if Start actually ran. This keeps a
+        // destroy before Start from unsubscribing delegates that were never added.
         if (addedListenerDelegates)
         {
             Events.load -= AutoSetInputPromptsVisibility;
@@ -221,7 +226,6 @@ public class HUD : MonoBehaviour
             Events.languageChanged -= AdjustBackButtonOnLanguageChange;
             addedListenerDelegates = false;
         }
-        HUDActive = false;
     }
 
     private static bool HUDActive = false;

@@ -51,6 +51,16 @@ public class SaveJobsTests
         return Globals.simulator.progress.profile.slotUniqueID;
     }
 
+    /// <summary>Rolls the log at (7,4) onto the log in the bay at (7,3) and rides the raft to Far Shore, staying on it.</summary>
+    static void RideTheRaftOfTwoLogsToFarShore()
+    {
+        foreach (string key in "Right Up Up Up Up Up Up Right Right Right Right Right Down Down Down Left Right".Split(' '))
+        {
+            Program.Run("key " + key + "Arrow");
+            Program.Run(key == "Left" ? "wait 4s" : "wait 1s");
+        }
+    }
+
     [Fact]
     public void MovesQuitAndStartAgainBringBackTheBoardAndThePlayer()
     {
@@ -121,12 +131,10 @@ public class SaveJobsTests
     {
         string folder = Run.NewFolder();
         Run.NewGame(folder);
-        // Rolls the log at (7,4) onto the log in the bay at (7,3), rides the raft to Far Shore and walks ashore.
-        foreach (string key in "Right Up Up Up Up Up Up Right Right Right Right Right Down Down Down Left Right Up".Split(' '))
-        {
-            Program.Run("key " + key + "Arrow");
-            Program.Run(key == "Left" ? "wait 4s" : "wait 1s");
-        }
+        RideTheRaftOfTwoLogsToFarShore();
+        // Walks ashore.
+        Program.Run("key UpArrow");
+        Program.Run("wait 1s");
         Assert.Equal(new Vector3i(11, 2, 4), Globals.simulator.player.position);
 
         QuitAndStartAgain(folder);
@@ -143,12 +151,8 @@ public class SaveJobsTests
     {
         string folder = Run.NewFolder();
         Run.NewGame(folder);
-        // Rides the raft of two logs to Far Shore; landing starts a new undo line and saves without syncing.
-        foreach (string key in "Right Up Up Up Up Up Up Right Right Right Right Right Down Down Down Left Right".Split(' '))
-        {
-            Program.Run("key " + key + "Arrow");
-            Program.Run(key == "Left" ? "wait 4s" : "wait 1s");
-        }
+        // Landing starts a new undo line and saves without syncing.
+        RideTheRaftOfTwoLogsToFarShore();
         Program.Run("wait 20s");
         QuitAndStartAgain(folder);
         Assert.InRange(PersistenceMapper.GetMetadata().dataList.Single().playtime, 45f, 60f);
